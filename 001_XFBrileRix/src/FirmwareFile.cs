@@ -1,0 +1,16 @@
+using System;
+
+namespace XF_BrileRix
+{
+    public class FirmwareFile
+    {
+        public string FileName { get; set; }
+        public FirmwareFolder Folder { get; set; }
+        public string Version { get; set; }
+        public int[] VersionArray { get; set; }
+        public string Extension { get; set; }
+        public int BepVersion { get; set; }
+        public Evbevio.MODELS_IO ModelIO { get; set; }
+        public bool Gateway { get; set; }
+    }
+}

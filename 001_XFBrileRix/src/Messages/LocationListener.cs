@@ -1,0 +1,12 @@
+/*
+ * Empty message type with only a default constructor and no data.
+ */
+namespace XF_BrileRix.Messages
+{
+    public class LocationListener
+    {
+        public LocationListener()
+        {
+        }
+    }
+}

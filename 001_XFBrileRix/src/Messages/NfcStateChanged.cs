@@ -1,0 +1,12 @@
+/*
+ * Message carrying one NfcResult value, a type imported statically from Evbevio.
+ */
+using static Evbevio;
+
+namespace XF_BrileRix.Messages
+{
+    public class NfcStateChanged
+    {
+        public NfcResult NfcResultState { get; set; }
+    }
+}

@@ -1,0 +1,12 @@
+/*
+ * Data-free message type holding no state at all.
+ */
+namespace XF_BrileRix.Messages
+{
+    public class WiFiState
+    {
+        public WiFiState()
+        {
+        }
+    }
+}

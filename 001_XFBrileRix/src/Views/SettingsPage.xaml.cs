@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace XF_BrileRix.Views
+{
+    public partial class SettingsPage : ContentPage
+    {
+        public SettingsPage()
+        {
+            InitializeComponent();
+        }
+    }
+}

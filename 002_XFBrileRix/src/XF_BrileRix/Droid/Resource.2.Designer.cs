@@ -1,0 +1,13 @@
+#pragma warning disable 1591
+
+namespace XF_BrileRix.Droid {
+    public partial class Resource {
+        public partial class Style {
+            static Style() {
+                global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+            }
+            private Style() {
+            }
+        }
+    }
+}
