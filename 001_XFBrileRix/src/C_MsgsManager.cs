@@ -456,7 +456,7 @@ namespace XF_BrileRix
 			setGeoData.data_time_zone = Rutine.Int2HexStr(time_zone, setGeoData.data_time_zone_len);
 			setGeoData.data_daylight = Rutine.Int2HexStr((int)day_light, setGeoData.data_daylight_len);
 			setGeoData.data_enable = Rutine.Int2HexStr((int)enabled, setGeoData.data_enable_len);
-			setGeoData.data_horizont_off = Rutine.Int2HexStr((int)enabled, setGeoData.data_enable_len);
+			setGeoData.data_horizont_off = Rutine.Int2HexStr(horizon, setGeoData.data_enable_len);
 			return setGeoData;
 		}
 
@@ -477,6 +477,2432 @@ namespace XF_BrileRix
 			C_GetGatewayInfo_Request g_info = new C_GetGatewayInfo_Request();
 			return g_info;
 		}
+
+        #region "RESPONSE PARSING"
+
+        public BrilerixResponseMessage ParseResponse(byte[] cResponse)
+        {
+            C_MsgsHeader msg_header = new C_MsgsHeader();
+
+            try
+            {
+                if (!msg_header.ParseHeader(cResponse)) throw new Exception("Error parsing message");
+
+                if ((msg_header.packet_type & 1) != 1) throw new Exception("Error parsing message");
+
+                switch (msg_header.message_id)
+                {
+                    case (int)MSG_TYPE.GET_FINGER_UID:
+                        {
+                            C_GetFingerUID_Response msgResponse = new C_GetFingerUID_Response();
+                            msgResponse.Header = msg_header;
+                            if (!msgResponse.MsgParse(cResponse, msg_header.SessionID, msg_header.PacketIndex)) throw new Exception("Error parsing GET_FINGER_UID message body");
+                            return msgResponse;
+
+                        }
+                    case (int)MSG_TYPE.GET_FINGER_NAME:
+                        {
+                            C_GetFingerName_Response msgResponse = new C_GetFingerName_Response();
+                            msgResponse.Header = msg_header;
+                            if (!msgResponse.MsgParse(cResponse, msg_header.SessionID, msg_header.PacketIndex)) throw new Exception("Error parsing GET_FINGER_NAME message body");
+                            return msgResponse;
+                        }
+
+                    case (int)MSG_TYPE.GET_FINGER_ALL:
+                        {
+                            C_GetFingerAll_Response msgResponse = new C_GetFingerAll_Response();
+                            msgResponse.Header = msg_header;
+                            if (!msgResponse.MsgParse(cResponse, msg_header.SessionID, msg_header.PacketIndex)) throw new Exception("Error parsing GET_FINGER_ALL message body");
+                            return msgResponse;
+                        }
+                    case (int)MSG_TYPE.SET_FINGER_INFO:
+                        {
+                            C_SetFingerInfo_Response msgResponse = new C_SetFingerInfo_Response();
+                            msgResponse.Header = msg_header;
+                            if (!msgResponse.MsgParse(cResponse, msg_header.SessionID, msg_header.PacketIndex)) throw new Exception("Error parsing SET_FINGER_INFO message body");
+                            return msgResponse;
+                        }
+
+                    case (int)MSG_TYPE.SET_SYS_CLOCK:
+                        {
+                            C_SetSysClock_Response msgResponse = new C_SetSysClock_Response();
+                            msgResponse.Header = msg_header;
+                            if (!msgResponse.MsgParse(cResponse, msg_header.SessionID, msg_header.PacketIndex)) throw new Exception("Error parsing SET_SYS_CLOCK message body");
+                            return msgResponse;
+                        }
+
+
+                    case (int)MSG_TYPE.GET_SYS_CLOCK:
+                        {
+                            C_GetSysClock_Response msgResponse = new C_GetSysClock_Response();
+                            msgResponse.Header = msg_header;
+                            if (!msgResponse.MsgParse(cResponse, msg_header.SessionID, msg_header.PacketIndex)) throw new Exception("Error parsing GET_SYS_CLOCK message body");
+                            return msgResponse;
+                        }
+
+
+                    case (int)MSG_TYPE.SET_TIMERX_INFO:
+                        {
+                            C_SetTimerxInfo_Response msgResponse = new C_SetTimerxInfo_Response();
+                            msgResponse.Header = msg_header;
+                            if (!msgResponse.MsgParse(cResponse, msg_header.SessionID, msg_header.PacketIndex)) throw new Exception("Error parsing SET_TIMERX_INFO message body");
+                            return msgResponse;
+                        }
+
+                    case (int)MSG_TYPE.GET_TIMERX_INFO:
+                        {
+                            C_GetTimerxInfo_Response msgResponse = new C_GetTimerxInfo_Response();
+                            msgResponse.Header = msg_header;
+                            if (!msgResponse.MsgParse(cResponse, msg_header.SessionID, msg_header.PacketIndex)) throw new Exception("Error parsing GET_TIMERX_INFO message body");
+                            return msgResponse;
+                        }
+
+
+                    case (int)MSG_TYPE.SET_NFC_NEW:
+                        {
+                            C_SetNfcNew_Response msgResponse = new C_SetNfcNew_Response();
+                            msgResponse.Header = msg_header;
+                            if (!msgResponse.MsgParse(cResponse, msg_header.SessionID, msg_header.PacketIndex)) throw new Exception("Error parsing SET_NFC_NEW message body");
+                            return msgResponse;
+                        }
+
+                    case (int)MSG_TYPE.SET_NFC_INFO:
+                        {
+                            C_SetNfcInfo_Response msgResponse = new C_SetNfcInfo_Response();
+                            msgResponse.Header = msg_header;
+                            if (!msgResponse.MsgParse(cResponse, msg_header.SessionID, msg_header.PacketIndex)) throw new Exception("Error parsing SET_NFC_INFO message body");
+                            return msgResponse;
+                        }
+
+                    case (int)MSG_TYPE.GET_NFC_INFO:
+                        {
+                            C_GetNfcInfo_Response msgResponse = new C_GetNfcInfo_Response();
+                            msgResponse.Header = msg_header;
+                            if (!msgResponse.MsgParse(cResponse, msg_header.SessionID, msg_header.PacketIndex)) throw new Exception("Error parsing GET_NFC_INFO message body");
+                            return msgResponse;
+                        }
+
+                    case (int)MSG_TYPE.GET_NFC_ALL:
+                        {
+                            C_GetNfcAll_Response msgResponse = new C_GetNfcAll_Response();
+                            msgResponse.Header = msg_header;
+                            if (!msgResponse.MsgParse(cResponse, msg_header.SessionID, msg_header.PacketIndex)) throw new Exception("Error parsing GET_NFC_ALL message body");
+                            return msgResponse;
+                        }
+
+                    case (int)MSG_TYPE.SET_USER_NAME:
+                        {
+                            C_SetUserName_Response msgResponse = new C_SetUserName_Response();
+                            msgResponse.Header = msg_header;
+                            if (!msgResponse.MsgParse(cResponse, msg_header.SessionID, msg_header.PacketIndex)) throw new Exception("Error parsing SET_USER_NAME message body");
+                            return msgResponse;
+                        }
+
+                    case (int)MSG_TYPE.GET_USER_ALL:
+                        {
+                            C_GetUserAll_Response msgResponse = new C_GetUserAll_Response();
+                            msgResponse.Header = msg_header;
+                            if (!msgResponse.MsgParse(cResponse, msg_header.SessionID, msg_header.PacketIndex)) throw new Exception("Error parsing GET_USER_ALL message body");
+                            return msgResponse;
+                        }
+
+                    case (int)MSG_TYPE.SET_NEW_ENROLL:
+                        {
+                            C_SetNewEnroll_Response msgResponse = new C_SetNewEnroll_Response();
+                            msgResponse.Header = msg_header;
+                            if (!msgResponse.MsgParse(cResponse, msg_header.SessionID, msg_header.PacketIndex)) throw new Exception("Error parsing SET_NEW_ENROLL message body");
+                            return msgResponse;
+                        }
+
+                    case (int)MSG_TYPE.GET_SYSTEM_INFO:
+                        {
+                            C_GetSystemInfo_Response msgResponse = new C_GetSystemInfo_Response();
+                            msgResponse.Header = msg_header;
+                            if (!msgResponse.MsgParse(cResponse, msg_header.SessionID, msg_header.PacketIndex)) throw new Exception("Error parsing GET_SYSTEM_INFO message body");
+                            return msgResponse;
+                        }
+
+                    case (int)MSG_TYPE.SET_SYSTEM_INFO:
+                        {
+                            C_SetSystemInfo_Response msgResponse = new C_SetSystemInfo_Response();
+                            msgResponse.Header = msg_header;
+                            if (!msgResponse.MsgParse(cResponse, msg_header.SessionID, msg_header.PacketIndex)) throw new Exception("Error parsing SET_SYSTEM_INFO message body");
+                            return msgResponse;
+                        }
+
+                    case (int)MSG_TYPE.GET_DEVICE_INFO:
+                        {
+                            C_GetDeviceInfo_Response msgResponse = new C_GetDeviceInfo_Response();
+                            msgResponse.Header = msg_header;
+                            if (!msgResponse.MsgParse(cResponse, msg_header.SessionID, msg_header.PacketIndex)) throw new Exception("Error parsing GET_DEVICE_INFO message body");
+                            return msgResponse;
+                        }
+
+                    case (int)MSG_TYPE.SET_TIMERX_NEW:
+                        {
+                            C_SetTimerxNew_Response msgResponse = new C_SetTimerxNew_Response();
+                            msgResponse.Header = msg_header;
+                            if (!msgResponse.MsgParse(cResponse, msg_header.SessionID, msg_header.PacketIndex)) throw new Exception("Error parsing SET_TIMERX_NEW message body");
+                            return msgResponse;
+                        }
+
+                    case (int)MSG_TYPE.GET_SYSTEM_STATE:
+                        {
+                            C_GetSystemState_Response msgResponse = new C_GetSystemState_Response();
+                            msgResponse.Header = msg_header;
+                            if (!msgResponse.MsgParse(cResponse, msg_header.SessionID, msg_header.PacketIndex)) throw new Exception("Error parsing GET_SYSTEM_STATE message body");
+                            return msgResponse;
+                        }
+
+                    case (int)MSG_TYPE.SET_KEYCODE_NEW:
+                        {
+                            C_SetKeyCodeNew_Response msgResponse = new C_SetKeyCodeNew_Response();
+                            msgResponse.Header = msg_header;
+                            if (!msgResponse.MsgParse(cResponse, msg_header.SessionID, msg_header.PacketIndex)) throw new Exception("Error parsing SET_KEYCODE_NEW message body");
+                            return msgResponse;
+                        }
+
+                    case (int)MSG_TYPE.SET_KEYCODE_INFO:
+                        {
+                            C_SetKeyCodeInfo_Response msgResponse = new C_SetKeyCodeInfo_Response();
+                            msgResponse.Header = msg_header;
+                            if (!msgResponse.MsgParse(cResponse, msg_header.SessionID, msg_header.PacketIndex)) throw new Exception("Error parsing SET_KEYCODE_INFO message body");
+                            return msgResponse;
+                        }
+
+                    case (int)MSG_TYPE.GET_KEYCODE_INFO:
+                        {
+                            C_GetKeyCodeInfo_Response msgResponse = new C_GetKeyCodeInfo_Response();
+                            msgResponse.Header = msg_header;
+                            if (!msgResponse.MsgParse(cResponse, msg_header.SessionID, msg_header.PacketIndex)) throw new Exception("Error parsing GET_KEYCODE_INFO message body");
+                            return msgResponse;
+                        }
+
+                    case (int)MSG_TYPE.GET_KEYCODE_ALL:
+                        {
+                            C_GetKeyCodeAll_Response msgResponse = new C_GetKeyCodeAll_Response();
+                            msgResponse.Header = msg_header;
+                            if (!msgResponse.MsgParse(cResponse, msg_header.SessionID, msg_header.PacketIndex)) throw new Exception("Error parsing GET_KEYCODE_ALL message body");
+                            return msgResponse;
+                        }
+
+                    case (int)MSG_TYPE.GET_LOG_DATA:
+                        {
+                            C_GetLogData_Response msgResponse = new C_GetLogData_Response();
+                            msgResponse.Header = msg_header;
+                            if (!msgResponse.MsgParse(cResponse, msg_header.SessionID, msg_header.PacketIndex)) throw new Exception("Error parsing GET_LOG_DATA message body");
+                            return msgResponse;
+                        }
+
+                    case (int)MSG_TYPE.GET_UI_INFO:
+                        {
+                            C_GetUiInfo_Response msgResponse = new C_GetUiInfo_Response();
+                            msgResponse.Header = msg_header;
+                            if (!msgResponse.MsgParse(cResponse, msg_header.SessionID, msg_header.PacketIndex)) throw new Exception("Error parsing GET_UI_INFO message body");
+                            return msgResponse;
+                        }
+
+                    case (int)MSG_TYPE.SET_UI_INFO:
+                        {
+                            C_SetUiInfo_Response msgResponse = new C_SetUiInfo_Response();
+                            msgResponse.Header = msg_header;
+                            if (!msgResponse.MsgParse(cResponse, msg_header.SessionID, msg_header.PacketIndex)) throw new Exception("Error parsing SET_UI_INFO message body");
+                            return msgResponse;
+                        }
+
+                    case (int)MSG_TYPE.SET_UNLOCKED_ENTRANCE:
+                        {
+                            C_SetUnlockedEntrance_Response msgResponse = new C_SetUnlockedEntrance_Response();
+                            msgResponse.Header = msg_header;
+                            if (!msgResponse.MsgParse(cResponse, msg_header.SessionID, msg_header.PacketIndex)) throw new Exception("Error parsing SET_UNLOCKED_ENTRANCE message body");
+                            return msgResponse;
+                        }
+
+                    case (int)MSG_TYPE.GET_UNLOCKED_ENTRANCE:
+                        {
+                            C_GetUnlockedEntrance_Response msgResponse = new C_GetUnlockedEntrance_Response();
+                            msgResponse.Header = msg_header;
+                            if (!msgResponse.MsgParse(cResponse, msg_header.SessionID, msg_header.PacketIndex)) throw new Exception("Error parsing GET_UNLOCKED_ENTRANCE message body");
+                            return msgResponse;
+                        }
+
+                    case (int)MSG_TYPE.SET_IO_RELAY:
+                        {
+                            C_SetIORelay_Response msgResponse = new C_SetIORelay_Response();
+                            msgResponse.Header = msg_header;
+                            if (!msgResponse.MsgParse(cResponse, msg_header.SessionID, msg_header.PacketIndex)) throw new Exception("Error parsing SET_IO_RELAY message body");
+                            return msgResponse;
+                        }
+
+                    case (int)MSG_TYPE.SET_LOGIN_INFO:
+                        {
+                            C_SetLoginInfo_Response msgResponse = new C_SetLoginInfo_Response();
+                            msgResponse.Header = msg_header;
+                            if (!msgResponse.MsgParse(cResponse, msg_header.SessionID, msg_header.PacketIndex)) throw new Exception("Error parsing SET LOGIN INFO message body");
+                            return msgResponse;
+                        }
+
+                    case (int)MSG_TYPE.SET_FP_INFO:
+                        {
+                            C_SetFpInfo_Response msgResponse = new C_SetFpInfo_Response();
+                            msgResponse.Header = msg_header;
+                            if (!msgResponse.MsgParse(cResponse, msg_header.SessionID, msg_header.PacketIndex)) throw new Exception("Error parsing SET_FP_INFO message body");
+                            return msgResponse;
+                        }
+
+                    case (int)MSG_TYPE.GET_FP_INFO:
+                        {
+                            C_GetFpInfo_Response msgResponse = new C_GetFpInfo_Response();
+                            msgResponse.Header = msg_header;
+                            if (!msgResponse.MsgParse(cResponse, msg_header.SessionID, msg_header.PacketIndex)) throw new Exception("Error parsing GET_FP_INFO message body");
+                            return msgResponse;
+                        }
+
+                    case (int)MSG_TYPE.GET_FP_IMAGE:
+                        {
+                            C_GetFPImage_Response msgResponse = new C_GetFPImage_Response();
+                            msgResponse.Header = msg_header;
+                            if (!msgResponse.MsgParse(cResponse, msg_header.SessionID, msg_header.PacketIndex)) throw new Exception("Error parsing GET_FP_IMAGE message body");
+                            return msgResponse;
+                        }
+
+                    case (int)MSG_TYPE.GET_RLOGIN_ACCESS:
+                        {
+                            C_GetRLoginAccess_Response msgResponse = new C_GetRLoginAccess_Response();
+                            msgResponse.Header = msg_header;
+                            if (!msgResponse.MsgParse(cResponse, msg_header.SessionID, msg_header.PacketIndex)) throw new Exception("Error parsing GET_RLOGIN_ACCESS message body");
+                            return msgResponse;
+                        }
+
+                    case (int)MSG_TYPE.SET_RLOGIN_TASK:
+                        {
+                            C_SetRLoginTask_Response msgResponse = new C_SetRLoginTask_Response();
+                            msgResponse.Header = msg_header;
+                            if (!msgResponse.MsgParse(cResponse, msg_header.SessionID, msg_header.PacketIndex)) throw new Exception("Error parsing SET_RLOGIN_TASK message body");
+                            return msgResponse;
+                        }
+
+                    case (int)MSG_TYPE.SET_USER_TIMER_LINK:
+                        {
+                            C_SetUserTimerLink_Response msgResponse = new C_SetUserTimerLink_Response();
+                            msgResponse.Header = msg_header;
+                            if (!msgResponse.MsgParse(cResponse, msg_header.SessionID, msg_header.PacketIndex)) throw new Exception("Error parsing SET_USER_TIMERLINK message body");
+                            return msgResponse;
+                        }
+
+                    case (int)MSG_TYPE.SET_GEO_DATA:
+                        {
+                            C_SetGeoData_Response msgResponse = new C_SetGeoData_Response();
+                            msgResponse.Header = msg_header;
+                            if (!msgResponse.MsgParse(cResponse, msg_header.SessionID, msg_header.PacketIndex)) throw new Exception("Error parsing SET_GEO_DATA message body");
+                            return msgResponse;
+                        }
+
+                    case (int)MSG_TYPE.GET_GEO_DATA:
+                        {
+                            C_GetGeoData_Response msgResponse = new C_GetGeoData_Response();
+                            msgResponse.Header = msg_header;
+                            if (!msgResponse.MsgParse(cResponse, msg_header.SessionID, msg_header.PacketIndex)) throw new Exception("Error parsing GET_GEO_DATA message body");
+                            return msgResponse;
+                        }
+
+                    case (int)MSG_TYPE.SET_MQTT_INFO:
+                        {
+                            C_SetMQTTInfo_Response msgResponse = new C_SetMQTTInfo_Response();
+                            msgResponse.Header = msg_header;
+                            if (!msgResponse.MsgParse(cResponse, msg_header.SessionID, msg_header.PacketIndex)) throw new Exception("Error parsing SET_MQTT_INFO message body");
+                            return msgResponse;
+                        }
+
+                    case (int)MSG_TYPE.GET_MQTT_INFO:
+                        {
+                            C_GetMQTTInfo_Response msgResponse = new C_GetMQTTInfo_Response();
+                            msgResponse.Header = msg_header;
+                            if (!msgResponse.MsgParse(cResponse, msg_header.SessionID, msg_header.PacketIndex)) throw new Exception("Error parsing GET_MQTT_INFO message body");
+                            return msgResponse;
+                        }
+
+                    case (int)MSG_TYPE.SET_GATEWAY_INFO:
+                        {
+                            C_SetGatewayInfo_Response msgResponse = new C_SetGatewayInfo_Response();
+                            msgResponse.Header = msg_header;
+                            if (!msgResponse.MsgParse(cResponse, msg_header.SessionID, msg_header.PacketIndex)) throw new Exception("Error parsing SET_GATEWAY_INFO message body");
+                            return msgResponse;
+                        }
+
+                    case (int)MSG_TYPE.GET_GATEWAY_INFO:
+                        {
+                            C_GetGatewayInfo_Response msgResponse = new C_GetGatewayInfo_Response();
+                            msgResponse.Header = msg_header;
+                            if (!msgResponse.MsgParse(cResponse, msg_header.SessionID, msg_header.PacketIndex)) throw new Exception("Error parsing GET_GATEWAY_INFO message body");
+                            return msgResponse;
+                        }
+
+                    case (int)MSG_TYPE.SET_MOTOR_HANDLE_INFO:
+                        {
+                            C_SetMotorHandleInfo_Response msgResponse = new C_SetMotorHandleInfo_Response();
+                            msgResponse.Header = msg_header;
+                            if (!msgResponse.MsgParse(cResponse, msg_header.SessionID, msg_header.PacketIndex)) throw new Exception("Error parsing SET_MOTOR_HANDLE_INFO message body");
+                            return msgResponse;
+                        }
+
+                    case (int)MSG_TYPE.GET_MOTOR_HANDLE_INFO:
+                        {
+                            C_GetMotorHandleInfo_Response msgResponse = new C_GetMotorHandleInfo_Response();
+                            msgResponse.Header = msg_header;
+                            if (!msgResponse.MsgParse(cResponse, msg_header.SessionID, msg_header.PacketIndex)) throw new Exception("Error parsing GET_MOTOR_HANDLE_INFO message body");
+                            return msgResponse;
+                        }
+
+                    case (int)MSG_TYPE.FILE_DOWNLOAD_INIT:
+                        {
+                            C_FileDownloadInit_Response msgResponse = new C_FileDownloadInit_Response();
+                            msgResponse.Header = msg_header;
+                            if (!msgResponse.MsgParse(cResponse, msg_header.SessionID, msg_header.PacketIndex)) throw new Exception("Error parsing FILE_DOWNLOAD_INIT  message body");
+                            return msgResponse;
+                        }
+
+                    case (int)MSG_TYPE.FILE_DOWNLOAD_DATA:
+                        {
+                            C_FileDownloadData_Response msgResponse = new C_FileDownloadData_Response();
+                            msgResponse.Header = msg_header;
+                            if (!msgResponse.MsgParse(cResponse, msg_header.SessionID, msg_header.PacketIndex)) throw new Exception("Error parsing FILE_DOWNLOAD_DATA message body");
+                            return msgResponse;
+                        }
+                }
+            }
+            catch (Exception ex)
+            {
+                throw new Exception("Message parsing general EXCEPTION: ", ex);
+            }
+
+            return null;
+
+        }
+
+        public MSG_TYPE GetMsgType(byte[] cMsg)
+        {
+            C_MsgsHeader msg_header = new C_MsgsHeader();
+
+            try
+            {
+                if (!msg_header.ParseHeader(cMsg)) throw new Exception("Error parsing message");
+
+                switch (msg_header.message_id)
+                {
+                    case (int)MSG_TYPE.UNDEFINED:
+                        {
+                            return MSG_TYPE.UNDEFINED;
+                        }
+                    case (int)MSG_TYPE.GET_FINGER_UID:
+                        {
+                            return MSG_TYPE.GET_FINGER_UID;
+                        }
+                    case (int)MSG_TYPE.GET_FINGER_NAME:
+                        {
+                            return MSG_TYPE.GET_FINGER_NAME;
+                        }
+                    case (int)MSG_TYPE.GET_FINGER_ALL:
+                        {
+                            return MSG_TYPE.GET_FINGER_ALL;
+                        }
+                    case (int)MSG_TYPE.SET_FINGER_INFO:
+                        {
+                            return MSG_TYPE.SET_FINGER_INFO;
+                        }
+                    case (int)MSG_TYPE.SET_SYS_CLOCK:
+                        {
+                            return MSG_TYPE.SET_SYS_CLOCK;
+
+                        }
+
+
+                    case (int)MSG_TYPE.GET_SYS_CLOCK:
+                        {
+                            return MSG_TYPE.GET_SYS_CLOCK;
+
+                        }
+
+
+                    case (int)MSG_TYPE.SET_TIMERX_INFO:
+                        {
+                            return MSG_TYPE.SET_TIMERX_INFO;
+                        }
+
+                    case (int)MSG_TYPE.GET_TIMERX_INFO:
+                        {
+                            return MSG_TYPE.GET_TIMERX_INFO;
+                        }
+
+
+                    case (int)MSG_TYPE.SET_NFC_NEW:
+                        {
+                            return MSG_TYPE.SET_NFC_NEW;
+                        }
+
+                    case (int)MSG_TYPE.SET_NFC_INFO:
+                        {
+                            return MSG_TYPE.SET_NFC_INFO;
+                        }
+
+                    case (int)MSG_TYPE.GET_NFC_INFO:
+                        {
+                            return MSG_TYPE.GET_NFC_INFO;
+                        }
+
+                    case (int)MSG_TYPE.GET_NFC_ALL:
+                        {
+                            return MSG_TYPE.GET_NFC_ALL;
+                        }
+
+                    case (int)MSG_TYPE.SET_USER_NAME:
+                        {
+                            return MSG_TYPE.SET_USER_NAME;
+                        }
+
+                    case (int)MSG_TYPE.GET_USER_ALL:
+                        {
+                            return MSG_TYPE.GET_USER_ALL;
+                        }
+
+                    case (int)MSG_TYPE.SET_NEW_ENROLL:
+                        {
+                            return MSG_TYPE.SET_NEW_ENROLL;
+                        }
+
+                    case (int)MSG_TYPE.GET_SYSTEM_INFO:
+                        {
+                            return MSG_TYPE.GET_SYSTEM_INFO;
+                        }
+
+                    case (int)MSG_TYPE.SET_SYSTEM_INFO:
+                        {
+                            return MSG_TYPE.SET_SYSTEM_INFO;
+                        }
+
+                    case (int)MSG_TYPE.GET_DEVICE_INFO:
+                        {
+                            return MSG_TYPE.GET_DEVICE_INFO;
+                        }
+
+                    case (int)MSG_TYPE.SET_TIMERX_NEW:
+                        {
+                            return MSG_TYPE.SET_TIMERX_NEW;
+                        }
+
+                    case (int)MSG_TYPE.GET_SYSTEM_STATE:
+                        {
+                            return MSG_TYPE.GET_SYSTEM_STATE;
+                        }
+
+                    case (int)MSG_TYPE.SET_KEYCODE_NEW:
+                        {
+                            return MSG_TYPE.SET_KEYCODE_NEW;
+                        }
+
+                    case (int)MSG_TYPE.SET_KEYCODE_INFO:
+                        {
+                            return MSG_TYPE.SET_KEYCODE_INFO;
+                        }
+
+                    case (int)MSG_TYPE.GET_KEYCODE_INFO:
+                        {
+                            return MSG_TYPE.GET_KEYCODE_INFO;
+                        }
+
+                    case (int)MSG_TYPE.GET_KEYCODE_ALL:
+                        {
+                            return MSG_TYPE.GET_KEYCODE_ALL;
+                        }
+
+                    case (int)MSG_TYPE.GET_LOG_DATA:
+                        {
+                            return MSG_TYPE.GET_LOG_DATA;
+                        }
+
+                    case (int)MSG_TYPE.GET_UI_INFO:
+                        {
+                            return MSG_TYPE.GET_UI_INFO;
+                        }
+
+                    case (int)MSG_TYPE.SET_UI_INFO:
+                        {
+                            return MSG_TYPE.SET_UI_INFO;
+                        }
+
+                    case (int)MSG_TYPE.SET_UNLOCKED_ENTRANCE:
+                        {
+                            return MSG_TYPE.SET_UNLOCKED_ENTRANCE;
+                        }
+
+                    case (int)MSG_TYPE.GET_UNLOCKED_ENTRANCE:
+                        {
+                            return MSG_TYPE.GET_UNLOCKED_ENTRANCE;
+                        }
+
+                    case (int)MSG_TYPE.SET_IO_RELAY:
+                        {
+                            return MSG_TYPE.SET_IO_RELAY;
+                        }
+
+                    case (int)MSG_TYPE.SET_LOGIN_INFO:
+                        {
+                            return MSG_TYPE.SET_LOGIN_INFO;
+                        }
+
+                    case (int)MSG_TYPE.SET_FP_INFO:
+                        {
+                            return MSG_TYPE.SET_FP_INFO;
+                        }
+
+                    case (int)MSG_TYPE.GET_FP_INFO:
+                        {
+                            return MSG_TYPE.GET_FP_INFO;
+                        }
+
+                    case (int)MSG_TYPE.GET_FP_IMAGE:
+                        {
+                            return MSG_TYPE.GET_FP_IMAGE;
+                        }
+
+                    case (int)MSG_TYPE.GET_RLOGIN_ACCESS:
+                        {
+                            return MSG_TYPE.GET_RLOGIN_ACCESS;
+                        }
+
+                    case (int)MSG_TYPE.SET_RLOGIN_TASK:
+                        {
+                            return MSG_TYPE.SET_RLOGIN_TASK;
+                        }
+
+                    case (int)MSG_TYPE.SET_USER_TIMER_LINK:
+                        {
+                            return MSG_TYPE.SET_USER_TIMER_LINK;
+                        }
+
+                    case (int)MSG_TYPE.SET_GEO_DATA:
+                        {
+                            return MSG_TYPE.SET_GEO_DATA;
+                        }
+
+                    case (int)MSG_TYPE.GET_GEO_DATA:
+                        {
+                            return MSG_TYPE.GET_GEO_DATA;
+                        }
+
+                    case (int)MSG_TYPE.SET_MQTT_INFO:
+                        {
+                            return MSG_TYPE.SET_MQTT_INFO;
+                        }
+
+                    case (int)MSG_TYPE.GET_MQTT_INFO:
+                        {
+                            return MSG_TYPE.GET_MQTT_INFO;
+                        }
+
+                    case (int)MSG_TYPE.SET_GATEWAY_INFO:
+                        {
+                            return MSG_TYPE.SET_GATEWAY_INFO;
+                        }
+
+                    case (int)MSG_TYPE.GET_GATEWAY_INFO:
+                        {
+                            return MSG_TYPE.GET_GATEWAY_INFO;
+                        }
+
+                    case (int)MSG_TYPE.SET_MOTOR_HANDLE_INFO:
+                        {
+                            return MSG_TYPE.SET_MOTOR_HANDLE_INFO;
+                        }
+
+                    case (int)MSG_TYPE.GET_MOTOR_HANDLE_INFO:
+                        {
+                            return MSG_TYPE.GET_MOTOR_HANDLE_INFO;
+                        }
+
+                    case (int)MSG_TYPE.FILE_DOWNLOAD_INIT:
+                        {
+                            return MSG_TYPE.FILE_DOWNLOAD_INIT;
+                        }
+
+                    case (int)MSG_TYPE.FILE_DOWNLOAD_DATA:
+                        {
+                            return MSG_TYPE.FILE_DOWNLOAD_DATA;
+                        }
+
+                }
+            }
+            catch (Exception ex)
+            {
+                throw new Exception("Message parsing general EXCEPTION: ", ex);
+            }
+
+            return MSG_TYPE.UNDEFINED;
+
+        }
+
+        #endregion
+
+        #region "HEADER"
+
+        public class C_MsgsHeader
+        {
+            public int packet_type = 0;
+            public int bus_no = 0;
+            public int packet_id = 0;
+            public int message_id = 0;
+            public int message_len = 0;
+            public int SessionID { get; set; } = -1;
+            public int PacketIndex { get; set; }
+            public string flags = "00000000";
+            public string reserved = "00000000";
+
+            public int packet_type_len = 2;
+            public int packet_id_len = 2;
+            public int message_id_len = 2;
+            public int message_len_len = 2;
+            public int flags_len = 4;
+            public int reserved_len = 4;
+
+            public C_MsgsHeader()
+            {
+                Evbevio.SessionId++;
+                this.SessionID = Evbevio.SessionId;
+            }
+
+            public int HeaderLength()
+            {
+                return packet_type_len +
+                       packet_id_len +
+                       message_id_len +
+                       message_len_len +
+                       flags_len +
+                       reserved_len;
+            }
+
+            public int HeaderLengthNetto()
+            {
+                return message_id_len +
+                       message_len_len +
+                       flags_len +
+                       reserved_len;
+            }
+            public string GetHeader()
+            {
+                if (DataController.AdminSessionToken != "")
+                {
+                    this.flags = DataController.AdminSessionToken;
+                }
+
+                // The message's own session, not the global counter (which moves on with every message built),
+                // so the reply can be matched to its request.
+                this.reserved = this.SessionID.ToString("x8");
+
+                return (packet_type + bus_no).ToString("X" + (packet_type_len * 2).ToString()) +
+                       packet_id.ToString("X" + (packet_id_len * 2).ToString()) +
+                       message_id.ToString("X" + (message_id_len * 2).ToString()) +
+                       message_len.ToString("X" + (message_len_len * 2).ToString()) +
+                       flags +
+                       reserved;
+            }
+
+            public bool ParseHeader(byte[] cHeader)
+            {
+
+                try
+                {
+
+                    this.packet_type = int.Parse(Rutine.Byte2HexStr(cHeader, 0, packet_type_len), System.Globalization.NumberStyles.HexNumber);
+                    this.packet_id = int.Parse(Rutine.Byte2HexStr(cHeader, packet_type_len, packet_id_len), System.Globalization.NumberStyles.HexNumber);
+                    this.message_id = int.Parse(Rutine.Byte2HexStr(cHeader, packet_type_len + packet_id_len, message_id_len), System.Globalization.NumberStyles.HexNumber);
+                    this.message_len = int.Parse(Rutine.Byte2HexStr(cHeader, packet_type_len + packet_id_len + message_id_len, message_len_len), System.Globalization.NumberStyles.HexNumber);
+                    this.flags = Rutine.Byte2HexStr(cHeader, packet_type_len + packet_id_len + message_id_len + message_len_len, flags_len);
+                    this.reserved = Rutine.Byte2HexStr(cHeader, packet_type_len + packet_id_len + message_id_len + message_len_len + flags_len, reserved_len);
+                    PacketIndex = Convert.ToInt16(this.reserved.Substring(0, 2), 16);
+                    SessionID = Convert.ToInt32(this.reserved.Substring(4, 4), 16);
+
+                    return true;
+
+                }
+                catch (Exception ex)
+                {
+                    Microsoft.AppCenter.Crashes.Crashes.TrackError(ex);
+                    return false;
+                }
+            }
+        }
+
+        #endregion
+
+        #region "MESSAGES TYPE"
+
+        //GET_SYS_CLOCK
+        public class C_GetSysClock_Request : BrilerixTcpMessage
+        {
+            public C_GetSysClock_Request(bool pingMsg)
+            {
+                this.PingMsg = pingMsg;
+            }
+            public override byte[] MsgRequest()
+            {
+                this.Header.packet_type = 0;
+                this.Header.packet_id = 0;
+                this.Header.message_id = 5;
+                this.Header.flags = "00000000";
+                this.Header.message_len = this.Header.HeaderLengthNetto();
+                return Rutine.HexStr2ByteArray(Rutine.DataPaddingString(this.Header.GetHeader()));
+            }
+        }
+
+        //SET_SYS_CLOCK
+        public class C_SetSysClock_Request : BrilerixTcpMessage
+        {
+            private string Data_time = "";
+            int data_time_len = 8;
+
+            public override byte[] MsgRequest()
+            {
+                this.Header.packet_type = 0;
+                this.Header.packet_id = 0;
+                this.Header.message_id = 4;
+                this.Header.flags = "00000000";
+
+                this.Data_time = SetCurrentClock();
+
+                this.Header.message_len = this.Header.HeaderLengthNetto() + this.data_time_len;
+                return Rutine.HexStr2ByteArray(Rutine.DataPaddingString(this.Header.GetHeader() +
+                                                Data_time));
+            }
+
+            private string SetCurrentClock()
+            {
+                return Rutine.CurrentDateTimeToUnixTimestamp().ToString("X16");
+            }
+        }
+
+        //GET_FINGER_UID
+        public class C_GetFingerUID_Request : BrilerixTcpMessage
+        {
+            public string data_uid = "";
+            public int data_uid_len = 2;
+
+            public override byte[] MsgRequest()
+            {
+                this.Header.packet_type = 0;
+                this.Header.packet_id = 0;
+                this.Header.message_id = 0;
+                this.Header.flags = "00000000";
+                this.Header.message_len = this.Header.HeaderLengthNetto() + data_uid_len;
+                return Rutine.HexStr2ByteArray(Rutine.DataPaddingString(this.Header.GetHeader() + data_uid));
+            }
+        }
+
+        //GET_FINGER_ALL
+        public class C_GetFingerAll_Request : BrilerixTcpMessage
+        {
+            public string data_select;
+            public int data_select_len = 1;
+
+            public override byte[] MsgRequest()
+            {
+                this.Header.packet_type = 0;
+                this.Header.packet_id = 0;
+                this.Header.message_id = 2;
+                this.Header.flags = "00000000";
+                this.Header.message_len = this.Header.HeaderLengthNetto() + data_select_len;
+                return Rutine.HexStr2ByteArray(Rutine.DataPaddingString(this.Header.GetHeader() + data_select));
+            }
+        }
+
+
+        //SET_NFC_NEW
+        public class C_SetNfcNew_Request : BrilerixTcpMessage
+        {
+            public string data_imei = "";
+            public string data_io = "";
+            public string data_active = "";
+            public string data_timerx = "";
+            public string data_timerx_en = "";
+            public string data_userix = "";
+            public int data_io_len = 1;
+            public int data_imei_len = 16;
+            public int data_active_len = 1;
+            public int data_timerx_len = 1;
+            public int data_timerx_en_len = 1;
+            public int data_userix_len = 1;
+
+            public override byte[] MsgRequest()
+            {
+                this.data_padding_length = 2;
+
+                this.Header.packet_type = 0;
+                this.Header.packet_id = 0;
+                this.Header.message_id = 8;
+                this.Header.flags = "00000000";
+                this.Header.message_len = this.Header.HeaderLengthNetto() + data_imei_len + 1 + data_io_len + data_active_len + data_timerx_len + data_timerx_en_len + data_userix_len;
+
+                string _idStationDecimalConcat = data_imei.Trim() + "\0";
+
+                byte[] bytesTemp = Rutine.Join2ByteArray(Rutine.HexStr2ByteArray(this.Header.GetHeader()),
+                   System.Text.Encoding.UTF8.GetBytes(_idStationDecimalConcat));
+
+                return Rutine.Join2ByteArray(bytesTemp,
+                     Rutine.HexStr2ByteArray(data_io +
+                                            data_active +
+                                            data_timerx +
+                                            data_timerx_en +
+                                            data_userix +
+                                            GetDataPadding()));
+            }
+
+        }
+
+        //SET_NFC_INFO
+        public class C_SetNfcInfo_Request : BrilerixTcpMessage
+        {
+            public string data_phoneix = "";
+            public string data_mask = "";
+            public string data_userix = "";
+            public string data_io = "";
+            public string data_active = "";
+            public string data_timerx = "";
+            public string data_timerx_en = "";
+            public string data_phone_type = "";
+            public int data_phoneix_len = 1;
+            public int data_mask_len = 2;
+            public int data_userix_len = 1;
+            public int data_io_len = 1;
+            public int data_active_len = 1;
+            public int data_timerx_len = 1;
+            public int data_timerx_en_len = 1;
+            public int data_phone_type_len = 1;
+
+            public override byte[] MsgRequest()
+            {
+                this.data_padding_length = 2;
+
+                this.Header.packet_type = 0;
+                this.Header.packet_id = 0;
+                this.Header.message_id = 9;
+                this.Header.flags = "00000000";
+                this.Header.message_len = this.Header.HeaderLengthNetto() + data_phoneix_len + data_mask_len + data_userix_len + data_io_len + data_active_len + data_timerx_len + data_timerx_en_len + data_phone_type_len;
+
+                return Rutine.Join2ByteArray(Rutine.HexStr2ByteArray(this.Header.GetHeader()),
+                    Rutine.HexStr2ByteArray(data_phoneix +
+                                            data_mask +
+                                            data_userix +
+                                            data_io +
+                                            data_active +
+                                            data_timerx +
+                                            data_timerx_en +
+                                            data_phone_type +
+                                            this.data_padding));
+            }
+
+        }
+
+        //GET_NFC_INFO
+        public class C_GetNfcInfo_Request : BrilerixTcpMessage
+        {
+            public string data_phoneix = "";
+            public int data_phoneix_len = 1;
+
+            public override byte[] MsgRequest()
+            {
+                this.data_padding_length = 2;
+
+                this.Header.packet_type = 0;
+                this.Header.packet_id = 0;
+                this.Header.message_id = 10;
+                this.Header.flags = "00000000";
+                this.Header.message_len = this.Header.HeaderLengthNetto() + data_phoneix_len;
+                return Rutine.Join2ByteArray(Rutine.HexStr2ByteArray(this.Header.GetHeader() + data_phoneix),
+                                             Rutine.HexStr2ByteArray(GetDataPadding()));
+            }
+        }
+
+        //GET_NFC_ALL
+        public class C_GetNfcAll_Request : BrilerixTcpMessage
+        {
+            public string data_select = "";
+            public int data_select_len = 1;
+
+            public override byte[] MsgRequest()
+            {
+                this.Header.packet_type = 0;
+                this.Header.packet_id = 0;
+                this.Header.message_id = 11;
+                this.Header.flags = "00000000";
+                this.Header.message_len = this.Header.HeaderLengthNetto() + data_select_len;
+                return Rutine.HexStr2ByteArray(Rutine.DataPaddingString(this.Header.GetHeader() + data_select));
+            }
+        }
+
+        //SET_NEW_ENROLL
+        public class C_SetNewEnroll_Request : BrilerixTcpMessage
+        {
+            public string enroll_data = "";
+            public string userix = "";
+            public string fingerno = "";
+            public string timerix = "";
+            public int enroll_data_len = 1;
+            public int userix_len = 1;
+            public int fingerno_len = 1;
+            public int timerix_len = 1;
+
+            public override byte[] MsgRequest()
+            {
+
+                this.Header.packet_type = 0;
+                this.Header.packet_id = 0;
+                this.Header.message_id = 14;
+                this.Header.flags = "00000000";
+                this.Header.message_len = this.Header.HeaderLengthNetto() + enroll_data_len + userix_len + fingerno_len + timerix_len;
+
+                string _header = this.Header.GetHeader();
+                _header = Rutine.DataPaddingString(_header);
+
+                return Rutine.HexStr2ByteArray(_header +
+                                             enroll_data +
+                                             userix +
+                                             fingerno +
+                                             timerix);
+            }
+        }
+
+        #endregion
+
+        #region ***************************************** Request *****************************************
+        #region class C_GetSystemInfo_Request
+        public class C_GetSystemInfo_Request : BrilerixTcpMessage
+        {
+            public override byte[] MsgRequest()
+            {
+                Header.packet_type = 0;
+                Header.packet_id = 0;
+                Header.message_id = 15;     // Bit 4 - 8
+                Header.flags = "00000000";  // Bit 1 - 3
+                Header.message_len = Header.HeaderLengthNetto();
+                return Rutine.HexStr2ByteArray(Rutine.DataPaddingString(Header.GetHeader()));
+            }
+        }
+        #endregion
+        #region class C_GetDeviceInfo_Request : BrilerixTcpMessage
+        public class C_GetDeviceInfo_Request : BrilerixTcpMessage
+        {
+            public override byte[] MsgRequest()
+            {
+                Header.packet_type = 0;
+                Header.packet_id = 0;
+                Header.message_id = 17;     // Bit 4 - 8
+                Header.flags = "00000000";  // Bit 1 - 3
+                Header.message_len = Header.HeaderLengthNetto();
+                return Rutine.HexStr2ByteArray(Rutine.DataPaddingString(Header.GetHeader()));
+            }
+        }
+        #endregion
+        #region class C_GetUiInfo_Request : BrilerixTcpMessage
+        public class C_GetUiInfo_Request : BrilerixTcpMessage
+        {
+            public override byte[] MsgRequest()
+            {
+                Header.packet_type = 0;
+                Header.packet_id = 0;
+                Header.message_id = 26;     // Bit 4 - 8
+                Header.flags = "00000000";  // Bit 1 - 3
+                Header.message_len = Header.HeaderLengthNetto();
+                return Rutine.HexStr2ByteArray(Rutine.DataPaddingString(Header.GetHeader()));
+            }
+        }
+        #endregion
+        #region class C_SetUiInfo_Request : BrilerixTcpMessage
+        public class C_SetUiInfo_Request : BrilerixTcpMessage
+        {
+            public string data_mask = "";
+            public string data_buzzer = "";
+            public string data_rgb = "";
+            public string data_rgb_idle = "";
+            public string data_keyboard = "";
+            public string data_keyboard_act = "";
+            public string data_keyboard_thre = "";
+            public string data_bell_thre = "";
+            public string data_key_config_LP_MODE = "";
+            public string data_key_config_TTD = "";
+            public string data_key_config_ATD = "";
+            public string data_key_config_DI = "";
+            public string data_key_config_TRD = "";
+            public string data_key_config_DHT = "";
+            public string data_key_config_CHARGE_TIME = "";
+            public string data_key_config_PULSE_SCALE = "";
+            public string data_key_config_KEY_PRESS_TIME = "";
+            
+            public int data_mask_len = 2; 
+            public int data_buzzer_len = 1;
+            public int data_rgb_len = 1;
+            public int data_rgb_idle_len = 1;
+            public int data_keyboard_len = 1;
+            public int data_keyboard_act_len = 1;
+            public int data_keyboard_thre_len = 1;
+            public int data_bell_thre_len = 1;
+            public int data_key_config_LP_MODE_len = 1;
+            public int data_key_config_TTD_len = 1;
+            public int data_key_config_ATD_len = 1;
+            public int data_key_config_DI_len = 1;
+            public int data_key_config_TRD_len = 1;
+            public int data_key_config_DHT_len = 1;
+            public int data_key_config_CHARGE_TIME_len = 1;
+            public int data_key_config_PULSE_SCALE_len = 1;
+            public int data_key_config_KEY_PRESS_TIME_len = 1;
+
+            public override byte[] MsgRequest()
+            {
+                data_padding_length = 0;
+                Header.packet_type = 0;
+                Header.packet_id = 0;
+                Header.message_id = 25;     // Bit 4 - 8
+                Header.flags = "00000000";  // Bit 1 - 3
+                Header.message_len = Header.HeaderLengthNetto() + data_mask_len + data_buzzer_len + data_rgb_len + data_rgb_idle_len + data_keyboard_len + data_keyboard_act_len +
+                    data_keyboard_thre_len + data_bell_thre_len + data_key_config_LP_MODE_len + data_key_config_TTD_len + data_key_config_ATD_len + data_key_config_DI_len +
+                    data_key_config_TRD_len + data_key_config_DHT_len + data_key_config_CHARGE_TIME_len + data_key_config_PULSE_SCALE_len + data_key_config_KEY_PRESS_TIME_len;
+                byte[] data = Rutine.HexStr2ByteArray(Header.GetHeader());   // Add Header
+                data = Rutine.Join2ByteArray(data, Rutine.HexStr2ByteArray(data_mask + data_buzzer + data_rgb + data_rgb_idle + data_keyboard + data_keyboard_act +
+                    data_keyboard_thre + data_bell_thre + data_key_config_LP_MODE + data_key_config_TTD + data_key_config_ATD + data_key_config_DI + data_key_config_TRD +
+                    data_key_config_DHT + data_key_config_CHARGE_TIME + data_key_config_PULSE_SCALE + data_key_config_KEY_PRESS_TIME));
+                return Rutine.HexStr2ByteArray(Rutine.DataPaddingString(Rutine.Byte2HexStr(data, 0, data.Length)));
+            }
+        }
+        #endregion
+        #region class C_SetSystemInfo_Request : BrilerixTcpMessage
+        public class C_SetSystemInfo_Request : BrilerixTcpMessage
+        {
+            public string data_mask = "";
+            public string data_ip = "";
+            public string data_port = "";
+            public string data_encryption = "";
+            public string data_ssid = "";
+            public string data_pwd = "";
+            public string data_hled = "";
+            public string data_sled = "";
+            public string data_io_locker = "";
+            public string data_io_user = "";
+            public string data_key_length = "";
+            public string data_bell_io = "";
+            public string data_sensor_io = "";
+            public string data_admin_IMEI = "";
+
+            public int data_mask_len = 2; 
+            public int data_ip_len = 4;
+            public int data_port_len = 2;
+            public int data_encryption_len = 1;
+            public int data_hled_len = 1;
+            public int data_sled_len = 1;
+            public int data_io_locker_len = 2;
+            public int data_io_user_len = 2;
+            public int data_key_len = 1;
+            public int data_bell_io_len = 1;
+            public int data_sensor_io_len = 1;
+            public int data_admin__IMEI_len = 8;
+            public override byte[] MsgRequest()
+            {
+                data_padding_length = 0;
+                Header.packet_type = 0;
+                Header.packet_id = 0;
+                Header.message_id = maxUserNameLength;     // Bit 4 - 8
+                Header.flags = "00000000";  // Bit 1 - 3
+                string ssid = data_ssid.Trim() + '\0';
+                string pwd = data_pwd.Trim() + '\0';
+                Header.message_len = Header.HeaderLengthNetto() + data_mask_len + data_ip_len + data_port_len + data_encryption_len + System.Text.Encoding.UTF8.GetBytes(ssid).Length + System.Text.Encoding.UTF8.GetBytes(pwd).Length + data_hled_len + data_sled_len + data_io_locker_len + data_io_user_len + data_key_len + data_bell_io_len + data_sensor_io_len + data_admin__IMEI_len;
+                // workaround for missing admin IMEI
+                if (string.IsNullOrWhiteSpace(data_admin_IMEI))
+                {
+                    data_admin_IMEI = "0000000000000000";
+                }
+                byte[] data = Rutine.HexStr2ByteArray(Header.GetHeader());   // Add Header
+                data = Rutine.Join2ByteArray(data, Rutine.HexStr2ByteArray(data_mask + data_ip + data_port + data_encryption));
+                data = Rutine.Join2ByteArray(data, System.Text.Encoding.UTF8.GetBytes(ssid));
+                data = Rutine.Join2ByteArray(data, System.Text.Encoding.UTF8.GetBytes(pwd));
+                data = Rutine.Join2ByteArray(data, Rutine.HexStr2ByteArray(data_hled + data_sled + data_io_locker + data_io_user + data_key_length + data_bell_io + data_sensor_io + data_admin_IMEI));
+                return Rutine.HexStr2ByteArray(Rutine.DataPaddingString(Rutine.Byte2HexStr(data, 0, data.Length)));
+            }
+        }
+        #endregion
+        #region class C_GetUserAll_Request : BrilerixTcpMessage
+        public class C_GetUserAll_Request : BrilerixTcpMessage
+        {
+            public override byte[] MsgRequest()
+            {
+                Header.packet_type = 0;
+                Header.packet_id = 0;
+                Header.message_id = 13;     // Bit 4 - 8
+                Header.flags = "00000000";  // Bit 1 - 3
+                Header.message_len = Header.HeaderLengthNetto();
+                return Rutine.HexStr2ByteArray(Rutine.DataPaddingString(Header.GetHeader()));
+            }
+        }
+        #endregion
+        #region class C_GetFingerName_Request : BrilerixTcpMessage
+        public class C_GetFingerName_Request : BrilerixTcpMessage
+        {
+            public string data_userix = "";
+            public int data_userix_len = 1;
+
+            public override byte[] MsgRequest()
+            {
+                Header.packet_type = 0;
+                Header.packet_id = 0;
+                Header.message_id = 1;     // Bit 4 - 8
+                Header.flags = "00000000";  // Bit 1 - 3
+                Header.message_len = Header.HeaderLengthNetto() + data_userix_len;
+                return Rutine.HexStr2ByteArray(Rutine.DataPaddingString(Header.GetHeader() + data_userix));
+            }
+        }
+        #endregion
+        #region class C_SetFingerInfo_Request : BrilerixTcpMessage
+        public class C_SetFingerInfo_Request : BrilerixTcpMessage
+        {
+            private string data_count = "0001";
+            public string data_uid = "0000";
+            public string data_info_mask = "0000";
+            public string data_userix = "00";
+            public string data_io = "00";
+            public string data_active = "00";
+            public string data_timerx = "00";
+            public string data_timerx_en = "00";
+            public string data_fingerno = "00";
+
+            public int data_count_len = 2;
+            public int data_uid_len = 2;
+            public int data_info_mask_len = 2;
+            public int data_userix_len = 1;
+            public int data_io_len = 1;
+            public int data_active_len = 1;
+            public int data_timerx_len = 1;
+            public int data_timerx_en_len = 1;
+            public int data_fingerno_len = 1;
+            public override byte[] MsgRequest()
+            {
+                Header.packet_type = 0;
+                Header.packet_id = 0;
+                Header.message_id = 3;     // Bit 4 - 8
+                Header.flags = "00000000";  // Bit 1 - 3
+                Header.message_len = Header.HeaderLengthNetto() + data_count_len + data_uid_len + data_info_mask_len + data_userix_len + data_io_len + data_active_len + data_timerx_len + data_timerx_en_len + data_fingerno_len;
+                return Rutine.HexStr2ByteArray(Rutine.DataPaddingString(Header.GetHeader() + data_count + data_uid + data_info_mask + data_userix + data_io + data_active + data_timerx + data_timerx_en + data_fingerno));
+            }
+        }
+        #endregion
+        #region class C_SetTimerxInfo_Request : BrilerixTcpMessage
+        public class C_SetTimerxInfo_Request : BrilerixTcpMessage
+        {
+            public string data_mask = "0001";
+            public string data_timerx = "00";
+            public string data_name = "";
+            public string data_tstart = "0000D2EF"; 
+            public string data_tend = "0000DF12";
+            public string data_ttype = "00";
+            public string data_mday = "7F";
+            public string data_io = "00";
+            private int data_name_len = 0;
+
+            public int data_mask_len = 2;
+            public int data_timerx_len = 1;
+            public int data_tstart_len = 4;
+            public int data_tend_len = 4;
+            public int data_ttype_len = 1;
+            public int data_mday_len = 1;
+            public int data_io_len = 1;
+            public override byte[] MsgRequest()
+            {
+                Header.packet_type = 0;
+                Header.packet_id = 0;
+                Header.message_id = 6;     // Bit 4 - 8
+                Header.flags = "00000000";  // Bit 1 - 3
+                string name = data_name.Trim() + '\0';
+                data_name_len = System.Text.Encoding.UTF8.GetBytes(name).Length;
+                Header.message_len = Header.HeaderLengthNetto() + data_mask_len + data_timerx_len + data_name_len + data_tstart_len + data_tend_len + data_ttype_len + data_mday_len + data_io_len;
+                byte[] data = Rutine.HexStr2ByteArray(Header.GetHeader() + data_mask + data_timerx);   // Add Header
+                data = Rutine.Join2ByteArray(data, System.Text.Encoding.UTF8.GetBytes(name));
+                data = Rutine.Join2ByteArray(data, Rutine.HexStr2ByteArray(data_tstart + data_tend + data_ttype + data_mday + data_io));
+                data = Rutine.HexStr2ByteArray(Rutine.DataPaddingString(Rutine.Byte2HexStr(data, 0, data.Length)));
+                return data;
+            }
+        }
+        #endregion
+        #region class C_SetMQTTInfo_Request : BrilerixTcpMessage
+        public class C_SetMQTTInfo_Request : BrilerixTcpMessage
+        {
+            public string data_mask = "";
+            public string data_user_name = "";
+            public string data_user_pwd = "";
+            public string data_port = "";
+            public string data_server = "";
+            public string data_client_id = "";
+            public string data_user_status = "";
+            public string data_encryption_f = "";
+            public string data_encryption_u = "";
+
+            public int data_user_name_len;
+            public int data_user_pwd_len;
+            public int data_server_len;
+            public int data_client_id_len;
+
+            public int data_mask_len = 2;
+            public int data_port_len = 2;
+            public int data_user_status_len = 1;
+            public int data_encryption_f_len = 1;
+            public int data_encryption_u_len = 1;
+
+            public override byte[] MsgRequest()
+            {
+                Header.packet_type = 0;   // PC-Sender = 0
+                Header.bus_no = 4;
+                Header.packet_id = 0;
+                Header.message_id = 40;     // Bit 4 - 8
+                Header.flags = "00000000";  // Bit 1 - 3
+                string user_name = data_user_name.Trim() + '\0';
+                data_user_name_len =System.Text.Encoding.UTF8.GetBytes(user_name).Length;
+                string user_pwd = data_user_pwd.Trim() + '\0';
+                data_user_pwd_len = System.Text.Encoding.UTF8.GetBytes(user_pwd).Length;
+                string server = data_server.Trim() + '\0';
+                data_server_len = System.Text.Encoding.UTF8.GetBytes(server).Length;
+                string client_id = data_client_id.Trim() + '\0';
+                data_client_id_len = System.Text.Encoding.UTF8.GetBytes(client_id).Length;
+                Header.message_len = Header.HeaderLengthNetto() + data_mask_len + data_user_name_len + data_user_pwd_len + data_port_len + data_server_len + data_client_id_len + data_user_status_len + data_encryption_f_len + data_encryption_u_len;
+
+                byte[] data = Rutine.HexStr2ByteArray(Header.GetHeader() + data_mask);   // Add Header
+                data = Rutine.Join2ByteArray(data, System.Text.Encoding.UTF8.GetBytes(user_name));
+                data = Rutine.Join2ByteArray(data, System.Text.Encoding.UTF8.GetBytes(user_pwd));
+                data = Rutine.Join2ByteArray(data, Rutine.HexStr2ByteArray(data_port));
+                data = Rutine.Join2ByteArray(data, System.Text.Encoding.UTF8.GetBytes(server));
+                data = Rutine.Join2ByteArray(data, System.Text.Encoding.UTF8.GetBytes(client_id));
+                data = Rutine.Join2ByteArray(data, Rutine.HexStr2ByteArray(data_user_status));
+                data = Rutine.Join2ByteArray(data, Rutine.HexStr2ByteArray(data_encryption_f));
+                data = Rutine.Join2ByteArray(data, Rutine.HexStr2ByteArray(data_encryption_u));
+                data = Rutine.HexStr2ByteArray(Rutine.DataPaddingString(Rutine.Byte2HexStr(data, 0, data.Length)));
+                return data;
+            }
+        }
+        #endregion
+        #region class C_SetGatewayInfo_Request : BrilerixTcpMessage
+        public class C_SetGatewayInfo_Request : BrilerixTcpMessage
+        {
+            public string data_mask = "";
+            public string data_w_ssid = "";
+            public string data_w_pwd = "";
+            public string data_connection = "";
+            public string data_connect = "";
+            public string data_ntp = "";
+            public string data_time_relay1;
+            public string data_time_relay2;
+
+            public int data_mask_len = 2;
+            public int data_w_ssid_len;
+            public int data_w_pwd_len;
+            public int data_connection_len = 1;
+            public int data_connect_len = 1;
+            public int data_ntp_len = 1;
+            public int data_time_relay1_len = 2;
+            public int data_time_relay2_len = 2;
+            public override byte[] MsgRequest()
+            {
+                Header.packet_type = 0;   // PC-Sender = 0
+                Header.bus_no = 4;
+                Header.packet_id = 0;
+                Header.message_id = 42;     // Bit 4 - 8
+                Header.flags = "00000000";  // Bit 1 - 3
+                string w_ssid = data_w_ssid.Trim() + '\0';
+                data_w_ssid_len = System.Text.Encoding.UTF8.GetBytes(w_ssid).Length;
+                string w_pwd = data_w_pwd.Trim() + '\0';
+                data_w_pwd_len = System.Text.Encoding.UTF8.GetBytes(w_pwd).Length;
+                Header.message_len = Header.HeaderLengthNetto() + data_mask_len + data_w_ssid_len + data_w_pwd_len + data_connection_len + data_connect_len + data_ntp_len + data_time_relay1_len + data_time_relay2_len;
+
+                byte[] data = Rutine.HexStr2ByteArray(Header.GetHeader() + data_mask);   // Add Header
+                data = Rutine.Join2ByteArray(data, System.Text.Encoding.UTF8.GetBytes(w_ssid));
+                data = Rutine.Join2ByteArray(data, System.Text.Encoding.UTF8.GetBytes(w_pwd));
+                data = Rutine.Join2ByteArray(data, Rutine.HexStr2ByteArray(data_connection + data_connect + data_ntp + data_time_relay1 + data_time_relay2));
+                data = Rutine.HexStr2ByteArray(Rutine.DataPaddingString(Rutine.Byte2HexStr(data, 0, data.Length)));
+                return data;
+            }
+        }
+        #endregion
+        #region class C_GetMotorHandleInfo_Request : BrilerixTcpMessage
+        public class C_GetMotorHandleInfo_Request : BrilerixTcpMessage
+        {
+            public int data_padding_len = 1;
+
+            public override byte[] MsgRequest()
+            {
+                Header.packet_type = 0;
+                Header.packet_id = 0;
+                Header.message_id = 45;     // Bit 4 - 8
+                Header.bus_no = 0;
+                Header.flags = "00000000";  // Bit 1 - 3
+                Header.message_len = Header.HeaderLengthNetto();
+                byte[] data = Rutine.HexStr2ByteArray(Header.GetHeader());
+                return Rutine.HexStr2ByteArray(Rutine.DataPaddingString(Rutine.Byte2HexStr(data, 0, data.Length)));
+            }
+        }
+        #endregion
+        #region class C_SetMotorHandleInfo_Request : BrilerixTcpMessage
+        public class C_SetMotorHandleInfo_Request : BrilerixTcpMessage
+        {
+            public string data_mask = "";
+            public string data_led1 = "";
+            public string data_led2 = "";
+            public string data_m_steps = "";
+            public string data_close_offset = "";
+            public string data_close_delay_ms = "";
+
+            public int data_padding_len;
+
+            public int data_mask_len = 2;
+            public int data_led_len1 = 1;
+            public int data_led_len2 = 1;
+            public int data_m_steps_len = 1;
+            public int data_close_offset_len = 1;
+            public int data_close_delay_ms_len = 2;
+            public override byte[] MsgRequest()
+            {
+                Header.packet_type = 0;
+                Header.packet_id = 0;
+                Header.message_id = 44;     // Bit 4 - 8
+                Header.flags = "00000000";  // Bit 1 - 3
+                Header.bus_no = 0;
+                Header.message_len = Header.HeaderLengthNetto() + data_mask_len + data_led_len1 + data_led_len2 + data_m_steps_len + data_close_offset_len + data_close_delay_ms_len + data_padding_len;
+                byte[] data = Rutine.HexStr2ByteArray(Header.GetHeader() + data_mask);   // Add Header
+                data = Rutine.Join2ByteArray(data, Rutine.HexStr2ByteArray(data_led1));
+                data = Rutine.Join2ByteArray(data, Rutine.HexStr2ByteArray(data_led2));
+                data = Rutine.Join2ByteArray(data, Rutine.HexStr2ByteArray(data_m_steps));
+                data = Rutine.Join2ByteArray(data, Rutine.HexStr2ByteArray(data_close_offset));
+                data = Rutine.Join2ByteArray(data, Rutine.HexStr2ByteArray(data_close_delay_ms));
+                data = Rutine.HexStr2ByteArray(Rutine.DataPaddingString(Rutine.Byte2HexStr(data, 0, data.Length)));
+                return data;
+            }
+        }
+        #endregion
+        #region class C_SetTimerxNew_Request : BrilerixTcpMessage
+        public class C_SetTimerxNew_Request : BrilerixTcpMessage
+        {
+            public string data_name = "";
+            public string data_tstart = "0000D2EF";
+            public string data_tend = "0000DF12";
+            public string data_ttype = "00";
+            public string data_mday = "7F";
+            public string data_io = "00";
+            private int data_name_len = 0;
+
+            public int data_tstart_len = 4;
+            public int data_tend_len = 4;
+            public int data_ttype_len = 1;
+            public int data_mday_len = 1;
+            public int data_io_len = 1;
+            public override byte[] MsgRequest()
+            {
+                Header.packet_type = 0;
+                Header.packet_id = 0;
+                Header.message_id = 18;     // Bit 4 - 8
+                Header.flags = "00000000";  // Bit 1 - 3
+                string name = data_name.Trim() + '\0';
+                data_name_len = System.Text.Encoding.UTF8.GetBytes(name).Length;
+                Header.message_len = Header.HeaderLengthNetto() + data_name_len + data_tstart_len + data_tend_len + data_ttype_len + data_mday_len + data_io_len;
+                byte[] data = Rutine.HexStr2ByteArray(Header.GetHeader());   // Add Header
+                data = Rutine.Join2ByteArray(data, System.Text.Encoding.UTF8.GetBytes(name));
+                data = Rutine.Join2ByteArray(data, Rutine.HexStr2ByteArray(data_tstart + data_tend + data_ttype + data_mday + data_io));
+                return Rutine.HexStr2ByteArray(Rutine.DataPaddingString(Rutine.Byte2HexStr(data, 0, data.Length)));
+            }
+        }
+        #endregion
+        #region class C_GetTimerxInfo_Request : BrilerixTcpMessage
+        public class C_GetTimerxInfo_Request : BrilerixTcpMessage
+        {
+            public string data_select = "01";
+            public string data_timerx = "00";
+
+            public int data_select_len = 1;
+            public int data_timerx_len = 1;
+            public override byte[] MsgRequest()
+            {
+                Header.packet_type = 0;
+                Header.packet_id = 0;
+                Header.message_id = 7;     // Bit 4 - 8
+                Header.flags = "00000000";  // Bit 1 - 3
+                Header.message_len = Header.HeaderLengthNetto() + data_select_len + data_timerx_len;
+                return Rutine.HexStr2ByteArray(Rutine.DataPaddingString(Header.GetHeader() + data_select + data_timerx));
+            }
+        }
+        #endregion
+        #region class C_GetLogData_Request : BrilerixTcpMessage
+        public class C_GetLogData_Request : BrilerixTcpMessage
+        {
+            public string data_log = "00";
+            public string data_count = "0000";
+
+            public int data_log_len = 1;
+            public int data_count_len = 2;
+            public override byte[] MsgRequest()
+            {
+                Header.packet_type = 0;
+                Header.packet_id = 0;
+                Header.message_id = 24;     // Bit 4 - 8
+                Header.flags = "00000000";  // Bit 1 - 3
+                Header.message_len = Header.HeaderLengthNetto() + data_log_len + data_count_len;
+                return Rutine.HexStr2ByteArray(Rutine.DataPaddingString(Header.GetHeader() + data_log + data_count));
+            }
+        }
+        #endregion
+        #region class C_SetUserName_Request : BrilerixTcpMessage
+        public class C_SetUserName_Request : BrilerixTcpMessage
+        {
+            public string data_cmd = "";
+            public string data_user = "";
+            public string data_userix = "";
+
+            public int data_cmd_len = 1;
+            public int data_userix_len = 1;
+
+            private int data_user_len = 0;
+            public override byte[] MsgRequest()
+            {
+                Header.packet_type = 0;
+                Header.packet_id = 0;
+                Header.message_id = 12;
+                Header.flags = "00000000";
+                string user = data_user.Trim() + '\0';
+                data_user_len = System.Text.Encoding.UTF8.GetBytes(user).Length;
+                Header.message_len = Header.HeaderLengthNetto() + data_cmd_len + data_userix_len + data_user_len;
+                byte[] data = Rutine.HexStr2ByteArray(Header.GetHeader() + data_cmd);   // Add Header
+                data = Rutine.Join2ByteArray(data, System.Text.Encoding.UTF8.GetBytes(user));
+                data = Rutine.Join2ByteArray(data, Rutine.HexStr2ByteArray(data_userix));
+                return Rutine.HexStr2ByteArray(Rutine.DataPaddingString(Rutine.Byte2HexStr(data, 0, data.Length)));
+            }
+        }
+        #endregion
+        #region class C_FileDownloadInt_Request : BrilerixTcpMessage
+        public class C_FileDownloadInt_Request : BrilerixTcpMessage
+        {
+            public string data_cmd = "00";
+            public string data_len = "";
+
+            public int data_cmd_len = 1;
+            public int data_len_len = 4;
+            public override byte[] MsgRequest()
+            {
+                Header.packet_type = 0;
+                Header.packet_id = 0;
+                Header.message_id = 136;     // Bit 4 - 8
+                Header.flags = "00000000";  // Bit 1 - 3
+                Header.message_len = Header.HeaderLengthNetto() + data_cmd_len + data_len_len;
+                return Rutine.HexStr2ByteArray(Rutine.DataPaddingString(Header.GetHeader() + data_cmd + data_len));
+            }
+        }
+        #endregion
+        #region class C_FileDownloadData_Request : BrilerixTcpMessage
+        public class C_FileDownloadData_Request : BrilerixTcpMessage
+        {
+            public byte[] cPacket;
+            public int packetNo;
+            private string data_data = "";
+            public int data_data_len = 1;
+            public override byte[] MsgRequest()
+            {
+                Header.packet_type = 0;
+                Header.packet_id = 0;
+                Header.message_id = 137;     // Bit 4 - 8
+                Header.flags = "00000000";  // Bit 1 - 3
+                data_data = Rutine.Byte2HexStr(cPacket, 0, cPacket.Length);
+                Header.packet_id = packetNo;
+                data_data_len = cPacket.Length;
+                Header.message_len = Header.HeaderLengthNetto() + data_data_len;
+                return Rutine.HexStr2ByteArray(Rutine.DataPaddingString(Header.GetHeader() + data_data));
+            }
+        }
+        #endregion
+        #region class C_GetSystemState_Request : BrilerixTcpMessage
+        public class C_GetSystemState_Request : BrilerixTcpMessage
+        {
+            public override byte[] MsgRequest()
+            {
+                Header.packet_type = 0;
+                Header.packet_id = 0;
+                Header.message_id = 19;      // Bit 4 - 8
+                Header.flags = "00000000";   // Bit 1 - 3
+                Header.message_len = Header.HeaderLengthNetto();
+                return Rutine.HexStr2ByteArray(Rutine.DataPaddingString(Header.GetHeader()));
+            }
+        }
+        #endregion
+        #region class C_SetIORelay_Request : BrilerixTcpMessage
+        public class C_SetIORelay_Request : BrilerixTcpMessage
+        {
+            public string data_relay = "";
+            public string data_state = "";
+            public string data_sync_cnt = "";
+            public string data_id_0 = "";
+            public string data_id_1 = "";
+
+            public int data_relay_len = 2;
+            public int data_state_len = 2;
+            public int data_sync_cnt_len = 4;
+            public int data_id_0_len = 4;
+            public int data_id_1_len = 4;
+            public override byte[] MsgRequest()
+            {
+                Header.packet_type = 0;
+                Header.packet_id = 0;
+                Header.message_id = 29;      // Bit 4 - 8
+                Header.flags = "00000000";   // Bit 1 - 3
+                Header.message_len = Header.HeaderLengthNetto() + data_relay_len + data_state_len + data_sync_cnt_len + data_id_0_len + data_id_1_len;
+                byte[] data = Rutine.HexStr2ByteArray(Header.GetHeader());   // Add Header
+                data = Rutine.Join2ByteArray(data, Rutine.HexStr2ByteArray(data_relay + data_state + data_sync_cnt + data_id_0 + data_id_1));
+                return Rutine.HexStr2ByteArray(Rutine.DataPaddingString(Rutine.Byte2HexStr(data, 0, data.Length)));
+            }
+        }
+        #endregion
+        #region class C_SetLoginInfo_Request : BrilerixTcpMessage
+        public class C_SetLoginInfo_Request : BrilerixTcpMessage
+        {
+            public string data_id_0 = "";
+            public string data_id_1 = "";
+            public string data_id_reserved = "";
+            public string data_login_cnt = "";
+
+            public int data_id_reserved_len = 4;
+            public int data_login_cnt_len = 4;
+            public int data_id_0_len = 4;
+            public int data_id_1_len = 4;
+            public override byte[] MsgRequest()
+            {
+                Header.packet_type = 0;
+                Header.packet_id = 0;
+                Header.message_id = 30;      // Bit 4 - 8
+                Header.flags = "00000000";   // Bit 1 - 3
+                Header.message_len = Header.HeaderLengthNetto() + data_id_0_len + data_id_1_len + data_id_reserved_len + data_login_cnt_len;
+                byte[] data = Rutine.HexStr2ByteArray(Header.GetHeader());   // Add Header
+                data = Rutine.Join2ByteArray(data, Rutine.HexStr2ByteArray(data_id_0 + data_id_1 + data_id_reserved + data_login_cnt));
+                return Rutine.HexStr2ByteArray(Rutine.DataPaddingString(Rutine.Byte2HexStr(data, 0, data.Length)));
+            }
+        }
+        #endregion
+        #region class C_GetRLoginAccess_Request : BrilerixTcpMessage
+        public class C_GetRLoginAccess_Request : BrilerixTcpMessage
+        {
+            public string data_ruser = "00";
+            public string data_rtask = "00";
+            public string data_reserved1 = "00000000";
+            public string data_reserved2 = "00000000";
+
+            public int data_ruser_len = 1;
+            public int data_rtask_len = 1;
+            public int data_reserved1_len = 4;
+            public int data_reserved2_len = 4;
+            public override byte[] MsgRequest()
+            {
+                Header.packet_type = 0;
+                Header.packet_id = 0;
+                Header.message_id = 35;      // Bit 4 - 8
+                Header.flags = "00000000";   // Bit 1 - 3
+                Header.message_len = Header.HeaderLengthNetto() + data_ruser_len + data_rtask_len + data_reserved1_len + data_reserved2_len;
+                byte[] data = Rutine.HexStr2ByteArray(Header.GetHeader());   // Add Header
+                data = Rutine.Join2ByteArray(data, Rutine.HexStr2ByteArray(data_ruser + data_rtask + data_reserved1 + data_reserved2));
+                return Rutine.HexStr2ByteArray(Rutine.DataPaddingString(Rutine.Byte2HexStr(data, 0, data.Length)));
+            }
+        }
+        #endregion
+        #region class C_SetRLoginTask_Request : BrilerixTcpMessage
+        public class C_SetRLoginTask_Request : BrilerixTcpMessage
+        {
+            public string data_exec = "";
+            public string data_rtask_code = "";
+            public string data_reserved = "";
+            public int data_reserved_len = 4;
+            public int data_rtask_code_len = 1;
+            public override byte[] MsgRequest()
+            {
+                Header.packet_type = 0;
+                Header.packet_id = 0;
+                Header.message_id = 36;      // Bit 4 - 8
+                Header.flags = "00000000";   // Bit 1 - 3
+                Header.message_len = Header.HeaderLengthNetto() + data_rtask_code_len + data_reserved_len + (data_exec.Length / 2);
+                byte[] data = Rutine.HexStr2ByteArray(Header.GetHeader());   // Add Header
+                data = Rutine.Join2ByteArray(data, Rutine.HexStr2ByteArray(data_rtask_code + data_reserved + data_exec));
+                return Rutine.HexStr2ByteArray(Rutine.DataPaddingString(Rutine.Byte2HexStr(data, 0, data.Length)));
+            }
+        }
+        #endregion
+        #endregion
+        #region ************************************* Request (built by the builders above) *************************************
+        #region class C_SetKeyCodeNew_Request : BrilerixTcpMessage
+        public class C_SetKeyCodeNew_Request : BrilerixTcpMessage
+        {
+            public string data_keycode = "";
+            public string data_io = "";
+            public string data_active = "";
+            public string data_timerx = "";
+            public string data_timerx_en = "";
+            public string data_userix = "";
+
+            public int data_io_len = 1;
+            public int data_active_len = 1;
+            public int data_timerx_len = 1;
+            public int data_timerx_en_len = 1;
+            public int data_userix_len = 1;
+            public override byte[] MsgRequest()
+            {
+                Header.packet_type = 0;
+                Header.packet_id = 0;
+                Header.message_id = (int)Evbevio.MSG_TYPE.SET_KEYCODE_NEW;
+                Header.flags = "00000000";
+                string keycode = data_keycode.Trim() + '\0';
+                Header.message_len = Header.HeaderLengthNetto() + System.Text.Encoding.UTF8.GetBytes(keycode).Length + data_io_len + data_active_len + data_timerx_len + data_timerx_en_len + data_userix_len;
+                byte[] data = Rutine.HexStr2ByteArray(Header.GetHeader());   // Add Header
+                data = Rutine.Join2ByteArray(data, System.Text.Encoding.UTF8.GetBytes(keycode));
+                data = Rutine.Join2ByteArray(data, Rutine.HexStr2ByteArray(data_io + data_active + data_timerx + data_timerx_en + data_userix));
+                return Rutine.HexStr2ByteArray(Rutine.DataPaddingString(Rutine.Byte2HexStr(data, 0, data.Length)));
+            }
+        }
+        #endregion
+        #region class C_SetKeycodeInfo_Request : BrilerixTcpMessage
+        public class C_SetKeycodeInfo_Request : BrilerixTcpMessage
+        {
+            public string data_kodeix = "";
+            public string data_mask = "";
+            public string data_userix = "";
+            public string data_io = "";
+            public string data_active = "";
+            public string data_timerx = "";
+            public string data_timerx_en = "";
+
+            public int data_kodeix_len = 1;
+            public int data_mask_len = 2;
+            public int data_userix_len = 1;
+            public int data_io_len = 1;
+            public int data_active_len = 1;
+            public int data_timerx_len = 1;
+            public int data_timerx_en_len = 1;
+            public override byte[] MsgRequest()
+            {
+                Header.packet_type = 0;
+                Header.packet_id = 0;
+                Header.message_id = (int)Evbevio.MSG_TYPE.SET_KEYCODE_INFO;
+                Header.flags = "00000000";
+                Header.message_len = Header.HeaderLengthNetto() + data_kodeix_len + data_mask_len + data_userix_len + data_io_len + data_active_len + data_timerx_len + data_timerx_en_len;
+                return Rutine.HexStr2ByteArray(Rutine.DataPaddingString(Header.GetHeader() + data_kodeix + data_mask + data_userix + data_io + data_active + data_timerx + data_timerx_en));
+            }
+        }
+        #endregion
+        #region class C_GetKeycodeInfo_Request : BrilerixTcpMessage
+        public class C_GetKeycodeInfo_Request : BrilerixTcpMessage
+        {
+            public string data_keyix = "";
+            public int data_keyix_len = 1;
+            public override byte[] MsgRequest()
+            {
+                Header.packet_type = 0;
+                Header.packet_id = 0;
+                Header.message_id = (int)Evbevio.MSG_TYPE.GET_KEYCODE_INFO;
+                Header.flags = "00000000";
+                Header.message_len = Header.HeaderLengthNetto() + data_keyix_len;
+                return Rutine.HexStr2ByteArray(Rutine.DataPaddingString(Header.GetHeader() + data_keyix));
+            }
+        }
+        #endregion
+        #region class C_GetKeycodeAll_Request : BrilerixTcpMessage
+        public class C_GetKeycodeAll_Request : BrilerixTcpMessage
+        {
+            public string data_select = "";
+            public int data_select_Length = 1;
+            public override byte[] MsgRequest()
+            {
+                Header.packet_type = 0;
+                Header.packet_id = 0;
+                Header.message_id = (int)Evbevio.MSG_TYPE.GET_KEYCODE_ALL;
+                Header.flags = "00000000";
+                Header.message_len = Header.HeaderLengthNetto() + data_select_Length;
+                return Rutine.HexStr2ByteArray(Rutine.DataPaddingString(Header.GetHeader() + data_select));
+            }
+        }
+        #endregion
+        #region class C_SetUnlockedEntrance_Request : BrilerixTcpMessage
+        public class C_SetUnlockedEntrance_Request : BrilerixTcpMessage
+        {
+            public string data_time = "";
+            public string data_io = "";
+            public int data_time_Length = 2;
+            public int data_io_Length = 1;
+            public override byte[] MsgRequest()
+            {
+                Header.packet_type = 0;
+                Header.packet_id = 0;
+                Header.message_id = (int)Evbevio.MSG_TYPE.SET_UNLOCKED_ENTRANCE;
+                Header.flags = "00000000";
+                Header.message_len = Header.HeaderLengthNetto() + data_time_Length + data_io_Length;
+                return Rutine.HexStr2ByteArray(Rutine.DataPaddingString(Header.GetHeader() + data_time + data_io));
+            }
+        }
+        #endregion
+        #region class C_GetUnlockedEntrance_Request : BrilerixTcpMessage
+        public class C_GetUnlockedEntrance_Request : BrilerixTcpMessage
+        {
+            public override byte[] MsgRequest()
+            {
+                Header.packet_type = 0;
+                Header.packet_id = 0;
+                Header.message_id = (int)Evbevio.MSG_TYPE.GET_UNLOCKED_ENTRANCE;
+                Header.flags = "00000000";
+                Header.message_len = Header.HeaderLengthNetto();
+                return Rutine.HexStr2ByteArray(Rutine.DataPaddingString(Header.GetHeader()));
+            }
+        }
+        #endregion
+        #region class C_SetFpInfo_Request : BrilerixTcpMessage
+        public class C_SetFpInfo_Request : BrilerixTcpMessage
+        {
+            public string data_mask = "";
+            public string data_far = "";
+            public string data_coverage = "";
+            public int data_mask_len = 1;
+            public int data_far_len = 1;
+            public int data_coverage_len = 1;
+            public override byte[] MsgRequest()
+            {
+                Header.packet_type = 0;
+                Header.packet_id = 0;
+                Header.message_id = (int)Evbevio.MSG_TYPE.SET_FP_INFO;
+                Header.flags = "00000000";
+                Header.message_len = Header.HeaderLengthNetto() + data_mask_len + data_far_len + data_coverage_len;
+                return Rutine.HexStr2ByteArray(Rutine.DataPaddingString(Header.GetHeader() + data_mask + data_far + data_coverage));
+            }
+        }
+        #endregion
+        #region class C_GetFpInfo_Request : BrilerixTcpMessage
+        public class C_GetFpInfo_Request : BrilerixTcpMessage
+        {
+            public override byte[] MsgRequest()
+            {
+                Header.packet_type = 0;
+                Header.packet_id = 0;
+                Header.message_id = (int)Evbevio.MSG_TYPE.GET_FP_INFO;
+                Header.flags = "00000000";
+                Header.message_len = Header.HeaderLengthNetto();
+                return Rutine.HexStr2ByteArray(Rutine.DataPaddingString(Header.GetHeader()));
+            }
+        }
+        #endregion
+        #region class C_GetFPImage_Request : BrilerixTcpMessage
+        public class C_GetFPImage_Request : BrilerixTcpMessage
+        {
+            public string data_image = "";
+            public int data_image_len = 1;
+            public override byte[] MsgRequest()
+            {
+                Header.packet_type = 0;
+                Header.packet_id = 0;
+                Header.message_id = (int)Evbevio.MSG_TYPE.GET_FP_IMAGE;
+                Header.flags = "00000000";
+                Header.message_len = Header.HeaderLengthNetto() + data_image_len;
+                return Rutine.HexStr2ByteArray(Rutine.DataPaddingString(Header.GetHeader() + data_image));
+            }
+        }
+        #endregion
+        #region class C_SetUserTimerLink_Request : BrilerixTcpMessage
+        public class C_SetUserTimerLink_Request : BrilerixTcpMessage
+        {
+            public string data_user_idx = "";
+            public string data_timer_idx = "";
+            public string data_task = "";
+            public int data_user_idx_len = 1;
+            public int data_timer_idx_len = 1;
+            public int data_task_len = 1;
+            public override byte[] MsgRequest()
+            {
+                Header.packet_type = 0;
+                Header.packet_id = 0;
+                Header.message_id = (int)Evbevio.MSG_TYPE.SET_USER_TIMER_LINK;
+                Header.flags = "00000000";
+                Header.message_len = Header.HeaderLengthNetto() + data_user_idx_len + data_timer_idx_len + data_task_len;
+                return Rutine.HexStr2ByteArray(Rutine.DataPaddingString(Header.GetHeader() + data_user_idx + data_timer_idx + data_task));
+            }
+        }
+        #endregion
+        #region class C_SetGeoData_Request : BrilerixTcpMessage
+        public class C_SetGeoData_Request : BrilerixTcpMessage
+        {
+            public string data_latitude = "";
+            public string data_longitude = "";
+            public string data_height = "";
+            public string data_time_zone = "";
+            public string data_daylight = "";
+            public string data_enable = "";
+            public string data_horizont_off = "";
+            public int data_latitude_len = 4;
+            public int data_longitude_len = 4;
+            public int data_height_len = 2;
+            public int data_time_zone_len = 1;
+            public int data_daylight_len = 1;
+            public int data_enable_len = 1;
+            public override byte[] MsgRequest()
+            {
+                Header.packet_type = 0;
+                Header.packet_id = 0;
+                Header.message_id = (int)Evbevio.MSG_TYPE.SET_GEO_DATA;
+                Header.flags = "00000000";
+                Header.message_len = Header.HeaderLengthNetto() + data_latitude_len + data_longitude_len + data_height_len + data_time_zone_len + data_daylight_len + data_enable_len + data_horizont_off.Length / 2;
+                return Rutine.HexStr2ByteArray(Rutine.DataPaddingString(Header.GetHeader() + data_latitude + data_longitude + data_height + data_time_zone + data_daylight + data_enable + data_horizont_off));
+            }
+        }
+        #endregion
+        #region class C_GetGeoData_Request : BrilerixTcpMessage
+        public class C_GetGeoData_Request : BrilerixTcpMessage
+        {
+            public override byte[] MsgRequest()
+            {
+                Header.packet_type = 0;
+                Header.packet_id = 0;
+                Header.message_id = (int)Evbevio.MSG_TYPE.GET_GEO_DATA;
+                Header.flags = "00000000";
+                Header.message_len = Header.HeaderLengthNetto();
+                return Rutine.HexStr2ByteArray(Rutine.DataPaddingString(Header.GetHeader()));
+            }
+        }
+        #endregion
+        #region class C_GetMQTTInfo_Request : BrilerixTcpMessage
+        public class C_GetMQTTInfo_Request : BrilerixTcpMessage
+        {
+            public override byte[] MsgRequest()
+            {
+                Header.packet_type = 0;   // PC-Sender = 0
+                Header.bus_no = 4;
+                Header.packet_id = 0;
+                Header.message_id = (int)Evbevio.MSG_TYPE.GET_MQTT_INFO;
+                Header.flags = "00000000";
+                Header.message_len = Header.HeaderLengthNetto();
+                return Rutine.HexStr2ByteArray(Rutine.DataPaddingString(Header.GetHeader()));
+            }
+        }
+        #endregion
+        #region class C_GetGatewayInfo_Request : BrilerixTcpMessage
+        public class C_GetGatewayInfo_Request : BrilerixTcpMessage
+        {
+            public override byte[] MsgRequest()
+            {
+                Header.packet_type = 0;   // PC-Sender = 0
+                Header.bus_no = 4;
+                Header.packet_id = 0;
+                Header.message_id = (int)Evbevio.MSG_TYPE.GET_GATEWAY_INFO;
+                Header.flags = "00000000";
+                Header.message_len = Header.HeaderLengthNetto();
+                return Rutine.HexStr2ByteArray(Rutine.DataPaddingString(Header.GetHeader()));
+            }
+        }
+        #endregion
+        #endregion
+        #region ************************************* Response *************************************
+        /*
+         * Reply = the request's 16-byte header with bit 0 of bytes 0-1 set (the reply bit), packet_id,
+         * message_id and flags echoed, message_len = 12 + body, byte 12 = packet index, bytes 14-15 =
+         * the request's SessionID; then the body below; then zero padding to 16 bytes (not counted,
+         * ignored). Numbers are big-endian and kept as upper-case hex text like the requests' fields;
+         * str0 = UTF-8 text + 0x00. Every body starts with data_cmd u8 (0 unknown/failed, 1 ok,
+         * 2 rejected; SET_NFC_INFO: 0 = OK) and data_err u8 (DATA_ERR). A shorter body fails the
+         * parse, extra bytes are ignored. /work/brief/reply_layouts.md holds the same table.
+         *
+         * Records: FINGER = uid u16, userix, io, active, timerx (FF none), timerx_en, fingerno (u8)
+         *          NFC    = phoneix, userix, io, active, timerx, timerx_en, phone_type (u8), imei str0
+         *          KEYCODE= keyix, userix, io, active, timerx, timerx_en (u8), keycode str0 (digits)
+         *          USER   = userix u8, active u8, name str0
+         *          TIMER  = timerx u8, active u8, name str0, tstart u32, tend u32, ttype u8, mday u8, io u8,
+         *                   user_count u8, userix u8 x user_count
+         *          LOG    = id u16, type u8, time u32, userix u8, auth_id u8, source u8
+         *
+         *  id  message                after data_cmd, data_err
+         *   0  GET_FINGER_UID         FINGER
+         *   1  GET_FINGER_NAME        userix u8, name str0
+         *   2  GET_FINGER_ALL         count u16, FINGER x count
+         *   3  SET_FINGER_INFO        -
+         *   4  SET_SYS_CLOCK          -
+         *   5  GET_SYS_CLOCK          time u64 (s since 1970 of local wall-clock time)
+         *   6  SET_TIMERX_INFO        timerx u8
+         *   7  GET_TIMERX_INFO        count u8, TIMER x count
+         *   8  SET_NFC_NEW            nfcid u8
+         *   9  SET_NFC_INFO           -
+         *  10  GET_NFC_INFO           NFC
+         *  11  GET_NFC_ALL            count u8, NFC x count
+         *  12  SET_USER_NAME          userid u8
+         *  13  GET_USER_ALL           count u8, USER x count
+         *  14  SET_NEW_ENROLL         -
+         *  15  GET_SYSTEM_INFO        ip [4], port u16, encryption u8, ssid str0, pwd str0, hled u8, sled u8,
+         *                             io_locker u16, io_user u16, key_length u8, bell_io u8, sensor_io u8, admin_imei [8]
+         *  16  SET_SYSTEM_INFO        -
+         *  17  GET_DEVICE_INFO        model, model_hw, model_io, model_io_hw, model_no, extra_data_fsw, protocol_version,
+         *                             fw_checksum (u8 each), main_fw major u8 minor u8 build u16, main_fw_update_counter u16,
+         *                             main_fw_built u32, main_fw_uid1..3 u32, io_fw major u8 minor u8 build u16,
+         *                             io_fw_built u32, io_fw_uid1..3 u32, bt_stack_version str0, data_storage u16,
+         *                             max_fp u16, fp u16, fp_sw str0, peripheral u32, uptime u32, counter_main_lock u32,
+         *                             temperature s8 (80 = unknown)
+         *  18  SET_TIMERX_NEW         timerxid u8
+         *  19  GET_SYSTEM_STATE       state u16, state_ext u8
+         *  20  SET_KEYCODE_NEW        keycodeid u8
+         *  21  SET_KEYCODE_INFO       -
+         *  22  GET_KEYCODE_INFO       KEYCODE
+         *  23  GET_KEYCODE_ALL        count u8, KEYCODE x count
+         *  24  GET_LOG_DATA           count u16, LOG x count
+         *  25  SET_UI_INFO            -
+         *  26  GET_UI_INFO            buzzer, rgb, rgb_idle, keyboard, keyboard_act, keyboard_thre, bell_thre, LP_MODE,
+         *                             TTD, ATD, DI, TRD, DHT, CHARGE_TIME, PULSE_SCALE, KEY_PRESS_TIME (u8 each)
+         *  27  SET_UNLOCKED_ENTRANCE  -
+         *  28  GET_UNLOCKED_ENTRANCE  time u16, io u8
+         *  29  SET_IO_RELAY           -
+         *  30  SET_LOGIN_INFO         -
+         *  31  SET_FP_INFO            -
+         *  32  GET_FP_INFO            far u8, coverage u8
+         *  34  GET_FP_IMAGE           image [rest of body]
+         *  35  GET_RLOGIN_ACCESS      sys_info u32, token [4], challenge [16]
+         *  36  SET_RLOGIN_TASK        -   (data_err 0 or 17 = paired, FF = not enrolling)
+         *  37  SET_USER_TIMER_LINK    -
+         *  38  SET_GEO_DATA           -
+         *  39  GET_GEO_DATA           latitude s32, longitude s32, height u16, time_zone s8, daylight u8, enable u8,
+         *                             horizont_off u8, status u8, sunrise u16, sunset u16 (minutes of day)
+         *  40  SET_MQTT_INFO          -
+         *  41  GET_MQTT_INFO          user str0, pwd str0, port u16, server str0, client_id str0, user_status u8,
+         *                             encryption_f u8, encryption_u u8, secret_key [16]
+         *  42  SET_GATEWAY_INFO       -
+         *  43  GET_GATEWAY_INFO       w_ssid str0, w_pwd str0, connection u8, connect u8, ntp u8, time_relay1 u16,
+         *                             time_relay2 u16, fw_version str0, model u8, connection_status u8, rssi s8,
+         *                             ntp_status u8, mqtt_status u8, mqtt_subscribed u8, mqtt_last_packet u32
+         *  44  SET_MOTOR_HANDLE_INFO  -
+         *  45  GET_MOTOR_HANDLE_INFO  led1 u8, led2 u8, m_steps u8, close_offset u8, close_delay_ms u16
+         * 136  FILE_DOWNLOAD_INIT     -
+         * 137  FILE_DOWNLOAD_DATA     -   (PacketID = the echoed packet_id)
+         */
+
+        /// <summary>Reads a reply body field by field; past the end of the message it throws.</summary>
+        public class C_ReplyReader
+        {
+            private readonly byte[] _data;
+            private readonly int _end;
+            public int Position { get; private set; }
+
+            public C_ReplyReader(byte[] data, int start, int end)
+            {
+                _data = data;
+                Position = start;
+                _end = end;
+            }
+
+            public byte[] Bytes(int len)
+            {
+                if (len < 0 || Position + len > _end) throw new IndexOutOfRangeException("Reply body too short");
+                byte[] ret = new byte[len];
+                Array.Copy(_data, Position, ret, 0, len);
+                Position += len;
+                return ret;
+            }
+
+            public string Hex(int len)
+            {
+                byte[] b = Bytes(len);
+                return Rutine.Byte2HexStr(b, 0, b.Length);
+            }
+
+            public int Int(int len)
+            {
+                return Convert.ToInt32(Hex(len), 16);
+            }
+
+            public string Str0()
+            {
+                int zero = Array.IndexOf(_data, (byte)0, Position, _end - Position);
+                if (zero < 0) throw new IndexOutOfRangeException("Reply string not terminated");
+                string ret = System.Text.Encoding.UTF8.GetString(_data, Position, zero - Position);
+                Position = zero + 1;
+                return ret;
+            }
+
+            public byte[] Rest()
+            {
+                return Bytes(_end - Position);
+            }
+        }
+
+        /// <summary>
+        /// Common part of every reply: data_cmd and data_err, then the fields of the message read by
+        /// ParseBody. MsgParse is false when the frame is shorter than its message_len or the body is
+        /// shorter than its fields.
+        /// </summary>
+        public abstract class C_Response : BrilerixResponseMessage
+        {
+            public string data_cmd = "";
+            public string data_err = "";
+
+            public bool MsgParse(byte[] cResponse, int sessionId, int packetIndex)
+            {
+                try
+                {
+                    Header.SessionID = sessionId;
+                    Header.PacketIndex = packetIndex;
+                    int end = Header.message_len + 4;
+                    if (end > cResponse.Length || end < Header.HeaderLength() + 2) return false;
+                    C_ReplyReader r = new C_ReplyReader(cResponse, Header.HeaderLength(), end);
+                    data_cmd = r.Hex(1);
+                    data_err = r.Hex(1);
+                    ParseBody(r);
+                    return true;
+                }
+                catch (Exception)
+                {
+                    return false;
+                }
+            }
+
+            protected virtual void ParseBody(C_ReplyReader r) { }
+        }
+
+        public class C_FingerItem
+        {
+            public string data_uid, data_userix, data_io, data_active, data_timerx, data_timerx_en, data_fingerno;
+
+            public static C_FingerItem Read(C_ReplyReader r)
+            {
+                return new C_FingerItem { data_uid = r.Hex(2), data_userix = r.Hex(1), data_io = r.Hex(1), data_active = r.Hex(1), data_timerx = r.Hex(1), data_timerx_en = r.Hex(1), data_fingerno = r.Hex(1) };
+            }
+        }
+
+        public class C_NfcItem
+        {
+            public string data_phoneix, data_userix, data_io, data_active, data_timerx, data_timerx_en, data_phone_type, data_imei;
+
+            public static C_NfcItem Read(C_ReplyReader r)
+            {
+                return new C_NfcItem { data_phoneix = r.Hex(1), data_userix = r.Hex(1), data_io = r.Hex(1), data_active = r.Hex(1), data_timerx = r.Hex(1), data_timerx_en = r.Hex(1), data_phone_type = r.Hex(1), data_imei = r.Str0() };
+            }
+        }
+
+        public class C_KeyCodeItem
+        {
+            public string data_keyix, data_UserIx, data_io, data_active, data_timerx, data_timerxen, data_KeyCode;
+
+            public static C_KeyCodeItem Read(C_ReplyReader r)
+            {
+                return new C_KeyCodeItem { data_keyix = r.Hex(1), data_UserIx = r.Hex(1), data_io = r.Hex(1), data_active = r.Hex(1), data_timerx = r.Hex(1), data_timerxen = r.Hex(1), data_KeyCode = r.Str0() };
+            }
+        }
+
+        public class C_UserItem
+        {
+            public string data_userix, data_active, data_name;
+
+            public static C_UserItem Read(C_ReplyReader r)
+            {
+                return new C_UserItem { data_userix = r.Hex(1), data_active = r.Hex(1), data_name = r.Str0() };
+            }
+        }
+
+        public class C_TimerItem
+        {
+            public string data_timerx, data_active, data_name, data_tstart, data_tend, data_ttype, data_mday, data_io;
+            public System.Collections.Generic.List<string> data_users = new System.Collections.Generic.List<string>();
+
+            public static C_TimerItem Read(C_ReplyReader r)
+            {
+                C_TimerItem t = new C_TimerItem { data_timerx = r.Hex(1), data_active = r.Hex(1), data_name = r.Str0(), data_tstart = r.Hex(4), data_tend = r.Hex(4), data_ttype = r.Hex(1), data_mday = r.Hex(1), data_io = r.Hex(1) };
+                int users = r.Int(1);
+                for (int i = 0; i < users; i++) t.data_users.Add(r.Hex(1));
+                return t;
+            }
+        }
+
+        public class C_LogItem
+        {
+            public string data_id, data_type, data_time, data_userix, data_auth_id, data_source;
+
+            public static C_LogItem Read(C_ReplyReader r)
+            {
+                return new C_LogItem { data_id = r.Hex(2), data_type = r.Hex(1), data_time = r.Hex(4), data_userix = r.Hex(1), data_auth_id = r.Hex(1), data_source = r.Hex(1) };
+            }
+        }
+
+        private static System.Collections.Generic.List<T> ReadList<T>(C_ReplyReader r, int countLen, Func<C_ReplyReader, T> read)
+        {
+            var list = new System.Collections.Generic.List<T>();
+            int count = r.Int(countLen);
+            for (int i = 0; i < count; i++) list.Add(read(r));
+            return list;
+        }
+
+        public class C_GetFingerUID_Response : C_Response
+        {
+            public C_FingerItem data_finger;
+            protected override void ParseBody(C_ReplyReader r) { data_finger = C_FingerItem.Read(r); }
+        }
+
+        public class C_GetFingerName_Response : C_Response
+        {
+            public string data_userix = "";
+            public string data_name = "";
+            protected override void ParseBody(C_ReplyReader r) { data_userix = r.Hex(1); data_name = r.Str0(); }
+        }
+
+        public class C_GetFingerAll_Response : C_Response
+        {
+            public System.Collections.Generic.List<C_FingerItem> data_fingers;
+            protected override void ParseBody(C_ReplyReader r) { data_fingers = ReadList(r, 2, C_FingerItem.Read); }
+        }
+
+        public class C_SetFingerInfo_Response : C_Response { }
+
+        public class C_SetSysClock_Response : C_Response { }
+
+        public class C_GetSysClock_Response : C_Response
+        {
+            public string data_time = "";
+            protected override void ParseBody(C_ReplyReader r) { data_time = r.Hex(8); }
+        }
+
+        public class C_SetTimerxInfo_Response : C_Response
+        {
+            public string data_timerx = "";
+            protected override void ParseBody(C_ReplyReader r) { data_timerx = r.Hex(1); }
+        }
+
+        public class C_GetTimerxInfo_Response : C_Response
+        {
+            public System.Collections.Generic.List<C_TimerItem> data_timers;
+            protected override void ParseBody(C_ReplyReader r) { data_timers = ReadList(r, 1, C_TimerItem.Read); }
+        }
+
+        public class C_SetNfcNew_Response : C_Response
+        {
+            public int nfcid;
+            protected override void ParseBody(C_ReplyReader r) { nfcid = r.Int(1); }
+        }
+
+        public class C_SetNfcInfo_Response : C_Response { }
+
+        public class C_GetNfcInfo_Response : C_Response
+        {
+            public string data_phoneix, data_userix, data_io, data_active, data_timerx, data_timerx_en, data_phone_type, data_imei;
+            protected override void ParseBody(C_ReplyReader r)
+            {
+                C_NfcItem n = C_NfcItem.Read(r);
+                data_phoneix = n.data_phoneix; data_userix = n.data_userix; data_io = n.data_io; data_active = n.data_active;
+                data_timerx = n.data_timerx; data_timerx_en = n.data_timerx_en; data_phone_type = n.data_phone_type; data_imei = n.data_imei;
+            }
+        }
+
+        public class C_GetNfcAll_Response : C_Response
+        {
+            public System.Collections.Generic.List<C_NfcItem> data_nfcs;
+            protected override void ParseBody(C_ReplyReader r) { data_nfcs = ReadList(r, 1, C_NfcItem.Read); }
+        }
+
+        public class C_SetUserName_Response : C_Response
+        {
+            public int userid;
+            protected override void ParseBody(C_ReplyReader r) { userid = r.Int(1); }
+        }
+
+        public class C_GetUserAll_Response : C_Response
+        {
+            public System.Collections.Generic.List<C_UserItem> data_users;
+            protected override void ParseBody(C_ReplyReader r) { data_users = ReadList(r, 1, C_UserItem.Read); }
+        }
+
+        public class C_SetNewEnroll_Response : C_Response { }
+
+        public class C_GetSystemInfo_Response : C_Response
+        {
+            public string data_ip, data_port, data_encryption, data_ssid, data_pwd, data_hled, data_sled, data_io_locker, data_io_user,
+                data_key_length, data_bell_io, data_sensor_io, data_admin_IMEI;
+            protected override void ParseBody(C_ReplyReader r)
+            {
+                data_ip = r.Hex(4); data_port = r.Hex(2); data_encryption = r.Hex(1); data_ssid = r.Str0(); data_pwd = r.Str0();
+                data_hled = r.Hex(1); data_sled = r.Hex(1); data_io_locker = r.Hex(2); data_io_user = r.Hex(2);
+                data_key_length = r.Hex(1); data_bell_io = r.Hex(1); data_sensor_io = r.Hex(1); data_admin_IMEI = r.Hex(8);
+            }
+        }
+
+        public class C_SetSystemInfo_Response : C_Response { }
+
+        public class C_GetDeviceInfo_Response : C_Response
+        {
+            public string data_model, data_model_hw, data_model_io, data_model_io_hw, data_model_no, data_extra_data_fsw, data_protocol_version,
+                data_fw_checksum, data_main_fw_version, data_main_fw_update_counter, data_main_fw_built, data_main_fw_uid1, data_main_fw_uid2,
+                data_main_fw_uid3, data_io_fw_version, data_io_fw_built, data_io_fw_uid1, data_io_fw_uid2, data_io_fw_uid3, data_bt_stack_version,
+                data_data_storage, data_max_fp, data_fp, data_fp_sw, data_peripheral, data_uptime, data_counter_main_lock, data_temperature;
+
+            protected override void ParseBody(C_ReplyReader r)
+            {
+                data_model = r.Hex(1); data_model_hw = r.Hex(1); data_model_io = r.Hex(1); data_model_io_hw = r.Hex(1); data_model_no = r.Hex(1);
+                data_extra_data_fsw = r.Hex(1); data_protocol_version = r.Hex(1); data_fw_checksum = r.Hex(1);
+                data_main_fw_version = r.Int(1) + "." + r.Int(1) + "." + r.Int(2);
+                data_main_fw_update_counter = r.Hex(2); data_main_fw_built = r.Hex(4);
+                data_main_fw_uid1 = r.Hex(4); data_main_fw_uid2 = r.Hex(4); data_main_fw_uid3 = r.Hex(4);
+                data_io_fw_version = r.Int(1) + "." + r.Int(1) + "." + r.Int(2);
+                data_io_fw_built = r.Hex(4); data_io_fw_uid1 = r.Hex(4); data_io_fw_uid2 = r.Hex(4); data_io_fw_uid3 = r.Hex(4);
+                data_bt_stack_version = r.Str0(); data_data_storage = r.Hex(2); data_max_fp = r.Hex(2); data_fp = r.Hex(2);
+                data_fp_sw = r.Str0(); data_peripheral = r.Hex(4); data_uptime = r.Hex(4); data_counter_main_lock = r.Hex(4);
+                data_temperature = r.Hex(1);
+            }
+        }
+
+        public class C_SetTimerxNew_Response : C_Response
+        {
+            public int timerxid;
+            protected override void ParseBody(C_ReplyReader r) { timerxid = r.Int(1); }
+        }
+
+        public class C_GetSystemState_Response : C_Response
+        {
+            public string data_state = "";
+            public string data_state_ext = "";
+            protected override void ParseBody(C_ReplyReader r) { data_state = r.Hex(2); data_state_ext = r.Hex(1); }
+        }
+
+        public class C_SetKeyCodeNew_Response : C_Response
+        {
+            public int keycodeId;
+            protected override void ParseBody(C_ReplyReader r) { keycodeId = r.Int(1); }
+        }
+
+        public class C_SetKeyCodeInfo_Response : C_Response { }
+
+        public class C_GetKeyCodeInfo_Response : C_Response
+        {
+            public string data_keyix, data_UserIx, data_io, data_active, data_timerx, data_timerxen, data_KeyCode;
+            protected override void ParseBody(C_ReplyReader r)
+            {
+                C_KeyCodeItem k = C_KeyCodeItem.Read(r);
+                data_keyix = k.data_keyix; data_UserIx = k.data_UserIx; data_io = k.data_io; data_active = k.data_active;
+                data_timerx = k.data_timerx; data_timerxen = k.data_timerxen; data_KeyCode = k.data_KeyCode;
+            }
+        }
+
+        public class C_GetKeyCodeAll_Response : C_Response
+        {
+            public System.Collections.Generic.List<C_KeyCodeItem> data_keycodes;
+            protected override void ParseBody(C_ReplyReader r) { data_keycodes = ReadList(r, 1, C_KeyCodeItem.Read); }
+        }
+
+        public class C_GetLogData_Response : C_Response
+        {
+            public System.Collections.Generic.List<C_LogItem> data_logs;
+            protected override void ParseBody(C_ReplyReader r) { data_logs = ReadList(r, 2, C_LogItem.Read); }
+        }
+
+        public class C_SetUiInfo_Response : C_Response { }
+
+        public class C_GetUiInfo_Response : C_Response
+        {
+            public string data_buzzer, data_rgb, data_rgb_idle, data_keyboard, data_keyboard_act, data_keyboard_thre, data_bell_thre,
+                data_key_config_LP_MODE, data_key_config_TTD, data_key_config_ATD, data_key_config_DI, data_key_config_TRD,
+                data_key_config_DHT, data_key_config_CHARGE_TIME, data_key_config_PULSE_SCALE, data_key_config_KEY_PRESS_TIME;
+            protected override void ParseBody(C_ReplyReader r)
+            {
+                data_buzzer = r.Hex(1); data_rgb = r.Hex(1); data_rgb_idle = r.Hex(1); data_keyboard = r.Hex(1); data_keyboard_act = r.Hex(1);
+                data_keyboard_thre = r.Hex(1); data_bell_thre = r.Hex(1); data_key_config_LP_MODE = r.Hex(1); data_key_config_TTD = r.Hex(1);
+                data_key_config_ATD = r.Hex(1); data_key_config_DI = r.Hex(1); data_key_config_TRD = r.Hex(1); data_key_config_DHT = r.Hex(1);
+                data_key_config_CHARGE_TIME = r.Hex(1); data_key_config_PULSE_SCALE = r.Hex(1); data_key_config_KEY_PRESS_TIME = r.Hex(1);
+            }
+        }
+
+        public class C_SetUnlockedEntrance_Response : C_Response { }
+
+        public class C_GetUnlockedEntrance_Response : C_Response
+        {
+            public string data_time = "";
+            public string data_io = "";
+            protected override void ParseBody(C_ReplyReader r) { data_time = r.Hex(2); data_io = r.Hex(1); }
+        }
+
+        public class C_SetIORelay_Response : C_Response { }
+
+        public class C_SetLoginInfo_Response : C_Response { }
+
+        public class C_SetFpInfo_Response : C_Response { }
+
+        public class C_GetFpInfo_Response : C_Response
+        {
+            public string data_far = "";
+            public string data_coverage = "";
+            protected override void ParseBody(C_ReplyReader r) { data_far = r.Hex(1); data_coverage = r.Hex(1); }
+        }
+
+        public class C_GetFPImage_Response : C_Response
+        {
+            public byte[] data_image;
+            protected override void ParseBody(C_ReplyReader r) { data_image = r.Rest(); }
+        }
+
+        public class C_GetRLoginAccess_Response : C_Response
+        {
+            public string data_sys_info = "";
+            public string data_token = "";
+            public string data_challenge = "";
+            protected override void ParseBody(C_ReplyReader r) { data_sys_info = r.Hex(4); data_token = r.Hex(4); data_challenge = r.Hex(16); }
+        }
+
+        public class C_SetRLoginTask_Response : C_Response { }
+
+        public class C_SetUserTimerLink_Response : C_Response { }
+
+        public class C_SetGeoData_Response : C_Response { }
+
+        public class C_GetGeoData_Response : C_Response
+        {
+            public string data_latitude, data_longitude, data_height, data_time_zone, data_daylight, data_enable, data_horizont_off,
+                data_status, data_sunrise, data_sunset;
+            protected override void ParseBody(C_ReplyReader r)
+            {
+                data_latitude = r.Hex(4); data_longitude = r.Hex(4); data_height = r.Hex(2); data_time_zone = r.Hex(1); data_daylight = r.Hex(1);
+                data_enable = r.Hex(1); data_horizont_off = r.Hex(1); data_status = r.Hex(1); data_sunrise = r.Hex(2); data_sunset = r.Hex(2);
+            }
+        }
+
+        public class C_SetMQTTInfo_Response : C_Response { }
+
+        public class C_GetMQTTInfo_Response : C_Response
+        {
+            public string data_user_name, data_user_pwd, data_port, data_server, data_client_id, data_user_status, data_encryption_f,
+                data_encryption_u, data_secret_key;
+            protected override void ParseBody(C_ReplyReader r)
+            {
+                data_user_name = r.Str0(); data_user_pwd = r.Str0(); data_port = r.Hex(2); data_server = r.Str0(); data_client_id = r.Str0();
+                data_user_status = r.Hex(1); data_encryption_f = r.Hex(1); data_encryption_u = r.Hex(1); data_secret_key = r.Hex(16);
+            }
+        }
+
+        public class C_SetGatewayInfo_Response : C_Response { }
+
+        public class C_GetGatewayInfo_Response : C_Response
+        {
+            public string data_w_ssid, data_w_pwd, data_connection, data_connect, data_ntp, data_time_relay1, data_time_relay2, data_fw_version,
+                data_model, data_connection_status, data_rssi, data_ntp_status, data_mqtt_status, data_mqtt_subscribed, data_mqtt_last_packet;
+            protected override void ParseBody(C_ReplyReader r)
+            {
+                data_w_ssid = r.Str0(); data_w_pwd = r.Str0(); data_connection = r.Hex(1); data_connect = r.Hex(1); data_ntp = r.Hex(1);
+                data_time_relay1 = r.Hex(2); data_time_relay2 = r.Hex(2); data_fw_version = r.Str0(); data_model = r.Hex(1);
+                data_connection_status = r.Hex(1); data_rssi = r.Hex(1); data_ntp_status = r.Hex(1); data_mqtt_status = r.Hex(1);
+                data_mqtt_subscribed = r.Hex(1); data_mqtt_last_packet = r.Hex(4);
+            }
+        }
+
+        public class C_SetMotorHandleInfo_Response : C_Response { }
+
+        public class C_GetMotorHandleInfo_Response : C_Response
+        {
+            public string data_led1, data_led2, data_m_steps, data_close_offset, data_close_delay_ms;
+            protected override void ParseBody(C_ReplyReader r)
+            {
+                data_led1 = r.Hex(1); data_led2 = r.Hex(1); data_m_steps = r.Hex(1); data_close_offset = r.Hex(1); data_close_delay_ms = r.Hex(2);
+            }
+        }
+
+        public class C_FileDownloadInit_Response : C_Response { }
+
+        public class C_FileDownloadData_Response : C_Response
+        {
+            public int PacketID => Header.packet_id;
+        }
+        #endregion
 	}
 
 }

@@ -6,6 +6,8 @@
  * Bit-mask enums keep single low bits for fields and the top 16-bit position, 0x8000, for reset or
  * delete.
  */
+// Files import Evbevio's nested enums with `using Evbevio;`: this brings them in everywhere.
+global using static XF_BrileRix.Evbevio;
 using System;
 
 namespace XF_BrileRix
@@ -99,6 +101,9 @@ namespace XF_BrileRix
             BTDisconnected = 102,
             BTConnecting = 107,
             BTConnectStarted = 200,
+            BTUnknown = 2,
+            BTUnavailable = 3,
+            BTUnauthorized = 4,
 
             BTNoSelectedDevice = 108,
             BTGeneralException = 109,
@@ -128,6 +133,12 @@ namespace XF_BrileRix
             UNKNOWN = 0x00,
             CONFIRMED = 0x01,
             REJECT = 0x02,
+
+            // FILE_DOWNLOAD_INIT / SET_SYSTEM_INFO replies name the same codes so.
+            FAILED = UNKNOWN,
+            SUCCESS = CONFIRMED,
+            ERROR = REJECT,
+            REJECTED = REJECT,
         }
 
         /// <summary>
@@ -491,7 +502,9 @@ namespace XF_BrileRix
             ENABLED = 0x01,
             DEFAULT = 0x80,
             ENABLED_DEFAULT = ENABLED | DEFAULT,
-            UNKNOWN = 0xff
+            UNKNOWN = 0xff,
+            GEOTIMER_OFF = DISABLED,
+            GEOTIMER_APP_ACTIVE = ENABLED,
         }
         /// <summary>
         /// NONE is 0xff, outside the 0–2 run of named sources.
@@ -856,6 +869,8 @@ namespace XF_BrileRix
 
             FILE_DOWNLOAD_INIT = 0x88,
             FILE_DOWNLOAD_DATA = 0x89,
+
+            Local = -4,
         }
 
         /// <summary>
@@ -911,6 +926,18 @@ namespace XF_BrileRix
             StopGeoLocationTracking = 42,
             GatewayComError = 43,
             MqttEvent = 44,
+
+            // Names the Android head uses for the same messages: the same value joins sender and receiver.
+            ToReader = PacketRequest,
+            ReaderRx = PacketResponse,
+            ReaderStateChange = WifiConnectionState,
+            DescryptBrilerix_OnConnecting = TryToConnectWifi,
+            ReaderConnect = ConnectToWifiDevice,
+            ReaderDisconnect = DisconnectWifi,
+            ReaderScanWiFiClients = ScanWifiDevices,
+            ReaderScanWiFiResults = WifiDevicesList,
+            ReaderWifiManagerStarted = EvbevioWifiConnectorReady,
+            NfcStateChanged = NfcState,
         }
         public enum MqttState
         {
@@ -926,7 +953,11 @@ namespace XF_BrileRix
             NfcPaired = 1,
             NfcVerified = 2,
             NfcError = 3,
-            NfcVerificationFailed = 4
+            NfcVerificationFailed = 4,
+            PairWriteSuccess = 5,
+            PairWriteError = 6,
+            UnlockWriteSuccess = 7,
+            UnlockWriteError = 8,
         }
         public enum PHONE_TYPE
         {
@@ -955,7 +986,8 @@ namespace XF_BrileRix
         {
             WIFI_BELL = 0x00,
             USER_RELAY = 0x01,
-            USER_RELAY_AND_BELL = 0x02
+            USER_RELAY_AND_BELL = 0x02,
+            DO_NOT_USER = WIFI_BELL,
         }
 
         public enum SYSINFO_IO_SENSOR : int
@@ -1116,7 +1148,8 @@ namespace XF_BrileRix
         {
             NotReady = 0,
             Ready = 1,
-
+            Started = 2,
+            NoTxData = 3,
         }
         /// <summary>
         /// Adds 103–106 and 108 between the numbers shared with BTState. WifiOff is 999 like BTOff,
@@ -1136,6 +1169,31 @@ namespace XF_BrileRix
             WifiGeneralSocketException = 109,
             WifiOff = 999,
             WifiOn = 1000,
+
+            // Names the Android connector uses, joined to the states ConnectionViewModel reacts to.
+            SocketConnected = WifiConnected,
+            PingSuccess = WifiConnected,
+            OutOfReach = WifiUnreachable,
+            ReaderDisconnected = WifiNotConnected,
+            Failed2Connect2Reader = WifiNoRouteToHost,
+            NoNetwork = WifiNetworkSubsystemIsDown,
+            SocketGotNoData = WifiNonConnectedSocket,
+            SocketWaitingForConnection = WifiConnecting,
+            SocketInProcess = WifiConnecting,
+            ReaderNotFound = WifiNoSelectedDevice,
+            Undefined = Default,
         }
+    }
+}
+
+namespace Evbevio.SharedEntities
+{
+    // Direction of a logged message (FingerprintLog.Direction).
+    public enum MessageType
+    {
+        Request,
+        Response,
+        Broadcast,
+        Progress,
     }
 }

@@ -16,7 +16,7 @@ using System.Threading.Tasks;
 using XF_BrileRix.Messages;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using MC = Evbevio.MessageCenterMsgs;
+using MC = XF_BrileRix.Evbevio.MessageCenterMsgs;
 
 
 namespace XF_BrileRix.Common {

@@ -1,7 +1,7 @@
 /*
  * Message carrying one NfcResult value, a type imported statically from Evbevio.
  */
-using static Evbevio;
+using static XF_BrileRix.Evbevio;
 
 namespace XF_BrileRix.Messages
 {

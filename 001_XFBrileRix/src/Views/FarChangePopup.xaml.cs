@@ -6,7 +6,7 @@ using System;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static Evbevio;
+using static XF_BrileRix.Evbevio;
 using static XF_BrileRix.Common.Ble;
 using XF_BrileRix.Common;
 using XF_BrileRix.Resources;

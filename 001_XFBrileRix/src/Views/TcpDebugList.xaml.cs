@@ -5,7 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using XF_BrileRix.Common;
-using XF_BrileRix.Common.Evbevio;
+using static XF_BrileRix.Evbevio;
 using Microsoft.AppCenter.Crashes;
 using Xamarin.Essentials;
 using XF_BrileRix.Resources;
