@@ -1,0 +1,3 @@
+// The Android head imports Evbevio's nested enums with `using Evbevio;` as the shared project does
+// (see 001_XFBrileRix/src/Evbevio.cs): this brings them in here too.
+global using static XF_BrileRix.Evbevio;
