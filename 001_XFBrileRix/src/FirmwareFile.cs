@@ -2,6 +2,13 @@ using System;
 
 namespace XF_BrileRix
 {
+    /// <summary>Where a firmware image is read from: the app's embedded resources or the download folder.</summary>
+    public enum FirmwareFolder
+    {
+        Resources,
+        Downloads,
+    }
+
     public class FirmwareFile
     {
         public string FileName { get; set; }
