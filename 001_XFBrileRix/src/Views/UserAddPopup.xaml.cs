@@ -34,7 +34,7 @@ namespace XF_BrileRix.Views
                 if (evbevioMsgReponse.msgType == Evbevio.MSG_TYPE.SET_USER_NAME)
                 {
                     _saving = false;
-                    var responseText = StringResources.RegistrationSuccessfulText;
+                    var responseText = StringResources.ToastUserAddedSuccess;
                     Rutine.CloseAllPopups();
                     Rutine.LongToast(responseText);
                 }
