@@ -167,7 +167,7 @@ namespace XF_BrileRix
                             // Polls every 500 ms with no limit. The UI-up flag and message are
                             // therefore sent from this task only once the BLE permission check
                             // passes.
-                            while (Rutine.PermissionsCheck(true, false, false) != ConfigurationPermissionState.AllRequiredPermissionsOK)
+                            while (Rutine.PermissionsCheck(true, false, false) != Rutine.PermissionCheckResult.Ok)
                             {
                                 await Task.Delay(500);
                             }
@@ -244,7 +244,7 @@ namespace XF_BrileRix
                     // A scan is requested only when the BLE permission check passes. Otherwise
                     // nothing scans until a later trigger, such as OnResume, a location change or
                     // a BT disconnect event.
-                    if (Rutine.PermissionsCheck(true, false, false) == ConfigurationPermissionState.AllRequiredPermissionsOK)
+                    if (Rutine.PermissionsCheck(true, false, false) == Rutine.PermissionCheckResult.Ok)
                     {
                         // start BT scan if all permissions are given
                         MessagingCenter.Send(new BTEvent(), Evbevio.MessageCenterMsgs.ScanBTDevices.ToString());
@@ -299,7 +299,7 @@ namespace XF_BrileRix
                     else if (IsLocationAvailable != loc)
                     {
                         // location state changed
-                        if (Rutine.PermissionsCheck(true, false, false) == ConfigurationPermissionState.AllRequiredPermissionsOK)
+                        if (Rutine.PermissionsCheck(true, false, false) == Rutine.PermissionCheckResult.Ok)
                         {
                             // Location-on is announced first. A background task then stops the
                             // scan after 200 ms and starts it again 1 s later, so the new scan
@@ -396,7 +396,7 @@ namespace XF_BrileRix
 
             // send BT  scan
 
-            if (Rutine.PermissionsCheck(true, false, false) == ConfigurationPermissionState.AllRequiredPermissionsOK)
+            if (Rutine.PermissionsCheck(true, false, false) == Rutine.PermissionCheckResult.Ok)
             {
                 MessagingCenter.Send(new BTEvent(), Evbevio.MessageCenterMsgs.ScanBTDevices.ToString());
             }

@@ -284,6 +284,35 @@ namespace XF_BrileRix
             WeekDaysList.CollectionChanged += WeekDaysList_CollectionChanged;
         }
 
+        /// <summary>
+        /// A separate timer with the same settings and its own WeekDaysList, so a detail page can
+        /// put it back into the timer list when editing is cancelled.
+        /// </summary>
+        public BrilerixTimer Copy()
+        {
+            var copy = new BrilerixTimer
+            {
+                timer_id = timer_id,
+                _enabled = _enabled,
+                freePass = freePass,
+                _userAuthenticaton = _userAuthenticaton,
+                _doorLED = _doorLED,
+                _customRelay = _customRelay,
+                _repeatable = _repeatable,
+                automatic = automatic,
+                geolocationPermisson = geolocationPermisson,
+                isSelected = isSelected,
+                name = name,
+                _startInterval = _startInterval,
+                _endInterval = _endInterval,
+                Finished = Finished,
+                Dummy = Dummy,
+                WeekDaysList = new ThreadSafeBindableCollection<bool>(WeekDaysList.ToList())
+            };
+            copy.WeekDaysList.CollectionChanged += copy.WeekDaysList_CollectionChanged;
+            return copy;
+        }
+
         public string GetNewTimerName()
         {
             string sName = "";

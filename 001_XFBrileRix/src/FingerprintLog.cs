@@ -199,6 +199,15 @@ namespace XF_BrileRix
 			}
 		}
 
+		/// <summary>
+		/// A snapshot of the user's own values (id, photo, name, enabled, selection, image); the
+		/// finger, NFC and keycode lists stay with the original.
+		/// </summary>
+		public BrilerixUser Copy()
+		{
+			return new BrilerixUser { Id = Id, PhotoId = PhotoId, _name = _name, _enabled = _enabled, Selected = Selected, ConnectionImage = ConnectionImage };
+		}
+
 		public BrilerixUser()
         {
 			// All three collections share one handler, so any change they report refreshes the
