@@ -357,7 +357,7 @@ namespace XF_BrileRix
 							() =>
 							{
 								if (!DataController.IsUIUp)
-									return false;
+									_changeTypeImg = false;
 								if (!_changeTypeImg)
 								{
 									timerStarted = false;

@@ -243,6 +243,7 @@ namespace XF_BrileRix
             set
             {
                 _wifiConnectionState = value;
+                MessagingCenter.Send(this, Evbevio.MessageCenterMsgs.WifiConnectionState.ToString());
 
                 Device.BeginInvokeOnMainThread(() =>
                 {

@@ -174,22 +174,22 @@ namespace XF_BrileRix
                                                 case Evbevio.LOG_EVENT_TYPE.AUTH_FP:
                                                     if (string.IsNullOrEmpty(joinedEvent.UserName))
                                                     {
-                                                        if (joinedEvent.UserId != null)
+                                                        if (joinedEvent.AuthItemId != null)
                                                         {
-                                                            BrilerixUser user = DataController.Users.UserList.ToList().FirstOrDefault(u => u.getFingerprintById((int)joinedEvent.UserId) != null);
+                                                            BrilerixUser user = DataController.Users.UserList.ToList().FirstOrDefault(u => u.getFingerprintById((int)joinedEvent.AuthItemId) != null);
                                                             joinedEvent.UserName = user?.Name;
                                                         }
                                                     }
                                                     break;
                                                 case Evbevio.LOG_EVENT_TYPE.AUTH_NFC:
-                                                    BrilerixUser nfcUser = DataController.Users.UserList.ToList().FirstOrDefault(u => u.getNfcDeviceById((int)joinedEvent.UserId) != null);
+                                                    BrilerixUser nfcUser = DataController.Users.UserList.ToList().FirstOrDefault(u => u.getNfcDeviceById((int)joinedEvent.AuthItemId) != null);
                                                     if (nfcUser != null)
                                                     {
                                                         joinedEvent.UserName = nfcUser.Name + " - " + joinedEvent.UserName;
                                                     }
                                                     break;
                                                 case Evbevio.LOG_EVENT_TYPE.AUTH_KEYCODE:
-                                                    BrilerixUser keyUser = DataController.Users.UserList.ToList().FirstOrDefault(u => u.getKeycodeById((int)joinedEvent.UserId) != null);
+                                                    BrilerixUser keyUser = DataController.Users.UserList.ToList().FirstOrDefault(u => u.getKeycodeById((int)joinedEvent.AuthItemId) != null);
                                                     if (keyUser != null)
                                                     {
                                                         joinedEvent.UserName = keyUser.Name + " - " + joinedEvent.UserName;

@@ -18,6 +18,7 @@ namespace XF_BrileRix
     {
         public int maxTimersNo = 10;
         public string SsidBrilerixPrefix = "iN00";
+        public string SsidBrilerix = "BRILERIX";
         public int MaxDeviceNameLength = 28;
         public readonly int MaxUserNameLength = 16;
         public readonly int MaxTimerNameLength = 16;
@@ -825,7 +826,7 @@ namespace XF_BrileRix
                     default:
                         if (BuzzerSoundVolume > 1)
                         {
-                            return 50;
+                            return 2;
                         }
                         return 0;
                 }
@@ -947,18 +948,19 @@ namespace XF_BrileRix
 
         public void InitRefreshTimer()
         {
+            _stopTimer = false;
             if (_isRefreshTimerStarted)
             {
                 return;
             }
 
-            _stopTimer = false;
             _isRefreshTimerStarted = true;
 
             Device.StartTimer(TimeSpan.FromMilliseconds(500), () =>
             {
                 if (_stopTimer)
                 {
+                    _isRefreshTimerStarted = false;
                     return false;
                 }
 

@@ -47,7 +47,7 @@ namespace XF_BrileRix.Model.Test
             set
             {
                 _enabled = value;
-                OnPropertyChanged("_enabled");
+                OnPropertyChanged("Enabled");
             }
         }
         public string Desc 
@@ -55,7 +55,7 @@ namespace XF_BrileRix.Model.Test
             get => _desc; 
             set { 
                 _desc = value; 
-                OnPropertyChanged("_desc"); 
+                OnPropertyChanged("Desc"); 
             } 
         }
         public TestState LastTestState 
