@@ -19,6 +19,7 @@ using Xamarin.Forms;
 using XF_BrileRix.Common;
 using XF_BrileRix.Messages;
 using Microsoft.AppCenter.Crashes;
+using Evbevio.SharedEntities;
 
 namespace XF_BrileRix
 {
@@ -215,14 +216,19 @@ namespace XF_BrileRix
                 // goes out to the pages but changes no data.
                 if (request != null)
                 {
-                    try
+                    // on the UI thread, so that the lists are complete before the next reply
+                    // or a page reads them
+                    Device.InvokeOnMainThreadAsync(() =>
                     {
-                        FillViewModels(response.msgType, parsed, request);
-                    }
-                    catch (Exception ex)
-                    {
-                        Crashes.TrackError(ex);
-                    }
+                        try
+                        {
+                            FillViewModels(response.msgType, parsed, request);
+                        }
+                        catch (Exception ex)
+                        {
+                            Crashes.TrackError(ex);
+                        }
+                    }).Wait();
                 }
             }
 
@@ -786,6 +792,360 @@ namespace XF_BrileRix
         public static void sendMessage_GetMotorHandleInfo()
         {
             Send(new C_MsgsManager().GetMotorHandleInfoMsg());
+        }
+
+        #endregion
+
+        #region Replies into the view models
+
+        private static int H(string hex) => Convert.ToInt32(hex, 16);
+        private static int? Id(string timerxEn, string timerx) => H(timerxEn) != 0 && H(timerx) != 0xFF ? H(timerx) : (int?)null;
+        private static DateTime FromUnix(long seconds) => new DateTime(1970, 1, 1).AddSeconds(seconds);
+
+        private static void SetIo(AuthenticationItem item, string io)
+        {
+            int bits = H(io);
+            item.MainDoorRelay = (bits & (int)Evbevio.DATA_IO.LOCKER) != 0;
+            item.UserRelay = (bits & (int)Evbevio.DATA_IO.RELAY) != 0;
+            item.GatewayRelay1 = (bits & (int)Evbevio.DATA_IO.GATEWAY_RELAY1) != 0;
+            item.GatewayRelay2 = (bits & (int)Evbevio.DATA_IO.GATEWAY_RELAY2) != 0;
+        }
+
+        /// <summary>
+        /// The user a credential belongs to; credentials of no known user go to the generic user
+        /// (Id 255), which is made when first needed.
+        /// </summary>
+        private static BrilerixUser Owner(int userId)
+        {
+            var user = Users.GetById(userId) ?? Users.GenericUser;
+            if (user == null)
+            {
+                user = new BrilerixUser { Id = (int)Evbevio.GENERIC_USER_MASK.ID, Name = "", Enabled = true };
+                Users.UserList.Add(user);
+            }
+            return user;
+        }
+
+        /// <summary>
+        /// Puts a confirmed Get reply into the view models. Setting values runs with
+        /// SystemSettings.Init up, so that the settings setters do not send them back to the reader.
+        /// </summary>
+        private static void FillViewModels(Evbevio.MSG_TYPE msgType, BrilerixResponseMessage parsed, BrilerixTcpMessage request)
+        {
+            var reply = parsed as C_MsgsManager.C_Response;
+            if (reply == null || H(reply.data_cmd) != (int)Evbevio.DATA_CMD.CONFIRMED) return;
+
+            var s = SystemSettings;
+            var device = ReaderConnection.ConnectedDoorDevice;
+            bool wasInit = s.Init;
+            s.Init = true;
+            try
+            {
+                switch (parsed)
+                {
+                    case C_MsgsManager.C_GetSysClock_Response r:
+                        s.SysDateTime = FromUnix(Convert.ToInt64(r.data_time, 16));
+                        break;
+
+                    case C_MsgsManager.C_GetDeviceInfo_Response r:
+                        s.Device_Model = (Evbevio.MODELS)H(r.data_model);
+                        s.Device_Model_HW = r.data_model_hw;
+                        s.Device_Model_IO = (Evbevio.MODELS_IO)H(r.data_model_io);
+                        s.Device_Model_IO_HW = r.data_model_io_hw;
+                        s.Device_ModelNo = (Evbevio.MODELS)H(r.data_model_no);
+                        s.Device_ExtraDataFSW = H(r.data_extra_data_fsw) != 0;
+                        s.Device_ProtocolVersion = H(r.data_protocol_version);
+                        s.Device_FirmwareChecksum = H(r.data_fw_checksum) != 0;
+                        s.Device_MainModulFirmWareVersion = r.data_main_fw_version;
+                        s.Device_MainModulFirmWareUpdateCounter = H(r.data_main_fw_update_counter);
+                        s.Device_MainModulFirmWareBuilded = FromUnix(Convert.ToInt64(r.data_main_fw_built, 16));
+                        s.Device_MainModulFirmWareUID1 = r.data_main_fw_uid1;
+                        s.Device_MainModulFirmWareUID2 = r.data_main_fw_uid2;
+                        s.Device_MainModulFirmWareUID3 = r.data_main_fw_uid3;
+                        s.Device_IOModulFirmWareVersion = r.data_io_fw_version;
+                        s.Device_IOModulFirmWareBuilded = FromUnix(Convert.ToInt64(r.data_io_fw_built, 16));
+                        s.Device_IOFirmWareUID1 = r.data_io_fw_uid1;
+                        s.Device_IOFirmWareUID2 = r.data_io_fw_uid2;
+                        s.Device_IOFirmWareUID3 = r.data_io_fw_uid3;
+                        s.Device_BluetoothStackVersion = r.data_bt_stack_version;
+                        s.Device_DataStorage = H(r.data_data_storage);
+                        s.Device_MaxFP = H(r.data_max_fp);
+                        s.Device_FP = H(r.data_fp);
+                        s.Device_FP_SW = r.data_fp_sw;
+                        s.Device_Peripheral = (Evbevio.DATA_PERIPHERAL)Convert.ToUInt32(r.data_peripheral, 16);
+                        s.Device_UpTime = Convert.ToInt64(r.data_uptime, 16);
+                        s.Device_CounterMainLock = (int)Convert.ToUInt32(r.data_counter_main_lock, 16);
+                        sbyte temperature = Convert.ToSByte(r.data_temperature, 16);
+                        s.ReaderDeviceTemperature = temperature == sbyte.MinValue ? (int?)null : temperature;
+                        s.DeviceInfoDataSync = false;
+                        break;
+
+                    case C_MsgsManager.C_GetSystemInfo_Response r:
+                        s.CurrentIP = s.ConvertIPFromHex(r.data_ip);
+                        s.CurrentPort = H(r.data_port);
+                        s.CurrentEncryption = H(r.data_encryption);
+                        s.CurrentSSID = r.data_ssid;
+                        s.CurrentPassword = r.data_pwd;
+                        s.IntegratedLEDPower = H(r.data_hled);
+                        s.ExternalLEDPower = H(r.data_sled);
+                        s.UserRelayTime = H(r.data_io_user) / 10M;
+                        s.KeyCodeLength = H(r.data_key_length);
+                        s.BellKeySetting = (Evbevio.SYSINFO_IO_BELL)H(r.data_bell_io);
+                        s.ExternalKeySetting = (Evbevio.SYSINFO_IO_SENSOR)H(r.data_sensor_io);
+                        s.SystemSettingsDataSync = false;
+                        break;
+
+                    case C_MsgsManager.C_GetUiInfo_Response r:
+                        s.BuzzerSoundVolume = H(r.data_buzzer);
+                        s.RgbLEDActPower = H(r.data_rgb);
+                        s.RgbLEDPower = H(r.data_rgb_idle);
+                        s.KeyboardLEDPower = H(r.data_keyboard);
+                        s.KeyboardLEDActPower = H(r.data_keyboard_act);
+                        s.NumpadThresholdlevel = H(r.data_keyboard_thre);
+                        s.BellThresholdlevel = H(r.data_bell_thre);
+                        s.LP_MODE = H(r.data_key_config_LP_MODE);
+                        s.TTD = H(r.data_key_config_TTD);
+                        s.ATD = H(r.data_key_config_ATD);
+                        s.DI = H(r.data_key_config_DI);
+                        s.TRD = H(r.data_key_config_TRD);
+                        s.DHT = H(r.data_key_config_DHT);
+                        s.CHARGE_TIME = H(r.data_key_config_CHARGE_TIME);
+                        s.PULSE_SCALE = H(r.data_key_config_PULSE_SCALE);
+                        s.KEY_PRESS_TIME = H(r.data_key_config_KEY_PRESS_TIME);
+                        s.CalculateKeySensitivityLevel();
+                        break;
+
+                    case C_MsgsManager.C_GetFpInfo_Response r:
+                        s.FPFAR = (Evbevio.FAR_LEVEL)H(r.data_far);
+                        break;
+
+                    case C_MsgsManager.C_GetUserAll_Response r:
+                        var ids = r.data_users.Select(u => H(u.data_userix)).ToList();
+                        Users.UserList.Where(u => !ids.Contains(u.Id) && u.Id != (int)Evbevio.GENERIC_USER_MASK.ID).ToList()
+                            .ForEach(u => Users.UserList.Remove(u));
+                        foreach (var item in r.data_users)
+                        {
+                            var user = Users.GetById(H(item.data_userix));
+                            if (user == null)
+                            {
+                                user = new BrilerixUser { Id = H(item.data_userix) };
+                                Users.UserList.Add(user);
+                            }
+                            user.Name = item.data_name;
+                            user.Enabled = H(item.data_active) == 1;
+                        }
+                        Users.UserDataSync = false;
+                        break;
+
+                    case C_MsgsManager.C_GetFingerAll_Response r:
+                        Users.UserList.ToList().ForEach(u => u.FingerList.Clear());
+                        foreach (var item in r.data_fingers)
+                        {
+                            var user = Owner(H(item.data_userix));
+                            int fingerNo = H(item.data_fingerno);
+                            var finger = user.FingerList.FirstOrDefault(f => f.FingerNo == fingerNo);
+                            if (finger == null)
+                            {
+                                finger = new Finger(H(item.data_uid), fingerNo) { UserID = user.Id };
+                                user.FingerList.Add(finger);
+                            }
+                            finger.Enabled = H(item.data_active) == 1;
+                            finger.TimerID = Id(item.data_timerx_en, item.data_timerx);
+                            SetIo(finger, item.data_io);
+                            finger.FingerprintList.Add(new Fingerprint { Id = H(item.data_uid) });
+                        }
+                        Users.FingerDataSync = false;
+                        Users.Changed();
+                        break;
+
+                    case C_MsgsManager.C_GetNfcAll_Response r:
+                        Users.UserList.ToList().ForEach(u => u.NfcDeviceList.Clear());
+                        foreach (var item in r.data_nfcs)
+                        {
+                            var user = Owner(H(item.data_userix));
+                            var nfc = new NfcDevice(item.data_imei, H(item.data_phoneix))
+                            {
+                                UserID = user.Id,
+                                PhoneType = H(item.data_phone_type),
+                                Enabled = H(item.data_active) == 1,
+                                TimerID = Id(item.data_timerx_en, item.data_timerx),
+                            };
+                            SetIo(nfc, item.data_io);
+                            user.NfcDeviceList.Add(nfc);
+                        }
+                        Users.NfcDataSync = false;
+                        Users.Changed();
+                        break;
+
+                    case C_MsgsManager.C_GetKeyCodeAll_Response r:
+                        Users.UserList.ToList().ForEach(u => u.KeyCodeList.Clear());
+                        foreach (var item in r.data_keycodes)
+                        {
+                            var user = Owner(H(item.data_UserIx));
+                            var keycode = new KeyCode(H(item.data_keyix), long.Parse(item.data_KeyCode))
+                            {
+                                UserID = user.Id,
+                                Enabled = H(item.data_active) == 1,
+                                TimerID = Id(item.data_timerxen, item.data_timerx),
+                            };
+                            SetIo(keycode, item.data_io);
+                            user.KeyCodeList.Add(keycode);
+                        }
+                        Users.KeycodeDataSync = false;
+                        Users.Changed();
+                        break;
+
+                    case C_MsgsManager.C_GetTimerxInfo_Response r:
+                        DeviceTimers.TimerList.Clear();
+                        foreach (var item in r.data_timers)
+                        {
+                            int start = H(item.data_tstart), end = H(item.data_tend);
+                            bool periodic = H(item.data_ttype) == (int)Evbevio.TIMERX_PERIOD.PERIODIC;
+                            int io = H(item.data_io);
+                            var timer = new BrilerixTimer
+                            {
+                                TimerID = H(item.data_timerx),
+                                Name = item.data_name,
+                                Enabled = H(item.data_active) == 1,
+                                Repeatable = periodic,
+                                StartInterval = periodic ? DateTime.Today.AddSeconds(start) : BrilerixTimer.GetDateTimeFromNumber(start),
+                                EndInterval = periodic ? DateTime.Today.AddSeconds(end) : BrilerixTimer.GetDateTimeFromNumber(end),
+                                DoorLED = io == (int)Evbevio.DATA_IO_TIMER.DOOR_LED,
+                                CustomRelay = io == (int)Evbevio.DATA_IO_TIMER.CUSTOM_RELAY,
+                                FreePass = io == (int)Evbevio.DATA_IO_TIMER.FREE_PASS,
+                                UserAuthenticaton = io == (int)Evbevio.DATA_IO_TIMER.USER_FINGER_PHONE || io == (int)Evbevio.DATA_IO_TIMER.AUTH,
+                            };
+                            int mday = H(item.data_mday);
+                            for (int i = 0; i < 7; i++)
+                                timer.WeekDaysList[i] = (mday & (1 << i)) != 0;
+                            DeviceTimers.TimerList.Add(timer);
+                        }
+                        DeviceTimers.DataSync = false;
+                        DeviceTimers.DataChanged();
+                        break;
+
+                    case C_MsgsManager.C_GetUnlockedEntrance_Response r:
+                        DeviceTimers.FreeEntranceIO = H(r.data_io);
+                        DeviceTimers.FreeEntranceLength = H(r.data_time);
+                        break;
+
+                    case C_MsgsManager.C_GetGeoData_Response r:
+                        var geo = s.TimerGeoData;
+                        geo.Latitude = H(r.data_latitude) / 1000000M;
+                        geo.Longitude = H(r.data_longitude) / 1000000M;
+                        geo.Altitude = H(r.data_height);
+                        geo.Status = (Evbevio.GEOTIMER_STATUS)H(r.data_status);
+                        geo.TimerValid = (geo.Status & Evbevio.GEOTIMER_STATUS.ENABLED) != 0;
+                        geo.Sunrise = DateTime.Today.AddMinutes(H(r.data_sunrise));
+                        geo.Sunset = DateTime.Today.AddMinutes(H(r.data_sunset));
+                        // the reader's automatic (sunset to sunrise) switch belongs to the LED timer
+                        DeviceTimers.TimerList.Where(t => t.DoorLED).ToList().ForEach(t => t.Automatic = H(r.data_enable) == (int)Evbevio.DATA_ACTIVE.ENABLED);
+                        geo.Status = (Evbevio.GEOTIMER_STATUS)H(r.data_status);
+                        break;
+
+                    case C_MsgsManager.C_GetLogData_Response r:
+                        foreach (var item in r.data_logs)
+                        {
+                            int userix = H(item.data_userix), authId = H(item.data_auth_id);
+                            var type = (Evbevio.LOG_EVENT_TYPE)H(item.data_type);
+                            var logEvent = new DeviceLogEvent
+                            {
+                                Id = H(item.data_id),
+                                MsgType = type,
+                                Created = FromUnix(Convert.ToInt64(item.data_time, 16)),
+                                UserId = userix == 0xFF ? (int?)null : userix,
+                                AuthItemId = authId == 0xFF ? (int?)null : authId,
+                                EventSource = (Evbevio.LOG_EVENT_SOURCE)H(item.data_source),
+                                DeviceBlocked = type == Evbevio.LOG_EVENT_TYPE.DEVICE_LOCKED,
+                            };
+                            var user = logEvent.UserId == null ? null : Users.GetById(logEvent.UserId.Value);
+                            switch (type)
+                            {
+                                case Evbevio.LOG_EVENT_TYPE.AUTH_ADMIN_FAILED:
+                                case Evbevio.LOG_EVENT_TYPE.AUTH_USER_FP_FAILED:
+                                case Evbevio.LOG_EVENT_TYPE.AUTH_USER_NFC_FAILED:
+                                case Evbevio.LOG_EVENT_TYPE.AUTH_USER_KEYCODE_FAILED:
+                                case Evbevio.LOG_EVENT_TYPE.DEVICE_LOCKED:
+                                    logEvent.UserName = Resources.StringResources.EventUnsuccesfullText;
+                                    break;
+                                case Evbevio.LOG_EVENT_TYPE.AUTH_FP:
+                                case Evbevio.LOG_EVENT_TYPE.AUTH_KEYCODE:
+                                    // the user's name is joined in by PrepareResultsUI
+                                    break;
+                                case Evbevio.LOG_EVENT_TYPE.AUTH_NFC:
+                                    // the phone id: its last character tells the phone type
+                                    logEvent.UserName = logEvent.AuthItemId == null ? null : getAllUsers().Select(u => u.getNfcDeviceById(logEvent.AuthItemId.Value)).FirstOrDefault(n => n != null)?.IMEI;
+                                    break;
+                                default:
+                                    logEvent.UserName = user?.Name;
+                                    break;
+                            }
+                            DeviceLogEvents.Add(logEvent);
+                        }
+                        DeviceLogEvents.DataSync = false;
+                        DeviceLogEvents.Changed();
+                        MessagingCenter.Send(new DataChanged(), Evbevio.MessageCenterMsgs.LogDataChanged.ToString());
+                        break;
+
+                    case C_MsgsManager.C_GetMQTTInfo_Response r when device != null:
+                        device.MqttBrokerUsername = r.data_user_name;
+                        device.MqttBrokerPassword = r.data_user_pwd;
+                        device.MqttBrokerPort = H(r.data_port);
+                        device.MqttBrokerUrl = r.data_server;
+                        device.MqttClientID = r.data_client_id;
+                        device.MqttUserStatus = H(r.data_user_status) != 0;
+                        device.MqttEncryptionF = H(r.data_encryption_f);
+                        device.MqttEncryptionU = H(r.data_encryption_u);
+                        device.MqttSecretKey = r.data_secret_key;
+                        break;
+
+                    case C_MsgsManager.C_GetGatewayInfo_Response r when device != null:
+                        device.Gateway_AP_SSID = r.data_w_ssid;
+                        device.Gateway_AP_Password = r.data_w_pwd;
+                        device.Gateway_Connection = (Evbevio.GATEWAY_CONNECTION)H(r.data_connection);
+                        device.Gateway_ConnectMode = (Evbevio.GATEWAY_CONNECT)H(r.data_connect);
+                        device.Gateway_NTP = (Evbevio.GATEWAY_NTP)H(r.data_ntp);
+                        device.GatewayRelay1Time = H(r.data_time_relay1) / 10M;
+                        device.GatewayRelay2Time = H(r.data_time_relay2) / 10M;
+                        device.Gateway_FirmwareVersion = r.data_fw_version;
+                        device.Gateway_Model = H(r.data_model);
+                        device.GatewayModel = H(r.data_model);
+                        device.Gateway_ConnectionStatus = (Evbevio.GATEWAY_CONNECTION_STATUS)H(r.data_connection_status);
+                        device.Gateway_RSSI = Convert.ToSByte(r.data_rssi, 16);
+                        device.Gateway_NTP_Status = (Evbevio.GATEWAY_NTP_STATUS)H(r.data_ntp_status);
+                        device.MqttConnectionStatus = (Evbevio.GATEWAY_MQTT_STATUS)H(r.data_mqtt_status);
+                        device.MqttSubscriptionSuccessful = H(r.data_mqtt_subscribed) != 0;
+                        device.MqttLastPacketTimeElapsed = (int)Convert.ToUInt32(r.data_mqtt_last_packet, 16);
+                        break;
+
+                    case C_MsgsManager.C_GetMotorHandleInfo_Response r when device != null:
+                        device.MotorHandleLed1 = H(r.data_led1);
+                        device.MotorHandleLed2 = H(r.data_led2);
+                        device.MotorHandleMSteps = H(r.data_m_steps);
+                        device.MotorHandleCloseOffset = Convert.ToSByte(r.data_close_offset, 16);
+                        device.MotorHandleCloseDelayMs = H(r.data_close_delay_ms);
+                        break;
+
+                    case C_MsgsManager.C_GetRLoginAccess_Response r:
+                        var access = request as C_MsgsManager.C_GetRLoginAccess_Request;
+                        if (access == null) break;
+                        var task = (Evbevio.BLE_RTASK)H(access.data_rtask);
+                        if ((Convert.ToInt64(r.data_sys_info, 16) & (long)Evbevio.BLE_SYS_INFO.DENIED) != 0)
+                        {
+                            MessagingCenter.Send(new InitDataLoad(), Evbevio.MessageCenterMsgs.AdminModeDisabled.ToString());
+                            break;
+                        }
+                        if (task == Evbevio.BLE_RTASK.ADMINISTRATION)
+                            AdminSessionToken = r.data_token;
+                        // the phone id, RC6-encrypted with the reader's challenge
+                        Send(new C_MsgsManager().SetRLoginTask(Rutine.EncryptRC6_S1(cIMEI, r.data_challenge), task, "00000000"));
+                        break;
+                }
+            }
+            finally
+            {
+                s.Init = wasInit;
+            }
         }
 
         #endregion
