@@ -99,7 +99,7 @@ namespace Broker
                 reply = Authorized(request) ? Route(request.HttpMethod, request.RawUrl, body)
                     : Error(401, "BAD_API_KEY_OR_SECRET", "Check api_key/api_secret");
             }
-            catch (JsonException ex)
+            catch (Exception ex) when (ex is JsonException || ex is InvalidCastException)
             {
                 reply = Error(400, "BAD_REQUEST", ex.Message);
             }
