@@ -1,0 +1,188 @@
+// Stands in for the door reader device: its links on loopback. TCP as the reader's Wi-Fi access
+// point serves it (plain frames, one reply per request, each reply written in one call), and a
+// BLE loopback endpoint carrying what GATT writes and notifications carry (/work/brief/ble_endpoint.md).
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+
+namespace DoorDevice
+{
+    /// <summary>Collects bytes of one link and cuts them into request frames by message_len.</summary>
+    public sealed class FrameAssembler
+    {
+        private byte[] _buf = new byte[4096];
+        private int _count;
+
+        public IEnumerable<Frame> Add(byte[] data, int count)
+        {
+            if (_count + count > _buf.Length)
+                Array.Resize(ref _buf, Math.Max(_buf.Length * 2, _count + count));
+            Array.Copy(data, 0, _buf, _count, count);
+            _count += count;
+            var frames = new List<Frame>();
+            while (true)
+            {
+                int used;
+                Frame f;
+                try
+                {
+                    used = Frame.TryRead(_buf, _count, out f);
+                }
+                catch (InvalidDataException)
+                {
+                    _count = 0; // not a frame: drop what is there and wait for the next request
+                    break;
+                }
+                if (used == 0)
+                    break;
+                frames.Add(f);
+                Array.Copy(_buf, used, _buf, 0, _count - used);
+                _count -= used;
+            }
+            return frames;
+        }
+    }
+
+    /// <summary>The reader's TCP server (the app's AsynchronousClient connects here).</summary>
+    public sealed class TcpEndpoint : IDisposable
+    {
+        private readonly Reader _reader;
+        private readonly TcpListener _listener;
+        private readonly CancellationTokenSource _cts = new CancellationTokenSource();
+
+        public int Port => ((IPEndPoint)_listener.LocalEndpoint).Port;
+
+        public TcpEndpoint(Reader reader, IPAddress address, int port)
+        {
+            _reader = reader;
+            _listener = new TcpListener(address, port);
+            _listener.Start();
+            _ = AcceptLoop();
+        }
+
+        private async Task AcceptLoop()
+        {
+            while (!_cts.IsCancellationRequested)
+            {
+                Socket s;
+                try { s = await _listener.AcceptSocketAsync(_cts.Token); }
+                catch (Exception) { return; }
+                _ = Serve(s);
+            }
+        }
+
+        private async Task Serve(Socket s)
+        {
+            var asm = new FrameAssembler();
+            var buf = new byte[4096];
+            using (s)
+            {
+                try
+                {
+                    int n;
+                    while ((n = await s.ReceiveAsync(buf, SocketFlags.None, _cts.Token)) > 0)
+                        foreach (var f in asm.Add(buf, n))
+                            await s.SendAsync(_reader.Handle(f), SocketFlags.None, _cts.Token);
+                }
+                catch (Exception) { }
+            }
+        }
+
+        public void Dispose()
+        {
+            _cts.Cancel();
+            _listener.Stop();
+        }
+    }
+
+    /// <summary>
+    /// The BLE side on a loopback socket. Records: type u8, length u16 (big-endian), payload.
+    /// 0x00 reader to client on connect: advertisement, payload = UTF-8 name;
+    /// 0x01 client to reader: one write to the write characteristic;
+    /// 0x02 reader to client: one notification (at most MTU - 3 bytes);
+    /// 0x03 client to reader: MTU request u16, answered with 0x03 and the MTU in force.
+    /// </summary>
+    public sealed class BleEndpoint : IDisposable
+    {
+        public const byte Advert = 0x00, Write = 0x01, Notify = 0x02, Mtu = 0x03;
+
+        private readonly Reader _reader;
+        private readonly TcpListener _listener;
+        private readonly CancellationTokenSource _cts = new CancellationTokenSource();
+        private readonly int _mtu;
+
+        public int Port => ((IPEndPoint)_listener.LocalEndpoint).Port;
+
+        public BleEndpoint(Reader reader, IPAddress address, int port, int mtu)
+        {
+            _reader = reader;
+            _mtu = mtu;
+            _listener = new TcpListener(address, port);
+            _listener.Start();
+            _ = AcceptLoop();
+        }
+
+        private async Task AcceptLoop()
+        {
+            while (!_cts.IsCancellationRequested)
+            {
+                Socket s;
+                try { s = await _listener.AcceptSocketAsync(_cts.Token); }
+                catch (Exception) { return; }
+                _ = Serve(s);
+            }
+        }
+
+        private static byte[] Record(byte type, byte[] payload, int offset, int count)
+        {
+            var r = new byte[3 + count];
+            r[0] = type;
+            Frame.PutU16(r, 1, count);
+            Array.Copy(payload, offset, r, 3, count);
+            return r;
+        }
+
+        private async Task Serve(Socket s)
+        {
+            int mtu = _mtu;
+            var asm = new FrameAssembler();
+            using var stream = new NetworkStream(s, true);
+            try
+            {
+                var name = Encoding.UTF8.GetBytes(_reader.State.Name);
+                await stream.WriteAsync(Record(Advert, name, 0, name.Length), _cts.Token);
+                var head = new byte[3];
+                while (true)
+                {
+                    await stream.ReadExactlyAsync(head, _cts.Token);
+                    var payload = new byte[Frame.U16(head, 1)];
+                    await stream.ReadExactlyAsync(payload, _cts.Token);
+                    if (head[0] == Mtu)
+                    {
+                        mtu = Math.Clamp(Frame.U16(payload, 0), 23, 517);
+                        var m = new byte[2];
+                        Frame.PutU16(m, 0, mtu);
+                        await stream.WriteAsync(Record(Mtu, m, 0, 2), _cts.Token);
+                        continue;
+                    }
+                    if (head[0] != Write)
+                        continue;
+                    foreach (var f in asm.Add(payload, payload.Length))
+                    {
+                        var reply = _reader.Handle(f);
+                        int chunk = mtu - 3;
+                        for (int o = 0; o < reply.Length; o += chunk)
+                            await stream.WriteAsync(Record(Notify, reply, o, Math.Min(chunk, reply.Length - o)), _cts.Token);
+                    }
+                }
+            }
+            catch (Exception) { }
+        }
+
+        public void Dispose()
+        {
+            _cts.Cancel();
+            _listener.Stop();
+        }
+    }
+}

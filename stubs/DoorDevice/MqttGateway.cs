@@ -1,0 +1,109 @@
+// Stands in for the door reader device: its gateway's MQTT side. It connects to the broker as
+// client MqttClientID with the reader's MQTT user and password, takes requests on
+// BRILERIX/<id>/TX (JSON {"data": base64}, encrypted by the reader's MQTT encryption) and answers
+// on BRILERIX/<id>/RX the same way.
+using System.Buffers;
+using System.Text;
+using System.Text.Json;
+using MQTTnet;
+using MQTTnet.Protocol;
+
+namespace DoorDevice
+{
+    public sealed class MqttGateway : IDisposable
+    {
+        private readonly Reader _reader;
+        private readonly string _hostOverride;
+        private readonly int? _portOverride;
+        private readonly bool _tls;
+        private readonly CancellationTokenSource _cts = new CancellationTokenSource();
+        private CancellationTokenSource _session;
+
+        /// <param name="broker">host:port to connect to instead of the server the reader was told (null: the told one).</param>
+        public MqttGateway(Reader reader, string broker, bool tls)
+        {
+            _reader = reader;
+            _tls = tls;
+            if (!string.IsNullOrEmpty(broker))
+            {
+                var p = broker.Split(':');
+                _hostOverride = p[0];
+                _portOverride = p.Length > 1 ? int.Parse(p[1]) : null;
+            }
+            _reader.GatewaySettingsChanged += () => _session?.Cancel();
+            _ = Run();
+        }
+
+        private async Task Run()
+        {
+            while (!_cts.IsCancellationRequested)
+            {
+                _session = CancellationTokenSource.CreateLinkedTokenSource(_cts.Token);
+                try
+                {
+                    var m = _reader.State.Mqtt;
+                    if (!string.IsNullOrEmpty(m.ClientId) && _reader.State.Gateway.Connect != 0)
+                        await Session(m, _session.Token);
+                    else
+                        await Task.Delay(Timeout.Infinite, _session.Token);
+                }
+                catch (Exception e) when (e is not OperationCanceledException)
+                {
+                    Console.Error.WriteLine("[gateway] " + e.Message);
+                }
+                catch (OperationCanceledException) { }
+                _reader.MqttConnected = _reader.MqttSubscribed = false;
+                try { await Task.Delay(2000, _cts.Token); } catch (OperationCanceledException) { }
+            }
+        }
+
+        private async Task Session(MqttSettings m, CancellationToken ct)
+        {
+            var factory = new MqttClientFactory();
+            using var client = factory.CreateMqttClient();
+            var builder = new MqttClientOptionsBuilder()
+                .WithProtocolVersion(MQTTnet.Formatter.MqttProtocolVersion.V311)
+                .WithTcpServer(_hostOverride ?? m.Server, _portOverride ?? m.Port)
+                .WithClientId(m.ClientId)
+                .WithCleanSession(true);
+            if (!string.IsNullOrEmpty(m.User))
+                builder.WithCredentials(m.User, m.Password);
+            if (_tls)
+                builder.WithTlsOptions(o => o.UseTls(true).WithSslProtocols(System.Security.Authentication.SslProtocols.Tls12));
+            string rx = $"BRILERIX/{m.ClientId}/RX", tx = $"BRILERIX/{m.ClientId}/TX";
+            var key = Convert.FromHexString(m.SecretKey);
+            var closed = new TaskCompletionSource();
+            client.DisconnectedAsync += _ => { closed.TrySetResult(); return Task.CompletedTask; };
+            client.ApplicationMessageReceivedAsync += async e =>
+            {
+                _reader.MqttLastPacket = DateTime.UtcNow;
+                var json = JsonDocument.Parse(e.ApplicationMessage.Payload.ToArray());
+                var data = Crypto.Decrypt(m.EncryptionF, json.RootElement.GetProperty("data").GetBytesFromBase64(), key, m.ClientId);
+                if (data == null)
+                    return;
+                foreach (var f in new FrameAssembler().Add(data, data.Length))
+                {
+                    var reply = Crypto.Encrypt(m.EncryptionF, _reader.Handle(f), key, m.ClientId);
+                    var payload = JsonSerializer.Serialize(new { data = reply });
+                    await client.PublishAsync(new MqttApplicationMessageBuilder().WithTopic(rx).WithPayload(payload)
+                        .WithQualityOfServiceLevel(MqttQualityOfServiceLevel.AtMostOnce).WithRetainFlag(false).Build(), ct);
+                }
+            };
+            await client.ConnectAsync(builder.Build(), ct);
+            _reader.MqttConnected = true;
+            var sub = await client.SubscribeAsync(factory.CreateSubscribeOptionsBuilder()
+                .WithTopicFilter(f => f.WithTopic(tx).WithQualityOfServiceLevel(MqttQualityOfServiceLevel.AtMostOnce)).Build(), ct);
+            _reader.MqttSubscribed = sub.Items.All(i => i.ResultCode <= MqttClientSubscribeResultCode.GrantedQoS2);
+            Console.Error.WriteLine($"[gateway] connected as {m.ClientId}, listening on {tx}");
+            using (ct.Register(() => closed.TrySetResult()))
+                await closed.Task;
+            if (client.IsConnected)
+                await client.DisconnectAsync();
+        }
+
+        public void Dispose()
+        {
+            _cts.Cancel();
+        }
+    }
+}

@@ -1,0 +1,359 @@
+// Stands in for the door reader device: what happens at the reader itself (a finger on the
+// sensor, a code on the keypad, a phone held to it, the admin finger, cancel) and the system
+// state that GET_SYSTEM_STATE reports (enrolment, admin confirmation, reset).
+using System.Security.Cryptography;
+
+namespace DoorDevice
+{
+    public sealed partial class Reader
+    {
+        /// <summary>
+        /// The current state; states that end something (success, failure, refused, reset) are
+        /// reported once, then the reader is back to what it was doing (usually standby).
+        /// </summary>
+        private (int, int) ReadSystemState()
+        {
+            CheckTimeout();
+            if (_stateQueue.Count > 0)
+                return _stateQueue.Dequeue();
+            return (_state, 0);
+        }
+
+        private void SetState(int state)
+        {
+            _state = state;
+            _stateSince = DateTime.UtcNow;
+            Say("state " + state);
+        }
+
+        private void Finish(int state, int ext = 0)
+        {
+            _stateQueue.Enqueue((state, ext));
+            _afterAdmin = null;
+            _fingerTouches = 0;
+            SetState(Standby);
+        }
+
+        private void CheckTimeout()
+        {
+            if (_state == Standby || (DateTime.UtcNow - _stateSince).TotalSeconds < State.EnrollTimeoutSeconds)
+                return;
+            if (_state == AdminRequested)
+            {
+                AddLog(5);
+                Finish(AdminTimeout);
+            }
+            else
+                Finish(LearningTimeout);
+        }
+
+        private (int, int) StartEnroll(int kind, int userIx, int fingerNo, int timerIx)
+        {
+            _stateQueue.Clear();
+            if (kind == 0)
+            {
+                _afterAdmin = null;
+                _fingerTouches = 0;
+                SetState(Standby);
+                Say("enrolment cancelled by the app");
+                return (1, ErrOk);
+            }
+            if (kind > 4)
+                return (2, ErrBadParameter);
+            if (userIx != 0xFF && User(userIx) == null)
+                return (2, ErrUserix);
+            if (kind == 1 && State.Fingers.Count >= State.Info.MaxFp)
+                return (2, ErrMemFull);
+            _enrollKind = kind;
+            _enrollUser = userIx;
+            _enrollFingerNo = fingerNo;
+            _enrollTimer = timerIx;
+            _fingerTouches = 0;
+            int learn = kind == 2 ? LearnNfc : kind == 3 ? LearnKeycode : LearnFinger;
+            if (State.AdminConfirmEnroll)
+            {
+                _afterAdmin = () => SetState(learn);
+                SetState(AdminRequested);
+            }
+            else
+                SetState(learn);
+            return (1, ErrOk);
+        }
+
+        private (int, int) SetFreeEntrance(int minutes, int io)
+        {
+            var fe = State.FreeEntrance;
+            void Apply()
+            {
+                bool wasOn = fe.Until > Now;
+                fe.Minutes = minutes;
+                fe.Io = io;
+                fe.Until = minutes > 0 ? Now + minutes * 60L : 0;
+                if (minutes > 0 != wasOn)
+                    AddLog(minutes > 0 ? 205 : 206);
+                Say(minutes > 0 ? $"free entrance on for {minutes} min (io {io:X2})" : "free entrance off");
+            }
+            if (minutes > 0 && fe.Until <= Now && State.AdminConfirmFreeEntrance)
+            {
+                _afterAdmin = Apply;
+                SetState(AdminRequested);
+                Say("free entrance waits for the admin finger");
+            }
+            else
+                Apply();
+            return (1, ErrOk);
+        }
+
+        /// <summary>Opens the relays in io (DATA_IO bits) and logs it.</summary>
+        private void OpenDoor(int io, int userIx, int authId, int source)
+        {
+            int type = (io & 0x05) == 0x05 ? 12 : (io & 0x01) != 0 ? 10 : (io & 0x04) != 0 ? 11 : (io & 0x30) != 0 ? 14 : 0;
+            if (type == 0)
+                return;
+            if ((io & 0x01) != 0)
+                State.Info.CounterMainLock++;
+            AddLog(type, userIx, authId, source);
+            Say($"door opened (io {io:X2})");
+        }
+
+        private (int, int) RLoginAccess(int ruser, int task, BodyWriter w)
+        {
+            long sysInfo = 0;
+            if (task == 160)
+                sysInfo = Learning ? 0x00000001 : 0x80000000;
+            else if (task == 162)
+                sysInfo = 0x00000002;
+            else if (task == 161)
+            {
+                if (AdminToken.Any(b => b != 0))
+                    sysInfo = 0x00001000;
+                else
+                    AdminToken = RandomNumberGenerator.GetBytes(4);
+            }
+            w.U32(sysInfo).Bytes(AdminToken, 4).Bytes(RandomNumberGenerator.GetBytes(16));
+            Say($"remote login asked: user {ruser}, task {task}");
+            return (1, ErrOk);
+        }
+
+        private bool Learning => _phoneLearning || _state == LearnNfc;
+
+        private (int, int) RLoginTask(int task, byte[] exec)
+        {
+            string key = Convert.ToHexString(exec);
+            switch (task)
+            {
+                case 160: // LEARN_NEW_DEVICE
+                    if (!Learning)
+                        return (1, 0xFF);
+                    _phoneLearning = false;
+                    int id = AddPhone(new PhoneRecord { Imei = key, UserIx = _state == LearnNfc ? _enrollUser : 0xFF,
+                        Timerx = _state == LearnNfc ? _enrollTimer : 0xFF }, 1);
+                    AddLog(202, 0xFF, id);
+                    if (_state == LearnNfc)
+                        Finish(NfcSuccess, id);
+                    return (1, ErrOk);
+                case 161: // ADMINISTRATION
+                    AddLog(1);
+                    Say("admin session granted");
+                    return (1, ErrOk);
+                case 162: // DELETE
+                    {
+                        var p = State.Phones.FirstOrDefault(x => x.Imei == key);
+                        if (p == null)
+                            return (2, ErrBadPhone);
+                        State.Phones.Remove(p);
+                        AddLog(33, p.UserIx, p.Id);
+                        return (1, ErrOk);
+                    }
+                case 0: case 1: OpenDoor(0x01, 0xFF, 0xFF, 1); return (1, ErrOk);
+                case 2: OpenDoor(0x04, 0xFF, 0xFF, 1); return (1, ErrOk);
+                case 3: OpenDoor(0x10, 0xFF, 0xFF, 1); return (1, ErrOk);
+                case 4: OpenDoor(0x20, 0xFF, 0xFF, 1); return (1, ErrOk);
+                case 5: OpenDoor(0x30, 0xFF, 0xFF, 1); return (1, ErrOk);
+                default: return (1, ErrOk);
+            }
+        }
+
+        private bool Allowed(AuthRecord a)
+        {
+            if (a == null || a.Active == 0)
+                return false;
+            var u = User(a.UserIx);
+            return u == null || u.Enabled;
+        }
+
+        #region at the reader
+
+        /// <summary>A finger on the sensor: enrols during finger enrolment, else opens for a known finger.</summary>
+        public string Finger(int? uid = null)
+        {
+            lock (_lock)
+            {
+                _lastImage = RandomNumberGenerator.GetBytes(256);
+                if (_state == LearnFinger || _state == NextFinger)
+                {
+                    if (++_fingerTouches < 2)
+                    {
+                        SetState(NextFinger);
+                        return "finger read once; place it again";
+                    }
+                    var fp = new FingerRecord
+                    {
+                        Id = uid ?? FreeId(State.Fingers.Select(x => x.Id), 0),
+                        UserIx = _enrollUser, FingerNo = _enrollFingerNo, Timerx = _enrollTimer,
+                        TimerxEn = _enrollTimer != 0xFF ? 1 : 0,
+                    };
+                    State.Fingers.RemoveAll(x => x.Id == fp.Id);
+                    State.Fingers.Add(fp);
+                    AddLog(20, fp.UserIx, fp.Id, 0);
+                    Finish(FingerSuccess, fp.Id);
+                    return "finger " + fp.Id + " enrolled";
+                }
+                var known = State.Fingers.FirstOrDefault(x => x.Id == uid);
+                if (!Allowed(known))
+                {
+                    AddLog(known == null ? 80 : 6, known?.UserIx ?? 0xFF, known?.Id ?? 0xFF, 0);
+                    return "finger refused";
+                }
+                AddLog(2, known.UserIx, known.Id, 0);
+                OpenDoor(known.Io, known.UserIx, known.Id, 0);
+                return "door opened by finger " + known.Id;
+            }
+        }
+
+        /// <summary>A code typed on the keypad: enrols during keycode enrolment, else opens for a known code.</summary>
+        public string Code(string code)
+        {
+            lock (_lock)
+            {
+                if (_state == LearnKeycode || (_state == LearnFinger && _enrollKind == 4))
+                {
+                    var (cmd, _, id) = AddKeycode(new KeycodeRecord { Code = code, UserIx = _enrollUser, Timerx = _enrollTimer,
+                        TimerxEn = _enrollTimer != 0xFF ? 1 : 0 }, 0);
+                    if (cmd != 1)
+                    {
+                        Finish(KeycodeFailed);
+                        return "keycode refused";
+                    }
+                    Finish(KeycodeSuccess, id);
+                    return "keycode " + id + " enrolled";
+                }
+                var known = State.Keycodes.FirstOrDefault(x => x.Code == code);
+                if (!Allowed(known))
+                {
+                    AddLog(known == null ? 82 : 8, known?.UserIx ?? 0xFF, known?.Id ?? 0xFF, 0);
+                    return "code refused";
+                }
+                AddLog(4, known.UserIx, known.Id, 0);
+                OpenDoor(known.Io, known.UserIx, known.Id, 0);
+                return "door opened by keycode " + known.Id;
+            }
+        }
+
+        /// <summary>A phone held to the reader (NFC): enrols during NFC enrolment, else opens for a known phone.</summary>
+        public string Phone(string imei)
+        {
+            lock (_lock)
+            {
+                if (_state == LearnNfc || (_state == LearnFinger && _enrollKind == 4))
+                {
+                    int id = AddPhone(new PhoneRecord { Imei = imei, UserIx = _enrollUser, Timerx = _enrollTimer,
+                        TimerxEn = _enrollTimer != 0xFF ? 1 : 0 }, 0);
+                    Finish(NfcSuccess, id);
+                    return "phone " + id + " enrolled";
+                }
+                var known = State.Phones.FirstOrDefault(x => x.Imei == imei);
+                if (!Allowed(known))
+                {
+                    AddLog(known == null ? 81 : 7, known?.UserIx ?? 0xFF, known?.Id ?? 0xFF, 0);
+                    return "phone refused";
+                }
+                AddLog(3, known.UserIx, known.Id, 0);
+                OpenDoor(known.Io, known.UserIx, known.Id, 0);
+                return "door opened by phone " + known.Id;
+            }
+        }
+
+        /// <summary>The admin finger on the sensor while the reader asks for it.</summary>
+        public string AdminConfirm(bool confirm = true)
+        {
+            lock (_lock)
+            {
+                if (_state != AdminRequested)
+                    return "nothing waits for the admin";
+                var next = _afterAdmin;
+                _afterAdmin = null;
+                _stateQueue.Enqueue((confirm ? AdminConfirmed : AdminRefused, 0));
+                AddLog(confirm ? 1 : 5, 0xFF, 0xFF, 0);
+                SetState(Standby);
+                if (confirm)
+                    next?.Invoke();
+                return confirm ? "admin confirmed" : "admin refused";
+            }
+        }
+
+        /// <summary>The enrolment fails at the reader (a bad finger, a code or a phone not read).</summary>
+        public string Fail()
+        {
+            lock (_lock)
+            {
+                int state = _state == LearnKeycode ? KeycodeFailed : _state == LearnNfc ? NfcFailed
+                    : _state == LearnFinger || _state == NextFinger ? FingerFailed : -1;
+                if (state < 0)
+                    return "no enrolment";
+                AddLog(107, _enrollUser, 0xFF, 0);
+                Finish(state);
+                return "enrolment failed";
+            }
+        }
+
+        /// <summary>Cancel pressed at the reader; the app shows it as "enrol cancelled" (4).</summary>
+        public string Cancel()
+        {
+            lock (_lock)
+            {
+                _phoneLearning = false;
+                if (_state == Standby)
+                    return "nothing to cancel";
+                Finish(AdminTimeout);
+                return "cancelled";
+            }
+        }
+
+        /// <summary>The admin puts the reader into phone pairing (GET/SET_RLOGIN LEARN_NEW_DEVICE).</summary>
+        public string Learn()
+        {
+            lock (_lock)
+            {
+                _phoneLearning = true;
+                return "reader waits for a phone to pair";
+            }
+        }
+
+        public string Dump()
+        {
+            lock (_lock)
+                return State.ToJson();
+        }
+
+        #endregion
+    }
+
+    /// <summary>Sunrise and sunset (minutes of the local day) for GET_GEO_DATA.</summary>
+    internal static class Sun
+    {
+        public static (int, int) RiseSet(GeoSettings g, DateTime day)
+        {
+            double lat = g.Latitude / 1e6, lon = g.Longitude / 1e6;
+            int n = day.DayOfYear;
+            double decl = -23.44 * Math.Cos(2 * Math.PI / 365 * (n + 10)) * Math.PI / 180;
+            double b = 2 * Math.PI * (n - 81) / 364;
+            double eot = 9.87 * Math.Sin(2 * b) - 7.53 * Math.Cos(b) - 1.5 * Math.Sin(b);
+            double cosH = (Math.Sin(-0.833 * Math.PI / 180) - Math.Sin(lat * Math.PI / 180) * Math.Sin(decl))
+                / (Math.Cos(lat * Math.PI / 180) * Math.Cos(decl));
+            double h = Math.Acos(Math.Clamp(cosH, -1, 1)) * 180 / Math.PI;
+            double noon = 720 - 4 * lon - eot + (g.TimeZone + g.Daylight) * 60;
+            return ((int)Math.Round(noon - 4 * h + 1440) % 1440, (int)Math.Round(noon + 4 * h + 1440) % 1440);
+        }
+    }
+}
