@@ -39,7 +39,20 @@ namespace DoorDevice
                 Array.Copy(_buf, used, _buf, 0, _count - used);
                 _count -= used;
             }
+            if (!Plausible())
+                _count = 0; // the rest of a chunk that starts no request (e.g. padding): dropped
             return frames;
+        }
+
+        /// <summary>Whether the bytes held could start a request header.</summary>
+        private bool Plausible()
+        {
+            if (_count >= 1 && _buf[0] != 0) return false;
+            if (_count >= 2 && (_buf[1] & 0xFA) != 0) return false;
+            int id = _count >= 6 ? Frame.U16(_buf, 4) : 0;
+            if (id > 45 && id != 0x88 && id != 0x89) return false;
+            int len = _count >= 8 ? Frame.U16(_buf, 6) : 12;
+            return len >= 12;
         }
     }
 
