@@ -164,7 +164,8 @@ namespace DoorDevice
                     }
                 case 9: // SET_NFC_INFO: data_cmd 0 = OK, else error bits
                     {
-                        var p = State.Phones.FirstOrDefault(x => x.Id == r.U8());
+                        int ix = r.U8();
+                        var p = State.Phones.FirstOrDefault(x => x.Id == ix);
                         int mask = r.U16();
                         var res = ApplyAuth(State.Phones, p, mask, r, 21, 33, 43, 46, "phone");
                         int phoneType = r.U8();
@@ -235,7 +236,8 @@ namespace DoorDevice
                     }
                 case 21: // SET_KEYCODE_INFO
                     {
-                        var k = State.Keycodes.FirstOrDefault(x => x.Id == r.U8());
+                        int ix = r.U8();
+                        var k = State.Keycodes.FirstOrDefault(x => x.Id == ix);
                         return ApplyAuth(State.Keycodes, k, r.U16(), r, 22, 34, 44, 47, "keycode");
                     }
                 case 22: // GET_KEYCODE_INFO
