@@ -83,7 +83,7 @@ namespace XF_BrileRix.Droid
         private IWindowManager windowManager;
         private Display display;
         private DisplayMetrics realMetrics, metrics;
-        private Resources resources;
+        private Android.Content.Res.Resources resources;
 
         protected override void OnCreate(Bundle savedInstanceState)
         {

@@ -1,0 +1,222 @@
+// Stand-in for the phone itself and Android's system server: the device's settings and radios, the activity stack
+// and running services (what ActivityThread does), and what the user sees besides the app's pages (toasts, sounds,
+// system screens opened). The phone stand-in (stubs/Phone) and tests set these and read them.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Android.App;
+using Android.Content;
+using Android.Nfc;
+using Android.OS;
+
+namespace Android.StandIn
+{
+    public static class Phone
+    {
+        static string dataDir;
+
+        /// <summary>Android API level (Build.VERSION.SdkInt): setting ANDROID_SDK_INT, default 33.</summary>
+        public static int SdkInt { get; set; } = int.TryParse(Environment.GetEnvironmentVariable("ANDROID_SDK_INT"), out var sdk) ? sdk : 33;
+
+        public static string Model { get; set; } = Environment.GetEnvironmentVariable("ANDROID_MODEL") ?? "Pixel 7";
+
+        public static string Serial { get; set; } = "unknown";
+
+        public static string Imei { get; set; } = "358240051111110";
+
+        /// <summary>The app's private folder (files, Application.Properties): setting ANDROID_DATA_DIR.</summary>
+        public static string DataDir
+        {
+            get => dataDir ??= Environment.GetEnvironmentVariable("ANDROID_DATA_DIR")
+                ?? System.IO.Path.Combine(System.IO.Path.GetTempPath(), "android-data-" + Environment.UserName);
+            set => dataDir = value;
+        }
+
+        /// <summary>Settings.Secure.ANDROID_ID: made once per data folder, as Android makes it once per install.</summary>
+        public static string AndroidId
+        {
+            get
+            {
+                var file = System.IO.Path.Combine(DataDir, "android_id");
+                if (!File.Exists(file))
+                {
+                    Directory.CreateDirectory(DataDir);
+                    File.WriteAllText(file, Convert.ToHexString(Guid.NewGuid().ToByteArray(), 0, 8).ToLowerInvariant());
+                }
+                return File.ReadAllText(file).Trim();
+            }
+        }
+
+        /// <summary>When the app was installed: when its data folder was made.</summary>
+        public static DateTime InstalledAt
+        {
+            get
+            {
+                Directory.CreateDirectory(DataDir);
+                return Directory.GetCreationTimeUtc(DataDir);
+            }
+        }
+
+        public static bool NfcPresent { get; set; } = true;
+        public static bool NfcEnabled { get; set; } = true;
+        public static bool GpsOn { get; set; } = true;
+        public static bool NetworkLocationOn { get; set; } = true;
+        public static bool AutoTime { get; set; } = true;
+        public static bool IgnoringBatteryOptimizations { get; set; }
+
+        public static bool WifiEnabled { get; set; } = true;
+
+        /// <summary>SSIDs of the Wi-Fi networks the phone sees (a scan lists these).</summary>
+        public static List<string> WifiNetworks { get; } = new List<string>();
+
+        /// <summary>The Wi-Fi network the phone is joined to (null: none); DhcpServer is its DHCP server's address.</summary>
+        public static string ConnectedSsid { get; set; }
+        public static string DhcpServer { get; set; }
+
+        /// <summary>Permissions the user has granted.</summary>
+        public static HashSet<string> GrantedPermissions { get; } = new HashSet<string>();
+
+        /// <summary>Whether the user grants what the app asks for in the permission dialog.</summary>
+        public static bool GrantOnRequest { get; set; } = true;
+
+        /// <summary>Permission dialogs shown (each the list the app asked for).</summary>
+        public static List<string[]> PermissionRequests { get; } = new List<string[]>();
+
+        public static int ScreenWidthPixels { get; set; } = 1080;
+        public static int ScreenHeightPixels { get; set; } = 2400;
+        public static int NavigationBarPixels { get; set; } = 132;
+        public static float Density { get; set; } = 2.75f;
+
+        /// <summary>Toasts shown, oldest first.</summary>
+        public static List<string> Toasts { get; } = new List<string>();
+
+        /// <summary>Names of the raw sounds played.</summary>
+        public static List<string> SoundsPlayed { get; } = new List<string>();
+
+        /// <summary>Intents for screens outside the app (system settings and the like) that the app opened.</summary>
+        public static List<Intent> SystemScreens { get; } = new List<Intent>();
+
+        public static List<Notification> Notifications { get; } = new List<Notification>();
+
+        /// <summary>The app's activities, the one in front last.</summary>
+        public static List<Activity> Activities { get; } = new List<Activity>();
+
+        public static Activity Foreground => Activities.LastOrDefault(a => a.IsResumed);
+
+        /// <summary>Services started and not stopped.</summary>
+        public static Dictionary<Type, Service> Services { get; } = new Dictionary<Type, Service>();
+
+        internal static readonly List<(BroadcastReceiver Receiver, IntentFilter Filter)> Receivers = new List<(BroadcastReceiver, IntentFilter)>();
+
+        /// <summary>The launcher starts an activity (the app's icon is tapped).</summary>
+        public static Activity Launch(Type activityType) => StartActivity(new Intent(Application.Context, activityType));
+
+        internal static Activity StartActivity(Intent intent)
+        {
+            if (intent.ComponentType == null || !typeof(Activity).IsAssignableFrom(intent.ComponentType))
+            {
+                SystemScreens.Add(intent);
+                return null;
+            }
+            var top = Activities.LastOrDefault();
+            if (top != null && top.GetType() == intent.ComponentType && (intent.Flags & ActivityFlags.SingleTop) != 0)
+            {
+                top.PerformNewIntent(intent);
+                return top;
+            }
+            top?.PerformPause();
+            var activity = (Activity)Activator.CreateInstance(intent.ComponentType);
+            activity.Intent = intent;
+            Activities.Add(activity);
+            activity.PerformCreate(null);
+            activity.PerformStart();
+            activity.PerformResume();
+            if (top != null)
+            {
+                top.PerformStop();
+                if (top.NoHistory)
+                    top.Finish();
+            }
+            return activity;
+        }
+
+        internal static void Finished(Activity activity)
+        {
+            if (activity.IsResumed)
+                activity.PerformPause();
+            if (!activity.IsStopped)
+                activity.PerformStop();
+            activity.PerformDestroy();
+            bool wasTop = Activities.LastOrDefault() == activity;
+            Activities.Remove(activity);
+            var below = Activities.LastOrDefault();
+            if (wasTop && below != null && below.IsStopped)
+            {
+                below.PerformRestart();
+                below.PerformStart();
+                below.PerformResume();
+            }
+        }
+
+        /// <summary>The user leaves the app (home button, screen off): the front activity pauses and stops.</summary>
+        public static void Sleep()
+        {
+            var top = Activities.LastOrDefault();
+            if (top == null || top.IsStopped)
+                return;
+            if (top.IsResumed)
+                top.PerformPause();
+            top.PerformStop();
+        }
+
+        /// <summary>The user comes back to the app.</summary>
+        public static void Resume()
+        {
+            var top = Activities.LastOrDefault();
+            if (top == null || !top.IsStopped)
+                return;
+            top.PerformRestart();
+            top.PerformStart();
+            top.PerformResume();
+        }
+
+        /// <summary>The back button.</summary>
+        public static void Back() => Activities.LastOrDefault()?.OnBackPressed();
+
+        /// <summary>A tag is held to the phone: the activity that enabled foreground dispatch gets it, as Android
+        /// delivers it with no filters (ACTION_TAG_DISCOVERED). False when no app takes it.</summary>
+        public static bool TouchTag(Tag tag) => NfcAdapter.Dispatch(tag);
+
+        internal static Service StartService(Intent intent)
+        {
+            if (!Services.TryGetValue(intent.ComponentType, out var service))
+            {
+                service = (Service)Activator.CreateInstance(intent.ComponentType);
+                Services[intent.ComponentType] = service;
+                service.OnCreate();
+            }
+            service.OnStartCommand(intent, StartCommandFlags.None, ++startIds);
+            return service;
+        }
+
+        static int startIds;
+
+        internal static bool StopService(Intent intent)
+        {
+            if (!Services.Remove(intent.ComponentType, out var service))
+                return false;
+            service.OnDestroy();
+            return true;
+        }
+
+        /// <summary>The system sends a broadcast to the receivers registered for its action.</summary>
+        public static void SendBroadcast(Intent intent)
+        {
+            foreach (var (receiver, filter) in Receivers.ToList())
+                if (filter.Actions.Contains(intent.Action))
+                    receiver.OnReceive(Application.Context, intent);
+        }
+    }
+}
