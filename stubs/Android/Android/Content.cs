@@ -61,9 +61,14 @@ namespace Android.Content
             }
         }
 
-        public void StartActivity(Intent intent) => Phone.StartActivity(intent);
+        // Android runs the start of an activity or service later, on the UI thread.
+        public void StartActivity(Intent intent) => Xamarin.Forms.Platform.Android.Headless.Loop.Post(_ => Phone.StartActivity(intent), null);
 
-        public ComponentName StartService(Intent intent) => new ComponentName(Phone.StartService(intent).GetType());
+        public ComponentName StartService(Intent intent)
+        {
+            Xamarin.Forms.Platform.Android.Headless.Loop.Post(_ => Phone.StartService(intent), null);
+            return new ComponentName(intent.ComponentType);
+        }
 
         public ComponentName StartForegroundService(Intent intent) => StartService(intent);
 

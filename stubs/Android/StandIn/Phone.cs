@@ -110,8 +110,13 @@ namespace Android.StandIn
 
         internal static readonly List<(BroadcastReceiver Receiver, IntentFilter Filter)> Receivers = new List<(BroadcastReceiver, IntentFilter)>();
 
-        /// <summary>The launcher starts an activity (the app's icon is tapped).</summary>
-        public static Activity Launch(Type activityType) => StartActivity(new Intent(Application.Context, activityType));
+        /// <summary>The launcher starts an activity (the app's icon is tapped) on the calling thread, which becomes the
+        /// UI thread: it must pump Headless.Loop from then on.</summary>
+        public static Activity Launch(Type activityType)
+        {
+            Xamarin.Forms.Platform.Android.Headless.Loop.Attach();
+            return StartActivity(new Intent(Application.Context, activityType));
+        }
 
         internal static Activity StartActivity(Intent intent)
         {
@@ -189,7 +194,7 @@ namespace Android.StandIn
         /// delivers it with no filters (ACTION_TAG_DISCOVERED). False when no app takes it.</summary>
         public static bool TouchTag(Tag tag) => NfcAdapter.Dispatch(tag);
 
-        internal static Service StartService(Intent intent)
+        internal static void StartService(Intent intent)
         {
             if (!Services.TryGetValue(intent.ComponentType, out var service))
             {
@@ -198,7 +203,6 @@ namespace Android.StandIn
                 service.OnCreate();
             }
             service.OnStartCommand(intent, StartCommandFlags.None, ++startIds);
-            return service;
         }
 
         static int startIds;
@@ -207,16 +211,25 @@ namespace Android.StandIn
         {
             if (!Services.Remove(intent.ComponentType, out var service))
                 return false;
-            service.OnDestroy();
+            Xamarin.Forms.Platform.Android.Headless.Loop.Post(_ => service.OnDestroy(), null);
             return true;
         }
 
-        /// <summary>The system sends a broadcast to the receivers registered for its action.</summary>
+        /// <summary>The system sends a broadcast to the receivers registered for its action: those the app registered
+        /// while running, and those its manifest names ([BroadcastReceiver] with an [IntentFilter], e.g. BOOT_COMPLETED).</summary>
         public static void SendBroadcast(Intent intent)
         {
             foreach (var (receiver, filter) in Receivers.ToList())
                 if (filter.Actions.Contains(intent.Action))
                     receiver.OnReceive(Application.Context, intent);
+            var declared = AppDomain.CurrentDomain.GetAssemblies()
+                .Where(a => a.GetReferencedAssemblies().Any(r => r.Name == typeof(Phone).Assembly.GetName().Name))
+                .SelectMany(a => a.GetTypes())
+                .Where(t => typeof(BroadcastReceiver).IsAssignableFrom(t) && !t.IsAbstract
+                    && t.GetCustomAttribute<BroadcastReceiverAttribute>()?.Enabled == true
+                    && t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains(intent.Action)));
+            foreach (var type in declared.ToList())
+                ((BroadcastReceiver)Activator.CreateInstance(type)).OnReceive(Application.Context, intent);
         }
     }
 }
