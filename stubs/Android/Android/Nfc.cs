@@ -39,6 +39,8 @@ namespace Android.Nfc
                 dispatch = null;
         }
 
+        internal static void StopDispatch() => dispatch = null;
+
         /// <summary>A tag comes near: with foreground dispatch on (no filters) the activity gets ACTION_TAG_DISCOVERED
         /// through its PendingIntent, i.e. OnNewIntent of the running activity (SingleTop).</summary>
         internal static bool Dispatch(Tag tag)

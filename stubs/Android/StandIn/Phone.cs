@@ -110,6 +110,23 @@ namespace Android.StandIn
 
         internal static readonly List<(BroadcastReceiver Receiver, IntentFilter Filter)> Receivers = new List<(BroadcastReceiver, IntentFilter)>();
 
+        /// <summary>A fresh start of the app's process: no activities, services, receivers or records left from before
+        /// (the device's settings stay).</summary>
+        public static void Reset()
+        {
+            Activities.Clear();
+            Services.Clear();
+            Receivers.Clear();
+            Toasts.Clear();
+            SoundsPlayed.Clear();
+            SystemScreens.Clear();
+            Notifications.Clear();
+            PermissionRequests.Clear();
+            AlertDialog.Shown.Clear();
+            NfcAdapter.StopDispatch();
+            Xamarin.Forms.Platform.Android.Headless.Reset();
+        }
+
         /// <summary>The launcher starts an activity (the app's icon is tapped) on the calling thread, which becomes the
         /// UI thread: it must pump Headless.Loop from then on.</summary>
         public static Activity Launch(Type activityType)
