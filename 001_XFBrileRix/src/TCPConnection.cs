@@ -50,8 +50,9 @@ namespace XF_BrileRix
             {
                 connectingInProgress = true;
 
-                IPAddress ipAddress = IPAddress.Parse("192.168.5.1");
-                IPEndPoint remoteEP = new IPEndPoint(ipAddress, 55555);
+                // The reader's address is a setting (host:port), by default the reader's own 192.168.5.1:55555.
+                IPEndPoint remoteEP = IPEndPoint.Parse(Environment.GetEnvironmentVariable("BRILERIX_READER_ADDRESS") ?? "192.168.5.1:55555");
+                IPAddress ipAddress = remoteEP.Address;
                 // Create a TCP/IP socket.  
                 socket = new Socket(ipAddress.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
                 socket.BeginConnect(remoteEP, ConnectCallback, socket);
@@ -110,7 +111,7 @@ namespace XF_BrileRix
 
                     DataController.ReaderConnection.WifiConnectionState = WifiState.WifiConnected;
 
-                    MessagingCenter.Send(this, MessageCenterMsgs.WifiConnectionState.ToString());
+                    MessagingCenter.Send(DataController.ReaderConnection, MessageCenterMsgs.WifiConnectionState.ToString());
 				}
                 else
                 {
@@ -177,8 +178,10 @@ namespace XF_BrileRix
                         rcrvBytes.Add(state.buffer[i]);
                     }
 
-					client.BeginReceive(state.buffer, 0, 1024, 0, ReceiveCallback, state);
-
+                    // A reply longer than one read is handed on only when all of it is in: its
+                    // message length (bytes 6-7) + 4, as MqttAdapter.ProcessReceivedData reassembles.
+                    if (rcrvBytes.Count >= 8 && rcrvBytes.Count >= ((rcrvBytes[6] << 8) | rcrvBytes[7]) + 4)
+                    {
 					var protokollMessage = new EvbevioProtokolMsg();
 
                     protokollMessage.Response = rcrvBytes.ToArray();
@@ -186,6 +189,9 @@ namespace XF_BrileRix
                     ReceiveDone.Set();
                     
                     MessagingCenter.Send(protokollMessage, MessageCenterMsgs.PacketResponse.ToString());
+                    }
+
+					client.BeginReceive(state.buffer, 0, 1024, 0, ReceiveCallback, state);
 				}
                 else
                 {
@@ -207,7 +213,7 @@ namespace XF_BrileRix
                 {
                     DataController.ReaderConnection.WifiConnectionState = WifiState.WifiNetworkSubsystemIsDown;
 
-                    MessagingCenter.Send(this, MessageCenterMsgs.WifiConnectionState.ToString());
+                    MessagingCenter.Send(DataController.ReaderConnection, MessageCenterMsgs.WifiConnectionState.ToString());
 
                     Crashes.TrackError(E);
 

@@ -91,15 +91,14 @@ namespace Plugin.BLE
         }
 
         /// <summary>
-        /// Agrees the ATT MTU (at most 517, the Bluetooth limit); the reader is told so that it cuts
-        /// its notifications to MTU - 3 bytes.
+        /// Agrees the ATT MTU with the reader (23-517, the Bluetooth limits); the reader then cuts its
+        /// notifications to MTU - 3 bytes, and writes may be as long.
         /// </summary>
         public async Task<int> RequestMtuAsync(int requestValue)
         {
             var link = _link;
             if (link == null) return _mtu;
-            _mtu = Math.Max(23, Math.Min(requestValue, 517));
-            await link.SetMtuAsync(_mtu);
+            _mtu = await link.ExchangeMtuAsync(Math.Max(23, Math.Min(requestValue, 517)));
             return _mtu;
         }
 

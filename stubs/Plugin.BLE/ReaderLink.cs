@@ -1,12 +1,12 @@
 // Stands in for the air between the phone's Bluetooth LE radio and a door reader: a socket to the
-// reader stand-in's BLE endpoint on this machine. Both sides send frames: kind (1 byte), length
-// (2 bytes, big-endian), payload. The reader opens with 'A' (its advertisement, JSON: name, id, rssi
-// and optionally service/write/notify ids); the phone sends 'M' (the agreed ATT MTU, 2 bytes) and
-// 'W' (one GATT write); the reader sends 'N' (one notification).
+// reader stand-in's BLE endpoint on this machine (/work/brief/ble_endpoint.md). Both sides send
+// records: type (1 byte), length (2 bytes, big-endian), payload. The reader opens with 0x00 (its
+// advertisement: the UTF-8 name); the phone sends 0x01 (one GATT write) and 0x03 (the ATT MTU asked
+// for, answered by 0x03 with the MTU in force); the reader sends 0x02 (one notification).
 using System;
 using System.Net.Sockets;
+using System.Security.Cryptography;
 using System.Text;
-using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -14,6 +14,12 @@ namespace Plugin.BLE
 {
     internal sealed class ReaderLink : IDisposable
     {
+        const byte AdvertRecord = 0x00, WriteRecord = 0x01, NotifyRecord = 0x02, MtuRecord = 0x03;
+
+        /// <summary>
+        /// What a scan shows of a reader. The endpoint sends only the name; the id stands for the
+        /// reader's radio address, so it is made from the endpoint address and stays the same.
+        /// </summary>
         internal class Advertisement
         {
             public string Name { get; set; }
@@ -25,13 +31,13 @@ namespace Plugin.BLE
         }
 
         readonly TcpClient _client;
-        readonly NetworkStream _stream;
+        NetworkStream _stream;
         readonly SemaphoreSlim _writeLock = new SemaphoreSlim(1, 1);
+        TaskCompletionSource<int> _mtuAnswer;
 
         ReaderLink(TcpClient client)
         {
             _client = client;
-            _stream = client.GetStream();
         }
 
         internal Advertisement Advert { get; private set; }
@@ -53,10 +59,11 @@ namespace Plugin.BLE
                 {
                     timeout.CancelAfter(3000);
                     await client.ConnectAsync(host, port, timeout.Token);
+                    link._stream = client.GetStream();
                     var (kind, payload) = await link.ReadFrameAsync(timeout.Token);
-                    if (kind != 'A' || payload == null)
+                    if (kind != AdvertRecord || payload == null)
                         throw new InvalidOperationException("no advertisement from " + endpoint);
-                    link.Advert = ParseAdvert(payload);
+                    link.Advert = ParseAdvert(endpoint, payload);
                 }
                 return link;
             }
@@ -81,28 +88,33 @@ namespace Plugin.BLE
             }
         }
 
-        static Advertisement ParseAdvert(byte[] payload)
+        static Advertisement ParseAdvert(string endpoint, byte[] payload)
         {
-            var json = JsonDocument.Parse(payload).RootElement;
-            var advert = new Advertisement();
-            foreach (var p in json.EnumerateObject())
+            using (var md5 = MD5.Create())
             {
-                switch (p.Name.ToLowerInvariant())
+                return new Advertisement
                 {
-                    case "name": advert.Name = p.Value.GetString(); break;
-                    case "id": advert.Id = Guid.Parse(p.Value.GetString()); break;
-                    case "rssi": advert.Rssi = p.Value.GetInt32(); break;
-                    case "service": advert.ServiceId = Guid.Parse(p.Value.GetString()); break;
-                    case "write": advert.WriteId = Guid.Parse(p.Value.GetString()); break;
-                    case "notify": advert.NotifyId = Guid.Parse(p.Value.GetString()); break;
-                }
+                    Name = Encoding.UTF8.GetString(payload),
+                    Id = new Guid(md5.ComputeHash(Encoding.UTF8.GetBytes("reader " + endpoint))),
+                    ServiceId = new Guid(md5.ComputeHash(Encoding.UTF8.GetBytes("service " + endpoint))),
+                    WriteId = new Guid(md5.ComputeHash(Encoding.UTF8.GetBytes("write " + endpoint))),
+                    NotifyId = new Guid(md5.ComputeHash(Encoding.UTF8.GetBytes("notify " + endpoint)))
+                };
             }
-            return advert;
         }
 
-        internal Task WriteAsync(byte[] data, CancellationToken token) => SendFrameAsync('W', data, token);
+        internal Task WriteAsync(byte[] data, CancellationToken token) => SendFrameAsync(WriteRecord, data, token);
 
-        internal Task SetMtuAsync(int mtu) => SendFrameAsync('M', new[] { (byte)(mtu >> 8), (byte)mtu }, CancellationToken.None);
+        /// <summary>Asks for an MTU and gives the one the reader puts in force.</summary>
+        internal async Task<int> ExchangeMtuAsync(int mtu)
+        {
+            var answer = new TaskCompletionSource<int>(TaskCreationOptions.RunContinuationsAsynchronously);
+            _mtuAnswer = answer;
+            await SendFrameAsync(MtuRecord, new[] { (byte)(mtu >> 8), (byte)mtu }, CancellationToken.None);
+            if (await Task.WhenAny(answer.Task, Task.Delay(3000)) != answer.Task)
+                throw new TimeoutException("no MTU answer");
+            return answer.Task.Result;
+        }
 
         /// <summary>The next notification, or null when the reader hangs up.</summary>
         internal async Task<byte[]> ReadNotificationAsync()
@@ -110,14 +122,16 @@ namespace Plugin.BLE
             while (true)
             {
                 var (kind, payload) = await ReadFrameAsync(CancellationToken.None);
-                if (payload == null || kind == 'N') return payload;
+                if (payload == null || kind == NotifyRecord) return payload;
+                if (kind == MtuRecord && payload.Length == 2)
+                    _mtuAnswer?.TrySetResult((payload[0] << 8) | payload[1]);
             }
         }
 
-        async Task SendFrameAsync(char kind, byte[] payload, CancellationToken token)
+        async Task SendFrameAsync(byte kind, byte[] payload, CancellationToken token)
         {
             var frame = new byte[3 + payload.Length];
-            frame[0] = (byte)kind;
+            frame[0] = kind;
             frame[1] = (byte)(payload.Length >> 8);
             frame[2] = (byte)payload.Length;
             Buffer.BlockCopy(payload, 0, frame, 3, payload.Length);
@@ -132,13 +146,13 @@ namespace Plugin.BLE
             }
         }
 
-        async Task<(char kind, byte[] payload)> ReadFrameAsync(CancellationToken token)
+        async Task<(byte kind, byte[] payload)> ReadFrameAsync(CancellationToken token)
         {
             var head = new byte[3];
-            if (!await ReadExactlyAsync(head, token)) return ('\0', null);
+            if (!await ReadExactlyAsync(head, token)) return (0, null);
             var payload = new byte[(head[1] << 8) | head[2]];
-            if (!await ReadExactlyAsync(payload, token)) return ('\0', null);
-            return ((char)head[0], payload);
+            if (!await ReadExactlyAsync(payload, token)) return (0, null);
+            return (head[0], payload);
         }
 
         async Task<bool> ReadExactlyAsync(byte[] buffer, CancellationToken token)

@@ -1,4 +1,5 @@
 using System;
+using System.Buffers;
 using System.Linq;
 using System.Net.Security;
 using System.Text;
@@ -8,7 +9,6 @@ using Evbevio;
 
 using Microsoft.AppCenter.Crashes;
 using MQTTnet;
-using MQTTnet.Client;
 using MQTTnet.Formatter;
 using MQTTnet.Protocol;
 using MQTTnet.Packets;
@@ -34,7 +34,7 @@ namespace XF_BrileRix.Common
         private int _connectRetryCounter = 0;
 
         private IMqttClient mqttClient = null;
-        private MqttFactory mqttFactory = null;
+        private MqttClientFactory mqttFactory = null;
 
         private readonly object subscriber = new object();
 
@@ -103,7 +103,7 @@ namespace XF_BrileRix.Common
         {
             DataController.ReaderConnection.MqttConnectionState = MqttState.Connecting;
 
-            mqttFactory = new MqttFactory();
+            mqttFactory = new MqttClientFactory();
             using (mqttClient = mqttFactory.CreateMqttClient())
             {
                 var mqttClientOptions = new MqttClientOptionsBuilder()
@@ -183,7 +183,7 @@ namespace XF_BrileRix.Common
                         {
                             if (DataController.ReaderConnection.CommunicationType == CurrentCommunicationType.MQTT)
                             {
-                                var jsonString = Encoding.Default.GetString(args.ApplicationMessage.PayloadSegment.ToArray());
+                                var jsonString = Encoding.Default.GetString(args.ApplicationMessage.Payload.ToArray());
                                 var mqttMsg = JsonConvert.DeserializeObject<BrilerixMqttModel>(jsonString);
                                 byte[] data = null;
 
@@ -282,7 +282,7 @@ namespace XF_BrileRix.Common
 
                         mqttClient.ApplicationMessageReceivedAsync += args =>
                         {
-                            var jsonString = Encoding.Default.GetString(args.ApplicationMessage.PayloadSegment.ToArray());
+                            var jsonString = Encoding.Default.GetString(args.ApplicationMessage.Payload.ToArray());
                             var mqttMsg = JsonConvert.DeserializeObject<BrilerixMqttModel>(jsonString).data;
                             DataController.SendRequestMessageDirect(mqttMsg, true);
                             return Task.CompletedTask;

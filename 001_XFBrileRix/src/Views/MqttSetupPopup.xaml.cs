@@ -55,8 +55,8 @@ namespace XF_BrileRix.Views
             {   //use defaults
                 _mqttUsername = _selectedDevice.Name;
                 _selectedDevice.MqttBrokerUsername = _mqttUsername;
-                _selectedDevice.MqttBrokerUrl = "mqtt.broker-host.example";
-                _selectedDevice.MqttBrokerPort = 8883;
+                _selectedDevice.MqttBrokerUrl = Environment.GetEnvironmentVariable("BRILERIX_BROKER_HOST") ?? "mqtt.broker-host.example";
+                _selectedDevice.MqttBrokerPort = int.Parse(Environment.GetEnvironmentVariable("BRILERIX_BROKER_PORT") ?? "8883");
                 _selectedDevice.MqttEncryptionF = 130;
             }
 
