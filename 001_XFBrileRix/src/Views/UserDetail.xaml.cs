@@ -251,7 +251,7 @@ namespace XF_BrileRix.Views
           _user.RemoveKeycode(keycode);
           _user.DataChanged();
           DataController.DeviceTimers.DataChanged();
-          if (PopupNavigation.PopupStack.Count > 0)
+          if (PopupNavigation.Instance.PopupStack.Count > 0)
           {
             PopupNavigation.Instance.PopAllAsync(true);
           }
