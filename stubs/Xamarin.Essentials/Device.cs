@@ -1,5 +1,6 @@
 // Stand-in for Xamarin.Essentials' DeviceInfo, DeviceDisplay and FileSystem (the served netstandard
-// build throws): the plain values of an Android phone, and a cache folder in the temp folder.
+// build throws): the plain values of an Android 13 phone (those the Android stand-in starts with),
+// and a cache folder in the temp folder.
 using System;
 using System.IO;
 
@@ -7,7 +8,7 @@ namespace Xamarin.Essentials
 {
     public static class DeviceInfo
     {
-        public static string Model => "Phone stand-in";
+        public static string Model => "Pixel 7";
 
         public static Version Version => new Version(13, 0);
 
@@ -54,7 +55,7 @@ namespace Xamarin.Essentials
     {
         public static bool KeepScreenOn { get; set; }
 
-        public static DisplayInfo MainDisplayInfo => new DisplayInfo(1080, 2340);
+        public static DisplayInfo MainDisplayInfo => new DisplayInfo(1080, 2400);
     }
 
     public readonly struct DisplayInfo
