@@ -281,9 +281,10 @@ namespace Android.Content.Res
 
         static void Load()
         {
-            if (byId != null)
+            if (designer != null)
                 return;
             byId = new Dictionary<int, (string, string)>();
+            strings = new Dictionary<string, string>();
             foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
             {
                 var attr = asm.GetCustomAttribute<ResourceDesignerAttribute>();
@@ -297,7 +298,6 @@ namespace Android.Content.Res
             foreach (var kind in designer.GetNestedTypes())
                 foreach (var field in kind.GetFields(BindingFlags.Public | BindingFlags.Static).Where(f => f.FieldType == typeof(int)))
                     byId[(int)field.GetValue(null)] = (kind.Name.ToLowerInvariant(), field.Name);
-            strings = new Dictionary<string, string>();
             using var stream = assembly.GetManifestResourceStream("Resources/values/strings.xml");
             if (stream != null)
                 foreach (var e in XDocument.Load(stream).Root.Elements("string"))
@@ -338,7 +338,7 @@ namespace Android.Content.Res
             Load();
             if (!byId.TryGetValue(id, out var r))
                 return null;
-            var prefix = "Resources/" + r.Type + "/" + r.Name.ToLowerInvariant() + ".";
+            var prefix = ("Resources/" + r.Type + "/" + r.Name + ".").ToLowerInvariant();
             var file = assembly.GetManifestResourceNames().FirstOrDefault(n => n.ToLowerInvariant().StartsWith(prefix));
             return file == null ? null : assembly.GetManifestResourceStream(file);
         }

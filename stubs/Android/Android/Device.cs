@@ -69,9 +69,9 @@ namespace Android.Locations
         public const string GpsProvider = "gps";
         public const string NetworkProvider = "network";
 
+        /// <summary>False for a provider the phone does not have.</summary>
         public bool IsProviderEnabled(string provider) =>
-            provider == GpsProvider ? Phone.GpsOn : provider == NetworkProvider ? Phone.NetworkLocationOn
-            : throw new Java.Lang.IllegalArgumentException("provider doesn't exist: " + provider);
+            provider == GpsProvider ? Phone.GpsOn : provider == NetworkProvider && Phone.NetworkLocationOn;
     }
 }
 

@@ -145,7 +145,13 @@ namespace Android.StandIn
             var top = Activities.LastOrDefault();
             if (top != null && top.GetType() == intent.ComponentType && (intent.Flags & ActivityFlags.SingleTop) != 0)
             {
+                // A resumed activity is paused for the new intent and resumed after it.
+                bool resumed = top.IsResumed;
+                if (resumed)
+                    top.PerformPause();
                 top.PerformNewIntent(intent);
+                if (resumed)
+                    top.PerformResume();
                 return top;
             }
             top?.PerformPause();
