@@ -98,17 +98,10 @@ namespace Android.App
         public abstract IBinder OnBind(Intent intent);
 
         public void StartForeground(int id, Notification notification) => Phone.Notifications.Add(notification);
-
-        public void StopForeground(bool removeNotification) { }
-
-        public void StopSelf() => Phone.StopService(new Intent(this, GetType()));
     }
 
     public class Notification : Java.Lang.Object
     {
-        public string ChannelId { get; set; }
-        public string Title { get; set; }
-        public string Text { get; set; }
     }
 
     [Flags]
@@ -179,13 +172,9 @@ namespace Android.App
         public string Theme { get; set; }
         public bool MainLauncher { get; set; }
         public bool NoHistory { get; set; }
-        public bool Exported { get; set; }
-        public LaunchMode LaunchMode { get; set; }
         public ConfigChanges ConfigurationChanges { get; set; }
         public ScreenOrientation ScreenOrientation { get; set; }
     }
-
-    public enum LaunchMode { Multiple = 0, SingleTop = 1, SingleTask = 2, SingleInstance = 3 }
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class ServiceAttribute : Attribute
@@ -193,11 +182,7 @@ namespace Android.App
         public string Name { get; set; }
         public bool Enabled { get; set; }
         public bool Exported { get; set; }
-        public ForegroundService ForegroundServiceType { get; set; }
     }
-
-    [Flags]
-    public enum ForegroundService { TypeNone = 0, TypeDataSync = 1, TypeLocation = 8, TypeConnectedDevice = 16 }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class IntentFilterAttribute : Attribute
@@ -205,8 +190,6 @@ namespace Android.App
         public IntentFilterAttribute(string[] actions) => Actions = actions;
 
         public string[] Actions { get; }
-        public string[] Categories { get; set; }
         public int Priority { get; set; }
-        public string DataScheme { get; set; }
     }
 }

@@ -33,11 +33,6 @@ namespace Java.Lang
         public Exception(string message) : base(message) { }
     }
 
-    public class Throwable : Exception
-    {
-        public Throwable(string message) : base(message) { }
-    }
-
     public class IllegalArgumentException : Exception
     {
         public IllegalArgumentException(string message) : base(message) { }
@@ -46,11 +41,6 @@ namespace Java.Lang
     public class IllegalStateException : Exception
     {
         public IllegalStateException(string message) : base(message) { }
-    }
-
-    public class SecurityException : Exception
-    {
-        public SecurityException(string message) : base(message) { }
     }
 
     public class ClassNotFoundException : Exception

@@ -15,7 +15,6 @@ namespace Android.Nfc
     {
         public const string ActionTagDiscovered = "android.nfc.action.TAG_DISCOVERED";
         public const string ActionTechDiscovered = "android.nfc.action.TECH_DISCOVERED";
-        public const string ActionNdefDiscovered = "android.nfc.action.NDEF_DISCOVERED";
         public const string ExtraTag = "android.nfc.extra.TAG";
         public const string ExtraNdefMessages = "android.nfc.extra.NDEF_MESSAGES";
 
@@ -115,7 +114,6 @@ namespace Android.Nfc
         public const short TnfEmpty = 0;
         public const short TnfWellKnown = 1;
         public static readonly byte[] RtdUri = { (byte)'U' };
-        public static readonly byte[] RtdText = { (byte)'T' };
 
         public NdefRecord(short tnf, byte[] type, byte[] id, byte[] payload)
         {
