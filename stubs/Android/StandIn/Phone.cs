@@ -103,8 +103,6 @@ namespace Android.StandIn
         /// <summary>The app's activities, the one in front last.</summary>
         public static List<Activity> Activities { get; } = new List<Activity>();
 
-        public static Activity Foreground => Activities.LastOrDefault(a => a.IsResumed);
-
         /// <summary>Services started and not stopped.</summary>
         public static Dictionary<Type, Service> Services { get; } = new Dictionary<Type, Service>();
 
@@ -154,7 +152,8 @@ namespace Android.StandIn
                     top.PerformResume();
                 return top;
             }
-            top?.PerformPause();
+            if (top != null && top.IsResumed)
+                top.PerformPause();
             var activity = (Activity)Activator.CreateInstance(intent.ComponentType);
             activity.Intent = intent;
             Activities.Add(activity);
@@ -163,7 +162,8 @@ namespace Android.StandIn
             activity.PerformResume();
             if (top != null)
             {
-                top.PerformStop();
+                if (!top.IsStopped)
+                    top.PerformStop();
                 if (top.NoHistory)
                     top.Finish();
             }
