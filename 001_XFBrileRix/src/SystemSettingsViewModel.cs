@@ -10,7 +10,6 @@ using Newtonsoft.Json.Linq;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using XF_BrileRix.Common;
-using XF_BrileRix.Translations;
 
 namespace XF_BrileRix
 {

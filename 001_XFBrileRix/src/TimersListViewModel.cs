@@ -10,7 +10,6 @@ using System.Collections.Specialized;
 using Xamarin.Forms;
 using XF_BrileRix.Common;
 using XF_BrileRix.Resources;
-using XF_BrileRix.Events;
 
 namespace XF_BrileRix
 {

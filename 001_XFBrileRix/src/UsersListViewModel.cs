@@ -11,7 +11,6 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
-using XF_BrileRix.Events;
 using Microsoft.AppCenter.Crashes;
 
 namespace XF_BrileRix
