@@ -228,7 +228,7 @@ namespace XF_BrileRix
                         {
                             Crashes.TrackError(ex);
                         }
-                    }).Wait();
+                    }).Wait(TimeSpan.FromSeconds(10));
                 }
             }
 
