@@ -400,12 +400,16 @@ namespace XF_BrileRix
         }
 
         /// <summary>
-        /// An unconfigured reader announces the factory name; the name is compared without case and
-        /// surrounding spaces, since callers pass names, SSIDs and lower-cased SSIDs.
+        /// An unconfigured reader announces the factory name, alone or with "_" and its serial
+        /// (BRILERIX_0001); compared without case and surrounding spaces, since callers pass names,
+        /// SSIDs and lower-cased SSIDs.
         /// </summary>
         public static bool IsFactorySSID(string ssid)
         {
-            return ssid != null && string.Equals(ssid.Trim(), SystemSettings.SsidBrilerix, StringComparison.OrdinalIgnoreCase);
+            if (ssid == null) return false;
+            string name = ssid.Trim();
+            return string.Equals(name, SystemSettings.SsidBrilerix, StringComparison.OrdinalIgnoreCase)
+                || name.StartsWith(SystemSettings.SsidBrilerix + "_", StringComparison.OrdinalIgnoreCase);
         }
 
         public static IEnumerable<BrilerixUser> getAllUsers()
