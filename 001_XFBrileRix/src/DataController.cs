@@ -287,6 +287,7 @@ namespace XF_BrileRix
             IsInitDataLoading = true;
             InitLoadOK = false;
             InitloadSW.Restart();
+            bool wasInit = SystemSettings.Init;
             Task.Run(async () =>
             {
                 bool ok = true;
@@ -301,7 +302,7 @@ namespace XF_BrileRix
                 }
                 finally
                 {
-                    SystemSettings.Init = false;
+                    SystemSettings.Init = wasInit;
                     ReaderConnection.InitSequenceLoadingPercent = 1;
                     InitLoadOK = ok;
                     IsInitDataLoading = false;
