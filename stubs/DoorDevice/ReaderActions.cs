@@ -2,6 +2,7 @@
 // sensor, a code on the keypad, a phone held to it, the admin finger, cancel) and the system
 // state that GET_SYSTEM_STATE reports (enrolment, admin confirmation, reset).
 using System.Security.Cryptography;
+using System.Text;
 
 namespace DoorDevice
 {
@@ -116,6 +117,11 @@ namespace DoorDevice
             Say($"door opened (io {io:X2})");
         }
 
+        /// <summary>
+        /// GET_RLOGIN_ACCESS: pairing (LEARN_NEW_DEVICE) is DENIED unless the reader is in pairing
+        /// mode (`learn`, the admin finger with nothing pending, or NFC enrolment); the reply carries
+        /// the admin session token and a fresh challenge for SET_RLOGIN_TASK.
+        /// </summary>
         private (int, int) RLoginAccess(int ruser, int task, BodyWriter w)
         {
             long sysInfo = 0;
@@ -123,54 +129,77 @@ namespace DoorDevice
                 sysInfo = Learning ? 0x00000001 : 0x80000000;
             else if (task == 162)
                 sysInfo = 0x00000002;
-            else if (task == 161)
-            {
-                if (AdminToken.Any(b => b != 0))
-                    sysInfo = 0x00001000;
-                else
-                    AdminToken = RandomNumberGenerator.GetBytes(4);
-            }
-            w.U32(sysInfo).Bytes(AdminToken, 4).Bytes(RandomNumberGenerator.GetBytes(16));
+            else if (task == 161 && AdminToken.Any(b => b != 0))
+                sysInfo = 0x00001000;
+            if (task == 161 && AdminToken.All(b => b == 0))
+                AdminToken = RandomNumberGenerator.GetBytes(4);
+            _challenge = RandomNumberGenerator.GetBytes(16);
+            w.U32(sysInfo).Bytes(AdminToken, 4).Bytes(_challenge);
             Say($"remote login asked: user {ruser}, task {task}");
             return (1, ErrOk);
         }
 
+        private byte[] _challenge;
+
         private bool Learning => _phoneLearning || _state == LearnNfc;
+
+        /// <summary>
+        /// The phone id in SET_RLOGIN_TASK: RC6 with the first 16 bytes of SHA1 of the challenge
+        /// (as upper-case hex text), padding 0x80 0x00.. removed.
+        /// </summary>
+        private string PhoneId(byte[] exec)
+        {
+            if (_challenge == null || exec.Length == 0 || exec.Length % 16 != 0)
+                return Convert.ToHexString(exec);
+            var key = SHA1.HashData(Encoding.UTF8.GetBytes(Convert.ToHexString(_challenge))).Take(16).ToArray();
+            var plain = Crypto.Rc6Decrypt(exec, key);
+            int end = plain.Length;
+            while (end > 0 && plain[end - 1] == 0) end--;
+            if (end > 0 && plain[end - 1] == 0x80) end--;
+            return Encoding.UTF8.GetString(plain, 0, end);
+        }
 
         private (int, int) RLoginTask(int task, byte[] exec)
         {
-            string key = Convert.ToHexString(exec);
+            string imei = PhoneId(exec);
+            var known = State.Phones.FirstOrDefault(x => x.Imei == imei);
             switch (task)
             {
-                case 160: // LEARN_NEW_DEVICE
+                case 160: // LEARN_NEW_DEVICE: 0 paired, 0x17 paired before, 0xFF not in pairing mode
                     if (!Learning)
                         return (1, 0xFF);
                     _phoneLearning = false;
-                    int id = AddPhone(new PhoneRecord { Imei = key, UserIx = _state == LearnNfc ? _enrollUser : 0xFF,
+                    if (known != null)
+                        return (1, 0x17);
+                    int id = AddPhone(new PhoneRecord { Imei = imei, UserIx = _state == LearnNfc ? _enrollUser : 0xFF,
                         Timerx = _state == LearnNfc ? _enrollTimer : 0xFF }, 1);
                     AddLog(202, 0xFF, id);
                     if (_state == LearnNfc)
                         Finish(NfcSuccess, id);
                     return (1, ErrOk);
-                case 161: // ADMINISTRATION
-                    AddLog(1);
-                    Say("admin session granted");
+                case 161: // ADMINISTRATION: a paired phone (or the first phone of a new reader)
+                    if (known == null && State.Phones.Count > 0)
+                    {
+                        AddLog(5);
+                        return (2, 0x14);
+                    }
+                    if (known == null)
+                        AddPhone(new PhoneRecord { Imei = imei }, 1);
+                    AddLog(1, known?.UserIx ?? 0xFF, known?.Id ?? 0xFF);
+                    Say("admin session granted to " + imei);
                     return (1, ErrOk);
                 case 162: // DELETE
-                    {
-                        var p = State.Phones.FirstOrDefault(x => x.Imei == key);
-                        if (p == null)
-                            return (2, ErrBadPhone);
-                        State.Phones.Remove(p);
-                        AddLog(33, p.UserIx, p.Id);
-                        return (1, ErrOk);
-                    }
-                case 0: case 1: OpenDoor(0x01, 0xFF, 0xFF, 1); return (1, ErrOk);
-                case 2: OpenDoor(0x04, 0xFF, 0xFF, 1); return (1, ErrOk);
-                case 3: OpenDoor(0x10, 0xFF, 0xFF, 1); return (1, ErrOk);
-                case 4: OpenDoor(0x20, 0xFF, 0xFF, 1); return (1, ErrOk);
-                case 5: OpenDoor(0x30, 0xFF, 0xFF, 1); return (1, ErrOk);
-                default: return (1, ErrOk);
+                    if (known == null)
+                        return (2, ErrBadPhone);
+                    State.Phones.Remove(known);
+                    AddLog(33, known.UserIx, known.Id);
+                    return (1, ErrOk);
+                default:
+                    if (known != null && !Allowed(known))
+                        return (2, ErrBadPhone);
+                    int io = task switch { 0 or 1 => 0x01, 2 => 0x04, 3 => 0x10, 4 => 0x20, 5 => 0x30, _ => 0 };
+                    OpenDoor(io, known?.UserIx ?? 0xFF, known?.Id ?? 0xFF, 1);
+                    return (1, ErrOk);
             }
         }
 
@@ -280,7 +309,10 @@ namespace DoorDevice
             lock (_lock)
             {
                 if (_state != AdminRequested)
-                    return "nothing waits for the admin";
+                {
+                    _phoneLearning = confirm;
+                    return confirm ? "admin mode: the reader waits for a phone to pair" : "nothing waits for the admin";
+                }
                 var next = _afterAdmin;
                 _afterAdmin = null;
                 _stateQueue.Enqueue((confirm ? AdminConfirmed : AdminRefused, 0));
