@@ -9,14 +9,11 @@ using Plugin.BLE.Abstractions.EventArgs;
 
 namespace Plugin.BLE.Abstractions
 {
-    public enum BluetoothState { Unknown, Unavailable, Unauthorized, TurningOn, On, TurningOff, Off }
-
     public enum DeviceState { Disconnected, Connecting, Connected, Limited }
 }
 
 namespace Plugin.BLE.Abstractions.EventArgs
 {
-    using Plugin.BLE.Abstractions;
     using Plugin.BLE.Abstractions.Contracts;
 
     public class BluetoothStateChangedArgs : System.EventArgs
@@ -70,6 +67,8 @@ namespace Plugin.BLE.Abstractions.Exceptions
 namespace Plugin.BLE.Abstractions.Contracts
 {
     using Plugin.BLE.Abstractions;
+
+    public enum BluetoothState { Unknown, Unavailable, Unauthorized, TurningOn, On, TurningOff, Off }
 
     public interface IBluetoothLE
     {
