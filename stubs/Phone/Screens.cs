@@ -1,0 +1,109 @@
+// Stand-in for the phone's display: a page as text, one line a visible control (its x:Name and text or value), the rows
+// of its lists as Forms realises their cells, as a renderer would draw them.
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+
+namespace PhoneStandIn
+{
+    static class Screens
+    {
+        /// <summary>The page in front inside a NavigationPage / TabbedPage.</summary>
+        public static Page Shown(Page page) => page switch
+        {
+            NavigationPage navigation => Shown(navigation.CurrentPage),
+            TabbedPage tabbed => Shown(tabbed.CurrentPage),
+            FlyoutPage flyout => Shown(flyout.Detail),
+            _ => page,
+        };
+
+        /// <summary>Visible views with their x:Name (null when they have none), in screen order.</summary>
+        public static IEnumerable<(string Name, View View)> Named(Page page)
+        {
+            var names = new Dictionary<Element, string>();
+            var views = new List<View>();
+            Walk(page, names, views);
+            return views.Select(v => (names.TryGetValue(v, out var n) ? n : null, v));
+        }
+
+        static void Walk(Element element, Dictionary<Element, string> names, List<View> views)
+        {
+            // x:Name fields that XamlG generates in the page and in the app's own controls.
+            if (element.GetType().Assembly != typeof(Element).Assembly)
+                for (var type = element.GetType(); type != null && type != typeof(Element); type = type.BaseType)
+                    foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly))
+                        if (field.GetValue(element) is Element named && !names.ContainsKey(named))
+                            names[named] = field.Name;
+            if (element is VisualElement visual && !visual.IsVisible)
+                return;
+            if (element is View view)
+                views.Add(view);
+            if (element is ListView)
+                return;
+            foreach (var child in ((IElementController)element).LogicalChildren)
+                Walk(child, names, views);
+        }
+
+        public static void Print(Page page, StringBuilder text)
+        {
+            text.AppendLine($"{page.GetType().Name} \"{page.Title}\"");
+            foreach (var (name, view) in Named(page))
+            {
+                var shown = Describe(view, name != null || view.GestureRecognizers.Count > 0);
+                if (shown == null)
+                    continue;
+                text.AppendLine("  " + (name == null ? "" : name + ": ") + shown + (view.IsEnabled ? "" : " (disabled)"));
+                if (view is ListView list)
+                    Rows(list, text);
+            }
+        }
+
+        static void Rows(ListView list, StringBuilder text)
+        {
+            var cells = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
+            for (int i = 0; i < cells.Count; i++)
+            {
+                var cell = cells[i];
+                var parts = cell switch
+                {
+                    ViewCell viewCell => Named(viewCell.View).Select(v => Describe(v.View, true)).Where(s => s != null && s != "[tap]"),
+                    TextCell textCell => new[] { textCell.Text, textCell.Detail },
+                    _ => new[] { cell.BindingContext?.ToString() },
+                };
+                text.AppendLine($"    [{i}] " + string.Join(" | ", parts.Where(s => !string.IsNullOrEmpty(s))));
+            }
+        }
+
+        static IEnumerable<(string Name, View View)> Named(View root)
+        {
+            var names = new Dictionary<Element, string>();
+            var views = new List<View>();
+            Walk(root, names, views);
+            return views.Select(v => ((string)null, v));
+        }
+
+        /// <summary>A control as the user sees it; null for what shows nothing by itself (layouts, decorations).</summary>
+        static string Describe(View view, bool always) => view switch
+        {
+            Label label => label.Text ?? label.FormattedText?.ToString(),
+            Button button => "[" + button.Text + "]",
+            Entry entry => "entry \"" + entry.Text + "\"" + (string.IsNullOrEmpty(entry.Text) ? " (" + entry.Placeholder + ")" : ""),
+            Editor editor => "editor \"" + editor.Text + "\"",
+            Switch sw => "switch " + (sw.IsToggled ? "on" : "off"),
+            CheckBox box => "checkbox " + (box.IsChecked ? "on" : "off"),
+            Slider slider => $"slider {slider.Value} ({slider.Minimum}-{slider.Maximum})",
+            Stepper stepper => $"stepper {stepper.Value}",
+            Picker picker => $"picker {picker.SelectedIndex}: {picker.SelectedItem} ({picker.Title}; {picker.Items.Count} items)",
+            DatePicker date => "date " + date.Date.ToString("yyyy-MM-dd"),
+            TimePicker time => "time " + time.Time,
+            ListView list => $"list ({((ITemplatedItemsView<Cell>)list).TemplatedItems.Count} rows)",
+            ActivityIndicator busy => busy.IsRunning ? "(busy)" : null,
+            Image image when always => "image " + (image.Source as FileImageSource)?.File,
+            ImageButton imageButton => "[image " + (imageButton.Source as FileImageSource)?.File + "]",
+            _ => always && view.GestureRecognizers.Count > 0 ? "[tap]" : null,
+        };
+    }
+}
