@@ -11,6 +11,8 @@ using Microsoft.AppCenter.Crashes;
 using XF_BrileRix.Common;
 using Exception = Java.Lang.Exception;
 
+[assembly: Xamarin.Forms.Dependency(typeof(XF_BrileRix.Droid.ToastMessage))]
+
 namespace XF_BrileRix.Droid
 {
     public class ToastMessage : IToastMessage

@@ -7,6 +7,8 @@ using System;
 using System.Linq;
 using System.Runtime.CompilerServices;
 
+[assembly: Xamarin.Forms.Dependency(typeof(XF_BrileRix.Droid.Services.FeatureService))]
+
 namespace XF_BrileRix.Droid.Services
 {
     public class FeatureService : XF_BrileRix.Services.IFeatureService
