@@ -6,6 +6,8 @@ using miviTor.Interfaces;
 using miviTor.Droid.Services;
 using Android.App;
 
+[assembly: Dependency(typeof(AndroidLocationService))]
+
 internal class AndroidLocationService : ILocationService
 {
     static Context context = Android.App.Application.Context;
