@@ -6,7 +6,7 @@ using miviTor.Interfaces;
 using miviTor.Droid.Services;
 using Android.App;
 
-[assembly: Dependency(typeof(AndroidLocationService))]
+[assembly: Xamarin.Forms.Dependency(typeof(AndroidLocationService))]
 
 internal class AndroidLocationService : ILocationService
 {
