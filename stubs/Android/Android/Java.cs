@@ -202,14 +202,14 @@ namespace Java.Util
         System.Collections.ICollection Values();
     }
 
-    /// <summary>The phone's language setting; here the host's current culture.</summary>
+    /// <summary>The phone's language setting; here the host's UI culture.</summary>
     public class Locale : Java.Lang.Object
     {
         readonly System.Globalization.CultureInfo culture;
 
         Locale(System.Globalization.CultureInfo culture) => this.culture = culture;
 
-        public static Locale Default => new Locale(System.Globalization.CultureInfo.CurrentCulture);
+        public static Locale Default => new Locale(System.Globalization.CultureInfo.CurrentUICulture);
 
         // BCP 47 tag as Java gives it ("en-GB"); "und" for no language.
         public string ToLanguageTag() => culture.Name.Length == 0 ? "und" : culture.Name;
