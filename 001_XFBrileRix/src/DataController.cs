@@ -218,7 +218,7 @@ namespace XF_BrileRix
                 {
                     // on the UI thread, so that the lists are complete before the next reply
                     // or a page reads them
-                    Device.InvokeOnMainThreadAsync(() =>
+                    Action fill = () =>
                     {
                         try
                         {
@@ -228,7 +228,11 @@ namespace XF_BrileRix
                         {
                             Crashes.TrackError(ex);
                         }
-                    }).Wait(TimeSpan.FromSeconds(10));
+                    };
+                    if (Device.IsInvokeRequired)
+                        Device.InvokeOnMainThreadAsync(fill).Wait(TimeSpan.FromSeconds(10));
+                    else
+                        fill();
                 }
             }
 
