@@ -37,9 +37,12 @@ namespace PhoneStandIn
         public const string Usage =
             "options: --script FILE  --reader-tcp HOST:PORT --reader-ble HOST:PORT  --reader-state FILE.json  --no-reader\n" +
             "         --broker HOST:PORT --broker-api URL --broker-api-key K --broker-api-secret S --broker-ca ca.pem  --no-broker\n" +
+            Actions;
+
+        public const string Actions =
             "actions: tap NAME | type NAME TEXT | toggle NAME | slide NAME VALUE | pick NAME INDEX | row LIST INDEX\n" +
             "         | alert yes|no | back | nfc URI | location LAT LON | bt on|off | wifi [SSID ...] | sleep | resume\n" +
-            "         | reader ACTION (at the reader: finger, code DIGITS, ...) | wait MS | show | quit";
+            "         | reader ACTION (at the reader: finger, code DIGITS, ...) | wait MS | show | quit\n";
     }
 
     public sealed class PhoneSession : IDisposable
@@ -149,7 +152,7 @@ namespace PhoneStandIn
                 case "reader": said = Reader?.Act(line.Trim().Substring(6)) ?? "no reader started here"; break;
                 case "wait": Headless.Loop.RunUntil(() => false, int.Parse(a1)); break;
                 case "show": break;
-                default: return "? " + PhoneOptions.Usage;
+                default: return "? " + PhoneOptions.Actions;
             }
             Headless.Loop.Pump(300);
             return (said == null ? "" : "[reader] " + said + "\n") + Screen();
@@ -175,8 +178,8 @@ namespace PhoneStandIn
                 button.SendClicked();
             else if (view is ImageButton imageButton)
                 imageButton.SendClicked();
-            else if (view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is TapGestureRecognizer tap)
-                tap.SendTapped(view);
+            else if (Screens.Tappable(view) is View tappable)
+                tappable.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(tappable);
             else
                 throw new ArgumentException("'" + name + "' takes no tap");
         }
@@ -218,7 +221,9 @@ namespace PhoneStandIn
         {
             var text = new StringBuilder();
             var page = Screens.Shown(Xamarin.Forms.Application.Current?.MainPage);
-            if (page == null)
+            if (Phone.Activities.Count == 0)
+                text.AppendLine("(the app is closed)");
+            else if (page == null)
                 text.AppendLine("(no page)");
             else
                 Screens.Print(page, text);

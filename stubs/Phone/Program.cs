@@ -55,9 +55,14 @@ namespace PhoneStandIn
                 {
                     Console.Write(phone.Do(line));
                 }
-                catch (Exception e) when (e is ArgumentException || e is FormatException || e is IndexOutOfRangeException || e is ArgumentOutOfRangeException)
+                catch (Exception e) when (e is ArgumentException || e is FormatException || e is IndexOutOfRangeException)
                 {
                     Console.WriteLine("? " + e.Message);
+                }
+                catch (Exception e)
+                {
+                    // Thrown by the app's own handler: on the phone the app would stop here.
+                    Console.WriteLine("error: " + e);
                 }
             }
             return 0;

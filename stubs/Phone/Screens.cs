@@ -103,7 +103,16 @@ namespace PhoneStandIn
             ActivityIndicator busy => busy.IsRunning ? "(busy)" : null,
             Image image when always => "image " + (image.Source as FileImageSource)?.File,
             ImageButton imageButton => "[image " + (imageButton.Source as FileImageSource)?.File + "]",
-            _ => always && view.GestureRecognizers.Count > 0 ? "[tap]" : null,
+            _ => always && Tappable(view) != null ? "[tap]" : null,
         };
+
+        /// <summary>What a finger on the view taps: the view or the nearest view around it with a tap gesture.</summary>
+        public static View Tappable(View view)
+        {
+            for (Element e = view; e != null; e = e.Parent)
+                if (e is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
+                    return v;
+            return null;
+        }
     }
 }
