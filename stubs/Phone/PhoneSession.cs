@@ -124,6 +124,10 @@ namespace PhoneStandIn
                 return "";
             string a1 = p.Length > 1 ? p[1] : null, a2 = p.Length > 2 ? p[2] : null;
             string said = null;
+            // The screen has its size: what the finger does depends on where things are.
+            foreach (var page in new[] { Screens.Shown(Xamarin.Forms.Application.Current?.MainPage), PopupNavigation.Instance.PopupStack.LastOrDefault() })
+                if (page != null)
+                    Screens.Layout(page);
             switch (p[0])
             {
                 case "tap": Tap(a1); break;
@@ -133,8 +137,8 @@ namespace PhoneStandIn
                     else View<CheckBox>(a1).IsChecked = !View<CheckBox>(a1).IsChecked;
                     break;
                 case "slide":
-                    var value = double.Parse(a2, CultureInfo.InvariantCulture);
-                    if (View<View>(a1) is Stepper st) st.Value = value; else View<Slider>(a1).Value = value;
+                    int k = line.Trim().LastIndexOf(' ');
+                    Slide(line.Trim().Substring(5, k - 5).Trim(), Number(line.Trim().Substring(k + 1)));
                     break;
                 case "pick": View<Picker>(a1).SelectedIndex = int.Parse(a2); break;
                 case "row": Row(a1, int.Parse(a2)); break;
@@ -182,6 +186,27 @@ namespace PhoneStandIn
                 tappable.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(tappable);
             else
                 throw new ArgumentException("'" + name + "' takes no tap");
+        }
+
+        /// <summary>A slider or stepper is set; a view with a pan gesture (found by name or by its text) is dragged VALUE
+        /// units to the right and let go.</summary>
+        static void Slide(string name, double value)
+        {
+            var view = Screens.Named(Front).FirstOrDefault(v => v.Name == name).View
+                ?? Screens.Named(Front).Select(v => v.View).FirstOrDefault(v => v.GestureRecognizers.OfType<PanGestureRecognizer>().Any()
+                    && Screens.Named(v).Any(t => (t.View as Label)?.Text == name))
+                ?? throw new ArgumentException("nothing to slide named '" + name + "' on the screen");
+            if (view is Slider slider)
+                slider.Value = value;
+            else if (view is Stepper stepper)
+                stepper.Value = value;
+            else
+            {
+                var pan = view.GestureRecognizers.OfType<PanGestureRecognizer>().First();
+                pan.SendPanStarted(view, 1);
+                ((IPanGestureController)pan).SendPan(view, value, 0, 1);
+                pan.SendPanCompleted(view, 1);
+            }
         }
 
         static void Row(string name, int index)

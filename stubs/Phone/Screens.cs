@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Text;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
+using Xamarin.Forms.Platform.Android;
 
 namespace PhoneStandIn
 {
@@ -77,7 +78,7 @@ namespace PhoneStandIn
             }
         }
 
-        static IEnumerable<(string Name, View View)> Named(View root)
+        public static IEnumerable<(string Name, View View)> Named(View root)
         {
             var names = new Dictionary<Element, string>();
             var views = new List<View>();
@@ -102,9 +103,17 @@ namespace PhoneStandIn
             ListView list => $"list ({((ITemplatedItemsView<Cell>)list).TemplatedItems.Count} rows)",
             ActivityIndicator busy => busy.IsRunning ? "(busy)" : null,
             Image image when always => "image " + (image.Source as FileImageSource)?.File,
+            _ when view.GestureRecognizers.OfType<PanGestureRecognizer>().Any() => "[slide]",
             ImageButton imageButton => "[image " + (imageButton.Source as FileImageSource)?.File + "]",
             _ => always && Tappable(view) != null ? "[tap]" : null,
         };
+
+        /// <summary>Lays the page out on the phone's screen (what the platform does before it draws).</summary>
+        public static void Layout(Page page)
+        {
+            Headless.AttachTree(page);
+            page.Layout(new Rectangle(Point.Zero, Device.Info.ScaledScreenSize));
+        }
 
         /// <summary>What a finger on the view taps: the view or the nearest view around it with a tap gesture.</summary>
         public static View Tappable(View view)

@@ -1,0 +1,30 @@
+using System;
+using System.IO;
+using PhoneStandIn;
+using Xamarin.Essentials;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+
+namespace XF_BrileRix.Tests
+{
+    [Collection("App")]
+    public class PhoneStartTests
+    {
+        // The start as the phone runs it (SplashActivity, MainActivity, App): the first page lists the saved readers
+        // this phone may open, as BrilerixDoorDeviceViewModel stores them.
+        [Fact]
+        public void StartingThePhoneShowsMainViewWithTheSavedReaders()
+        {
+            Environment.SetEnvironmentVariable("XF_BRILERIX_PREFS", Path.Combine(Path.GetTempPath(), "phone-start-" + Guid.NewGuid() + ".json"));
+            Preferences.Set("BrilerixDeviceList",
+                "[{\"Name\":\"FRONTDOOR\",\"CommunicationType\":\"BLE\",\"DoorOpenPermission\":true}]");
+
+            using var phone = PhoneSession.Start(new PhoneOptions { NoBroker = true });
+            Headless.Loop.RunUntil(() => phone.Screen().Contains("[0] FRONTDOOR"), 10000);
+            var screen = phone.Screen();
+
+            Assert.StartsWith("MainView", screen);
+            Assert.Contains("[0] FRONTDOOR", screen);
+        }
+    }
+}
