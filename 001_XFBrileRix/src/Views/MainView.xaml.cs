@@ -2,7 +2,7 @@
  * The first page (App sets it as the root of the NavigationPage). It lists the saved BLE readers this phone may open
  * (ConnectionViewModel.BrilerixBleOpenPermissionDeviceList), each with its door button. A tap opens the door: over
  * BLE when the reader is in range (connect, then the remote login with the open task), else through the slide popup
- * over the reader's gateway (MQTT). The reader's answer to SET_RLOGIN_TASK marks the door unlocked or failed. The NFC
+ * over the reader's gateway (MQTT); with Bluetooth off and no gateway it says so. The reader's answer to SET_RLOGIN_TASK marks the door unlocked or failed. The NFC
  * helper shows while no reader can be opened this way; the toolbar menu and the new-reader hint lead to the reader
  * list (AdminDeviceList).
  */
@@ -102,6 +102,10 @@ namespace XF_BrileRix.Views
                 slider.OpeningInProgressGWRelay1 += (s, a) => OpenOverMqtt(device, BLE_RTASK.GW_RELAY1_OPEN);
                 slider.OpeningInProgressGWRelay2 += (s, a) => OpenOverMqtt(device, BLE_RTASK.GW_RELAY2_OPEN);
                 PopupNavigation.Instance.PushAsync(slider);
+            }
+            else if (!DataController.BLEStatus.IsBLEEnabled)
+            {
+                PopupNavigation.Instance.PushAsync(new BleErrorPopup(StringResources.LogBtOFF));
             }
             else
             {
