@@ -63,7 +63,7 @@ namespace XF_BrileRix.Views
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    DisplayAlert(Resources.StringResources.DialogWarningTitle, Resources.StringResources.WrongPasswordText, Resources.StringResources.DialogButtonOKText);
+                    DisplayAlert(XF_BrileRix.Resources.StringResources.DialogWarningTitle, XF_BrileRix.Resources.StringResources.WrongPasswordText, XF_BrileRix.Resources.StringResources.DialogButtonOKText);
                 });
             });
 
@@ -155,6 +155,14 @@ namespace XF_BrileRix.Views
             GC.Collect();
 
             SubscribeToConnectionChanges();
+
+            if (_firstTime && DataController.ReaderConnection.BrilerixDoorDevices.BrilerixDoorDeviceList.Count == 0 && _deviceAddFirstHelpPopup == null)
+            {
+                _deviceAddFirstHelpPopup = new DeviceAddFirstHelpPopup();
+                _deviceAddFirstHelpPopup.DoConnect += AddNewReaderDevice_Tapped;
+                _deviceAddFirstHelpPopup.Disappearing += DeviceAddFirstHelpPopup_Disappearing;
+                await PopupNavigation.Instance.PushAsync(_deviceAddFirstHelpPopup);
+            }
 
             _firstTime = false;
 
@@ -254,10 +262,10 @@ namespace XF_BrileRix.Views
                     });
                     break;
                 case Rutine.PermissionCheckResult.LocationPermissionIsMissing:
-                    await DisplayAlert(Resources.StringResources.NoPermissionAlertTitleText, Resources.StringResources.NoLocationPermissionAlertText, Resources.StringResources.DialogButtonOKText);
+                    await DisplayAlert(XF_BrileRix.Resources.StringResources.NoPermissionAlertTitleText, XF_BrileRix.Resources.StringResources.NoLocationPermissionAlertText, XF_BrileRix.Resources.StringResources.DialogButtonOKText);
                     break;
                 case Rutine.PermissionCheckResult.BlePermissionIsMissing:
-                    await DisplayAlert(Resources.StringResources.NoPermissionAlertTitleText, Resources.StringResources.NoBlePermissionAlertText, Resources.StringResources.DialogButtonOKText);
+                    await DisplayAlert(XF_BrileRix.Resources.StringResources.NoPermissionAlertTitleText, XF_BrileRix.Resources.StringResources.NoBlePermissionAlertText, XF_BrileRix.Resources.StringResources.DialogButtonOKText);
                     break;
 
                 case Rutine.PermissionCheckResult.WifiOff:
@@ -352,11 +360,11 @@ namespace XF_BrileRix.Views
                         break;
                     case Rutine.PermissionCheckResult.LocationPermissionIsMissing:
                         btnAddNewDevice.IsEnabled = true;
-                        await DisplayAlert(Resources.StringResources.NoPermissionAlertTitleText, Resources.StringResources.NoLocationPermissionAlertText, Resources.StringResources.DialogButtonOKText);
+                        await DisplayAlert(XF_BrileRix.Resources.StringResources.NoPermissionAlertTitleText, XF_BrileRix.Resources.StringResources.NoLocationPermissionAlertText, XF_BrileRix.Resources.StringResources.DialogButtonOKText);
                         break;
                     case Rutine.PermissionCheckResult.BlePermissionIsMissing:
                         btnAddNewDevice.IsEnabled = true;
-                        await DisplayAlert(Resources.StringResources.NoPermissionAlertTitleText, Resources.StringResources.NoBlePermissionAlertText, Resources.StringResources.DialogButtonOKText);
+                        await DisplayAlert(XF_BrileRix.Resources.StringResources.NoPermissionAlertTitleText, XF_BrileRix.Resources.StringResources.NoBlePermissionAlertText, XF_BrileRix.Resources.StringResources.DialogButtonOKText);
                         break;
                 }
             }
@@ -390,7 +398,7 @@ namespace XF_BrileRix.Views
                         //Update password if we have one from MQTT server (in case it has been changed)
                         _newBTControlUnitDialog.BTDevice.Password = _newBTControlUnitDialog.WifiDevice.Password;
                         DataController.ReaderConnection.BrilerixDoorDevices.SaveDoorDeviceListLocal();
-                        DisplayAlert(Resources.StringResources.DialogWarningTitle, String.Format(Resources.StringResources.NewBTControlUnitChangedSuccess, _newBTControlUnitDialog.BTDevice.Name), Resources.StringResources.DialogButtonOKText);
+                        DisplayAlert(XF_BrileRix.Resources.StringResources.DialogWarningTitle, String.Format(XF_BrileRix.Resources.StringResources.NewBTControlUnitChangedSuccess, _newBTControlUnitDialog.BTDevice.Name), XF_BrileRix.Resources.StringResources.DialogButtonOKText);
                         _newBTControlUnitDialog = null;
                         _newBTControlUnitDialogClosed = false;
 

@@ -278,7 +278,8 @@ namespace XF_BrileRix.Views
             // Wifi
             if (device.CommunicationType == ReaderCommunicationType.Wifi)
             {
-                this.CheckWifiAvailable();
+                if (!this.CheckWifiAvailable())
+                    return;
             }
 
             // Ble
@@ -290,7 +291,7 @@ namespace XF_BrileRix.Views
                 {
                     await this.DisplayAlert(XF_BrileRix.Resources.StringResources.NoPermissionAlertTitleText,
                         XF_BrileRix.Resources.StringResources.NoBlePermissionAlertText, XF_BrileRix.Resources.StringResources.DialogButtonOKText);
-                    Common.Rutine.RequestPermissions(false, false, false, true);
+                    Common.Rutine.RequestPermissions(true, false, false, true);
                     return;
                 }
             }
@@ -563,6 +564,8 @@ namespace XF_BrileRix.Views
                             case BTState.BTLocationIsOff:
                             case BTState.BTLocationIsOn:
                             case BTState.BTScanNewDeviceResults:
+                            case BTState.BTConnectStarted:
+                            case BTState.BTRequestWithoutResponse:
                                 break;
 
                             case BTState.BTParingStarting:

@@ -41,7 +41,7 @@ namespace XF_BrileRix.Views
             }
             catch (Exception exception)
             {
-                Rutine.ShortToast(Resources.StringResources.ErrorTextLabel + exception.Message);
+                Rutine.ShortToast(XF_BrileRix.Resources.StringResources.ErrorTextLabel + exception.Message);
                 Microsoft.AppCenter.Crashes.Crashes.TrackError(exception);
             }
         }

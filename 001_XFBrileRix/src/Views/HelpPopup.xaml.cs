@@ -76,7 +76,7 @@ namespace XF_BrileRix.Views
 
                                 string playerUrl = StringResources.HelpVideoLinkHash_AddNfcAndroid;
 
-                                if(DeviceInfo.Platform == DevicePlatform.iOS)
+                                if(Xamarin.Essentials.DeviceInfo.Platform == DevicePlatform.iOS)
                                     playerUrl = StringResources.HelpVideoLinkHash_AddNfcIPhone;
 
                                 var popup = new VideoPlayerPopup(playerUrl);

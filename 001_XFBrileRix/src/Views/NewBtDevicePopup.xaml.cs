@@ -4,14 +4,6 @@ using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using XF_BrileRix.Database;
-using XF_BrileRix.Helpers;
-using XF_BrileRix.Helpers.BLE;
-using XF_BrileRix.Helpers.BLE.AbstractClasses;
-using XF_BrileRix.Helpers.BLE.Enums;
-using XF_BrileRix.Helpers.BLE.Structs;
-using XF_BrileRix.Helpers.BLE.XamarinBLE.Services;
-using XF_BrileRix.Helpers.ResolutionHelper;
 using XF_BrileRix.ViewModels;
 using Size = Xamarin.Forms.Size;
 

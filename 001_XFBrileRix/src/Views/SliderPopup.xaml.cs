@@ -74,7 +74,7 @@ namespace XF_BrileRix.Views
             // BrilerixBleDoorDeviceList is ignored: no toast appears and the popup just closes.
             if (!_selectedDevice.Busy && !_selectedDevice.Unlocking && !_selectedDevice.Unlocked && DataController.ReaderConnection.BrilerixBleDoorDeviceList.Contains(_selectedDevice))
             {
-                if (DataController.ReaderConnection.WifiConnectionState != WifiState.WifiConnecting || DataController.ReaderConnection.WifiConnectionState != WifiState.WifiConnected)
+                if (DataController.ReaderConnection.WifiConnectionState != WifiState.WifiConnecting && DataController.ReaderConnection.WifiConnectionState != WifiState.WifiConnected)
                 {
                     // Only the MQTT path can open from here. If any of the three conditions fails,
                     // for example when Available is true, the user gets the not-in-range toasts.
@@ -98,8 +98,8 @@ namespace XF_BrileRix.Views
                     }
                     else
                     {
-                        Common.Rutine.ShortToast(Resources.StringResources.BleDeviceNotInRangeText1);
-                        Common.Rutine.ShortToast(Resources.StringResources.BleDeviceNotInRangeText2);
+                        Common.Rutine.ShortToast(XF_BrileRix.Resources.StringResources.BleDeviceNotInRangeText1);
+                        Common.Rutine.ShortToast(XF_BrileRix.Resources.StringResources.BleDeviceNotInRangeText2);
                     }
                 }
             }
@@ -115,7 +115,7 @@ namespace XF_BrileRix.Views
         {
             if (!_selectedDevice.Busy && !_selectedDevice.Unlocking && !_selectedDevice.Unlocked && DataController.ReaderConnection.BrilerixBleDoorDeviceList.Contains(_selectedDevice))
             {
-                if (DataController.ReaderConnection.WifiConnectionState != WifiState.WifiConnecting || DataController.ReaderConnection.WifiConnectionState != WifiState.WifiConnected)
+                if (DataController.ReaderConnection.WifiConnectionState != WifiState.WifiConnecting && DataController.ReaderConnection.WifiConnectionState != WifiState.WifiConnected)
                 {
                     if (!_selectedDevice.Available && _selectedDevice.MqttInfoAvailable && _selectedDevice.UseMqttConnection)
                     {
@@ -129,8 +129,8 @@ namespace XF_BrileRix.Views
                     }
                     else
                     {
-                        Common.Rutine.ShortToast(Resources.StringResources.BleDeviceNotInRangeText1);
-                        Common.Rutine.ShortToast(Resources.StringResources.BleDeviceNotInRangeText2);
+                        Common.Rutine.ShortToast(XF_BrileRix.Resources.StringResources.BleDeviceNotInRangeText1);
+                        Common.Rutine.ShortToast(XF_BrileRix.Resources.StringResources.BleDeviceNotInRangeText2);
                     }
                 }
             }
@@ -145,7 +145,7 @@ namespace XF_BrileRix.Views
         {
             if (!_selectedDevice.Busy && !_selectedDevice.Unlocking && !_selectedDevice.Unlocked && DataController.ReaderConnection.BrilerixBleDoorDeviceList.Contains(_selectedDevice))
             {
-                if (DataController.ReaderConnection.WifiConnectionState != WifiState.WifiConnecting || DataController.ReaderConnection.WifiConnectionState != WifiState.WifiConnected)
+                if (DataController.ReaderConnection.WifiConnectionState != WifiState.WifiConnecting && DataController.ReaderConnection.WifiConnectionState != WifiState.WifiConnected)
                 {
                     if (!_selectedDevice.Available && _selectedDevice.MqttInfoAvailable && _selectedDevice.UseMqttConnection)
                     {
@@ -159,8 +159,8 @@ namespace XF_BrileRix.Views
                     }
                     else
                     {
-                        Common.Rutine.ShortToast(Resources.StringResources.BleDeviceNotInRangeText1);
-                        Common.Rutine.ShortToast(Resources.StringResources.BleDeviceNotInRangeText2);
+                        Common.Rutine.ShortToast(XF_BrileRix.Resources.StringResources.BleDeviceNotInRangeText1);
+                        Common.Rutine.ShortToast(XF_BrileRix.Resources.StringResources.BleDeviceNotInRangeText2);
                     }
                 }
             }
