@@ -94,11 +94,10 @@ namespace XF_BrileRix.Tests
             });
         }
 
-        /// <summary>Scans, connects as the pages ask, and sends a DataController command over BLE.</summary>
-        C_MsgsManager.C_GetSystemInfo_Response GetSystemInfoOverBle(DoorDeviceHost reader)
+        /// <summary>Scans with the running BLE_service and connects to the reader as the pages ask.</summary>
+        void ConnectOverBle(DoorDeviceHost reader)
         {
             CrossBluetoothLE.ReaderEndpoints = new List<string> { "127.0.0.1:" + reader.Ble.Port };
-            using var ble = new BLE_service(false);
             List<BrilerixDoorDevice> found = null;
             MessagingCenter.Subscribe<BTEvent, List<BrilerixDoorDevice>>(_listener, MessageCenterMsgs.BTDevicesList.ToString(), (e, list) => found = list);
             try
@@ -111,13 +110,20 @@ namespace XF_BrileRix.Tests
                 MessagingCenter.Send(door, MessageCenterMsgs.ConnectToBleDevice.ToString());
                 Assert.True(Headless.Loop.RunUntil(() => DataController.ReaderConnection.BTConnectionState == BTState.BTConnected));
                 Assert.Equal(CurrentCommunicationType.BLE, DataController.ReaderConnection.CommunicationType);
-                DataController.LoadDeviceInfo();
-                return WaitForSystemInfo();
             }
             finally
             {
                 MessagingCenter.Unsubscribe<BTEvent, List<BrilerixDoorDevice>>(_listener, MessageCenterMsgs.BTDevicesList.ToString());
             }
+        }
+
+        /// <summary>Connects over BLE and sends a DataController command.</summary>
+        C_MsgsManager.C_GetSystemInfo_Response GetSystemInfoOverBle(DoorDeviceHost reader)
+        {
+            using var ble = new BLE_service(false);
+            ConnectOverBle(reader);
+            DataController.LoadDeviceInfo();
+            return WaitForSystemInfo();
         }
 
         [Fact]
@@ -149,6 +155,29 @@ namespace XF_BrileRix.Tests
                 finally
                 {
                     DataController.ReaderConnection.MtuSize = 244;
+                }
+            });
+        }
+
+        [Fact]
+        public void BluetoothTurnedOffDropsTheConnectedReader()
+        {
+            InApp(() =>
+            {
+                using var reader = DoorDeviceHost.Start(new DeviceOptions { TcpPort = 0, BlePort = 0, Mqtt = false });
+                using var ble = new BLE_service(false);
+                ConnectOverBle(reader);
+                try
+                {
+                    CrossBluetoothLE.Radio.State = Plugin.BLE.Abstractions.Contracts.BluetoothState.Off;
+
+                    Assert.True(Headless.Loop.RunUntil(() => DataController.ReaderConnection.BTConnectionState == BTState.BTOff));
+                    Assert.Null(DataController.ReaderConnection.ConnectedDoorDevice);
+                    Assert.Equal(CurrentCommunicationType.None, DataController.ReaderConnection.CommunicationType);
+                }
+                finally
+                {
+                    CrossBluetoothLE.Radio.State = Plugin.BLE.Abstractions.Contracts.BluetoothState.On;
                 }
             });
         }
