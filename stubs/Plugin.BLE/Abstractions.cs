@@ -18,13 +18,11 @@ namespace Plugin.BLE.Abstractions.EventArgs
 
     public class BluetoothStateChangedArgs : System.EventArgs
     {
-        public BluetoothStateChangedArgs(BluetoothState oldState, BluetoothState newState)
+        public BluetoothStateChangedArgs(BluetoothState newState)
         {
-            OldState = oldState;
             NewState = newState;
         }
 
-        public BluetoothState OldState { get; }
         public BluetoothState NewState { get; }
     }
 
@@ -35,7 +33,6 @@ namespace Plugin.BLE.Abstractions.EventArgs
 
     public class DeviceErrorEventArgs : DeviceEventArgs
     {
-        public string ErrorMessage { get; set; }
     }
 
     public class CharacteristicUpdatedEventArgs : System.EventArgs
@@ -85,7 +82,6 @@ namespace Plugin.BLE.Abstractions.Contracts
         event EventHandler ScanTimeoutElapsed;
         bool IsScanning { get; }
         int ScanTimeout { get; set; }
-        IReadOnlyList<IDevice> DiscoveredDevices { get; }
         Task StartScanningForDevicesAsync(Guid[] serviceUuids = null, Func<IDevice, bool> deviceFilter = null, bool allowDuplicatesKey = false, CancellationToken cancellationToken = default);
         Task StopScanningForDevicesAsync();
         Task ConnectToDeviceAsync(IDevice device, CancellationToken cancellationToken = default);
@@ -97,26 +93,21 @@ namespace Plugin.BLE.Abstractions.Contracts
         Guid Id { get; }
         string Name { get; }
         int Rssi { get; }
-        DeviceState State { get; }
         Task<IReadOnlyList<IService>> GetServicesAsync(CancellationToken cancellationToken = default);
         Task<int> RequestMtuAsync(int requestValue);
     }
 
     public interface IService : IDisposable
     {
-        Guid Id { get; }
-        IDevice Device { get; }
         Task<IReadOnlyList<ICharacteristic>> GetCharacteristicsAsync();
     }
 
     public interface ICharacteristic
     {
         event EventHandler<CharacteristicUpdatedEventArgs> ValueUpdated;
-        Guid Id { get; }
         byte[] Value { get; }
         bool CanWrite { get; }
         bool CanUpdate { get; }
-        IService Service { get; }
         Task<bool> WriteAsync(byte[] data, CancellationToken cancellationToken = default);
         Task StartUpdatesAsync(CancellationToken cancellationToken = default);
         Task StopUpdatesAsync(CancellationToken cancellationToken = default);

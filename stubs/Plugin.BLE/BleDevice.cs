@@ -24,7 +24,7 @@ namespace Plugin.BLE
             Id = advert.Id;
             Name = advert.Name;
             Rssi = advert.Rssi;
-            _service = new BleService(this, advert.ServiceId, advert.WriteId, advert.NotifyId);
+            _service = new BleService(this);
         }
 
         public Guid Id { get; }
@@ -48,22 +48,21 @@ namespace Plugin.BLE
             var link = _link;
             _ = Task.Run(async () =>
             {
-                string reason = "link closed";
                 try
                 {
                     byte[] frame;
                     while ((frame = await link.ReadNotificationAsync()) != null)
                         _service.Notify.Deliver(frame);
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    reason = ex.Message;
+                    // the link broke: the same as the reader hanging up
                 }
                 if (_link == link)
                 {
                     State = DeviceState.Disconnected;
                     _link = null;
-                    CrossBluetoothLE.Radio.BleAdapter.ConnectionLost(this, reason);
+                    CrossBluetoothLE.Radio.BleAdapter.ConnectionLost(this);
                 }
             });
         }
@@ -107,16 +106,14 @@ namespace Plugin.BLE
 
     public class BleService : IService
     {
-        internal BleService(BleDevice device, Guid id, Guid writeId, Guid notifyId)
+        internal BleService(BleDevice device)
         {
             Device = device;
-            Id = id;
-            Write = new BleCharacteristic(this, writeId, canWrite: true);
-            Notify = new BleCharacteristic(this, notifyId, canWrite: false);
+            Write = new BleCharacteristic(this, canWrite: true);
+            Notify = new BleCharacteristic(this, canWrite: false);
         }
 
-        public Guid Id { get; }
-        public IDevice Device { get; }
+        internal BleDevice Device { get; }
         internal BleCharacteristic Write { get; }
         internal BleCharacteristic Notify { get; }
 
@@ -134,24 +131,21 @@ namespace Plugin.BLE
         readonly BleService _service;
         bool _updates;
 
-        internal BleCharacteristic(BleService service, Guid id, bool canWrite)
+        internal BleCharacteristic(BleService service, bool canWrite)
         {
             _service = service;
-            Id = id;
             CanWrite = canWrite;
         }
 
         public event EventHandler<CharacteristicUpdatedEventArgs> ValueUpdated;
-        public Guid Id { get; }
         public byte[] Value { get; private set; } = new byte[0];
         public bool CanWrite { get; }
         public bool CanUpdate => !CanWrite;
-        public IService Service => _service;
 
         public Task<bool> WriteAsync(byte[] data, CancellationToken cancellationToken = default)
         {
             if (!CanWrite) return Task.FromResult(false);
-            return ((BleDevice)_service.Device).WriteAsync(data, cancellationToken);
+            return _service.Device.WriteAsync(data, cancellationToken);
         }
 
         public Task StartUpdatesAsync(CancellationToken cancellationToken = default)

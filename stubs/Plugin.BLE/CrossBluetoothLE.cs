@@ -42,11 +42,10 @@ namespace Plugin.BLE
             set
             {
                 if (_state == value) return;
-                var old = _state;
                 _state = value;
                 if (value != BluetoothState.On)
                     BleAdapter.DropAll();
-                StateChanged?.Invoke(this, new BluetoothStateChangedArgs(old, value));
+                StateChanged?.Invoke(this, new BluetoothStateChangedArgs(value));
             }
         }
 
@@ -59,7 +58,6 @@ namespace Plugin.BLE
 
     public class BleAdapter : IAdapter
     {
-        readonly List<IDevice> _discovered = new List<IDevice>();
         readonly List<BleDevice> _connected = new List<BleDevice>();
         CancellationTokenSource _scanCts;
 
@@ -70,11 +68,6 @@ namespace Plugin.BLE
         public bool IsScanning => _scanCts != null;
         public int ScanTimeout { get; set; } = 10000;
 
-        public IReadOnlyList<IDevice> DiscoveredDevices
-        {
-            get { lock (_discovered) return _discovered.ToList(); }
-        }
-
         /// <summary>
         /// Probes every endpoint once (each answers with its advertisement), reports each reader
         /// found, then keeps the scan open until ScanTimeout or StopScanningForDevicesAsync.
@@ -84,7 +77,6 @@ namespace Plugin.BLE
             if (!CrossBluetoothLE.Current.IsOn || _scanCts != null) return;
             var cts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
             _scanCts = cts;
-            lock (_discovered) _discovered.Clear();
             try
             {
                 var started = DateTime.UtcNow;
@@ -95,7 +87,6 @@ namespace Plugin.BLE
                     if (advert == null) continue;
                     var device = new BleDevice(endpoint, advert);
                     if (deviceFilter != null && !deviceFilter(device)) continue;
-                    lock (_discovered) _discovered.Add(device);
                     DeviceDiscovered?.Invoke(this, new DeviceEventArgs { Device = device });
                 }
                 var left = ScanTimeout - (int)(DateTime.UtcNow - started).TotalMilliseconds;
@@ -143,12 +134,12 @@ namespace Plugin.BLE
             return Task.CompletedTask;
         }
 
-        internal void ConnectionLost(BleDevice device, string reason)
+        internal void ConnectionLost(BleDevice device)
         {
             bool was;
             lock (_connected) was = _connected.Remove(device);
             if (was)
-                DeviceConnectionLost?.Invoke(this, new DeviceErrorEventArgs { Device = device, ErrorMessage = reason });
+                DeviceConnectionLost?.Invoke(this, new DeviceErrorEventArgs { Device = device });
         }
 
         /// <summary>The radio went off: scans end and every link drops.</summary>
@@ -160,7 +151,7 @@ namespace Plugin.BLE
             foreach (var d in all)
             {
                 d.Close();
-                ConnectionLost(d, "Bluetooth is off");
+                ConnectionLost(d);
             }
         }
     }

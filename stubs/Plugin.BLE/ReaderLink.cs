@@ -25,9 +25,6 @@ namespace Plugin.BLE
             public string Name { get; set; }
             public Guid Id { get; set; }
             public int Rssi { get; set; } = -60;
-            public Guid ServiceId { get; set; }
-            public Guid WriteId { get; set; }
-            public Guid NotifyId { get; set; }
         }
 
         readonly TcpClient _client;
@@ -95,10 +92,7 @@ namespace Plugin.BLE
                 return new Advertisement
                 {
                     Name = Encoding.UTF8.GetString(payload),
-                    Id = new Guid(md5.ComputeHash(Encoding.UTF8.GetBytes("reader " + endpoint))),
-                    ServiceId = new Guid(md5.ComputeHash(Encoding.UTF8.GetBytes("service " + endpoint))),
-                    WriteId = new Guid(md5.ComputeHash(Encoding.UTF8.GetBytes("write " + endpoint))),
-                    NotifyId = new Guid(md5.ComputeHash(Encoding.UTF8.GetBytes("notify " + endpoint)))
+                    Id = new Guid(md5.ComputeHash(Encoding.UTF8.GetBytes("reader " + endpoint)))
                 };
             }
         }
