@@ -243,7 +243,6 @@ namespace XF_BrileRix
             set
             {
                 _wifiConnectionState = value;
-                MessagingCenter.Send(this, Evbevio.MessageCenterMsgs.WifiConnectionState.ToString());
 
                 Device.BeginInvokeOnMainThread(() =>
                 {
