@@ -85,16 +85,14 @@ namespace XF_BrileRix
         {
             if (_subscribed) return;
             _subscribed = true;
+            // ReaderRx (the Wi-Fi connector's name) is the same key as PacketResponse
             MessagingCenter.Subscribe<EvbevioProtokolMsg>(Subscriber, Evbevio.MessageCenterMsgs.PacketResponse.ToString(), msg => ProcessResponse(msg.Response));
-            if (Evbevio.MessageCenterMsgs.ReaderRx.ToString() != Evbevio.MessageCenterMsgs.PacketResponse.ToString())
-                MessagingCenter.Subscribe<EvbevioProtokolMsg>(Subscriber, Evbevio.MessageCenterMsgs.ReaderRx.ToString(), msg => ProcessResponse(msg.Response));
         }
 
         public static void EndSubscription()
         {
             _subscribed = false;
             MessagingCenter.Unsubscribe<EvbevioProtokolMsg>(Subscriber, Evbevio.MessageCenterMsgs.PacketResponse.ToString());
-            MessagingCenter.Unsubscribe<EvbevioProtokolMsg>(Subscriber, Evbevio.MessageCenterMsgs.ReaderRx.ToString());
         }
 
         /// <summary>
@@ -106,7 +104,7 @@ namespace XF_BrileRix
             MessagingCenter.Send(new EvbevioProtokolMsg { Request = data, Mqtt = mqtt, active = true }, Evbevio.MessageCenterMsgs.PacketRequest.ToString());
         }
 
-        private static T Send<T>(T request) where T : BrilerixTcpMessage
+        private static void Send(BrilerixTcpMessage request)
         {
             request.RequestTime = DateTime.Now;
             byte[] bytes = request.MsgRequest();
@@ -116,7 +114,6 @@ namespace XF_BrileRix
             }
             LogPacket(MessageType.Request, (Evbevio.MSG_TYPE)request.Header.message_id, request.Header.SessionID, bytes);
             MessagingCenter.Send(new EvbevioProtokolMsg { Request = bytes, active = true }, Evbevio.MessageCenterMsgs.PacketRequest.ToString());
-            return request;
         }
 
         /// <summary>
