@@ -4,6 +4,8 @@ using XF_BrileRix.Common;
 
 namespace XF_BrileRix.Tests
 {
+    // The header carries DataController.AdminSessionToken, which the app tests set: run apart from them.
+    [Collection("App")]
     public class ProtocolTests
     {
         private static string Session(BrilerixTcpMessage msg) => msg.Header.SessionID.ToString("X8");
@@ -18,6 +20,7 @@ namespace XF_BrileRix.Tests
         [Fact]
         public void GetRequestIsTheHeaderWithItsOwnSession()
         {
+            DataController.AdminSessionToken = "";
             var manager = new C_MsgsManager();
             var request = manager.GetSystemInfoMsg();
             manager.GetUserAllMsg(); // another message built in between must not change the first one's session
@@ -29,6 +32,7 @@ namespace XF_BrileRix.Tests
         [Fact]
         public void SetRequestCarriesItsBodyPaddedToSixteenBytes()
         {
+            DataController.AdminSessionToken = "";
             var request = new C_MsgsManager().SetUserName(Evbevio.USER_ACTION.ADD, "Anna", 3);
 
             Assert.Equal(("0000" + "0000" + "000C" + "0013" + "00000000" + Session(request) + "01" + "416E6E6100" + "03").PadRight(64, '0'),
