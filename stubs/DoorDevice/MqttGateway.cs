@@ -18,6 +18,7 @@ namespace DoorDevice
         private readonly bool _tls;
         private readonly CancellationTokenSource _cts = new CancellationTokenSource();
         private CancellationTokenSource _session;
+        private string _lastError;
 
         /// <param name="broker">host:port to connect to instead of the server the reader was told (null: the told one).</param>
         public MqttGateway(Reader reader, string broker, bool tls)
@@ -42,14 +43,16 @@ namespace DoorDevice
                 try
                 {
                     var m = _reader.State.Mqtt;
-                    if (!string.IsNullOrEmpty(m.ClientId) && _reader.State.Gateway.Connect != 0)
+                    if (!string.IsNullOrEmpty(m.ClientId) && !string.IsNullOrEmpty(m.User) && _reader.State.Gateway.Connect != 0)
                         await Session(m, _session.Token);
                     else
                         await Task.Delay(Timeout.Infinite, _session.Token);
                 }
                 catch (Exception e) when (e is not OperationCanceledException)
                 {
-                    Console.Error.WriteLine("[gateway] " + e.Message);
+                    if (e.Message != _lastError)
+                        Console.Error.WriteLine("[gateway] " + e.Message);
+                    _lastError = e.Message;
                 }
                 catch (OperationCanceledException) { }
                 _reader.MqttConnected = _reader.MqttSubscribed = false;

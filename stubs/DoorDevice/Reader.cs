@@ -54,6 +54,8 @@ namespace DoorDevice
             State = state ?? new DeviceState();
             if (string.IsNullOrEmpty(State.Mqtt.SecretKey))
                 State.Mqtt.SecretKey = Convert.ToHexString(RandomNumberGenerator.GetBytes(16));
+            if (string.IsNullOrEmpty(State.Mqtt.ClientId))
+                State.Mqtt.ClientId = Convert.ToHexString(RandomNumberGenerator.GetBytes(6));
             _seed = State.Copy();
         }
 
