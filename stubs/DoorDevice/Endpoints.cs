@@ -4,6 +4,7 @@
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading.Channels;
 
 namespace DoorDevice
 {
@@ -56,6 +57,48 @@ namespace DoorDevice
         }
     }
 
+    /// <summary>
+    /// What one link sends, in order: replies and the frames the reader sends on its own
+    /// (Reader.Notify) go through one queue and one writer.
+    /// </summary>
+    public sealed class LinkWriter
+    {
+        private readonly Channel<byte[]> _out = Channel.CreateUnbounded<byte[]>();
+        private readonly Reader _reader;
+        private readonly Action<byte[]> _push;
+
+        public LinkWriter(Reader reader, Func<byte[], Task> write, CancellationToken ct)
+        {
+            _reader = reader;
+            _push = b => _out.Writer.TryWrite(b);
+            _reader.Notify += _push;
+            _ = Task.Run(async () =>
+            {
+                try
+                {
+                    await foreach (var b in _out.Reader.ReadAllAsync(ct))
+                        await write(b);
+                }
+                catch (Exception) { Close(); }
+            });
+        }
+
+        /// <summary>Answers a request: the reply, then what it changed.</summary>
+        public void Answer(Frame f)
+        {
+            _out.Writer.TryWrite(_reader.Handle(f));
+            _reader.Flush();
+        }
+
+        public void Send(byte[] b) => _out.Writer.TryWrite(b);
+
+        public void Close()
+        {
+            _reader.Notify -= _push;
+            _out.Writer.TryComplete();
+        }
+    }
+
     /// <summary>The reader's TCP server (the app's AsynchronousClient connects here).</summary>
     public sealed class TcpEndpoint : IDisposable
     {
@@ -88,17 +131,23 @@ namespace DoorDevice
         {
             var asm = new FrameAssembler();
             var buf = new byte[4096];
-            using (s)
+            // one frame per write, a moment apart: the app's TCP client takes each read as one reply
+            var link = new LinkWriter(_reader, async b =>
             {
-                try
-                {
-                    int n;
-                    while ((n = await s.ReceiveAsync(buf, SocketFlags.None, _cts.Token)) > 0)
-                        foreach (var f in asm.Add(buf, n))
-                            await s.SendAsync(_reader.Handle(f), SocketFlags.None, _cts.Token);
-                }
-                catch (Exception) { }
+                await s.SendAsync(b, SocketFlags.None, _cts.Token);
+                await Task.Delay(20, _cts.Token);
+            }, _cts.Token);
+            try
+            {
+                int n;
+                while ((n = await s.ReceiveAsync(buf, SocketFlags.None, _cts.Token)) > 0)
+                    foreach (var f in asm.Add(buf, n))
+                        link.Answer(f);
             }
+            catch (Exception) { }
+            link.Close();
+            await Task.Delay(200);
+            s.Dispose();
         }
 
         public void Dispose()
@@ -160,6 +209,17 @@ namespace DoorDevice
             int mtu = _mtu;
             var asm = new FrameAssembler();
             using var stream = new NetworkStream(s, true);
+            // a reply or a frame of the reader's own goes out as notifications of at most MTU - 3 bytes
+            var link = new LinkWriter(_reader, async frame =>
+            {
+                if (frame[0] == Mtu)
+                {
+                    await stream.WriteAsync(frame, _cts.Token);
+                    return;
+                }
+                for (int o = 0; o < frame.Length; o += mtu - 3)
+                    await stream.WriteAsync(Record(Notify, frame, o, Math.Min(mtu - 3, frame.Length - o)), _cts.Token);
+            }, _cts.Token);
             try
             {
                 var name = Encoding.UTF8.GetBytes(_reader.State.Name);
@@ -172,24 +232,21 @@ namespace DoorDevice
                     await stream.ReadExactlyAsync(payload, _cts.Token);
                     if (head[0] == Mtu)
                     {
-                        mtu = Math.Clamp(Frame.U16(payload, 0), 23, 517);
+                        int asked = Math.Clamp(Frame.U16(payload, 0), 23, 517);
                         var m = new byte[2];
-                        Frame.PutU16(m, 0, mtu);
-                        await stream.WriteAsync(Record(Mtu, m, 0, 2), _cts.Token);
+                        Frame.PutU16(m, 0, asked);
+                        link.Send(Record(Mtu, m, 0, 2));
+                        mtu = asked;
                         continue;
                     }
                     if (head[0] != Write)
                         continue;
                     foreach (var f in asm.Add(payload, payload.Length))
-                    {
-                        var reply = _reader.Handle(f);
-                        int chunk = mtu - 3;
-                        for (int o = 0; o < reply.Length; o += chunk)
-                            await stream.WriteAsync(Record(Notify, reply, o, Math.Min(chunk, reply.Length - o)), _cts.Token);
-                    }
+                        link.Answer(f);
                 }
             }
             catch (Exception) { }
+            link.Close();
         }
 
         public void Dispose()

@@ -76,32 +76,42 @@ namespace DoorDevice
             string rx = $"BRILERIX/{m.ClientId}/RX", tx = $"BRILERIX/{m.ClientId}/TX";
             var key = Convert.FromHexString(m.SecretKey);
             var closed = new TaskCompletionSource();
+            LinkWriter link = null;
             client.DisconnectedAsync += _ => { closed.TrySetResult(); return Task.CompletedTask; };
-            client.ApplicationMessageReceivedAsync += async e =>
+            client.ApplicationMessageReceivedAsync += e =>
             {
                 _reader.MqttLastPacket = DateTime.UtcNow;
                 var json = JsonDocument.Parse(e.ApplicationMessage.Payload.ToArray());
                 var data = Crypto.Decrypt(m.EncryptionF, json.RootElement.GetProperty("data").GetBytesFromBase64(), key, m.ClientId);
-                if (data == null)
-                    return;
-                foreach (var f in new FrameAssembler().Add(data, data.Length))
-                {
-                    var reply = Crypto.Encrypt(m.EncryptionF, _reader.Handle(f), key, m.ClientId);
-                    var payload = JsonSerializer.Serialize(new { data = reply });
-                    await client.PublishAsync(new MqttApplicationMessageBuilder().WithTopic(rx).WithPayload(payload)
-                        .WithQualityOfServiceLevel(MqttQualityOfServiceLevel.AtMostOnce).WithRetainFlag(false).Build(), ct);
-                }
+                if (data != null)
+                    foreach (var f in new FrameAssembler().Add(data, data.Length))
+                        link?.Answer(f);
+                return Task.CompletedTask;
             };
             await client.ConnectAsync(builder.Build(), ct);
             _reader.MqttConnected = true;
-            var sub = await client.SubscribeAsync(factory.CreateSubscribeOptionsBuilder()
-                .WithTopicFilter(f => f.WithTopic(tx).WithQualityOfServiceLevel(MqttQualityOfServiceLevel.AtMostOnce)).Build(), ct);
-            _reader.MqttSubscribed = sub.Items.All(i => i.ResultCode <= MqttClientSubscribeResultCode.GrantedQoS2);
-            Console.Error.WriteLine($"[gateway] connected as {m.ClientId}, listening on {tx}");
-            using (ct.Register(() => closed.TrySetResult()))
-                await closed.Task;
-            if (client.IsConnected)
-                await client.DisconnectAsync();
+            // replies and the reader's own frames go out on /RX in order, encrypted as the reader's settings say
+            link = new LinkWriter(_reader, async frame =>
+            {
+                var payload = JsonSerializer.Serialize(new { data = Crypto.Encrypt(m.EncryptionF, frame, key, m.ClientId) });
+                await client.PublishAsync(new MqttApplicationMessageBuilder().WithTopic(rx).WithPayload(payload)
+                    .WithQualityOfServiceLevel(MqttQualityOfServiceLevel.AtMostOnce).WithRetainFlag(false).Build(), ct);
+            }, ct);
+            try
+            {
+                var sub = await client.SubscribeAsync(factory.CreateSubscribeOptionsBuilder()
+                    .WithTopicFilter(f => f.WithTopic(tx).WithQualityOfServiceLevel(MqttQualityOfServiceLevel.AtMostOnce)).Build(), ct);
+                _reader.MqttSubscribed = sub.Items.All(i => i.ResultCode <= MqttClientSubscribeResultCode.GrantedQoS2);
+                Console.Error.WriteLine($"[gateway] connected, listening on {tx}");
+                using (ct.Register(() => closed.TrySetResult()))
+                    await closed.Task;
+                if (client.IsConnected)
+                    await client.DisconnectAsync();
+            }
+            finally
+            {
+                link.Close();
+            }
         }
 
         public void Dispose()

@@ -95,6 +95,7 @@ namespace DoorDevice
             Gateway?.Dispose();
             Tcp.Dispose();
             Ble.Dispose();
+            Reader.Dispose();
         }
     }
 

@@ -7,7 +7,7 @@ using System.Text.RegularExpressions;
 
 namespace DoorDevice
 {
-    public sealed partial class Reader
+    public sealed partial class Reader : IDisposable
     {
         // SYS_STATE values the reader reports
         public const int Standby = 0x00, AdminRequested = 0x01, AdminRefused = 0x02, AdminConfirmed = 0x03,
@@ -35,6 +35,12 @@ namespace DoorDevice
         private long _fwLength;
         private byte[] _lastImage = Array.Empty<byte>();
         private bool _phoneLearning;
+        private bool _inRequest;
+        private readonly List<byte[]> _pending = new List<byte[]>();
+        private readonly Timer _timer;
+
+        /// <summary>Frames the reader sends on its own (its state changes), to every open link.</summary>
+        public event Action<byte[]> Notify;
 
         public DeviceState State { get; private set; }
         public byte[] AdminToken { get; private set; } = new byte[4];
@@ -57,7 +63,10 @@ namespace DoorDevice
             if (string.IsNullOrEmpty(State.Mqtt.ClientId))
                 State.Mqtt.ClientId = Convert.ToHexString(RandomNumberGenerator.GetBytes(6));
             _seed = State.Copy();
+            _timer = new Timer(_ => { lock (_lock) CheckTimeout(); }, null, 1000, 1000);
         }
+
+        public void Dispose() => _timer.Dispose();
 
         /// <summary>The reader clock: seconds, on the clock SET_SYS_CLOCK set.</summary>
         public long Now => DateTimeOffset.UtcNow.ToUnixTimeSeconds() + State.ClockOffset;
@@ -73,6 +82,7 @@ namespace DoorDevice
                 var r = new BodyReader(f.Body);
                 int cmd = 1, err = ErrOk;
                 w.U8(0).U8(0);
+                _inRequest = true;
                 try
                 {
                     (cmd, err) = Dispatch(f, r, w);
@@ -86,6 +96,10 @@ namespace DoorDevice
                 {
                     cmd = 2;
                     err = ErrBadParameter;
+                }
+                finally
+                {
+                    _inRequest = false;
                 }
                 var body = w.ToArray();
                 body[0] = (byte)cmd;
@@ -658,7 +672,7 @@ namespace DoorDevice
             if ((mask & 0x6000) != 0)
             {
                 AddLog(200);
-                _stateQueue.Enqueue((DeviceReset, (mask & 0x2000) != 0 ? 1 : 2));
+                Final(DeviceReset, (mask & 0x2000) != 0 ? 1 : 2);
                 Say("reset " + ((mask & 0x2000) != 0 ? "main module" : "io module"));
             }
             Say($"system settings changed (mask {mask:X4})");
@@ -676,7 +690,7 @@ namespace DoorDevice
             State.Timers.Clear();
             State.Log = log;
             AddLog(201);
-            _stateQueue.Enqueue((DeviceReset, 0));
+            Final(DeviceReset, 0);
             Say("factory reset");
             GatewaySettingsChanged?.Invoke();
         }

@@ -20,19 +20,57 @@ namespace DoorDevice
             return (_state, 0);
         }
 
-        private void SetState(int state)
+        /// <summary>
+        /// Sends a state change on every open link as a GET_SYSTEM_STATE frame of the reader's own
+        /// (session 0); inside a request it goes after the reply. False when no link is open.
+        /// </summary>
+        private bool Report(int state, int ext)
+        {
+            if (Notify == null)
+                return false;
+            var frame = Frame.Unsolicited(19, new BodyWriter().U8(1).U8(0).U16(state).U8(ext).ToArray());
+            if (_inRequest)
+                _pending.Add(frame);
+            else
+                Notify?.Invoke(frame);
+            return true;
+        }
+
+        /// <summary>A state that ends something: sent now, or kept for the next GET_SYSTEM_STATE when no link is open.</summary>
+        private void Final(int state, int ext)
+        {
+            if (!Report(state, ext))
+                _stateQueue.Enqueue((state, ext));
+        }
+
+        /// <summary>Sends what the last request changed (call after its reply is written).</summary>
+        public void Flush()
+        {
+            byte[][] frames;
+            lock (_lock)
+            {
+                frames = _pending.ToArray();
+                _pending.Clear();
+            }
+            foreach (var f in frames)
+                Notify?.Invoke(f);
+        }
+
+        private void SetState(int state, bool quiet = false)
         {
             _state = state;
             _stateSince = DateTime.UtcNow;
             Say("state " + state);
+            if (!quiet)
+                Report(state, 0);
         }
 
         private void Finish(int state, int ext = 0)
         {
-            _stateQueue.Enqueue((state, ext));
+            Final(state, ext);
             _afterAdmin = null;
             _fingerTouches = 0;
-            SetState(Standby);
+            SetState(Standby, quiet: true);
         }
 
         private void CheckTimeout()
@@ -315,9 +353,9 @@ namespace DoorDevice
                 }
                 var next = _afterAdmin;
                 _afterAdmin = null;
-                _stateQueue.Enqueue((confirm ? AdminConfirmed : AdminRefused, 0));
+                Final(confirm ? AdminConfirmed : AdminRefused, 0);
                 AddLog(confirm ? 1 : 5, 0xFF, 0xFF, 0);
-                SetState(Standby);
+                SetState(Standby, quiet: true);
                 if (confirm)
                     next?.Invoke();
                 return confirm ? "admin confirmed" : "admin refused";

@@ -72,6 +72,10 @@ namespace DoorDevice
             return r;
         }
 
+        /// <summary>A frame the reader sends on its own: reply bit, bus IO, packet index and session 0.</summary>
+        public static byte[] Unsolicited(int messageId, byte[] body) =>
+            new Frame { MessageId = messageId }.Reply(body);
+
         public static int U16(byte[] b, int o) => (b[o] << 8) | b[o + 1];
 
         public static void PutU16(byte[] b, int o, int v)

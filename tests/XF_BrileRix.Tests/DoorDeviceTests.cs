@@ -16,41 +16,55 @@ namespace XF_BrileRix.Tests
     public class DoorDeviceTests : IDisposable
     {
         private readonly DoorDeviceHost _reader = DoorDeviceHost.Start(new DeviceOptions { TcpPort = 0, BlePort = 0, Mqtt = false });
+        private readonly TcpClient _link;
+        private readonly System.Collections.Generic.List<byte> _received = new System.Collections.Generic.List<byte>();
 
-        public void Dispose() => _reader.Dispose();
+        public DoorDeviceTests() => _link = new TcpClient("127.0.0.1", _reader.Tcp.Port);
+
+        public void Dispose()
+        {
+            _link.Dispose();
+            _reader.Dispose();
+        }
+
+        /// <summary>The next frame from the reader (message_len + 4 bytes; zero padding after it skipped), parsed by the app.</summary>
+        private BrilerixResponseMessage Receive()
+        {
+            var buf = new byte[2048];
+            while (_received.Count < 8 || _received.Count < ((_received[6] << 8) | _received[7]) + 4)
+                _received.AddRange(buf.Take(_link.GetStream().Read(buf)));
+            int length = ((_received[6] << 8) | _received[7]) + 4;
+            byte[] frame = _received.Take(length).ToArray();
+            _received.RemoveRange(0, length);
+            while (_received.Count > 0 && _received[0] == 0 && length++ % 16 != 0)
+                _received.RemoveAt(0);
+            return new C_MsgsManager().ParseResponse(frame);
+        }
 
         /// <summary>Sends one request and parses the reply; the reply must carry the request's session and type.</summary>
         private T Exchange<T>(BrilerixTcpMessage request) where T : BrilerixResponseMessage
         {
-            byte[] sent = request.MsgRequest();
-            using var client = new TcpClient("127.0.0.1", _reader.Tcp.Port);
-            var stream = client.GetStream();
-            stream.Write(sent);
-            var reply = new System.Collections.Generic.List<byte>();
-            var buf = new byte[2048];
-            while (reply.Count < 8 || reply.Count < ((reply[6] << 8) | reply[7]) + 4)
-                reply.AddRange(buf.Take(stream.Read(buf)));
-
-            var manager = new C_MsgsManager();
-            var parsed = manager.ParseResponse(reply.ToArray());
-            Assert.Equal(manager.GetMsgType(sent), manager.GetMsgType(reply.ToArray()));
+            _link.GetStream().Write(request.MsgRequest());
+            var parsed = Receive();
+            Assert.Equal(request.Header.message_id, parsed.Header.message_id);
             Assert.Equal(request.Header.SessionID, parsed.Header.SessionID);
             return Assert.IsType<T>(parsed);
         }
 
         [Fact]
-        public void KeycodeEnrolledAtTheReaderComesBackAsStateAndId()
+        public void KeycodeEnrolledAtTheReaderIsReportedWithItsId()
         {
             var m = new C_MsgsManager();
             int user = Exchange<C_MsgsManager.C_SetUserName_Response>(m.SetUserName(USER_ACTION.ADD, "Ana", 0)).userid;
             var start = Exchange<C_MsgsManager.C_SetNewEnroll_Response>(m.SetNewEnrollMsg(ENROLL_REQUEST.KEYCODE_ENROLL, user, 0, null));
             Assert.Equal(1, Convert.ToInt16(start.data_cmd));
-            var waiting = Exchange<C_MsgsManager.C_GetSystemState_Response>(m.GetSystemStateMsg());
+            // the reader reports its state changes on its own, as GET_SYSTEM_STATE frames
+            var waiting = Assert.IsType<C_MsgsManager.C_GetSystemState_Response>(Receive());
             Assert.Equal((int)SYS_STATE.LEARNING_ACTIVATED_BY_KEYBOARD, Convert.ToInt32(waiting.data_state, 16));
 
             _reader.Act("code 4321");
 
-            var done = Exchange<C_MsgsManager.C_GetSystemState_Response>(m.GetSystemStateMsg());
+            var done = Assert.IsType<C_MsgsManager.C_GetSystemState_Response>(Receive());
             Assert.Equal((int)SYS_STATE.KEYCODE_LEARNING_SUCCESS, Convert.ToInt32(done.data_state, 16));
             var code = Exchange<C_MsgsManager.C_GetKeyCodeInfo_Response>(m.GetKeyCodeInfoMsg(Convert.ToInt32(done.data_state_ext, 16)));
             Assert.Equal("4321", code.data_KeyCode);
