@@ -18,6 +18,7 @@ namespace DoorDevice
         private readonly bool _tls;
         private readonly CancellationTokenSource _cts = new CancellationTokenSource();
         private CancellationTokenSource _session;
+        private string _lastError;
 
         /// <param name="broker">host:port to connect to instead of the server the reader was told (null: the told one).</param>
         public MqttGateway(Reader reader, string broker, bool tls)
@@ -42,14 +43,16 @@ namespace DoorDevice
                 try
                 {
                     var m = _reader.State.Mqtt;
-                    if (!string.IsNullOrEmpty(m.ClientId) && _reader.State.Gateway.Connect != 0)
+                    if (!string.IsNullOrEmpty(m.ClientId) && !string.IsNullOrEmpty(m.User) && _reader.State.Gateway.Connect != 0)
                         await Session(m, _session.Token);
                     else
                         await Task.Delay(Timeout.Infinite, _session.Token);
                 }
                 catch (Exception e) when (e is not OperationCanceledException)
                 {
-                    Console.Error.WriteLine("[gateway] " + e.Message);
+                    if (e.Message != _lastError)
+                        Console.Error.WriteLine("[gateway] " + e.Message);
+                    _lastError = e.Message;
                 }
                 catch (OperationCanceledException) { }
                 _reader.MqttConnected = _reader.MqttSubscribed = false;
@@ -73,32 +76,42 @@ namespace DoorDevice
             string rx = $"BRILERIX/{m.ClientId}/RX", tx = $"BRILERIX/{m.ClientId}/TX";
             var key = Convert.FromHexString(m.SecretKey);
             var closed = new TaskCompletionSource();
+            LinkWriter link = null;
             client.DisconnectedAsync += _ => { closed.TrySetResult(); return Task.CompletedTask; };
-            client.ApplicationMessageReceivedAsync += async e =>
+            client.ApplicationMessageReceivedAsync += e =>
             {
                 _reader.MqttLastPacket = DateTime.UtcNow;
                 var json = JsonDocument.Parse(e.ApplicationMessage.Payload.ToArray());
                 var data = Crypto.Decrypt(m.EncryptionF, json.RootElement.GetProperty("data").GetBytesFromBase64(), key, m.ClientId);
-                if (data == null)
-                    return;
-                foreach (var f in new FrameAssembler().Add(data, data.Length))
-                {
-                    var reply = Crypto.Encrypt(m.EncryptionF, _reader.Handle(f), key, m.ClientId);
-                    var payload = JsonSerializer.Serialize(new { data = reply });
-                    await client.PublishAsync(new MqttApplicationMessageBuilder().WithTopic(rx).WithPayload(payload)
-                        .WithQualityOfServiceLevel(MqttQualityOfServiceLevel.AtMostOnce).WithRetainFlag(false).Build(), ct);
-                }
+                if (data != null)
+                    foreach (var f in new FrameAssembler().Add(data, data.Length))
+                        link?.Answer(f);
+                return Task.CompletedTask;
             };
             await client.ConnectAsync(builder.Build(), ct);
             _reader.MqttConnected = true;
-            var sub = await client.SubscribeAsync(factory.CreateSubscribeOptionsBuilder()
-                .WithTopicFilter(f => f.WithTopic(tx).WithQualityOfServiceLevel(MqttQualityOfServiceLevel.AtMostOnce)).Build(), ct);
-            _reader.MqttSubscribed = sub.Items.All(i => i.ResultCode <= MqttClientSubscribeResultCode.GrantedQoS2);
-            Console.Error.WriteLine($"[gateway] connected as {m.ClientId}, listening on {tx}");
-            using (ct.Register(() => closed.TrySetResult()))
-                await closed.Task;
-            if (client.IsConnected)
-                await client.DisconnectAsync();
+            // replies and the reader's own frames go out on /RX in order, encrypted as the reader's settings say
+            link = new LinkWriter(_reader, async frame =>
+            {
+                var payload = JsonSerializer.Serialize(new { data = Crypto.Encrypt(m.EncryptionF, frame, key, m.ClientId) });
+                await client.PublishAsync(new MqttApplicationMessageBuilder().WithTopic(rx).WithPayload(payload)
+                    .WithQualityOfServiceLevel(MqttQualityOfServiceLevel.AtMostOnce).WithRetainFlag(false).Build(), ct);
+            }, ct);
+            try
+            {
+                var sub = await client.SubscribeAsync(factory.CreateSubscribeOptionsBuilder()
+                    .WithTopicFilter(f => f.WithTopic(tx).WithQualityOfServiceLevel(MqttQualityOfServiceLevel.AtMostOnce)).Build(), ct);
+                _reader.MqttSubscribed = sub.Items.All(i => i.ResultCode <= MqttClientSubscribeResultCode.GrantedQoS2);
+                Console.Error.WriteLine($"[gateway] connected, listening on {tx}");
+                using (ct.Register(() => closed.TrySetResult()))
+                    await closed.Task;
+                if (client.IsConnected)
+                    await client.DisconnectAsync();
+            }
+            finally
+            {
+                link.Close();
+            }
         }
 
         public void Dispose()
