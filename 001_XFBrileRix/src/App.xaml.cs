@@ -30,7 +30,6 @@ using XF_BrileRix.Common;
 using XF_BrileRix.Messages;
 using XF_BrileRix.Services;
 using XF_BrileRix.Views;
-using XF_BrileRix.Models;
 using System.Runtime.InteropServices;
 
 namespace XF_BrileRix
@@ -235,7 +234,7 @@ namespace XF_BrileRix
                     // On Android 11 and later, the platform service is asked for the BLE
                     // permission before the permission check below.
                     if (Xamarin.Forms.Device.RuntimePlatform == Device.Android &&
-                        DeviceInfo.Version.Major >= 11)
+                        Xamarin.Essentials.DeviceInfo.Version.Major >= 11)
                     {
                         DependencyService.Get<IFeatureService>().BlePermission();
                         Task.Delay(1000);
