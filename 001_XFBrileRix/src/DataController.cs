@@ -228,7 +228,7 @@ namespace XF_BrileRix
                         {
                             Crashes.TrackError(ex);
                         }
-                    }).Wait();
+                    }).Wait(TimeSpan.FromSeconds(10));
                 }
             }
 
@@ -287,6 +287,7 @@ namespace XF_BrileRix
             IsInitDataLoading = true;
             InitLoadOK = false;
             InitloadSW.Restart();
+            bool wasInit = SystemSettings.Init;
             Task.Run(async () =>
             {
                 bool ok = true;
@@ -301,7 +302,7 @@ namespace XF_BrileRix
                 }
                 finally
                 {
-                    SystemSettings.Init = false;
+                    SystemSettings.Init = wasInit;
                     ReaderConnection.InitSequenceLoadingPercent = 1;
                     InitLoadOK = ok;
                     IsInitDataLoading = false;
@@ -400,12 +401,16 @@ namespace XF_BrileRix
         }
 
         /// <summary>
-        /// An unconfigured reader announces the factory name; the name is compared without case and
-        /// surrounding spaces, since callers pass names, SSIDs and lower-cased SSIDs.
+        /// An unconfigured reader announces the factory name, alone or with "_" and its serial
+        /// (BRILERIX_0001); compared without case and surrounding spaces, since callers pass names,
+        /// SSIDs and lower-cased SSIDs.
         /// </summary>
         public static bool IsFactorySSID(string ssid)
         {
-            return ssid != null && string.Equals(ssid.Trim(), SystemSettings.SsidBrilerix, StringComparison.OrdinalIgnoreCase);
+            if (ssid == null) return false;
+            string name = ssid.Trim();
+            return string.Equals(name, SystemSettings.SsidBrilerix, StringComparison.OrdinalIgnoreCase)
+                || name.StartsWith(SystemSettings.SsidBrilerix + "_", StringComparison.OrdinalIgnoreCase);
         }
 
         public static IEnumerable<BrilerixUser> getAllUsers()
