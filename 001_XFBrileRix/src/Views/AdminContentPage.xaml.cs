@@ -11,13 +11,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BrilerixProtokol;
 using Microsoft.AppCenter.Crashes;
 using Newtonsoft.Json;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using XF_BrileRix.Common;
-using XF_BrileRix.Models;
 using XF_BrileRix.Resources;
 using XF_BrileRix.Services;
 using XF_BrileRix.ViewModels;

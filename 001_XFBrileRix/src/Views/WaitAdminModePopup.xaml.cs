@@ -29,6 +29,7 @@ namespace XF_BrileRix.Views
             InitializeComponent();
 
             BindingContext = DataController.ReaderConnection.BrilerixDoorDevices;
+            _selectedDevice = DataController.ReaderConnection.ConnectedDoorDevice;
 
             btnCancel.IsVisible = true;
             lblStatus.IsVisible = true;
@@ -39,6 +40,7 @@ namespace XF_BrileRix.Views
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            MessagingCenter.Subscribe<EvbevioProtokolMsgResponse>(this, MessageCenterMsgs.ResponsePacketParsed.ToString(), ProcessResponse);
         }
 
         private void RetryLogin()
@@ -63,6 +65,7 @@ namespace XF_BrileRix.Views
             base.OnDisappearing();
             MessagingCenter.Unsubscribe<BTEvent>(this, MessageCenterMsgs.BTEvent.ToString());
             MessagingCenter.Unsubscribe<InitDataLoad>(this, MessageCenterMsgs.AdminModeDisabled.ToString());
+            MessagingCenter.Unsubscribe<EvbevioProtokolMsgResponse>(this, MessageCenterMsgs.ResponsePacketParsed.ToString());
         }
 
         private void ProcessResponse(EvbevioProtokolMsgResponse evbevioMsgReponse)
