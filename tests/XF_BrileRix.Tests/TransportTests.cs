@@ -195,6 +195,25 @@ namespace XF_BrileRix.Tests
             MqttEncryptionF = 0x82
         };
 
+        /// <summary>
+        /// Once an MQTT connection ends with no reader left to retry, MqttAdapter lets go of the
+        /// connected reader and asks for a BLE scan; waits for that, so it does not land in a later test.
+        /// </summary>
+        bool MqttFallsBackToBleScan(Action trigger)
+        {
+            bool scanAsked = false;
+            MessagingCenter.Subscribe<BTEvent>(_listener, MessageCenterMsgs.ScanBTDevices.ToString(), e => scanAsked = true);
+            try
+            {
+                trigger();
+                return Headless.Loop.RunUntil(() => scanAsked, 5000);
+            }
+            finally
+            {
+                MessagingCenter.Unsubscribe<BTEvent>(_listener, MessageCenterMsgs.ScanBTDevices.ToString());
+            }
+        }
+
         [Fact]
         public void MqttAdapterCarriesACommandThroughTheBrokerToTheGateway()
         {
@@ -228,7 +247,7 @@ namespace XF_BrileRix.Tests
                 }
                 finally
                 {
-                    MessagingCenter.Send(door, MessageCenterMsgs.DisconnectMqttDevice.ToString());
+                    MqttFallsBackToBleScan(() => MessagingCenter.Send(door, MessageCenterMsgs.DisconnectMqttDevice.ToString()));
                     mqtt.Dispose();
                     Headless.Loop.Wait(broker.StopAsync());
                 }
@@ -247,11 +266,11 @@ namespace XF_BrileRix.Tests
                 MessagingCenter.Subscribe<BrilerixDoorDevice>(_listener, MessageCenterMsgs.MismatchPassOrUsername.ToString(), d => refused = d);
                 try
                 {
-                    MessagingCenter.Send(door, MessageCenterMsgs.ConnectMqttDevice.ToString());
+                    Assert.True(MqttFallsBackToBleScan(() => MessagingCenter.Send(door, MessageCenterMsgs.ConnectMqttDevice.ToString())));
 
-                    Assert.True(Headless.Loop.RunUntil(() => refused != null), "no refusal reported");
                     Assert.Same(door, refused);
-                    Assert.NotEqual(MqttState.Connected, DataController.ReaderConnection.MqttConnectionState);
+                    Assert.Equal(MqttState.Disconnected, DataController.ReaderConnection.MqttConnectionState);
+                    Assert.Null(DataController.ReaderConnection.ConnectedDoorDevice);
                 }
                 finally
                 {
