@@ -19,7 +19,7 @@ namespace XF_BrileRix.Tests
         private readonly TcpClient _link;
         private readonly System.Collections.Generic.List<byte> _received = new System.Collections.Generic.List<byte>();
 
-        public DoorDeviceTests() => _link = new TcpClient("127.0.0.1", _reader.Tcp.Port);
+        public DoorDeviceTests() => _link = new TcpClient("127.0.0.1", _reader.Tcp.Port) { ReceiveTimeout = 10000 };
 
         public void Dispose()
         {
