@@ -429,7 +429,8 @@ namespace XF_BrileRix
         {
             DISCONNECTED = 0,
             WIFI_CONNECTED = 1,
-            CONNECTED = 2
+            CONNECTED = 2,
+            UNKNOWN = 0xff,
         }
 
         public enum GATEWAY_HW_VERSION

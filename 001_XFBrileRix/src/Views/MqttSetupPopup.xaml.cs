@@ -231,7 +231,7 @@ namespace XF_BrileRix.Views
 
                 if (_gatewaySaveSuccess)
                 {
-                    if (_selectedDevice.Gateway_ConnectionStatus == GateConnectionStatus.UNKNOWN)
+                    if (_selectedDevice.Gateway_ConnectionStatus == GATEWAY_CONNECTION_STATUS.UNKNOWN)
                     {
                         WifiConfiguration = await DisplayAlert(StringResources.DialogWarningTitle, 
                             StringResources.DialogConfigureWifiGW, 
