@@ -1,5 +1,5 @@
 // Stands in for the air between the phone's Bluetooth LE radio and a door reader: a socket to the
-// reader stand-in's BLE endpoint on this machine (/work/brief/ble_endpoint.md). Both sides send
+// reader stand-in's BLE endpoint on this machine (stubs/DoorDevice, BleEndpoint). Both sides send
 // records: type (1 byte), length (2 bytes, big-endian), payload. The reader opens with 0x00 (its
 // advertisement: the UTF-8 name); the phone sends 0x01 (one GATT write) and 0x03 (the ATT MTU asked
 // for, answered by 0x03 with the MTU in force); the reader sends 0x02 (one notification).
