@@ -7,7 +7,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using XF_BrileRix.Common;
 
-using XF_BrileRix.MQTT;
 using XF_BrileRix.Resources;
 
 namespace XF_BrileRix.Views

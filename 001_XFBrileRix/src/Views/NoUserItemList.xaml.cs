@@ -8,7 +8,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using XF_BrileRix.Common;
 using XF_BrileRix.Controls;
-using XF_BrileRix.Layout;
 using XF_BrileRix.Resources;
 using Rg.Plugins.Popup.Extensions;
 using System.Collections.Specialized;

@@ -12,9 +12,11 @@ using XF_BrileRix.Resources;
 using XF_BrileRix.Controls;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
+using System.Text;
 
 namespace XF_BrileRix.Views
 {
+  [XamlCompilation(XamlCompilationOptions.Compile)]
   public partial class  UserDetail: AdminContentPage
   {
     private readonly BrilerixUser _userOriginal;
@@ -529,5 +531,238 @@ namespace XF_BrileRix.Views
 
 
     #endregion
+
+        private void AddNewNfcDevice_Tapped(object sender, System.EventArgs e)
+        {
+            //not supported of MQTT
+            if (DataController.ReaderConnection.CommunicationTypeMqtt)
+            {
+                DisplayAlert(StringResources.DialogWarningTitle, StringResources.FunctionNotAvailableOnMqtt, StringResources.DialogButtonOKText);
+                return;
+            }
+            _enrollType = AuthItemType.NfcDevice;
+            DataController.NfcPairNewDevice = true;
+            DataController.callNFCEnroll(_user.Id, _user.TimerId);
+        }
+
+        private void AddNewKeycode_Tapped(object sender, EventArgs e)
+        {
+            _enrollType = AuthItemType.KeyCode;
+            DataController.callKeyCodeEnroll(_user.Id, _user.TimerId);
+        }
+
+        private void txtUserName_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            string uName = e.NewTextValue;
+
+            //get and validate the utf-8 byte length
+            byte[] utfBytes = Encoding.UTF8.GetBytes(uName);
+            string uNameUtf8 = Encoding.UTF8.GetString(utfBytes);
+
+            if (Rutine.Utf8EncodedLength(uNameUtf8) > DataController.SystemSettings.MaxUserNameLength)
+            {
+                ((CustomEntry)sender).Text = uNameUtf8.Substring(0, Math.Min(uNameUtf8.Length, DataController.SystemSettings.MaxUserNameLength));
+            }
+        }
+
+        private void Timer_Tapped(object sender, System.EventArgs e)
+        {
+            //not possible without auth
+            if (_user.FingerprintCount == 0 && _user.NfcDeviceCount == 0 && _user.KeyCodeCount == 0)
+            {
+                DisplayAlert(StringResources.DialogWarningTitle, StringResources.DialogUserTimerNotPossibleWithoutAuth, StringResources.DialogButtonOKText);
+                return;
+            }
+
+            //show timer select popup
+            if (_selectTimerDialog == null)
+            {
+                _selectTimerDialog = new TimerSelectPopup(_user);
+                _selectTimerDialog.Disappearing += SelectTimerDialog_Disappearing;
+                PopupNavigation.Instance.PushAsync(_selectTimerDialog, true);
+            }
+        }
+
+        private void SelectTimerDialog_Disappearing(object sender, EventArgs e)
+        {
+            try
+            {
+                TempTimer selectedTimer = _selectTimerDialog.TimerSelectionList.ToList().FirstOrDefault(t => t.Selected);
+                if (_user.TimerId != selectedTimer?.Timer?.TimerID)
+                {
+                    _user.TimerId = selectedTimer?.Timer?.TimerID;
+                    _user.CallSetTimerID();
+                    ChangeTimerUIName();
+                }
+            }
+            finally
+            {
+                _selectTimerDialog = null;
+            }
+        }
+
+		private static ViewCell CreateDeviceItemCell()
+		{
+			var grid = new Grid
+			{
+				Margin = new Thickness(4),
+				HorizontalOptions = LayoutOptions.FillAndExpand,
+				VerticalOptions = LayoutOptions.CenterAndExpand,
+				HeightRequest = 45
+			};
+			grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(63) });
+			grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+			grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(20) });
+
+			var iconLayout = new AbsoluteLayout
+			{
+				HorizontalOptions = LayoutOptions.Start,
+				HeightRequest = 36,
+				WidthRequest = 41,
+				Padding = new Thickness(0, 0, 0, 3)
+			};
+			Grid.SetColumn(iconLayout, 0);
+
+			var icon = new Image
+			{
+				HorizontalOptions = LayoutOptions.Start,
+				VerticalOptions = LayoutOptions.Center,
+				WidthRequest = 40,
+				HeightRequest = 40,
+				Margin = new Thickness(0, 5, 5, 0)
+			};
+			icon.SetBinding(Image.SourceProperty, "IconSource");
+			iconLayout.Children.Add(icon);
+
+			var disabledMarker = new Image
+			{
+				Source = ImageSource.FromFile("disabled"),
+				Margin = new Thickness(2, 0, 0, 0)
+			};
+			disabledMarker.SetBinding(VisualElement.IsVisibleProperty, "IsDisabled");
+			AbsoluteLayout.SetLayoutFlags(disabledMarker, AbsoluteLayoutFlags.PositionProportional);
+			AbsoluteLayout.SetLayoutBounds(disabledMarker, new Rectangle(0.99, 0.1, 18, 18));
+			iconLayout.Children.Add(disabledMarker);
+			grid.Children.Add(iconLayout);
+
+			var textStack = new StackLayout
+			{
+				Margin = new Thickness(8, 0, 2, 0),
+				Orientation = StackOrientation.Vertical,
+				VerticalOptions = LayoutOptions.CenterAndExpand,
+				Spacing = 0
+			};
+			Grid.SetColumn(textStack, 1);
+
+			var typeLabel = new Label
+			{
+				FontSize = 20,
+				TextColor = Color.White,
+				Margin = new Thickness(0)
+			};
+			typeLabel.SetBinding(Label.TextProperty, "PhoneTypeDisplayName");
+			textStack.Children.Add(typeLabel);
+
+			var nameLabel = new Label
+			{
+				FontSize = 16,
+				TextColor = Color.FromRgb(176, 176, 176),
+				Margin = new Thickness(0)
+			};
+			nameLabel.SetBinding(Label.TextProperty, "DisplayName");
+			textStack.Children.Add(nameLabel);
+			grid.Children.Add(textStack);
+
+			var arrow = new Image
+			{
+				Source = ImageSource.FromFile("arrow_right"),
+				WidthRequest = 20,
+				HeightRequest = 20,
+				Margin = new Thickness(5, 0, 3, 0),
+				HorizontalOptions = LayoutOptions.End,
+				VerticalOptions = LayoutOptions.CenterAndExpand
+			};
+			Grid.SetColumn(arrow, 2);
+			grid.Children.Add(arrow);
+
+			return new ViewCell { View = grid };
+		}
+
+        ViewCell CreateKeycodeCell()
+        {
+            Grid grid = new Grid()
+            {
+                Margin = new Thickness(4),
+                HorizontalOptions = LayoutOptions.FillAndExpand,
+                VerticalOptions = LayoutOptions.CenterAndExpand,
+                HeightRequest = 55,
+            };
+            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(60) });
+            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(20) });
+
+            AbsoluteLayout iconLayout = new AbsoluteLayout()
+            {
+                HorizontalOptions = LayoutOptions.Start,
+                HeightRequest = 40,
+                WidthRequest = 34,
+                Padding = new Thickness(3, 3, 0, 3),
+            };
+            Grid.SetColumn(iconLayout, 0);
+
+            Image imgKey = new Image()
+            {
+                Source = "numkey_gray",
+                HorizontalOptions = LayoutOptions.Start,
+                VerticalOptions = LayoutOptions.Center,
+                HeightRequest = 35,
+                Margin = new Thickness(0, 5, 5, 0),
+            };
+            iconLayout.Children.Add(imgKey);
+
+            Image imgDisabled = new Image()
+            {
+                Source = "disabled",
+                Margin = new Thickness(2, 0, 0, 0),
+            };
+            imgDisabled.SetBinding(VisualElement.IsVisibleProperty, new Binding("Enabled", converter: new InverseBool()));
+            AbsoluteLayout.SetLayoutFlags(imgDisabled, AbsoluteLayoutFlags.PositionProportional);
+            AbsoluteLayout.SetLayoutBounds(imgDisabled, new Rectangle(0.99, 0.1, 18, 18));
+            iconLayout.Children.Add(imgDisabled);
+
+            grid.Children.Add(iconLayout);
+
+            StackLayout nameLayout = new StackLayout()
+            {
+                Margin = new Thickness(8, 0, 2, 5),
+                Orientation = StackOrientation.Vertical,
+                VerticalOptions = LayoutOptions.CenterAndExpand,
+            };
+            Grid.SetColumn(nameLayout, 1);
+
+            Label lblName = new Label()
+            {
+                FontSize = Device.GetNamedSize(NamedSize.Large, typeof(Label)),
+                TextColor = Color.White,
+            };
+            lblName.SetBinding(Label.TextProperty, "DisplayName");
+            nameLayout.Children.Add(lblName);
+
+            grid.Children.Add(nameLayout);
+
+            Image imgArrow = new Image()
+            {
+                Source = "arrow_right",
+                WidthRequest = 20,
+                HeightRequest = 20,
+                Margin = new Thickness(5, 0, 3, 0),
+                HorizontalOptions = LayoutOptions.End,
+                VerticalOptions = LayoutOptions.CenterAndExpand,
+            };
+            Grid.SetColumn(imgArrow, 2);
+            grid.Children.Add(imgArrow);
+
+            return new ViewCell() { View = grid };
+        }
   }
 }
