@@ -8,7 +8,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using XF_BrileRix.Common;
 using XF_BrileRix.Resources;
-using XF_BrileRix.Response;
 
 namespace XF_BrileRix.Views
 {

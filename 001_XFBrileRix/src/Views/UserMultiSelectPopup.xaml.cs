@@ -5,9 +5,7 @@ using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using XF_BrileRix.Common;
-using XF_BrileRix.Controllers;
 using XF_BrileRix.Model;
-using XF_BrileRix.Views.PopupDialogs.Admin.Model;
 
 namespace XF_BrileRix.Views
 {
