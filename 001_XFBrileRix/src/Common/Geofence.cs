@@ -269,7 +269,7 @@ namespace XF_BrileRix.Common {
       // about 30 s in total. When no such reader exists, the list is reloaded once if empty, with
       // no retry, and HomeLocation keeps its previous value.
       try {
-        using (var cDevice = DataController.ReaderConnection.BrilerixDoorDevices.BrilerixDoorDeviceList.FirstOrDefault(d => d.DoorOpenMode != BrilerixDoorDevice.DoorOpenModeEnumeration.DoorOpenModeManual)) {
+        using (var cDevice = DataController.ReaderConnection.BrilerixDoorDevices.BrilerixDoorDeviceList.FirstOrDefault(d => d.DoorOpenMode != DoorOpenType.Manual)) {
           if (cDevice != null) {
             if (cDevice.Latitude > 0) {
               HomeLocation = new Location(cDevice.Latitude, cDevice.Longitude);
