@@ -562,6 +562,11 @@ namespace XF_BrileRix
             Send(new C_MsgsManager().GetFpInfoMsg());
         }
 
+        public static void callGetFpImage(Evbevio.FP_IMAGE action)
+        {
+            Send(new C_MsgsManager().GetFpImageMsg(action));
+        }
+
         public static void callSetFpInfo(Evbevio.FAR_LEVEL far)
         {
             Send(new C_MsgsManager().SetFpInfoMsg(Evbevio.FAR_MASK.SECURITY_LEVEL_CHANGING, far));

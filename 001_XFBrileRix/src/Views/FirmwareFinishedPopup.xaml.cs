@@ -2,7 +2,6 @@ using System;
 using XF_BrileRix.Controls;
 using XF_BrileRix.Resources;
 using XF_BrileRix.Services;
-using XF_BrileRix.Views.PopupDialogs;
 using Rg.Plugins.Popup.Animations.Base;
 using Rg.Plugins.Popup.Enums;
 using Rg.Plugins.Popup.Extensions;

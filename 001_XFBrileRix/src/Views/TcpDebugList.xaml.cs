@@ -9,7 +9,6 @@ using static XF_BrileRix.Evbevio;
 using Microsoft.AppCenter.Crashes;
 using Xamarin.Essentials;
 using XF_BrileRix.Resources;
-using XF_BrileRix.Models;
 
 namespace XF_BrileRix.Views
 {
