@@ -188,6 +188,7 @@ namespace XF_BrileRix.Views
             MessagingCenter.Unsubscribe<Common.EvbevioProtokolMsgResponse>(this, Evbevio.MessageCenterMsgs.ResponsePacketParsed.ToString());
             MessagingCenter.Unsubscribe<ConnectionViewModel>(this, Evbevio.MessageCenterMsgs.WifiConnectionState.ToString());
             MessagingCenter.Unsubscribe<BTEvent>(this, Evbevio.MessageCenterMsgs.BTEvent.ToString());
+            MessagingCenter.Unsubscribe<MqttEvent>(this, Evbevio.MessageCenterMsgs.MqttEvent.ToString());
             // Popups are closed before the stack changes, so none is left open over the device
             // list.
             Rutine.CloseAllPopups();
@@ -216,7 +217,7 @@ namespace XF_BrileRix.Views
         }
 
         /// <summary>
-        /// A hidden page stops reacting to reader replies and Wi‑Fi state. The next OnAppearing
+        /// A hidden page stops reacting to reader replies and link state. The next OnAppearing
         /// subscribes again.
         /// </summary>
         protected override void OnDisappearing()
@@ -224,6 +225,8 @@ namespace XF_BrileRix.Views
             base.OnDisappearing();
             MessagingCenter.Unsubscribe<Common.EvbevioProtokolMsgResponse>(this, Evbevio.MessageCenterMsgs.ResponsePacketParsed.ToString());
             MessagingCenter.Unsubscribe<ConnectionViewModel>(this, Evbevio.MessageCenterMsgs.WifiConnectionState.ToString());
+            MessagingCenter.Unsubscribe<BTEvent>(this, Evbevio.MessageCenterMsgs.BTEvent.ToString());
+            MessagingCenter.Unsubscribe<MqttEvent>(this, Evbevio.MessageCenterMsgs.MqttEvent.ToString());
         }
 
         /// <summary>
@@ -830,6 +833,7 @@ namespace XF_BrileRix.Views
                 MessagingCenter.Unsubscribe<Common.EvbevioProtokolMsgResponse>(this, Evbevio.MessageCenterMsgs.ResponsePacketParsed.ToString());
                 MessagingCenter.Unsubscribe<ConnectionViewModel>(this, Evbevio.MessageCenterMsgs.WifiConnectionState.ToString());
                 MessagingCenter.Unsubscribe<BTEvent>(this, Evbevio.MessageCenterMsgs.BTEvent.ToString());
+                MessagingCenter.Unsubscribe<MqttEvent>(this, Evbevio.MessageCenterMsgs.MqttEvent.ToString());
             }
         }
 

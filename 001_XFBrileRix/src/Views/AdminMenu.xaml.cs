@@ -604,7 +604,7 @@ namespace XF_BrileRix.Views
 
                 if (DataController.ReaderConnection.ConnectedDoorDevice != null && DataController.ReaderConnection.CommunicationType == CurrentCommunicationType.MQTT)
                 {
-                    MessagingCenter.Send(DataController.ReaderConnection.BrilerixBleDoorDeviceList.FirstOrDefault(), Evbevio.MessageCenterMsgs.DisconnectMqttDevice.ToString());
+                    MessagingCenter.Send(DataController.ReaderConnection.ConnectedDoorDevice, Evbevio.MessageCenterMsgs.DisconnectMqttDevice.ToString());
                 }
 
                 MessagingCenter.Unsubscribe<EvbevioProtokolMsgResponse>(this, Evbevio.MessageCenterMsgs.ResponsePacketParsed.ToString());

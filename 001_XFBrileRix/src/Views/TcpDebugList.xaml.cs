@@ -239,7 +239,7 @@ namespace XF_BrileRix.Views
 
                                 Thread.Sleep(DataController.SystemSettings.PacketPause);
 
-                                if ((DateTime.Now - dtSTime).Seconds > DataController.SystemSettings.UploadTimeout)
+                                if ((DateTime.Now - dtSTime).TotalSeconds > DataController.SystemSettings.UploadTimeout)
                                 {
                                     Device.BeginInvokeOnMainThread(() =>
                                     {
