@@ -94,11 +94,10 @@ namespace XF_BrileRix.Tests
             });
         }
 
-        /// <summary>Scans, connects as the pages ask, and sends a DataController command over BLE.</summary>
-        C_MsgsManager.C_GetSystemInfo_Response GetSystemInfoOverBle(DoorDeviceHost reader)
+        /// <summary>Scans with the running BLE_service and connects to the reader as the pages ask.</summary>
+        void ConnectOverBle(DoorDeviceHost reader)
         {
             CrossBluetoothLE.ReaderEndpoints = new List<string> { "127.0.0.1:" + reader.Ble.Port };
-            using var ble = new BLE_service(false);
             List<BrilerixDoorDevice> found = null;
             MessagingCenter.Subscribe<BTEvent, List<BrilerixDoorDevice>>(_listener, MessageCenterMsgs.BTDevicesList.ToString(), (e, list) => found = list);
             try
@@ -111,13 +110,20 @@ namespace XF_BrileRix.Tests
                 MessagingCenter.Send(door, MessageCenterMsgs.ConnectToBleDevice.ToString());
                 Assert.True(Headless.Loop.RunUntil(() => DataController.ReaderConnection.BTConnectionState == BTState.BTConnected));
                 Assert.Equal(CurrentCommunicationType.BLE, DataController.ReaderConnection.CommunicationType);
-                DataController.LoadDeviceInfo();
-                return WaitForSystemInfo();
             }
             finally
             {
                 MessagingCenter.Unsubscribe<BTEvent, List<BrilerixDoorDevice>>(_listener, MessageCenterMsgs.BTDevicesList.ToString());
             }
+        }
+
+        /// <summary>Connects over BLE and sends a DataController command.</summary>
+        C_MsgsManager.C_GetSystemInfo_Response GetSystemInfoOverBle(DoorDeviceHost reader)
+        {
+            using var ble = new BLE_service(false);
+            ConnectOverBle(reader);
+            DataController.LoadDeviceInfo();
+            return WaitForSystemInfo();
         }
 
         [Fact]
@@ -153,6 +159,29 @@ namespace XF_BrileRix.Tests
             });
         }
 
+        [Fact]
+        public void BluetoothTurnedOffDropsTheConnectedReader()
+        {
+            InApp(() =>
+            {
+                using var reader = DoorDeviceHost.Start(new DeviceOptions { TcpPort = 0, BlePort = 0, Mqtt = false });
+                using var ble = new BLE_service(false);
+                ConnectOverBle(reader);
+                try
+                {
+                    CrossBluetoothLE.Radio.State = Plugin.BLE.Abstractions.Contracts.BluetoothState.Off;
+
+                    Assert.True(Headless.Loop.RunUntil(() => DataController.ReaderConnection.BTConnectionState == BTState.BTOff));
+                    Assert.Null(DataController.ReaderConnection.ConnectedDoorDevice);
+                    Assert.Equal(CurrentCommunicationType.None, DataController.ReaderConnection.CommunicationType);
+                }
+                finally
+                {
+                    CrossBluetoothLE.Radio.State = Plugin.BLE.Abstractions.Contracts.BluetoothState.On;
+                }
+            });
+        }
+
         static BrilerixDoorDevice MqttDoor(BrokerServer broker, string user, string password) => new BrilerixDoorDevice
         {
             Name = "BRILERIX_0001",
@@ -165,6 +194,25 @@ namespace XF_BrileRix.Tests
             MqttSecretKey = "00112233445566778899AABBCCDDEEFF",
             MqttEncryptionF = 0x82
         };
+
+        /// <summary>
+        /// Once an MQTT connection ends with no reader left to retry, MqttAdapter lets go of the
+        /// connected reader and asks for a BLE scan; waits for that, so it does not land in a later test.
+        /// </summary>
+        bool MqttFallsBackToBleScan(Action trigger)
+        {
+            bool scanAsked = false;
+            MessagingCenter.Subscribe<BTEvent>(_listener, MessageCenterMsgs.ScanBTDevices.ToString(), e => scanAsked = true);
+            try
+            {
+                trigger();
+                return Headless.Loop.RunUntil(() => scanAsked, 5000);
+            }
+            finally
+            {
+                MessagingCenter.Unsubscribe<BTEvent>(_listener, MessageCenterMsgs.ScanBTDevices.ToString());
+            }
+        }
 
         [Fact]
         public void MqttAdapterCarriesACommandThroughTheBrokerToTheGateway()
@@ -199,7 +247,7 @@ namespace XF_BrileRix.Tests
                 }
                 finally
                 {
-                    MessagingCenter.Send(door, MessageCenterMsgs.DisconnectMqttDevice.ToString());
+                    MqttFallsBackToBleScan(() => MessagingCenter.Send(door, MessageCenterMsgs.DisconnectMqttDevice.ToString()));
                     mqtt.Dispose();
                     Headless.Loop.Wait(broker.StopAsync());
                 }
@@ -218,11 +266,11 @@ namespace XF_BrileRix.Tests
                 MessagingCenter.Subscribe<BrilerixDoorDevice>(_listener, MessageCenterMsgs.MismatchPassOrUsername.ToString(), d => refused = d);
                 try
                 {
-                    MessagingCenter.Send(door, MessageCenterMsgs.ConnectMqttDevice.ToString());
+                    Assert.True(MqttFallsBackToBleScan(() => MessagingCenter.Send(door, MessageCenterMsgs.ConnectMqttDevice.ToString())));
 
-                    Assert.True(Headless.Loop.RunUntil(() => refused != null), "no refusal reported");
                     Assert.Same(door, refused);
-                    Assert.NotEqual(MqttState.Connected, DataController.ReaderConnection.MqttConnectionState);
+                    Assert.Equal(MqttState.Disconnected, DataController.ReaderConnection.MqttConnectionState);
+                    Assert.Null(DataController.ReaderConnection.ConnectedDoorDevice);
                 }
                 finally
                 {
