@@ -227,7 +227,7 @@ namespace XF_BrileRix.Views
             }
 
             NewDeviceName = this.txtDeviceName.Text.ToUpper();
-            DataController.sendMessages_SaveSystemSettingsRename(BrilerixDoorDevice.FormatName(NewDeviceName), device.Password, Rutine.EncyptIMEI4BT(Convert.ToInt64(DataController.cIMEI)), device.CommunicationType == ReaderCommunicationType.BLE);
+            DataController.sendMessages_SaveSystemSettingsRename(BrilerixDoorDevice.FormatName(NewDeviceName), device.Password, Rutine.EncyptIMEI4BT(Convert.ToInt64(DataController.cIMEI.Replace("L", "0"))), device.CommunicationType == ReaderCommunicationType.BLE);
             //update name
             device.Name = NewDeviceName;
             device.SetBusy(13000);
