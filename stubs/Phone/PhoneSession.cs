@@ -130,7 +130,7 @@ namespace PhoneStandIn
                     Screens.Layout(page);
             switch (p[0])
             {
-                case "tap": Tap(a1); break;
+                case "tap": Tap(a2 == null ? a1 : a1 + " " + a2); break;
                 case "type": View<InputView>(a1).Text = a2 ?? ""; (View<InputView>(a1) as Entry)?.SendCompleted(); break;
                 case "toggle":
                     if (View<View>(a1) is Switch sw) sw.IsToggled = !sw.IsToggled;
@@ -171,7 +171,8 @@ namespace PhoneStandIn
         static T View<T>(string name) where T : class
         {
             var found = Screens.Named(Front).FirstOrDefault(v => v.Name == name).View as T
-                ?? Screens.Named(Front).FirstOrDefault(v => (v.View as Button)?.Text == name).View as T;
+                ?? Screens.Named(Front).FirstOrDefault(v => (v.View as Button)?.Text == name).View as T
+                ?? Screens.Named(Front).FirstOrDefault(v => (v.View as Label)?.Text == name).View as T;
             return found ?? throw new ArgumentException("no " + typeof(T).Name + " '" + name + "' on the screen");
         }
 
