@@ -90,6 +90,7 @@ namespace XF_BrileRix.Views
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
+            DataController.DeviceTimers.PropertyChanged -= DeviceTimers_PropertyChanged;
         }
 
         void OnCancel(object sender, EventArgs e)
