@@ -90,7 +90,8 @@ namespace PhoneStandIn
                 o.ReaderTcp = "127.0.0.1:" + s.Reader.Tcp.Port;
                 o.ReaderBle = "127.0.0.1:" + s.Reader.Ble.Port;
                 // The reader's access point is in range.
-                Phone.WifiNetworks.Add(s.Reader.Reader.State.Ssid);
+                if (!Phone.WifiNetworks.Contains(s.Reader.Reader.State.Ssid))
+                    Phone.WifiNetworks.Add(s.Reader.Reader.State.Ssid);
             }
             if (o.ReaderTcp != null)
                 Environment.SetEnvironmentVariable("BRILERIX_READER_ADDRESS", o.ReaderTcp);
