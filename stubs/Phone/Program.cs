@@ -39,7 +39,17 @@ namespace PhoneStandIn
                 Console.Error.WriteLine(e.Message + "\n" + PhoneOptions.Usage);
                 return 2;
             }
-            using var phone = PhoneSession.Start(o);
+            PhoneSession started;
+            try
+            {
+                started = PhoneSession.Start(o);
+            }
+            catch (InvalidOperationException e)
+            {
+                Console.Error.WriteLine("the app does not start: " + e.Message);
+                return 1;
+            }
+            using var phone = started;
             if (phone.Reader != null)
                 Console.WriteLine($"door reader '{phone.Reader.Reader.State.Name}': tcp 127.0.0.1:{phone.Reader.Tcp.Port}, ble 127.0.0.1:{phone.Reader.Ble.Port}");
             if (phone.Broker != null)
