@@ -9,7 +9,6 @@ using static XF_BrileRix.Evbevio;
 using Microsoft.AppCenter.Crashes;
 using Xamarin.Essentials;
 using XF_BrileRix.Resources;
-using XF_BrileRix.Models;
 
 namespace XF_BrileRix.Views
 {
@@ -240,7 +239,7 @@ namespace XF_BrileRix.Views
 
                                 Thread.Sleep(DataController.SystemSettings.PacketPause);
 
-                                if ((DateTime.Now - dtSTime).Seconds > DataController.SystemSettings.UploadTimeout)
+                                if ((DateTime.Now - dtSTime).TotalSeconds > DataController.SystemSettings.UploadTimeout)
                                 {
                                     Device.BeginInvokeOnMainThread(() =>
                                     {
