@@ -1,4 +1,3 @@
-using EvbevioBLE;
 using Newtonsoft.Json;
 using Plugin.BLE.Abstractions;
 using Rg.Plugins.Popup.Extensions;
@@ -7,7 +6,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using static XF_BrileRix.Evbevio;
-using static XF_BrileRix.Common.Ble;
 using XF_BrileRix.Common;
 using XF_BrileRix.Resources;
 using XF_BrileRix.Controls;

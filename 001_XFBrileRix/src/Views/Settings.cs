@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using miviTor;
 using miviTor.Interfaces;
-using MQTTnet.Server;
 using Xamarin.Essentials;
 using Xamarin.Forms.Xaml;
 using XF_BrileRix.Common;
@@ -63,7 +62,7 @@ namespace XF_BrileRix.Views
                 lblTitle.Text = XF_BrileRix.Resources.StringResources.AdminMenuSettings;
             }
 
-            btnMotorSettings.IsVisible = false;
+            btnMotorSettings.IsVisible = DataController.SystemSettings.MotorHandleAvailable;
 
             DataController.SystemSettings.InitRefreshTimer();
 
@@ -116,6 +115,10 @@ namespace XF_BrileRix.Views
                         MotorHandleLedSlider1.IsEnabled = true;
                         MotorHandleLedSlider2.IsEnabled = true;
 
+                        break;
+
+                    case Evbevio.MSG_TYPE.GET_FP_INFO:
+                        DataController.SystemSettings.Init = false;
                         break;
 
                     case Evbevio.MSG_TYPE.GET_MOTOR_HANDLE_INFO:
@@ -185,10 +188,12 @@ namespace XF_BrileRix.Views
 
         private void btnAdvancedSettingsUI_Tapped(object sender, EventArgs e)
         {
+            Navigation.PushAsync(new SettingsUI(), true);
         }
 
         private void btnAdvancedSettingsKey_Tapped(object sender, EventArgs e)
         {
+            Navigation.PushAsync(new SettingsKey(), true);
         }
 
         private void Slider_1_OnValueChanged(object sender, ValueChangedEventArgs e)

@@ -2,7 +2,6 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Maps;
 using XF_BrileRix.Controls;
-using XF_BrileRix.Language;
 using static XF_BrileRix.Controls.CustomToolbar;
 
 namespace XF_BrileRix.Views

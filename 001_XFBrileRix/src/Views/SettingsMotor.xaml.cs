@@ -27,7 +27,6 @@ namespace XF_BrileRix.Views
             BindingContext = DataController.ReaderConnection.ConnectedDoorDevice;
             InitializeComponent();
             DataController.sendMessage_GetMotorHandleInfo();
-            btnAdvancedSettings.IsVisible = false;
         }
 
         protected override void OnAppearing()
@@ -68,6 +67,7 @@ namespace XF_BrileRix.Views
         {
             base.OnDisappearing();
             MessagingCenter.Unsubscribe<EvbevioProtokolMsgResponse>(this, Evbevio.MessageCenterMsgs.ResponsePacketParsed.ToString());
+            Dispose();
         }
 
         public void Dispose()
