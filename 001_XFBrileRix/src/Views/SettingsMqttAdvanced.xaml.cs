@@ -350,7 +350,7 @@ namespace XF_BrileRix.Views
 
             var footer = new CustomFooter();
             footer.SetBinding(VisualElement.IsVisibleProperty,
-                new Binding("SmallPhoneScreen", converter: ProvideConverter(new InverseBool())));
+                new Binding("SmallPhoneScreen", converter: ProvideConverter(new InverseBool()), source: DataController.SystemSettings));
 
             var root = new StackLayout
             {
