@@ -80,6 +80,7 @@ namespace XF_BrileRix.Views
         {
             base.OnDisappearing();
             MessagingCenter.Unsubscribe<EvbevioProtokolMsgResponse>(this, Evbevio.MessageCenterMsgs.ResponsePacketParsed.ToString());
+            Dispose();
         }
         #region IDisposable Support
         public void Dispose()

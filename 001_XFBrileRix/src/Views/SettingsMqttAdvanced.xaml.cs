@@ -42,6 +42,7 @@ namespace XF_BrileRix.Views
             base.OnDisappearing();
 
             UnSubscribeMessageCenter();
+            Dispose();
         }
 
         private void SubscribeMessageCenter()
