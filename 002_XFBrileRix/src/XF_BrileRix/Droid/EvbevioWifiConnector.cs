@@ -1074,7 +1074,9 @@ namespace XF_BrileRix.Droid
         {
             try
             {
-                AsynchronousClientQ.TcpClient = network.SocketFactory.CreateSocket("192.168.4.1", 55555);
+                // The reader's address is a setting (host:port), by default the reader's own 192.168.4.1:55555.
+                var readerEP = System.Net.IPEndPoint.Parse(Environment.GetEnvironmentVariable("BRILERIX_READER_ADDRESS") ?? "192.168.4.1:55555");
+                AsynchronousClientQ.TcpClient = network.SocketFactory.CreateSocket(readerEP.Address.ToString(), readerEP.Port);
 
                 AsynchronousClientQ.TcpClient.SendBufferSize = 8192;
                 AsynchronousClientQ.TcpClient.ReceiveBufferSize = 8192;

@@ -377,13 +377,14 @@ namespace XF_BrileRix.Droid
 
             if (string.IsNullOrEmpty(DataController.cIMEI))
             {
+                nfcWriteProcessing = false;
                 return;
             }
 
             try
             {
                 // Check if the Intent has the action set to our discovered type.  If yes, the launch activity misses onResume process...
-                if (intent.Action != NfcAdapter.ActionTechDiscovered)
+                if (intent.Action != NfcAdapter.ActionTechDiscovered && intent.Action != NfcAdapter.ActionTagDiscovered)
                 {
                     // A return inside the try still runs the finally block, so the re-entry flag
                     // is cleared.
