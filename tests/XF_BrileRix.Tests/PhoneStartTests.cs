@@ -25,6 +25,7 @@ namespace XF_BrileRix.Tests
 
             Assert.StartsWith("MainView", screen);
             Assert.Contains("[0] FRONTDOOR", screen);
+            phone.Do("sleep"); // the app stops its Bluetooth and MQTT managers, as on a phone sent to the background
         }
     }
 }
