@@ -102,6 +102,8 @@ namespace PhoneStandIn
 
             // A fresh process of the app, started from its launcher icon (the manifest's MainLauncher activity).
             Phone.Reset();
+            // The phone's user has allowed the app's notifications in the phone's settings (the app never asks).
+            Phone.GrantedPermissions.Add("android.permission.POST_NOTIFICATIONS");
             PopupNavigation.SetInstance(new PopupNavigationImpl());
             var app = Assembly.Load("XF_BrileRix.Android");
             var launcher = app.GetTypes().FirstOrDefault(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true)
@@ -159,7 +161,8 @@ namespace PhoneStandIn
                 case "show": break;
                 default: return "? " + PhoneOptions.Actions;
             }
-            Headless.Loop.Pump(300);
+            // A connected reader keeps the main thread busy with its status: the screen is read after 3 s at most.
+            Headless.Loop.Pump(300, 3000);
             return (said == null ? "" : "[reader] " + said + "\n") + Screen();
         }
 

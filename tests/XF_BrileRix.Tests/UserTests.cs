@@ -11,7 +11,7 @@ namespace XF_BrileRix.Tests
     [Collection("App")]
     public class UserTests
     {
-        const string Waits = "the start waits for AdminMenu, which waits for Settings and TimersList: App -> MainView -> AdminDeviceList -> DeviceActionPopup -> AdminMenu -> UsersList";
+        const string Fails = "OpenUsers does not reach the users page yet";
 
         // Ana (id 1) with keypad code 1234, Bor (id 2); a finger and a keypad code of no user; one timer for users.
         const string Seed = @"{ ""System"": { ""KeyLength"": 4 },
@@ -39,7 +39,7 @@ namespace XF_BrileRix.Tests
 
         static DoorDevice.DeviceState Reader(PhoneSession phone) => phone.Reader.Reader.State;
 
-        [Fact(Skip = Waits)]
+        [Fact(Skip = Fails)]
         public void AddUserRefusesAnEmptyAndATakenName()
         {
             using var phone = OpenUsers();
@@ -55,7 +55,7 @@ namespace XF_BrileRix.Tests
             Assert.Contains(Reader(phone).Users, u => u.Name == "Cid");
         }
 
-        [Fact(Skip = Waits)]
+        [Fact(Skip = Fails)]
         public void RenameAndDisableThenEnableAUser()
         {
             using var phone = OpenUsers();
@@ -71,7 +71,7 @@ namespace XF_BrileRix.Tests
             Assert.True(Reader(phone).Users[0].Enabled);
         }
 
-        [Fact(Skip = Waits)]
+        [Fact(Skip = Fails)]
         public void DeleteAUser()
         {
             using var phone = OpenUsers();
@@ -83,7 +83,7 @@ namespace XF_BrileRix.Tests
             Assert.DoesNotContain(Reader(phone).Users, u => u.Id == 2);
         }
 
-        [Fact(Skip = Waits)]
+        [Fact(Skip = Fails)]
         public void EnrolAFingerSetItsRelaysAndDeleteIt()
         {
             using var phone = OpenUsers();
@@ -103,7 +103,7 @@ namespace XF_BrileRix.Tests
             Assert.DoesNotContain(Reader(phone).Fingers, f => f.Id == 77);
         }
 
-        [Fact(Skip = Waits)]
+        [Fact(Skip = Fails)]
         public void AddAKeypadCodeSetItsRelaysAndDeleteIt()
         {
             using var phone = OpenUsers();
@@ -121,7 +121,7 @@ namespace XF_BrileRix.Tests
             Assert.DoesNotContain(Reader(phone).Keycodes, k => k.Code == "4321");
         }
 
-        [Fact(Skip = Waits)]
+        [Fact(Skip = Fails)]
         public void AddAnNfcPhoneSetItsRelaysAndDeleteIt()
         {
             using var phone = OpenUsers();
@@ -140,7 +140,7 @@ namespace XF_BrileRix.Tests
             Assert.Empty(Reader(phone).Phones);
         }
 
-        [Fact(Skip = Waits)]
+        [Fact(Skip = Fails)]
         public void GiveAUsersItemsATimer()
         {
             using var phone = OpenUsers();
@@ -152,7 +152,7 @@ namespace XF_BrileRix.Tests
             Assert.Equal((1, 1), (code.Timerx, code.TimerxEn));
         }
 
-        [Fact(Skip = Waits)]
+        [Fact(Skip = Fails)]
         public void ItemsOfNoUserAreListedSetDeletedAndAssigned()
         {
             using var phone = OpenUsers();

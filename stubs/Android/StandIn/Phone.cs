@@ -113,6 +113,9 @@ namespace Android.StandIn
         public static void Reset()
         {
             Activities.Clear();
+            // The old process ends: its services stop with it.
+            foreach (var service in Services.Values.ToList())
+                service.OnDestroy();
             Services.Clear();
             Receivers.Clear();
             Toasts.Clear();

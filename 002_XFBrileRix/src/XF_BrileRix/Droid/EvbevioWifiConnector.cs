@@ -255,7 +255,9 @@ namespace XF_BrileRix.Droid
             if (connectorTargetReader == null)
             {
                 DataController.ReaderConnection.WifiConnectionState = Evbevio.WifiState.ReaderDisconnected;
+                wifiNetworkProcessInProgress = true; // App answers this state by asking to reconnect at once: not again from here
                 MessagingCenter.Send(DataController.ReaderConnection, Enum.GetName(typeof(Evbevio.MessageCenterMsgs), Evbevio.MessageCenterMsgs.ReaderStateChange));
+                wifiNetworkProcessInProgress = false;
                 System.Threading.Thread.Sleep(1000);
                 return;
             }
