@@ -468,8 +468,6 @@ namespace XF_BrileRix
             {
                 switch (CommunicationType)
 				{
-                    case ReaderCommunicationType.BLE:
-						return true;
 					default:
                         return (RSSI >= _availableThreshold && _available == true);
                 }

@@ -27,5 +27,19 @@ namespace XF_BrileRix.Tests
             Assert.Contains("[0] FRONTDOOR", screen);
             phone.Do("sleep"); // the app stops its Bluetooth and MQTT managers, as on a phone sent to the background
         }
+
+        // A saved reader's door with the phone's Bluetooth off and no gateway: the app says Bluetooth is off.
+        [Fact]
+        public void OpeningADoorWithBluetoothOffSaysSo()
+        {
+            Environment.SetEnvironmentVariable("XF_BRILERIX_PREFS", Path.Combine(Path.GetTempPath(), "phone-bt-" + Guid.NewGuid() + ".json"));
+            Preferences.Set("BrilerixDeviceList", "[{\"Name\":\"FRONTDOOR\",\"CommunicationType\":\"BLE\",\"DoorOpenPermission\":true}]");
+
+            using var phone = PhoneSession.Start(new PhoneOptions { NoBroker = true });
+            phone.Do("bt off");
+
+            Assert.Contains("popup BleErrorPopup \"\"\n  lblErrorMessage: Bluetooth off", phone.Do("row lvDoors 0"));
+            phone.Do("sleep");
+        }
     }
 }
