@@ -167,6 +167,8 @@ namespace DoorDevice
     public class DeviceState
     {
         public string Name = "BRILERIX_0001";
+        /// <summary>The Bluetooth address the phone knows the reader by (Android derives the device's id from it).</summary>
+        public string Address = "C0:FF:EE:00:00:01";
         public string Ssid = "BRILERIX_0001";
         public string Password = "12345678";
         public DeviceInfo Info = new DeviceInfo();

@@ -159,7 +159,7 @@ namespace DoorDevice
 
     /// <summary>
     /// The BLE side on a loopback socket. Records: type u8, length u16 (big-endian), payload.
-    /// 0x00 reader to client on connect: advertisement, payload = UTF-8 name;
+    /// 0x00 reader to client on connect: advertisement, payload = UTF-8 name, a line feed, the Bluetooth address;
     /// 0x01 client to reader: one write to the write characteristic;
     /// 0x02 reader to client: one notification (at most MTU - 3 bytes);
     /// 0x03 client to reader: MTU request u16, answered with 0x03 and the MTU in force.
@@ -222,7 +222,7 @@ namespace DoorDevice
             }, _cts.Token);
             try
             {
-                var name = Encoding.UTF8.GetBytes(_reader.State.Name);
+                var name = Encoding.UTF8.GetBytes(_reader.State.Name + "\n" + _reader.State.Address);
                 await stream.WriteAsync(Record(Advert, name, 0, name.Length), _cts.Token);
                 var head = new byte[3];
                 while (true)

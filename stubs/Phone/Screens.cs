@@ -41,11 +41,31 @@ namespace PhoneStandIn
             if (element is VisualElement visual && !visual.IsVisible)
                 return;
             if (element is View view)
+            {
                 views.Add(view);
+                // A control without an x:Name goes by the property its value is bound to.
+                if (!names.ContainsKey(view) && BoundPath(view) is string path)
+                    names[view] = path;
+            }
             if (element is ListView)
                 return;
             foreach (var child in ((IElementController)element).LogicalChildren)
                 Walk(child, names, views);
+        }
+
+        static readonly MethodInfo GetContext = typeof(BindableObject).GetMethod("GetContext", BindingFlags.Instance | BindingFlags.NonPublic);
+
+        static string BoundPath(View view)
+        {
+            var property = view switch
+            {
+                ListView _ => ListView.ItemsSourceProperty,
+                Switch _ => Switch.IsToggledProperty,
+                CheckBox _ => CheckBox.IsCheckedProperty,
+                _ => null,
+            };
+            var context = property == null ? null : GetContext.Invoke(view, new object[] { property });
+            return (context?.GetType().GetField("Binding")?.GetValue(context) as Binding)?.Path;
         }
 
         public static void Print(Page page, StringBuilder text)

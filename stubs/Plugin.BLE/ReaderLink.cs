@@ -89,10 +89,12 @@ namespace Plugin.BLE
         {
             using (var md5 = MD5.Create())
             {
+                // name, line feed, Bluetooth address: the id follows the address, as Android's does.
+                var advert = Encoding.UTF8.GetString(payload).Split('\n');
                 return new Advertisement
                 {
-                    Name = Encoding.UTF8.GetString(payload),
-                    Id = new Guid(md5.ComputeHash(Encoding.UTF8.GetBytes("reader " + endpoint)))
+                    Name = advert[0],
+                    Id = new Guid(md5.ComputeHash(Encoding.UTF8.GetBytes("reader " + advert[1])))
                 };
             }
         }
