@@ -134,7 +134,12 @@ namespace PhoneStandIn
             switch (p[0])
             {
                 case "tap": Tap(a2 == null ? a1 : a1 + " " + a2); break;
-                case "type": View<InputView>(a1).Text = a2 ?? ""; (View<InputView>(a1) as Entry)?.SendCompleted(); break;
+                case "type":
+                    // A time picker's dialog (the picker itself stays hidden) takes the time typed into it.
+                    if (Screens.Named(Front, hidden: true).FirstOrDefault(v => v.Name == a1).View is TimePicker picker)
+                        picker.Time = TimeSpan.Parse(a2, CultureInfo.InvariantCulture);
+                    else { View<InputView>(a1).Text = a2 ?? ""; (View<InputView>(a1) as Entry)?.SendCompleted(); }
+                    break;
                 case "toggle":
                     if (View<View>(a1) is Switch sw) sw.IsToggled = !sw.IsToggled;
                     else View<CheckBox>(a1).IsChecked = !View<CheckBox>(a1).IsChecked;
@@ -176,7 +181,8 @@ namespace PhoneStandIn
         {
             var found = Screens.Named(Front).FirstOrDefault(v => v.Name == name).View as T
                 ?? Screens.Named(Front).FirstOrDefault(v => (v.View as Button)?.Text == name).View as T
-                ?? Screens.Named(Front).FirstOrDefault(v => (v.View as Label)?.Text == name).View as T;
+                ?? Screens.Named(Front).FirstOrDefault(v => (v.View as Label)?.Text == name).View as T
+                ?? Screens.Named(Front).FirstOrDefault(v => ((v.View as Image)?.Source as FileImageSource)?.File == name).View as T;
             return found ?? throw new ArgumentException("no " + typeof(T).Name + " '" + name + "' on the screen");
         }
 

@@ -22,15 +22,15 @@ namespace PhoneStandIn
         };
 
         /// <summary>Visible views with their x:Name (null when they have none), in screen order.</summary>
-        public static IEnumerable<(string Name, View View)> Named(Page page)
+        public static IEnumerable<(string Name, View View)> Named(Page page, bool hidden = false)
         {
             var names = new Dictionary<Element, string>();
             var views = new List<View>();
-            Walk(page, names, views);
+            Walk(page, names, views, hidden);
             return views.Select(v => (names.TryGetValue(v, out var n) ? n : null, v));
         }
 
-        static void Walk(Element element, Dictionary<Element, string> names, List<View> views)
+        static void Walk(Element element, Dictionary<Element, string> names, List<View> views, bool hidden = false)
         {
             // x:Name fields that XamlG generates in the page and in the app's own controls.
             if (element.GetType().Assembly != typeof(Element).Assembly)
@@ -38,7 +38,7 @@ namespace PhoneStandIn
                     foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly))
                         if (field.GetValue(element) is Element named && !names.ContainsKey(named))
                             names[named] = field.Name;
-            if (element is VisualElement visual && !visual.IsVisible)
+            if (element is VisualElement visual && !visual.IsVisible && !hidden)
                 return;
             if (element is View view)
             {
@@ -50,7 +50,7 @@ namespace PhoneStandIn
             if (element is ListView)
                 return;
             foreach (var child in ((IElementController)element).LogicalChildren)
-                Walk(child, names, views);
+                Walk(child, names, views, hidden);
         }
 
         static readonly MethodInfo GetContext = typeof(BindableObject).GetMethod("GetContext", BindingFlags.Instance | BindingFlags.NonPublic);
@@ -62,6 +62,8 @@ namespace PhoneStandIn
                 ListView _ => ListView.ItemsSourceProperty,
                 Switch _ => Switch.IsToggledProperty,
                 CheckBox _ => CheckBox.IsCheckedProperty,
+                Entry _ => Entry.TextProperty,
+                TimePicker _ => TimePicker.TimeProperty,
                 _ => null,
             };
             var context = property == null ? null : GetContext.Invoke(view, new object[] { property });
@@ -73,7 +75,7 @@ namespace PhoneStandIn
             text.AppendLine($"{page.GetType().Name} \"{page.Title}\"");
             foreach (var (name, view) in Named(page))
             {
-                var shown = Describe(view, name != null || view.GestureRecognizers.Count > 0);
+                var shown = Describe(view, name != null || view.GestureRecognizers.Count > 0 || view is Image && Tappable(view) != null);
                 if (shown == null)
                     continue;
                 text.AppendLine("  " + (name == null ? "" : name + ": ") + shown + (view.IsEnabled ? "" : " (disabled)"));
