@@ -1,5 +1,9 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using DoorDevice;
 using PhoneStandIn;
 using Xunit;
 
@@ -9,12 +13,36 @@ namespace XF_BrileRix.Tests
     [Collection("App")]
     public class ReaderListTests
     {
-        static PhoneSession Start(string savedList)
+        static PhoneSession Start(string savedList, PhoneOptions options = null)
         {
             string prefs = Path.Combine(Path.GetTempPath(), "readers-" + Guid.NewGuid().ToString("N") + ".json");
             File.WriteAllText(prefs, "{\"BrilerixDeviceList\":" + savedList + "}");
             Environment.SetEnvironmentVariable("XF_BRILERIX_PREFS", prefs);
-            return PhoneSession.Start();
+            return PhoneSession.Start(options);
+        }
+
+        /// <summary>A reader already set up (FRONTDOOR), saved as seen over Bluetooth; the reader runs outside the phone,
+        /// so its radio address is known before the app starts.</summary>
+        static PhoneSession StartBesideReader(DoorDeviceHost reader, string fields)
+        {
+            string ble = "127.0.0.1:" + reader.Ble.Port;
+            var uuid = new Guid(MD5.HashData(Encoding.UTF8.GetBytes("reader " + ble)));
+            var phone = Start("\"[{\\\"Name\\\":\\\"FRONTDOOR\\\",\\\"Password\\\":\\\"abcd1234\\\",\\\"CommunicationType\\\":1,\\\"DeviceUuid\\\":\\\"" + uuid + "\\\"" + fields + "}]\"",
+                new PhoneOptions { ReaderTcp = "127.0.0.1:" + reader.Tcp.Port, ReaderBle = ble, NoBroker = true });
+            phone.Do("wait 3000");                     // the first scan finds it in range
+            return phone;
+        }
+
+        static DoorDeviceHost SetUpReader() => DoorDeviceHost.Start(new DeviceOptions { TcpPort = 0, BlePort = 0, Mqtt = false },
+            new DeviceState { Name = "iN00FRONTDOOR", Ssid = "iN00FRONTDOOR", Password = "abcd1234" });
+
+        [Fact]
+        public void ADoorInRangeOpensOverBleAndTheReaderLogsIt()
+        {
+            using var reader = SetUpReader();
+            using var phone = StartBesideReader(reader, ",\\\"DoorOpenPermission\\\":true");
+            Assert.Contains("Door opened", phone.Do("row lvDoors 0"));
+            Assert.Contains(reader.Reader.State.Log, l => l.Type == 10);
         }
 
         [Fact]

@@ -106,7 +106,7 @@ namespace XF_BrileRix.Services
 
             var doorDevice = new BrilerixDoorDevice
             {
-                Name = e.Device.Name,
+                Name = e.Device.Name.Replace(DataController.SystemSettings.SsidBrilerixPrefix, ""),
                 DeviceUuid = e.Device.Id,
                 BleDevice = e.Device,
                 CommunicationType = ReaderCommunicationType.BLE
