@@ -48,6 +48,8 @@ namespace PhoneStandIn
     public sealed class PhoneSession : IDisposable
     {
         int toastsSeen;
+        // What the calling thread ran before it became the phone's UI thread; it gets it back on Dispose.
+        System.Threading.SynchronizationContext callerContext;
 
         public DoorDevice.DoorDeviceHost Reader { get; private set; }
         public Broker.BrokerServer Broker { get; private set; }
@@ -58,7 +60,7 @@ namespace PhoneStandIn
         public static PhoneSession Start(PhoneOptions o = null)
         {
             o ??= new PhoneOptions();
-            var s = new PhoneSession();
+            var s = new PhoneSession { callerContext = System.Threading.SynchronizationContext.Current };
             // The broker first: it hands its CA to .NET (SSL_CERT_FILE) before anything in the process opens TLS.
             if (o.Broker == null && !o.NoBroker)
             {
@@ -315,6 +317,7 @@ namespace PhoneStandIn
             Reader?.Dispose();
             if (Broker != null)
                 Task.Run(() => Broker.DisposeAsync().AsTask()).Wait();
+            System.Threading.SynchronizationContext.SetSynchronizationContext(callerContext);
         }
     }
 }
