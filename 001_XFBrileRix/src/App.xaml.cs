@@ -572,12 +572,12 @@ namespace XF_BrileRix
 
                     if (resultList != null && resultList.Count > 0)
                     {
-                        // existingList holds the saved BLE readers seen in this scan. It is built
-                        // once, before the per-entry loop, under the lock on the BLE reader list.
+                        // existingList holds the saved BLE readers seen in this scan (one saved
+                        // without its Bluetooth id yet by its name alone). It is built once, before the per-entry loop, under the lock on the BLE reader list.
                         lock (DataController.ReaderConnection.BrilerixBleDoorDeviceList)
                         {
                             existingList = DataController.ReaderConnection.BrilerixBleDoorDeviceList
-                                .Where(d1 => resultList.Any(d => d1.DeviceUuid == d.DeviceUuid && d1.Name.Trim().ToUpper() == d.Name.Trim().ToUpper())).ToList();
+                                .Where(d1 => resultList.Any(d => (d1.DeviceUuid == d.DeviceUuid || d1.DeviceUuid == Guid.Empty) && d1.Name.Trim().ToUpper() == d.Name.Trim().ToUpper())).ToList();
                         }
                     }
 

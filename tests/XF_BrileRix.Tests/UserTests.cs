@@ -13,8 +13,10 @@ namespace XF_BrileRix.Tests
     {
         const string Fails = "OpenUsers does not reach the users page yet";
 
-        // Ana (id 1) with keypad code 1234, Bor (id 2); a finger and a keypad code of no user; one timer for users.
-        const string Seed = @"{ ""System"": { ""KeyLength"": 4 },
+        // A set-up reader FRONTDOOR with current firmware and NFC (no gateway); Ana (id 1) with keypad code 1234, Bor (id 2);
+        // a finger and a keypad code of no user; one timer for users.
+        const string Seed = @"{ ""Name"": ""FRONTDOOR"", ""Info"": { ""MainFirmware"": ""1.6.190"", ""IoFirmware"": ""1.2.60"", ""Peripheral"": 1 },
+            ""System"": { ""KeyLength"": 4 },
             ""Users"": [ { ""Id"": 1, ""Name"": ""Ana"" }, { ""Id"": 2, ""Name"": ""Bor"" } ],
             ""Fingers"": [ { ""Id"": 5, ""UserIx"": 255, ""FingerNo"": 0 } ],
             ""Keycodes"": [ { ""Id"": 2, ""UserIx"": 1, ""Code"": ""1234"" }, { ""Id"": 3, ""UserIx"": 255, ""Code"": ""5555"" } ],
@@ -26,10 +28,11 @@ namespace XF_BrileRix.Tests
             string dir = Path.Combine(Path.GetTempPath(), "users-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             File.WriteAllText(Path.Combine(dir, "reader.json"), Seed);
-            File.WriteAllText(Path.Combine(dir, "prefs.json"), "{\"BrilerixDeviceList\":\"[{\\\"Name\\\":\\\"BRILERIX_0001\\\",\\\"SSID\\\":\\\"BRILERIX_0001\\\",\\\"Password\\\":\\\"12345678\\\",\\\"CommunicationType\\\":1}]\"}");
+            File.WriteAllText(Path.Combine(dir, "prefs.json"), "{\"BrilerixDeviceList\":\"[{\\\"Name\\\":\\\"FRONTDOOR\\\",\\\"SSID\\\":\\\"iN00FRONTDOOR\\\",\\\"Password\\\":\\\"12345678\\\",\\\"CommunicationType\\\":1}]\"}");
             Environment.SetEnvironmentVariable("XF_BRILERIX_PREFS", Path.Combine(dir, "prefs.json"));
             var phone = PhoneSession.Start(new PhoneOptions { NoBroker = true, ReaderState = Path.Combine(dir, "reader.json") });
             phone.Do("tap leftButtonLayout");
+            phone.Do("wait 3000");                     // the scan finds the reader
             phone.Do("row lvDevices 0");
             phone.Do("tap btnConnect");
             phone.Do("wait 3000");
@@ -39,7 +42,7 @@ namespace XF_BrileRix.Tests
 
         static DoorDevice.DeviceState Reader(PhoneSession phone) => phone.Reader.Reader.State;
 
-        [Fact(Skip = Fails)]
+        [Fact]
         public void AddUserRefusesAnEmptyAndATakenName()
         {
             using var phone = OpenUsers();
