@@ -11,8 +11,6 @@ namespace XF_BrileRix.Tests
     [Collection("App")]
     public class UserTests
     {
-        const string Fails = "OpenUsers does not reach the users page yet";
-
         // A set-up reader FRONTDOOR with current firmware and NFC (no gateway); Ana (id 1) with keypad code 1234, Bor (id 2);
         // a finger and a keypad code of no user; one timer for users.
         const string Seed = @"{ ""Name"": ""FRONTDOOR"", ""Info"": { ""MainFirmware"": ""1.6.190"", ""IoFirmware"": ""1.2.60"", ""Peripheral"": 1 },
@@ -58,7 +56,7 @@ namespace XF_BrileRix.Tests
             Assert.Contains(Reader(phone).Users, u => u.Name == "Cid");
         }
 
-        [Fact(Skip = Fails)]
+        [Fact]
         public void RenameAndDisableThenEnableAUser()
         {
             using var phone = OpenUsers();
@@ -74,7 +72,7 @@ namespace XF_BrileRix.Tests
             Assert.True(Reader(phone).Users[0].Enabled);
         }
 
-        [Fact(Skip = Fails)]
+        [Fact]
         public void DeleteAUser()
         {
             using var phone = OpenUsers();
@@ -86,7 +84,7 @@ namespace XF_BrileRix.Tests
             Assert.DoesNotContain(Reader(phone).Users, u => u.Id == 2);
         }
 
-        [Fact(Skip = Fails)]
+        [Fact]
         public void EnrolAFingerSetItsRelaysAndDeleteIt()
         {
             using var phone = OpenUsers();
@@ -106,7 +104,7 @@ namespace XF_BrileRix.Tests
             Assert.DoesNotContain(Reader(phone).Fingers, f => f.Id == 77);
         }
 
-        [Fact(Skip = Fails)]
+        [Fact]
         public void AddAKeypadCodeSetItsRelaysAndDeleteIt()
         {
             using var phone = OpenUsers();
@@ -124,7 +122,7 @@ namespace XF_BrileRix.Tests
             Assert.DoesNotContain(Reader(phone).Keycodes, k => k.Code == "4321");
         }
 
-        [Fact(Skip = Fails)]
+        [Fact]
         public void AddAnNfcPhoneSetItsRelaysAndDeleteIt()
         {
             using var phone = OpenUsers();
@@ -143,7 +141,7 @@ namespace XF_BrileRix.Tests
             Assert.Empty(Reader(phone).Phones);
         }
 
-        [Fact(Skip = Fails)]
+        [Fact]
         public void GiveAUsersItemsATimer()
         {
             using var phone = OpenUsers();
@@ -155,7 +153,7 @@ namespace XF_BrileRix.Tests
             Assert.Equal((1, 1), (code.Timerx, code.TimerxEn));
         }
 
-        [Fact(Skip = Fails)]
+        [Fact]
         public void ItemsOfNoUserAreListedSetDeletedAndAssigned()
         {
             using var phone = OpenUsers();
