@@ -101,16 +101,41 @@ namespace PhoneStandIn
                 Environment.SetEnvironmentVariable("XF_BRILERIX_PREFS", Path.Combine(Phone.DataDir, "preferences.json"));
 
             // A fresh process of the app, started from its launcher icon (the manifest's MainLauncher activity).
+            var app = Assembly.Load("XF_BrileRix.Android");
+            FreshProcess(app);
             Phone.Reset();
             // The phone's user has allowed the app's notifications in the phone's settings (the app never asks).
             Phone.GrantedPermissions.Add("android.permission.POST_NOTIFICATIONS");
             PopupNavigation.SetInstance(new PopupNavigationImpl());
-            var app = Assembly.Load("XF_BrileRix.Android");
             var launcher = app.GetTypes().FirstOrDefault(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true)
                 ?? throw new InvalidOperationException("the app names no launcher activity (MainLauncher)");
             s.Launched = Phone.Launch(launcher);
             Headless.Loop.Pump(300);
             return s;
+        }
+
+        /// <summary>A new process holds nothing of the last one: the app's static fields start again from their
+        /// initial values, no message subscriptions are left and its Bluetooth object is a new one.</summary>
+        static void FreshProcess(Assembly app)
+        {
+            CrossBluetoothLE.Reset();
+            typeof(MessagingCenter).GetMethod("ClearSubscribers", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+            var own = app.GetReferencedAssemblies().Where(n => n.Name.StartsWith("XF_BrileRix")).Select(Assembly.Load).Append(app);
+            foreach (var type in own.SelectMany(a => a.GetTypes()).Where(t => !t.ContainsGenericParameters))
+            {
+                foreach (var field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if (!field.IsLiteral && !field.IsInitOnly)
+                        field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
+                if (type.TypeInitializer != null)
+                {
+                    // Reflection runs a type initializer once only: its body is called as a plain method.
+                    var rerun = new System.Reflection.Emit.DynamicMethod("cctor", null, Type.EmptyTypes, type, true);
+                    var il = rerun.GetILGenerator();
+                    il.Emit(System.Reflection.Emit.OpCodes.Call, type.TypeInitializer);
+                    il.Emit(System.Reflection.Emit.OpCodes.Ret);
+                    rerun.Invoke(null, null);
+                }
+            }
         }
 
         static (string Host, string Port) Split(string hostPort)

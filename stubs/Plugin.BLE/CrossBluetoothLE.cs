@@ -17,12 +17,22 @@ namespace Plugin.BLE
 {
     public static class CrossBluetoothLE
     {
-        static readonly Lazy<BluetoothLE> _current = new Lazy<BluetoothLE>(() => new BluetoothLE());
+        static Lazy<BluetoothLE> _current = new Lazy<BluetoothLE>(() => new BluetoothLE());
 
         public static IBluetoothLE Current => _current.Value;
 
         /// <summary>The radio itself, for the phone stand-in to switch it on and off.</summary>
         public static BluetoothLE Radio => _current.Value;
+
+        /// <summary>A new process of the app gets a new Plugin.BLE object: the old process's links drop with it and its
+        /// handlers no longer hear the radio.</summary>
+        public static void Reset()
+        {
+            var old = _current;
+            _current = new Lazy<BluetoothLE>(() => new BluetoothLE());
+            if (old.IsValueCreated)
+                old.Value.BleAdapter.DropAll();
+        }
 
         /// <summary>host:port of every reader BLE endpoint the radio can reach.</summary>
         public static List<string> ReaderEndpoints { get; set; } =

@@ -37,6 +37,7 @@ namespace Xamarin.Forms.Platform.Android
         internal static void Install()
         {
             Loop.Attach();
+            ListenForAlerts();
             if (installed)
                 return;
             installed = true;
@@ -46,6 +47,13 @@ namespace Xamarin.Forms.Platform.Android
             DependencyService.Register<ISystemResourcesProvider, SystemResources>();
             DependencyService.Register<IDeserializer, Deserializer>();
             Log.Listeners.Add(new DelegateLogListener((category, message) => FormsLog.Add(category + ": " + message)));
+        }
+
+        /// <summary>Alerts and action sheets come to the screen (again in a new process of the app).</summary>
+        static void ListenForAlerts()
+        {
+            MessagingCenter.Unsubscribe<Page, AlertArguments>(Loop, Page.AlertSignalName);
+            MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(Loop, Page.ActionSheetSignalName);
             MessagingCenter.Subscribe<Page, AlertArguments>(Loop, Page.AlertSignalName, (page, alert) => Alerts.Add(alert));
             MessagingCenter.Subscribe<Page, ActionSheetArguments>(Loop, Page.ActionSheetSignalName, (page, sheet) => ActionSheets.Add(sheet));
         }
