@@ -577,7 +577,7 @@ namespace XF_BrileRix
                         lock (DataController.ReaderConnection.BrilerixBleDoorDeviceList)
                         {
                             existingList = DataController.ReaderConnection.BrilerixBleDoorDeviceList
-                                .Where(d1 => resultList.Any(d => d1.DeviceUuid == d.DeviceUuid && d1.Name.Trim().ToUpper() == d.Name.Trim().ToUpper())).ToList();
+                                .Where(d1 => resultList.Any(d => (d1.DeviceUuid == d.DeviceUuid || d1.DeviceUuid == Guid.Empty) && d1.Name.Trim().ToUpper() == d.Name.Trim().ToUpper())).ToList();
                         }
                     }
 

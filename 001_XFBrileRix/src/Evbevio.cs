@@ -1196,5 +1196,6 @@ namespace Evbevio.SharedEntities
         Response,
         Broadcast,
         Progress,
+        Raw,
     }
 }

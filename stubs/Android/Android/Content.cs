@@ -90,6 +90,14 @@ namespace Android.Content
             Phone.GrantedPermissions.Contains(permission) ? Permission.Granted : Permission.Denied;
 
         public Context CreateConfigurationContext(Configuration overrideConfiguration) => new ContextWrapper();
+
+        /// <summary>The app's folder of a kind on the phone's shared storage (made when missing), under Phone.StorageDir.</summary>
+        public Java.IO.File GetExternalFilesDir(string type)
+        {
+            var dir = Path.Combine(Phone.StorageDir, "Android", "data", PackageName, "files", type ?? "");
+            Directory.CreateDirectory(dir);
+            return new Java.IO.File(dir);
+        }
     }
 
     public class ContextWrapper : Context

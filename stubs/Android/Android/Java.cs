@@ -110,6 +110,13 @@ namespace Java.IO
     {
         public abstract int Available();
     }
+
+    public class File : Java.Lang.Object
+    {
+        public File(string path) => AbsolutePath = System.IO.Path.GetFullPath(path);
+
+        public string AbsolutePath { get; }
+    }
 }
 
 namespace Java.Net

@@ -34,6 +34,10 @@ namespace Android.StandIn
             set => dataDir = value;
         }
 
+        /// <summary>The phone's shared storage (/storage/emulated/0): setting ANDROID_STORAGE_DIR.</summary>
+        public static string StorageDir { get; set; } = Environment.GetEnvironmentVariable("ANDROID_STORAGE_DIR")
+            ?? System.IO.Path.Combine(System.IO.Path.GetTempPath(), "android-storage-" + Environment.UserName);
+
         /// <summary>Settings.Secure.ANDROID_ID: made once per data folder, as Android makes it once per install.</summary>
         public static string AndroidId
         {

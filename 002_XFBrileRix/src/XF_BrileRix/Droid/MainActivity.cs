@@ -119,6 +119,7 @@ namespace XF_BrileRix.Droid
 
             //for use in xf
             DataController.SystemSettings.UIActionBarHeight = this.NavigationBarHeight;
+            DataController.SystemSettings.DeviceDownloadDir = GetExternalFilesDir("Download").AbsolutePath;
 
             //fetch device name
             try

@@ -1,0 +1,150 @@
+using System;
+using System.IO;
+using System.Linq;
+using PhoneStandIn;
+using Xunit;
+
+namespace XF_BrileRix.Tests
+{
+    /// <summary>The admin menu, device information, event log, firmware upgrade, TCP debug and reset (issue 10), through
+    /// the phone stand-in against the reader stand-in.</summary>
+    [Collection("App")]
+    public class AdminMenuTests
+    {
+        /// <summary>The app started against a saved reader FRONTDOOR with current firmware and no gateway (INFO, READER: more of
+        /// its device info and state), connected, on the admin menu.</summary>
+        static PhoneSession OpenAdminMenu(string info = "", string reader = "")
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "admin-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, "reader.json"), "{ \"Name\": \"FRONTDOOR\", \"Ssid\": \"FRONTDOOR\", \"Password\": \"12345678\","
+                + " \"Info\": { \"Peripheral\": 1, \"MainFirmware\": \"1.6.190\", \"IoFirmware\": \"1.2.60\" " + info + " } " + reader + " }");
+            File.WriteAllText(Path.Combine(dir, "prefs.json"), "{\"BrilerixDeviceList\":\"[{\\\"Name\\\":\\\"FRONTDOOR\\\",\\\"SSID\\\":\\\"FRONTDOOR\\\",\\\"Password\\\":\\\"12345678\\\",\\\"CommunicationType\\\":1}]\"}");
+            Environment.SetEnvironmentVariable("XF_BRILERIX_PREFS", Path.Combine(dir, "prefs.json"));
+            Android.StandIn.Phone.StorageDir = dir;
+            var phone = PhoneSession.Start(new PhoneOptions { NoBroker = true, ReaderState = Path.Combine(dir, "reader.json") });
+            phone.Do("tap leftButtonLayout");
+            phone.Do("wait 3000");                     // the scan finds the saved reader
+            phone.Do("row lvDevices 0");
+            phone.Do("tap btnConnect");
+            phone.Do("wait 3000");
+            return phone;
+        }
+
+        static DoorDevice.DeviceState Reader(PhoneSession phone) => phone.Reader.Reader.State;
+
+        [Fact]
+        public void EachEntryLeadsToItsPageAndLeavingReturnsToTheReaderList()
+        {
+            using var phone = OpenAdminMenu();
+            foreach (var (entry, page) in new[] { ("Users", "UsersList"), ("Timers", "TimersList"), ("Settings", "Settings"), ("Event history", "EventlogList") })
+            {
+                string screen = phone.Do("tap " + entry);
+                Assert.StartsWith(page, screen);
+                if (screen.Contains("popup WarningAddLedTimerPopup"))
+                    phone.Do("tap btnClose");
+                phone.Do("tap leftButtonLayout");
+            }
+            Assert.Contains("popup FPTestPopup", phone.Do("tap btnFPTest"));
+            phone.Do("tap btnClose");
+            Assert.Contains("popup DeviceActionAdminPopup", phone.Do("tap FRONTDOOR"));
+            phone.Do("tap CloseImage");
+
+            Assert.StartsWith("AdminDeviceList", phone.Do("tap leftButtonLayout"));
+        }
+
+        [Fact]
+        public void DeviceInformationShowsTheReaderWhoseClockThePhoneSet()
+        {
+            using var phone = OpenAdminMenu(", \"CounterMainLock\": 42", ", \"ClockOffset\": -90000");
+            phone.Do("tap Settings");
+            string screen = phone.Do("tap btnAboutDevice");
+
+            Assert.Contains("FW version: 1.6.190", screen);
+            Assert.Contains("Control unit FW version: 1.2.60", screen);
+            Assert.Contains("Door locker counter: 42", screen);
+            Assert.Contains(DateTime.Now.ToString("dd.MM.yyyy"), screen);
+            Assert.InRange(Reader(phone).ClockOffset, -60, 60);
+        }
+
+        [Fact]
+        public void TheEventLogShowsTheReadersEntriesNewestFirst()
+        {
+            using var phone = OpenAdminMenu(reader: @", ""Users"": [ { ""Id"": 1, ""Name"": ""Ana"" }, { ""Id"": 2, ""Name"": ""Bor"" } ],
+                ""Fingers"": [ { ""Id"": 0, ""UserIx"": 1, ""FingerNo"": 1 } ],
+                ""Log"": [ { ""Id"": 1, ""Type"": 2, ""Time"": 1765000000, ""UserIx"": 1, ""AuthId"": 0, ""Source"": 0 },
+                           { ""Id"": 2, ""Type"": 10, ""Time"": 1765000000, ""Source"": 0 },
+                           { ""Id"": 3, ""Type"": 24, ""Time"": 1765003600, ""UserIx"": 2, ""Source"": 1 } ]");
+            string shortLog = phone.Do("tap Event history");
+            Assert.Contains("lvEventlogList: list (2 rows)", shortLog);
+            Assert.Matches(@"\[0\] [^\n]*User added \| Bor", shortLog);
+            Assert.Matches(@"\[1\] [^\n]*fingerprint[^\n]*Door opened \| Ana", shortLog);
+
+            phone.Do("tap layoutTitle");               // a double tap on the title: TCP debug, and there on its toolbar: the full log
+            string fullLog = phone.Do("tap slPing");
+            Assert.Contains("lvEventlogList: list (3 rows)", fullLog);
+            Assert.Matches(@"\[0\] [^\n]*ADD_USER", fullLog);
+            Assert.Matches(@"\[2\] [^\n]*AUTH_FP", fullLog);
+        }
+
+        [Fact]
+        public void AFirmwareUpgradeGoesOutAndTheReaderReportsTheNewVersion()
+        {
+            using var phone = OpenAdminMenu(", \"MainFirmware\": \"1.6.180\", \"FpSoftware\": \"17.1\"");
+            phone.Do("tap btnNewFirmwareUpgrade");
+            string screen = phone.Do("tap btnConfirm");
+            Assert.Contains("lblProgress: 100 %", screen);
+            Assert.Contains("popup FirmwareFinishedPopup", phone.Do("wait 3000"));
+            Assert.Equal("1.6.190", Reader(phone).Info.MainFirmware);
+
+            phone.Do("alert yes");
+            phone.Do("tap btnConfirm");
+            phone.Do("row lvDevices 0");
+            phone.Do("tap btnConnect");
+            phone.Do("wait 3000");
+            phone.Do("tap Settings");
+            Assert.Contains("FW version: 1.6.190", phone.Do("tap btnAboutDevice"));
+        }
+
+        [Fact]
+        public void AnImageTheReaderRefusesShowsTheError()
+        {
+            using var phone = OpenAdminMenu();
+            // a download newer than the app's own image, too long for the reader
+            File.WriteAllBytes(Path.Combine(DataController.SystemSettings.DeviceDownloadDir, "SmartHandle_1_6_b200_model_R.imgmain"), new byte[17 * 1024 * 1024]);
+            phone.Do("tap btnFirmwareUpgrade");
+            string screen = phone.Do("tap btnConfirm");
+
+            Assert.Contains("lblTitle: Firmware update failed.", screen);
+            Assert.Equal("1.6.190", Reader(phone).Info.MainFirmware);
+        }
+
+        [Fact]
+        public void TcpDebugUploadsAFileFromTheDownloadFolderAndClearsItsLog()
+        {
+            using var phone = OpenAdminMenu();
+            File.WriteAllText(Path.Combine(DataController.SystemSettings.DeviceDownloadDir, "modelK.imgmain"), "test image, version 1.6.191\n");
+            phone.Do("tap Event history");
+            phone.Do("tap layoutTitle");
+            Assert.Contains("LvUserList: list (0 rows)", phone.Do("tap btnResetEventList"));
+
+            phone.Do("tap bUpload");
+            string screen = phone.Do("wait 1000");
+            Assert.Contains("alert: Message | Download finished", screen);
+            Assert.Contains("FILE_DOWNLOAD_DATA", screen);
+            Assert.Contains("FILE_DOWNLOAD_INIT", screen);
+        }
+
+        [Fact]
+        public void TheReaderIsResetAfterTheUpgradeFromAnOldFirmware()
+        {
+            using var phone = OpenAdminMenu(", \"MainFirmware\": \"1.5.60\"");
+            Assert.Contains("New version: 1.5.89", phone.Screen());
+            phone.Do("tap btnConfirm");
+            string screen = phone.Do("wait 3000");
+
+            Assert.Contains("toast: Firmware updated.", screen);
+            Assert.Contains(Reader(phone).Log, l => l.Type == 200);
+        }
+    }
+}
