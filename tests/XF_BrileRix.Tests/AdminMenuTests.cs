@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using PhoneStandIn;
 using Xunit;
 
@@ -111,12 +110,14 @@ namespace XF_BrileRix.Tests
         {
             using var phone = OpenAdminMenu();
             // a download newer than the app's own image, too long for the reader
-            File.WriteAllBytes(Path.Combine(DataController.SystemSettings.DeviceDownloadDir, "SmartHandle_1_6_b200_model_R.imgmain"), new byte[17 * 1024 * 1024]);
+            string image = Path.Combine(DataController.SystemSettings.DeviceDownloadDir, "SmartHandle_1_6_b200_model_R.imgmain");
+            File.WriteAllBytes(image, new byte[17 * 1024 * 1024]);
             phone.Do("tap btnFirmwareUpgrade");
             string screen = phone.Do("tap btnConfirm");
 
             Assert.Contains("lblTitle: Firmware update failed.", screen);
             Assert.Equal("1.6.190", Reader(phone).Info.MainFirmware);
+            File.Delete(image);
         }
 
         [Fact]
