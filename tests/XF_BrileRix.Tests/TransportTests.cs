@@ -45,6 +45,7 @@ namespace XF_BrileRix.Tests
         {
             var xunitContext = SynchronizationContext.Current;
             Headless.Loop.Clear();
+            CrossBluetoothLE.Reset(); // the radio as a fresh start finds it, whatever an earlier test did with it
             var activity = Phone.Launch(typeof(FormsActivity));
             DataController.StartSubscription();
             MessagingCenter.Subscribe<EvbevioProtokolMsgResponse>(_listener, MessageCenterMsgs.ResponsePacketParsed.ToString(), r =>
