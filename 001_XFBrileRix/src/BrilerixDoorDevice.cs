@@ -468,7 +468,7 @@ namespace XF_BrileRix
             {
                 switch (CommunicationType)
 				{
-                    case ReaderCommunicationType.BLE:
+                    case ReaderCommunicationType.Wifi:
 						return true;
 					default:
                         return (RSSI >= _availableThreshold && _available == true);

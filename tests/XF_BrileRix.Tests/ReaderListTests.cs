@@ -3,6 +3,8 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using System.Threading.Tasks;
+using Broker;
 using DoorDevice;
 using PhoneStandIn;
 using Xunit;
@@ -43,6 +45,37 @@ namespace XF_BrileRix.Tests
             using var phone = StartBesideReader(reader, ",\\\"DoorOpenPermission\\\":true");
             Assert.Contains("Door opened", phone.Do("row lvDoors 0"));
             Assert.Contains(reader.Reader.State.Log, l => l.Type == 10);
+        }
+
+        [Theory]
+        [InlineData("Slide to unlock", 10)]
+        [InlineData("Slide to trigger", 14)]  // gateway relay 1
+        public void ADoorOutOfRangeOpensOverMqttWithTheSlide(string slider, int logged)
+        {
+            var broker = Task.Run(() => BrokerServer.StartAsync()).GetAwaiter().GetResult();   // off the UI thread of the last session
+            broker.Store.AddUser("BRILERIX_00011234", "Pa55word!xyz");
+            broker.Store.SetRules("BRILERIX_00011234", new[] { new AclRule { action = "all", permission = "allow", topic = "BRILERIX/GW0001/#" } }, true);
+            var state = new DeviceState { Name = "iN00FRONTDOOR", Ssid = "iN00FRONTDOOR", Password = "abcd1234" };
+            (state.Mqtt.User, state.Mqtt.Password, state.Mqtt.ClientId) = ("BRILERIX_00011234", "Pa55word!xyz", "GW0001");
+            (state.Mqtt.SecretKey, state.Mqtt.EncryptionF) = ("00112233445566778899AABBCCDDEEFF", 0x82);
+            using var reader = DoorDeviceHost.Start(new DeviceOptions { TcpPort = 0, BlePort = 0, Broker = "127.0.0.1:" + broker.MqttPort }, state);
+            string saved = "\"[{\\\"Name\\\":\\\"FRONTDOOR\\\",\\\"Password\\\":\\\"abcd1234\\\",\\\"CommunicationType\\\":1,\\\"DoorOpenPermission\\\":true," +
+                "\\\"MqttBrokerUrl\\\":\\\"127.0.0.1\\\",\\\"MqttBrokerPort\\\":" + broker.MqttPort + ",\\\"MqttBrokerUsername\\\":\\\"BRILERIX_00011234\\\",\\\"MqttBrokerPassword\\\":\\\"Pa55word!xyz\\\"," +
+                "\\\"MqttClientID\\\":\\\"GW0001\\\",\\\"MqttSecretKey\\\":\\\"00112233445566778899AABBCCDDEEFF\\\",\\\"MqttEncryptionF\\\":130,\\\"GatewayRelay1Enabled\\\":true}]\"";
+            try
+            {
+                // out of Bluetooth range: the phone reaches only the reader's Wi-Fi side and the broker
+                using var phone = Start(saved, new PhoneOptions { ReaderTcp = "127.0.0.1:" + reader.Tcp.Port, Broker = "127.0.0.1:" + broker.MqttPort, BrokerApi = broker.ApiBaseUrl });
+                Assert.Contains("Open the door over the internet", phone.Do("wait 1000"));
+                phone.Do("row lvDoors 0");
+                phone.Do("slide " + slider + " 300");
+                phone.Do("wait 3000");
+                Assert.Contains(reader.Reader.State.Log, l => l.Type == logged);
+            }
+            finally
+            {
+                Task.Run(() => broker.DisposeAsync().AsTask()).Wait();
+            }
         }
 
         [Fact]
