@@ -47,6 +47,50 @@ namespace XF_BrileRix.Tests
             Assert.Contains(reader.Reader.State.Log, l => l.Type == 10);
         }
 
+        /// <summary>The reader list, the reader's action popup, Connect: the initial load, then the admin menu.</summary>
+        static string EnterAdminMode(PhoneSession phone)
+        {
+            phone.Do("tap leftButtonLayout");
+            phone.Do("row lvDevices 0");
+            phone.Do("tap btnConnect");
+            string screen = phone.Do("wait 3000");
+            // the admin menu's own notices (firmware update, gateway set-up) are closed
+            for (int i = 0; i < 3 && screen.Contains("popup "); i++)
+                screen = phone.Do("tap btnCancel");
+            return screen;
+        }
+
+        [Fact]
+        public void AdminModeLoadsTheReaderThenShowsTheAdminMenu()
+        {
+            using var reader = SetUpReader();
+            using var phone = StartBesideReader(reader, "");
+            string screen = EnterAdminMode(phone);
+            Assert.StartsWith("AdminMenu", screen);
+            Assert.DoesNotContain("popup LoadingPopup", screen);           // the load has ended
+        }
+
+        [Fact]
+        public void TheReaderIsRenamedAndGetsANewWifiPassword()
+        {
+            using var reader = SetUpReader();
+            using var phone = StartBesideReader(reader, "");
+            EnterAdminMode(phone);
+            phone.Do("tap FRONTDOOR");                 // the reader's name heads the admin menu
+            phone.Do("tap btnRename");
+            phone.Do("type txtDeviceName BACKDOOR");
+            phone.Do("tap btnConfirm");
+            phone.Do("wait 2000");
+            Assert.Equal("iN00BACKDOOR", reader.Reader.State.Name);
+            phone.Do("tap btnCancel");
+            phone.Do("tap BACKDOOR");
+            phone.Do("tap btnShowPassword");
+            phone.Do("type txtPassword wxyz9876");
+            phone.Do("tap btnConfirm");
+            phone.Do("wait 2000");
+            Assert.Equal("wxyz9876", reader.Reader.State.Password);
+        }
+
         [Theory]
         [InlineData("Slide to unlock", 10)]
         [InlineData("Slide to trigger", 14)]  // gateway relay 1
