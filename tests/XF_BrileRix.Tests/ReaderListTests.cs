@@ -123,6 +123,57 @@ namespace XF_BrileRix.Tests
         }
 
         [Fact]
+        public void AReaderSetUpIsAddedOverItsWifiAccessPoint()
+        {
+            string state = Path.Combine(Path.GetTempPath(), "reader-" + Guid.NewGuid().ToString("N") + ".json");
+            File.WriteAllText(state, "{\"Name\":\"iN00FRONTDOOR\",\"Ssid\":\"iN00FRONTDOOR\",\"Password\":\"abcd1234\"}");
+            using var phone = Start("\"[]\"", new PhoneOptions { ReaderState = state, NoBroker = true });
+            phone.Do("tap leftButtonLayout");
+            string screen = phone.Do("tap btnConfirm");
+            for (int i = 0; i < 10 && !screen.Contains("image wifi | FRONTDOOR"); i++)
+                screen = phone.Do("wait 500");
+            var rows = screen.Split('\n').Where(l => l.Contains("] image ")).ToList();
+            phone.Do("row lvDevices " + rows.FindIndex(l => l.Contains("image wifi | FRONTDOOR")));
+            phone.Do("type txtPassword abcd1234");
+            phone.Do("tap btnConnect");
+            phone.Do("wait 3000");
+            Assert.Contains("\\u0022CommunicationType\\u0022:0", File.ReadAllText(Environment.GetEnvironmentVariable("XF_BRILERIX_PREFS")));
+        }
+
+        [Fact]
+        public void WithWifiOffAddingAReaderShowsNoWifiPopup()
+        {
+            using var phone = Start("\"[]\"", new PhoneOptions { NoBroker = true });
+            Android.StandIn.Phone.WifiEnabled = false;
+            try
+            {
+                phone.Do("tap leftButtonLayout");
+                Assert.Contains("popup NoWifiPopup", phone.Do("tap btnConfirm"));
+            }
+            finally
+            {
+                Android.StandIn.Phone.WifiEnabled = true;
+            }
+        }
+
+        [Fact]
+        public void AReaderOutOfReachWhenAddedShowsBleErrorPopupAndOkTriesAgain()
+        {
+            using var phone = Start("\"[]\"", new PhoneOptions { NoBroker = true });
+            phone.Do("tap leftButtonLayout");
+            string screen = phone.Do("tap btnConfirm");
+            for (int i = 0; i < 20 && (screen.Contains("popup NewBtDevicePopup") || !screen.Contains("small | BRILERIX_0001")); i++)
+                screen = phone.Do(screen.Contains("popup NewBtDevicePopup") ? "tap btnConfirm" : "wait 500");
+            var rows = screen.Split('\n').Where(l => l.Contains("] image ")).ToList();
+            if (!screen.Contains("txtPassword"))       // not chosen through the new-reader notice
+                phone.Do("row lvDevices " + rows.FindIndex(l => l.Contains("small | BRILERIX_0001")));
+            phone.Do("type txtPassword abcd1234");
+            phone.Reader.Ble.Dispose();                // the reader goes out of reach
+            Assert.Contains("popup BleErrorPopup", phone.Do("tap btnConnect"));
+            Assert.Contains("popup BleErrorPopup", phone.Do("tap btnConfirm"));   // OK tries again
+        }
+
+        [Fact]
         public void ANewReaderFoundOverBleIsPairedRenamedAndSaved()
         {
             using var phone = Start("\"[]\"");
