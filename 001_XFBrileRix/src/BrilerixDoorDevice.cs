@@ -468,6 +468,8 @@ namespace XF_BrileRix
             {
                 switch (CommunicationType)
 				{
+                    case ReaderCommunicationType.Wifi:
+						return true;
 					default:
                         return (RSSI >= _availableThreshold && _available == true);
                 }

@@ -3,6 +3,8 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using System.Threading.Tasks;
+using Broker;
 using DoorDevice;
 using PhoneStandIn;
 using Xunit;
@@ -43,6 +45,132 @@ namespace XF_BrileRix.Tests
             using var phone = StartBesideReader(reader, ",\\\"DoorOpenPermission\\\":true");
             Assert.Contains("Door opened", phone.Do("row lvDoors 0"));
             Assert.Contains(reader.Reader.State.Log, l => l.Type == 10);
+        }
+
+        /// <summary>The reader list, the reader's action popup, Connect: the initial load, then the admin menu.</summary>
+        static string EnterAdminMode(PhoneSession phone)
+        {
+            phone.Do("tap leftButtonLayout");
+            phone.Do("row lvDevices 0");
+            phone.Do("tap btnConnect");
+            string screen = phone.Do("wait 3000");
+            // the admin menu's own notices (firmware update, gateway set-up) are closed
+            for (int i = 0; i < 3 && screen.Contains("popup "); i++)
+                screen = phone.Do("tap btnCancel");
+            return screen;
+        }
+
+        [Fact]
+        public void AdminModeLoadsTheReaderThenShowsTheAdminMenu()
+        {
+            using var reader = SetUpReader();
+            using var phone = StartBesideReader(reader, "");
+            string screen = EnterAdminMode(phone);
+            Assert.StartsWith("AdminMenu", screen);
+            Assert.DoesNotContain("popup LoadingPopup", screen);           // the load has ended
+        }
+
+        [Fact]
+        public void TheReaderIsRenamedAndGetsANewWifiPassword()
+        {
+            using var reader = SetUpReader();
+            using var phone = StartBesideReader(reader, "");
+            EnterAdminMode(phone);
+            phone.Do("tap FRONTDOOR");                 // the reader's name heads the admin menu
+            phone.Do("tap btnRename");
+            phone.Do("type txtDeviceName BACKDOOR");
+            phone.Do("tap btnConfirm");
+            phone.Do("wait 2000");
+            Assert.Equal("iN00BACKDOOR", reader.Reader.State.Name);
+            phone.Do("tap btnCancel");
+            phone.Do("tap BACKDOOR");
+            phone.Do("tap btnShowPassword");
+            phone.Do("type txtPassword wxyz9876");
+            phone.Do("tap btnConfirm");
+            phone.Do("wait 2000");
+            Assert.Equal("wxyz9876", reader.Reader.State.Password);
+        }
+
+        [Theory]
+        [InlineData("Slide to unlock", 10)]
+        [InlineData("Slide to trigger", 14)]  // gateway relay 1
+        public void ADoorOutOfRangeOpensOverMqttWithTheSlide(string slider, int logged)
+        {
+            var broker = Task.Run(() => BrokerServer.StartAsync()).GetAwaiter().GetResult();   // off the UI thread of the last session
+            broker.Store.AddUser("BRILERIX_00011234", "Pa55word!xyz");
+            broker.Store.SetRules("BRILERIX_00011234", new[] { new AclRule { action = "all", permission = "allow", topic = "BRILERIX/GW0001/#" } }, true);
+            var state = new DeviceState { Name = "iN00FRONTDOOR", Ssid = "iN00FRONTDOOR", Password = "abcd1234" };
+            (state.Mqtt.User, state.Mqtt.Password, state.Mqtt.ClientId) = ("BRILERIX_00011234", "Pa55word!xyz", "GW0001");
+            (state.Mqtt.SecretKey, state.Mqtt.EncryptionF) = ("00112233445566778899AABBCCDDEEFF", 0x82);
+            using var reader = DoorDeviceHost.Start(new DeviceOptions { TcpPort = 0, BlePort = 0, Broker = "127.0.0.1:" + broker.MqttPort }, state);
+            string saved = "\"[{\\\"Name\\\":\\\"FRONTDOOR\\\",\\\"Password\\\":\\\"abcd1234\\\",\\\"CommunicationType\\\":1,\\\"DoorOpenPermission\\\":true," +
+                "\\\"MqttBrokerUrl\\\":\\\"127.0.0.1\\\",\\\"MqttBrokerPort\\\":" + broker.MqttPort + ",\\\"MqttBrokerUsername\\\":\\\"BRILERIX_00011234\\\",\\\"MqttBrokerPassword\\\":\\\"Pa55word!xyz\\\"," +
+                "\\\"MqttClientID\\\":\\\"GW0001\\\",\\\"MqttSecretKey\\\":\\\"00112233445566778899AABBCCDDEEFF\\\",\\\"MqttEncryptionF\\\":130,\\\"GatewayRelay1Enabled\\\":true}]\"";
+            try
+            {
+                // out of Bluetooth range: the phone reaches only the reader's Wi-Fi side and the broker
+                using var phone = Start(saved, new PhoneOptions { ReaderTcp = "127.0.0.1:" + reader.Tcp.Port, Broker = "127.0.0.1:" + broker.MqttPort, BrokerApi = broker.ApiBaseUrl });
+                Assert.Contains("Open the door over the internet", phone.Do("wait 1000"));
+                phone.Do("row lvDoors 0");
+                phone.Do("slide " + slider + " 300");
+                phone.Do("wait 3000");
+                Assert.Contains(reader.Reader.State.Log, l => l.Type == logged);
+            }
+            finally
+            {
+                Task.Run(() => broker.DisposeAsync().AsTask()).Wait();
+            }
+        }
+
+        [Fact]
+        public void AReaderSetUpIsAddedOverItsWifiAccessPoint()
+        {
+            string state = Path.Combine(Path.GetTempPath(), "reader-" + Guid.NewGuid().ToString("N") + ".json");
+            File.WriteAllText(state, "{\"Name\":\"iN00FRONTDOOR\",\"Ssid\":\"iN00FRONTDOOR\",\"Password\":\"abcd1234\"}");
+            using var phone = Start("\"[]\"", new PhoneOptions { ReaderState = state, NoBroker = true });
+            phone.Do("tap leftButtonLayout");
+            string screen = phone.Do("tap btnConfirm");
+            for (int i = 0; i < 10 && !screen.Contains("image wifi | FRONTDOOR"); i++)
+                screen = phone.Do("wait 500");
+            var rows = screen.Split('\n').Where(l => l.Contains("] image ")).ToList();
+            phone.Do("row lvDevices " + rows.FindIndex(l => l.Contains("image wifi | FRONTDOOR")));
+            phone.Do("type txtPassword abcd1234");
+            phone.Do("tap btnConnect");
+            phone.Do("wait 3000");
+            Assert.Contains("\\u0022CommunicationType\\u0022:0", File.ReadAllText(Environment.GetEnvironmentVariable("XF_BRILERIX_PREFS")));
+        }
+
+        [Fact]
+        public void WithWifiOffAddingAReaderShowsNoWifiPopup()
+        {
+            using var phone = Start("\"[]\"", new PhoneOptions { NoBroker = true });
+            Android.StandIn.Phone.WifiEnabled = false;
+            try
+            {
+                phone.Do("tap leftButtonLayout");
+                Assert.Contains("popup NoWifiPopup", phone.Do("tap btnConfirm"));
+            }
+            finally
+            {
+                Android.StandIn.Phone.WifiEnabled = true;
+            }
+        }
+
+        [Fact]
+        public void AReaderOutOfReachWhenAddedShowsBleErrorPopupAndOkTriesAgain()
+        {
+            using var phone = Start("\"[]\"", new PhoneOptions { NoBroker = true });
+            phone.Do("tap leftButtonLayout");
+            string screen = phone.Do("tap btnConfirm");
+            for (int i = 0; i < 20 && (screen.Contains("popup NewBtDevicePopup") || !screen.Contains("small | BRILERIX_0001")); i++)
+                screen = phone.Do(screen.Contains("popup NewBtDevicePopup") ? "tap btnConfirm" : "wait 500");
+            var rows = screen.Split('\n').Where(l => l.Contains("] image ")).ToList();
+            if (!screen.Contains("txtPassword"))       // not chosen through the new-reader notice
+                phone.Do("row lvDevices " + rows.FindIndex(l => l.Contains("small | BRILERIX_0001")));
+            phone.Do("type txtPassword abcd1234");
+            phone.Reader.Ble.Dispose();                // the reader goes out of reach
+            Assert.Contains("popup BleErrorPopup", phone.Do("tap btnConnect"));
+            Assert.Contains("popup BleErrorPopup", phone.Do("tap btnConfirm"));   // OK tries again
         }
 
         [Fact]
