@@ -46,5 +46,19 @@ namespace XF_BrileRix.Tests
             Assert.StartsWith("FRONTDOOR", mqtt.User);
             Assert.Equal(12, mqtt.Password.Length);
         }
+
+        [Fact]
+        public void MqttSettingsSaveTheGatewaysWifiIntoTheReader()
+        {
+            using var phone = Connect(out _);
+            phone.Do("tap btnCancel");
+            phone.Do("tap Settings");
+            phone.Do("tap btnAdvancedSettings");
+            phone.Do("type Gateway_AP_SSID HomeNet");
+            phone.Do("type Gateway_AP_Password secret123");
+            phone.Do("tap btnSettings");
+            phone.Do("wait 3000");
+            Assert.Equal(("HomeNet", "secret123"), (phone.Reader.Reader.State.Gateway.Ssid, phone.Reader.Reader.State.Gateway.Password));
+        }
     }
 }
