@@ -14,12 +14,9 @@ namespace XF_BrileRix.Tests
         /// its device info and state), connected, on the admin menu.</summary>
         static PhoneSession OpenAdminMenu(string info = "", string reader = "")
         {
-            string dir = Path.Combine(Path.GetTempPath(), "admin-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            File.WriteAllText(Path.Combine(dir, "reader.json"), "{ \"Name\": \"FRONTDOOR\", \"Ssid\": \"FRONTDOOR\", \"Password\": \"12345678\","
-                + " \"Info\": { \"Peripheral\": 1, \"MainFirmware\": \"1.6.190\", \"IoFirmware\": \"1.2.60\" " + info + " } " + reader + " }");
-            File.WriteAllText(Path.Combine(dir, "prefs.json"), "{\"BrilerixDeviceList\":\"[{\\\"Name\\\":\\\"FRONTDOOR\\\",\\\"SSID\\\":\\\"FRONTDOOR\\\",\\\"Password\\\":\\\"12345678\\\",\\\"CommunicationType\\\":1}]\"}");
-            Environment.SetEnvironmentVariable("XF_BRILERIX_PREFS", Path.Combine(dir, "prefs.json"));
+            string dir = AppCollection.SeedPhone("{ \"Name\": \"FRONTDOOR\", \"Ssid\": \"FRONTDOOR\", \"Password\": \"12345678\","
+                + " \"Info\": { \"Peripheral\": 1, \"MainFirmware\": \"1.6.190\", \"IoFirmware\": \"1.2.60\" " + info + " } " + reader + " }",
+                "[{\"Name\":\"FRONTDOOR\",\"SSID\":\"FRONTDOOR\",\"Password\":\"12345678\",\"CommunicationType\":1}]");
             Android.StandIn.Phone.StorageDir = dir;
             var phone = PhoneSession.Start(new PhoneOptions { NoBroker = true, ReaderState = Path.Combine(dir, "reader.json") });
             phone.Do("tap leftButtonLayout");

@@ -1,3 +1,8 @@
+using System;
+using System.IO;
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.Json;
 using Xunit;
 
 namespace XF_BrileRix.Tests
@@ -6,5 +11,19 @@ namespace XF_BrileRix.Tests
     [CollectionDefinition("App", DisableParallelization = true)]
     public class AppCollection
     {
+        /// <summary>A fresh folder holding the reader stand-in's state (reader.json) and the phone's preferences with
+        /// savedList as its saved readers (prefs.json, which XF_BRILERIX_PREFS now names).</summary>
+        public static string SeedPhone(string readerState, string savedList)
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "phone-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, "reader.json"), readerState);
+            File.WriteAllText(Path.Combine(dir, "prefs.json"), "{\"BrilerixDeviceList\":" + JsonSerializer.Serialize(savedList) + "}");
+            Environment.SetEnvironmentVariable("XF_BRILERIX_PREFS", Path.Combine(dir, "prefs.json"));
+            return dir;
+        }
+
+        /// <summary>The id the phone's Bluetooth gives a reader, from the reader's Bluetooth address.</summary>
+        public static Guid BleId(string address) => new Guid(MD5.HashData(Encoding.UTF8.GetBytes("reader " + address)));
     }
 }

@@ -28,7 +28,7 @@ namespace XF_BrileRix.Tests
         static PhoneSession StartBesideReader(DoorDeviceHost reader, string fields)
         {
             string ble = "127.0.0.1:" + reader.Ble.Port;
-            var uuid = new Guid(MD5.HashData(Encoding.UTF8.GetBytes("reader " + reader.Reader.State.Address)));
+            var uuid = AppCollection.BleId(reader.Reader.State.Address);
             var phone = Start("\"[{\\\"Name\\\":\\\"FRONTDOOR\\\",\\\"Password\\\":\\\"abcd1234\\\",\\\"CommunicationType\\\":1,\\\"DeviceUuid\\\":\\\"" + uuid + "\\\"" + fields + "}]\"",
                 new PhoneOptions { ReaderTcp = "127.0.0.1:" + reader.Tcp.Port, ReaderBle = ble, NoBroker = true });
             phone.Do("wait 3000");                     // the first scan finds it in range

@@ -14,13 +14,10 @@ namespace XF_BrileRix.Tests
         /// (READER: more of its state, INFO: more of its device info), connected, on the settings page.</summary>
         static PhoneSession OpenSettings(string reader = "", string info = "")
         {
-            string dir = Path.Combine(Path.GetTempPath(), "settings-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            File.WriteAllText(Path.Combine(dir, "reader.json"), "{ \"Name\": \"FRONTDOOR\", \"Ssid\": \"FRONTDOOR\", \"Password\": \"12345678\","
+            string dir = AppCollection.SeedPhone("{ \"Name\": \"FRONTDOOR\", \"Ssid\": \"FRONTDOOR\", \"Password\": \"12345678\","
                 + " \"Info\": { \"Peripheral\": 1, \"MainFirmware\": \"1.6.190\", \"IoFirmware\": \"1.2.60\" " + info + " },"
-                + " \"Users\": [ { \"Id\": 1, \"Name\": \"Ana\" } ], \"Keycodes\": [ { \"Id\": 0, \"UserIx\": 1, \"Code\": \"1234\" } ] " + reader + " }");
-            File.WriteAllText(Path.Combine(dir, "prefs.json"), "{\"BrilerixDeviceList\":\"[{\\\"Name\\\":\\\"FRONTDOOR\\\",\\\"SSID\\\":\\\"FRONTDOOR\\\",\\\"Password\\\":\\\"12345678\\\",\\\"CommunicationType\\\":1}]\"}");
-            Environment.SetEnvironmentVariable("XF_BRILERIX_PREFS", Path.Combine(dir, "prefs.json"));
+                + " \"Users\": [ { \"Id\": 1, \"Name\": \"Ana\" } ], \"Keycodes\": [ { \"Id\": 0, \"UserIx\": 1, \"Code\": \"1234\" } ] " + reader + " }",
+                "[{\"Name\":\"FRONTDOOR\",\"SSID\":\"FRONTDOOR\",\"Password\":\"12345678\",\"CommunicationType\":1}]");
             var phone = PhoneSession.Start(new PhoneOptions { NoBroker = true, ReaderState = Path.Combine(dir, "reader.json") });
             phone.Do("tap leftButtonLayout");
             phone.Do("wait 3000");

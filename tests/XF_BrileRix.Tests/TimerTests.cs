@@ -19,16 +19,8 @@ namespace XF_BrileRix.Tests
         /// Bluetooth address), connected in admin mode, on the timers page with the LED timer's warning closed.</summary>
         static PhoneSession OpenTimers()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "timers-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            File.WriteAllText(Path.Combine(dir, "reader.json"), Seed);
-            using (var md5 = System.Security.Cryptography.MD5.Create())
-            {
-                var id = new Guid(md5.ComputeHash(System.Text.Encoding.UTF8.GetBytes("reader C0:FF:EE:00:00:01")));
-                File.WriteAllText(Path.Combine(dir, "prefs.json"), "{\"BrilerixDeviceList\":\"[{\\\"Name\\\":\\\"FRONTDOOR\\\",\\\"SSID\\\":\\\"iN00FRONTDOOR\\\"," +
-                    "\\\"Password\\\":\\\"abcd1234\\\",\\\"CommunicationType\\\":1,\\\"DeviceUuid\\\":\\\"" + id + "\\\"}]\"}");
-            }
-            Environment.SetEnvironmentVariable("XF_BRILERIX_PREFS", Path.Combine(dir, "prefs.json"));
+            string dir = AppCollection.SeedPhone(Seed, "[{\"Name\":\"FRONTDOOR\",\"SSID\":\"iN00FRONTDOOR\",\"Password\":\"abcd1234\",\"CommunicationType\":1,"
+                + "\"DeviceUuid\":\"" + AppCollection.BleId("C0:FF:EE:00:00:01") + "\"}]");
             var phone = PhoneSession.Start(new PhoneOptions { NoBroker = true, ReaderState = Path.Combine(dir, "reader.json") });
             phone.Do("location 48.2 16.37");
             phone.Do("tap leftButtonLayout");

@@ -23,11 +23,7 @@ namespace XF_BrileRix.Tests
         /// <summary>The app started against the seeded reader, connected through the saved reader, on the users page.</summary>
         static PhoneSession OpenUsers()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "users-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            File.WriteAllText(Path.Combine(dir, "reader.json"), Seed);
-            File.WriteAllText(Path.Combine(dir, "prefs.json"), "{\"BrilerixDeviceList\":\"[{\\\"Name\\\":\\\"FRONTDOOR\\\",\\\"SSID\\\":\\\"iN00FRONTDOOR\\\",\\\"Password\\\":\\\"12345678\\\",\\\"CommunicationType\\\":1}]\"}");
-            Environment.SetEnvironmentVariable("XF_BRILERIX_PREFS", Path.Combine(dir, "prefs.json"));
+            string dir = AppCollection.SeedPhone(Seed, "[{\"Name\":\"FRONTDOOR\",\"SSID\":\"iN00FRONTDOOR\",\"Password\":\"12345678\",\"CommunicationType\":1}]");
             var phone = PhoneSession.Start(new PhoneOptions { NoBroker = true, ReaderState = Path.Combine(dir, "reader.json") });
             phone.Do("tap leftButtonLayout");
             phone.Do("wait 3000");                     // the scan finds the reader
