@@ -60,7 +60,7 @@ namespace Plugin.BLE
                     var (kind, payload) = await link.ReadFrameAsync(timeout.Token);
                     if (kind != AdvertRecord || payload == null)
                         throw new InvalidOperationException("no advertisement from " + endpoint);
-                    link.Advert = ParseAdvert(endpoint, payload);
+                    link.Advert = ParseAdvert(payload);
                 }
                 return link;
             }
@@ -85,7 +85,7 @@ namespace Plugin.BLE
             }
         }
 
-        static Advertisement ParseAdvert(string endpoint, byte[] payload)
+        static Advertisement ParseAdvert(byte[] payload)
         {
             using (var md5 = MD5.Create())
             {
