@@ -781,7 +781,8 @@ namespace DoorDevice
         private void WriteGatewayInfo(BodyWriter w)
         {
             var g = State.Gateway;
-            int status = MqttConnected ? 2 : g.Ssid.Length > 0 ? 1 : 0;
+            // a gateway given no Wi-Fi and not on the broker cannot tell its connection (0xFF: unknown)
+            int status = MqttConnected ? 2 : g.Ssid.Length > 0 ? 1 : 0xFF;
             long last = MqttLastPacket == DateTime.MinValue ? 0 : (long)(DateTime.UtcNow - MqttLastPacket).TotalSeconds;
             w.Str0(g.Ssid).Str0(g.Password).U8(g.Connection).U8(g.Connect).U8(g.Ntp).U16(g.Relay1Time).U16(g.Relay2Time)
                 .Str0(g.Firmware).U8(g.Model).U8(status).U8((sbyte)g.Rssi).U8(g.Ntp == 1 ? 1 : 3)
