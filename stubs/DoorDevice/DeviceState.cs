@@ -152,7 +152,7 @@ namespace DoorDevice
         public string Server = "mqtt.broker-host.example";
         public string ClientId = "";
         public int UserStatus;
-        public int EncryptionF = 0x80;
+        public int EncryptionF = 0x82;   // the encryption the app's MQTT setup takes a new gateway account to have
         public int EncryptionU;
         public string SecretKey = "";
     }

@@ -18,7 +18,7 @@ namespace XF_BrileRix.Tests
         /// the gateway without an account makes the app open MQTT setup.</summary>
         static PhoneSession Connect(out string screen)
         {
-            string dir = AppCollection.SeedPhone(Seed, "[{\"Name\":\"FRONTDOOR\",\"SSID\":\"iN00FRONTDOOR\",\"Password\":\"abcd1234\",\"CommunicationType\":1,"
+            string dir = AppCollection.SeedPhone(Seed, "[{\"Name\":\"FRONTDOOR\",\"SSID\":\"iN00FRONTDOOR\",\"Password\":\"abcd1234\",\"CommunicationType\":1,\"DoorOpenPermission\":true,"
                 + "\"DeviceUuid\":\"" + AppCollection.BleId("C0:FF:EE:00:00:01") + "\"}]");
             var phone = PhoneSession.Start(new PhoneOptions { ReaderState = Path.Combine(dir, "reader.json") });
             phone.Do("location 48.2 16.37");
@@ -88,7 +88,7 @@ namespace XF_BrileRix.Tests
             phone.Do("tap btnFactoryReset");
             phone.Do("wait 3000");
             state = phone.Reader.Reader.State;
-            Assert.Equal(("", 0x80, 0, 1), (state.Mqtt.User, state.Mqtt.EncryptionF, state.Mqtt.UserStatus, state.Gateway.Ntp));
+            Assert.Equal(("", 0x82, 0, 1), (state.Mqtt.User, state.Mqtt.EncryptionF, state.Mqtt.UserStatus, state.Gateway.Ntp));
         }
 
         [Fact]
@@ -106,6 +106,22 @@ namespace XF_BrileRix.Tests
             var saved = JsonDocument.Parse(JsonDocument.Parse(File.ReadAllText(Environment.GetEnvironmentVariable("XF_BRILERIX_PREFS")))
                 .RootElement.GetProperty("BrilerixDeviceList").GetString()).RootElement[0];
             Assert.Equal(("Garage", true), (saved.GetProperty("GatewayRelay1Name").GetString(), saved.GetProperty("GatewayRelay1Enabled").GetBoolean()));
+        }
+
+        [Fact]
+        public void TheDoorOpensOverMqttWithTheAccountMadeAndTheEncryptionTheReaderWasGiven()
+        {
+            using var phone = OpenMqttSettings();
+            phone.Do("tap btnAdvancedSettings");
+            phone.Do("type MqttEncryptionF 132");   // 0x84
+            phone.Do("tap btnSaveMqttSettings");
+            phone.Do("wait 3000");
+            foreach (var step in new[] { "back", "back", "back", "back", "wait 2000", "back", "alert yes", "bt off", "wait 2000", "row lvDoors 0" })
+                phone.Do(step);
+            phone.Do("slide Slide to unlock 300");
+            phone.Do("wait 3000");
+            Assert.Equal(0x84, phone.Reader.Reader.State.Mqtt.EncryptionF);
+            Assert.Contains(phone.Reader.Reader.State.Log, l => l.Type == 10);   // door opened
         }
 
         [Fact]
