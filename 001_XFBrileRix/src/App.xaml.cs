@@ -178,6 +178,13 @@ namespace XF_BrileRix
                 }
             });
 
+            // The platform's geofence tells of the phone entering and leaving the area; each goes to the location log.
+            if (GeolocationService != null)
+            {
+                GeolocationService.EnteredArea += EnteredAreaLocation;
+                GeolocationService.LeftArea += LeftAreaLocation;
+            }
+
             // Scan results are handled from construction on, before the BLE manager is started.
             SubscribeToBTConnectionStateChanges();
 

@@ -150,6 +150,7 @@ namespace XF_BrileRix.Droid
 
             // LoadApplication comes after every Forms, Essentials, Maps and Popup init call, since
             // the App constructor may use any of them.
+            App.GeolocationService = new XF_BrileRix.Droid.Services.GeolocationService();
             LoadApplication(new App());
 
             // The MQTT adapter is created only after the App is loaded and is kept in a public

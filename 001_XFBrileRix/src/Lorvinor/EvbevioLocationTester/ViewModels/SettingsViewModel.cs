@@ -22,10 +22,10 @@ namespace Lorvinor.EvbevioLocationTester.ViewModels
         private string _logs;
         public SettingsViewModel()
         {
-            // Any code that sends "refresh" with a SettingsViewModel sender reloads the log here;
-            // the handler is async, so its exceptions must be caught inside because the sender
-            // cannot observe them.
-            MessagingCenter.Subscribe<SettingsViewModel>(this, "refresh", async (sender) =>
+            // App sends "refresh" after it logs the phone entering or leaving the area, and the log
+            // is reloaded here; the handler is async, so its exceptions must be caught inside
+            // because the sender cannot observe them.
+            MessagingCenter.Subscribe<XF_BrileRix.App>(this, "refresh", async (sender) =>
             {
                 try
                 {
