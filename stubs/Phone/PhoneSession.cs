@@ -41,7 +41,7 @@ namespace PhoneStandIn
 
         public const string Actions =
             "actions: tap NAME | type NAME TEXT | toggle NAME | slide NAME VALUE | pick NAME INDEX | row LIST INDEX\n" +
-            "         | alert yes|no | back | nfc URI | location LAT LON | bt on|off | wifi [SSID ...] | sleep | resume\n" +
+            "         | alert yes|no | back | nfc URI | location LAT LON | bt on|off | wifi [SSID ...] | sleep | resume | boot\n" +
             "         | reader ACTION (at the reader: finger, code DIGITS, ...) | wait MS | show | quit\n";
     }
 
@@ -188,6 +188,7 @@ namespace PhoneStandIn
                     break;
                 case "sleep": Phone.Sleep(); break;
                 case "resume": Phone.Resume(); break;
+                case "boot": Boot(); break;
                 case "reader": said = Reader?.Act(line.Trim().Substring(6)) ?? "no reader started here"; break;
                 case "wait": Headless.Loop.RunUntil(() => false, int.Parse(a1)); break;
                 case "show": break;
@@ -196,6 +197,18 @@ namespace PhoneStandIn
             // A connected reader keeps the main thread busy with its status: the screen is read after 3 s at most.
             Headless.Loop.Pump(300, 3000);
             return (said == null ? "" : "[reader] " + said + "\n") + Screen();
+        }
+
+        /// <summary>The phone restarts: the app's process ends and a fresh one gets BOOT_COMPLETED, as Android sends it
+        /// to the receivers the manifest names; no activity starts.</summary>
+        static void Boot()
+        {
+            foreach (var activity in Phone.Activities.ToList())
+                activity.Finish();
+            FreshProcess(Assembly.Load("XF_BrileRix.Android"));
+            Phone.Reset();
+            PopupNavigation.SetInstance(new PopupNavigationImpl());
+            Phone.SendBroadcast(new Android.Content.Intent(Android.Content.Intent.ActionBootCompleted));
         }
 
         static double Number(string s) => double.Parse(s, CultureInfo.InvariantCulture);

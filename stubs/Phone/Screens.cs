@@ -127,8 +127,15 @@ namespace PhoneStandIn
             Image image when always => "image " + (image.Source as FileImageSource)?.File,
             _ when view.GestureRecognizers.OfType<PanGestureRecognizer>().Any() => "[slide]",
             ImageButton imageButton => "[image " + (imageButton.Source as FileImageSource)?.File + "]",
+            Xamarin.Forms.Maps.Map map => "map at " + Place(map.VisibleRegion?.Center)
+                + string.Concat(map.MapElements.OfType<Xamarin.Forms.Maps.Circle>().Select(c => $", circle {c.Radius.Meters:0} m around " + Place(c.Center)))
+                + string.Concat(map.Pins.Select(pin => ", pin " + pin.Label + " " + Place(pin.Position))),
             _ => always && Tappable(view) != null ? "[tap]" : null,
         };
+
+        static string Place(Xamarin.Forms.Maps.Position? p) =>
+            p == null ? "-" : p.Value.Latitude.ToString("0.#####", System.Globalization.CultureInfo.InvariantCulture) + ","
+                + p.Value.Longitude.ToString("0.#####", System.Globalization.CultureInfo.InvariantCulture);
 
         /// <summary>Lays the page out on the phone's screen (what the platform does before it draws).</summary>
         public static void Layout(Page page)

@@ -37,6 +37,8 @@ namespace miviTor.Droid.Services
         /// <summary>The service's own Bluetooth, when the app's BLE manager does not run (e.g. after a restart).</summary>
         BLE_service _bleService;
         BrilerixDoorDevice _openingDevice;
+        /// <summary>The reader was already connected when the opening began (e.g. in admin mode): it stays connected.</summary>
+        bool _wasConnected;
 
         public override IBinder OnBind(Intent intent) => null;
 
@@ -115,6 +117,7 @@ namespace miviTor.Droid.Services
 
             StopOpening();
             _openingDevice = device;
+            _wasConnected = DataController.ReaderConnection.ConnectedDoorDevice == device && DataController.ReaderConnection.BTConnectionState == BTState.BTConnected;
             device.Unlocking = true;
 
             // Connected once a scan has seen it in range.
@@ -143,7 +146,10 @@ namespace miviTor.Droid.Services
                 var ack = (C_MsgsManager.C_SetRLoginTask_Response)response.parsedResponse;
                 OpeningFinished(string.IsNullOrWhiteSpace(ack.data_err) || Convert.ToInt32(ack.data_err, 16) == 0);
             });
-            MessagingCenter.Send(new BTEvent(), MessageCenterMsgs.ScanBTDevices.ToString());
+            if (_wasConnected)
+                DataController.sendMessages_GetRLogin(BLE_RTASK.MAIN_KEYLOCK_OPEN);
+            else
+                MessagingCenter.Send(new BTEvent(), MessageCenterMsgs.ScanBTDevices.ToString());
         }
 
         void StopOpening()
@@ -161,7 +167,7 @@ namespace miviTor.Droid.Services
                 return;
             _openingDevice = null;
             StopOpening();
-            if (DataController.ReaderConnection.ConnectedDoorDevice == device)
+            if (!_wasConnected && DataController.ReaderConnection.ConnectedDoorDevice == device)
                 MessagingCenter.Send(device, MessageCenterMsgs.DisconnectBleDevice.ToString());
 
             if (opened)
