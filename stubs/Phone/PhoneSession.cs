@@ -206,6 +206,7 @@ namespace PhoneStandIn
             foreach (var activity in Phone.Activities.ToList())
                 activity.Finish();
             FreshProcess(Assembly.Load("XF_BrileRix.Android"));
+            typeof(Forms).GetProperty(nameof(Forms.IsInitialized)).SetValue(null, false);
             Phone.Reset();
             PopupNavigation.SetInstance(new PopupNavigationImpl());
             Phone.SendBroadcast(new Android.Content.Intent(Android.Content.Intent.ActionBootCompleted));
@@ -228,6 +229,13 @@ namespace PhoneStandIn
 
         static void Tap(string name)
         {
+            // A tab of a tabbed page on screen goes by its title.
+            for (var page = Xamarin.Forms.Application.Current?.MainPage; page is IPageContainer<Page> container; page = container.CurrentPage)
+                if (page is TabbedPage tabbed && tabbed.Children.FirstOrDefault(t => t.Title == name) is Page tab)
+                {
+                    tabbed.CurrentPage = tab;
+                    return;
+                }
             var view = View<View>(name);
             if (view is Button button)
                 button.SendClicked();

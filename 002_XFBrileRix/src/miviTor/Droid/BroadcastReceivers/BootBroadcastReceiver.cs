@@ -20,7 +20,7 @@ namespace miviTor.Droid.BroadcastReceivers
                 if (!Forms.IsInitialized)
                 {
                     Forms.Init(context, null);
-                    new BrilerixDoorDeviceViewModel().LoadDoorDeviceListLocal();
+                    DataController.ReaderConnection.BrilerixDoorDevices.LoadDoorDeviceListLocal();
                 }
 
 
