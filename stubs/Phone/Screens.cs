@@ -124,6 +124,7 @@ namespace PhoneStandIn
             TimePicker time => "time " + time.Time,
             ListView list => $"list ({((ITemplatedItemsView<Cell>)list).TemplatedItems.Count} rows)",
             ActivityIndicator busy => busy.IsRunning ? "(busy)" : null,
+            WebView web => "web " + (web.Source as UrlWebViewSource)?.Url,
             Image image when always => "image " + (image.Source as FileImageSource)?.File,
             _ when view.GestureRecognizers.OfType<PanGestureRecognizer>().Any() => "[slide]",
             ImageButton imageButton => "[image " + (imageButton.Source as FileImageSource)?.File + "]",

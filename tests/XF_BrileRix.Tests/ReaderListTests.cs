@@ -39,6 +39,40 @@ namespace XF_BrileRix.Tests
             new DeviceState { Name = "iN00FRONTDOOR", Ssid = "iN00FRONTDOOR", Password = "abcd1234" });
 
         [Fact]
+        public void TheSavedReadersShowWhetherTheyAreInRangeBehindAGatewayOrBusy()
+        {
+            // FRONTDOOR is the reader the phone reaches; BACKDOOR is out of range with its gateway's account; SIDEDOOR is out of range
+            string dir = AppCollection.SeedPhone("{\"Name\":\"iN00FRONTDOOR\",\"Ssid\":\"iN00FRONTDOOR\",\"Password\":\"abcd1234\"}",
+                "[{\"Name\":\"FRONTDOOR\",\"Password\":\"abcd1234\",\"CommunicationType\":1,\"DoorOpenPermission\":true}," +
+                "{\"Name\":\"BACKDOOR\",\"CommunicationType\":1,\"DoorOpenPermission\":true,\"MqttBrokerUrl\":\"127.0.0.1\",\"MqttBrokerPort\":8883," +
+                "\"MqttBrokerUsername\":\"BRILERIX_00011234\",\"MqttBrokerPassword\":\"Pa55word!xyz\",\"MqttClientID\":\"GW0001\"}," +
+                "{\"Name\":\"SIDEDOOR\",\"CommunicationType\":1,\"DoorOpenPermission\":true}]");
+            using var phone = PhoneSession.Start(new PhoneOptions { NoBroker = true, ReaderState = Path.Combine(dir, "reader.json") });
+            string screen = phone.Do("wait 3000");     // the first scan finds FRONTDOOR
+            Assert.Contains("[0] FRONTDOOR | image locked_white\n", screen.Replace("\r", ""));
+            Assert.Contains("[1] BACKDOOR | image locked_gray | Open the door over the internet", screen);
+            Assert.Contains("[2] SIDEDOOR | image locked_gray | The reader is not in Bluetooth range.", screen);
+
+            screen = phone.Do("tap leftButtonLayout");
+            Assert.Contains("[0] image door_white | FRONTDOOR | Reader | image signal_4 | image bt_blue_small", screen);
+            Assert.Contains("[1] image door_gray | BACKDOOR | Reader | image cloud_small", screen);
+            Assert.Contains("[2] image door_gray | SIDEDOOR | Reader | image  | image bt_gray_small", screen);
+
+            // a renamed reader restarts: busy on the list
+            phone.Do("row lvDevices 0");
+            phone.Do("tap btnConnect");
+            screen = phone.Do("wait 3000");
+            for (int i = 0; i < 3 && screen.Contains("popup "); i++)
+                screen = phone.Do("tap btnCancel");
+            phone.Do("tap FRONTDOOR");
+            phone.Do("tap btnRename");
+            phone.Do("type txtDeviceName MAINDOOR");
+            phone.Do("tap btnConfirm");
+            phone.Do("tap btnCancel");
+            Assert.Contains("[0] (busy) | MAINDOOR |", phone.Do("back"));
+        }
+
+        [Fact]
         public void ADoorInRangeOpensOverBleAndTheReaderLogsIt()
         {
             using var reader = SetUpReader();
@@ -196,6 +230,19 @@ namespace XF_BrileRix.Tests
             Assert.Equal("iN00FRONTDOOR", phone.Reader.Reader.State.Name);
             Assert.Equal("abcd1234", phone.Reader.Reader.State.Password);
             Assert.Contains("FRONTDOOR", File.ReadAllText(Environment.GetEnvironmentVariable("XF_BRILERIX_PREFS")));
+        }
+
+        [Fact]
+        public void HelpPlaysTheVideoAndOpensTheManualInTheBrowser()
+        {
+            using var phone = Start("\"[]\"", new PhoneOptions { NoBroker = true });
+            phone.Do("tap leftButtonLayout");
+            phone.Do("tap btnHelp");                   // on the first-reader help
+            Assert.Contains("web https://www.youtube.com/embed/", phone.Do("tap btnVideoHelp3"));
+            phone.Do("tap CloseImage");
+            phone.Do("tap imgRight");
+            phone.Do("tap btnPdfHelp");
+            Assert.Contains(Xamarin.Forms.Platform.Android.Headless.OpenedUris, u => u.AbsoluteUri.StartsWith("https://www.manuals-portal.example/wp-content/uploads/"));
         }
 
         [Fact]
