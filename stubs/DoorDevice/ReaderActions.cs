@@ -400,6 +400,34 @@ namespace DoorDevice
             }
         }
 
+        /// <summary>The reader's NFC field as a phone reads it: a URI asking to pair (inoa, while the reader waits for
+        /// a phone) or to unlock (inoo), with a fresh challenge.</summary>
+        public string NfcUri()
+        {
+            lock (_lock)
+            {
+                _challenge = RandomNumberGenerator.GetBytes(16);
+                return "urn:" + (Learning ? "inoa:" : "inoo:") + Convert.ToHexString(_challenge);
+            }
+        }
+
+        /// <summary>What the phone wrote into the field (the URI record's payload): c1= its id RC6-encrypted with the
+        /// challenge (pairing, as SET_RLOGIN_TASK LEARN_NEW_DEVICE), p1= SHA1 of the challenge and its id (unlock).</summary>
+        public string NfcWritten(byte[] payload)
+        {
+            lock (_lock)
+            {
+                string body = Encoding.ASCII.GetString(payload, 1, payload.Length - 1);
+                if (body.StartsWith("c1="))
+                    return RLoginTask(160, Convert.FromHexString(body.Substring(3))).Item2 == ErrOk ? "phone paired over NFC" : "NFC pairing refused";
+                if (!body.StartsWith("p1=") || _challenge == null)
+                    return "nothing written";
+                string challenge = Convert.ToHexString(_challenge);
+                var known = State.Phones.FirstOrDefault(x => Convert.ToHexString(SHA1.HashData(Encoding.UTF8.GetBytes(challenge + x.Imei))) == body.Substring(3));
+                return Phone(known?.Imei ?? "");
+            }
+        }
+
         public string Dump()
         {
             lock (_lock)

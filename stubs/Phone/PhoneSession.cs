@@ -41,7 +41,7 @@ namespace PhoneStandIn
 
         public const string Actions =
             "actions: tap NAME | type NAME TEXT | toggle NAME | slide NAME VALUE | pick NAME INDEX | row LIST INDEX\n" +
-            "         | alert yes|no | back | nfc URI | location LAT LON | bt on|off | wifi [SSID ...] | sleep | resume\n" +
+            "         | alert yes|no | back | nfc URI|reader | location LAT LON | bt on|off | wifi [SSID ...] | sleep | resume\n" +
             "         | reader ACTION (at the reader: finger, code DIGITS, ...) | wait MS | show | quit\n";
     }
 
@@ -179,7 +179,7 @@ namespace PhoneStandIn
                 case "row": Row(a1, int.Parse(a2)); break;
                 case "alert": Alert(a1 == "yes"); break;
                 case "back": Phone.Back(); break;
-                case "nfc": Phone.TouchTag(new Tag(new NdefMessage(new[] { UriRecord(line.Trim().Substring(4).Trim()) }))); break;
+                case "nfc": said = Nfc(line.Trim().Substring(4).Trim()); break;
                 case "location": Xamarin.Essentials.Geolocation.Current = new Xamarin.Essentials.Location(Number(a1), Number(a2)); break;
                 case "bt": CrossBluetoothLE.Radio.State = a1 == "off" ? BluetoothState.Off : BluetoothState.On; break;
                 case "wifi":
@@ -262,6 +262,15 @@ namespace PhoneStandIn
                 AlertDialog.Shown[0].Click(yes ? 0 : 1);
             else
                 throw new ArgumentException("no alert waits for an answer");
+        }
+
+        /// <summary>A tag held to the phone; "reader": the reader's own NFC field, which reads what the phone writes.</summary>
+        string Nfc(string uri)
+        {
+            bool reader = uri == "reader" && Reader != null;
+            var tag = new Tag(new NdefMessage(new[] { UriRecord(reader ? Reader.Reader.NfcUri() : uri) }));
+            Phone.TouchTag(tag);
+            return reader ? Reader.Reader.NfcWritten(tag.Content.GetRecords()[0].GetPayload()) : null;
         }
 
         // The NDEF URI record a tag holds (NdefRecord.createUri): the longest known prefix becomes its code byte.
