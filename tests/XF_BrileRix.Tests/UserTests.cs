@@ -11,12 +11,13 @@ namespace XF_BrileRix.Tests
     [Collection("App")]
     public class UserTests
     {
-        // A set-up reader FRONTDOOR with current firmware and NFC (no gateway); Ana (id 1) with keypad code 1234, Bor (id 2);
+        // A set-up reader FRONTDOOR with current firmware and NFC (no gateway); Ana (id 1) with her left pinky (finger 6) and
+        // keypad code 1234, Bor (id 2);
         // a finger and a keypad code of no user; one timer for users.
         const string Seed = @"{ ""Name"": ""FRONTDOOR"", ""Info"": { ""MainFirmware"": ""1.6.190"", ""IoFirmware"": ""1.2.60"", ""Peripheral"": 1 },
             ""System"": { ""KeyLength"": 4 },
             ""Users"": [ { ""Id"": 1, ""Name"": ""Ana"" }, { ""Id"": 2, ""Name"": ""Bor"" } ],
-            ""Fingers"": [ { ""Id"": 5, ""UserIx"": 255, ""FingerNo"": 0 } ],
+            ""Fingers"": [ { ""Id"": 5, ""UserIx"": 255, ""FingerNo"": 0 }, { ""Id"": 6, ""UserIx"": 1, ""FingerNo"": 1 } ],
             ""Keycodes"": [ { ""Id"": 2, ""UserIx"": 1, ""Code"": ""1234"" }, { ""Id"": 3, ""UserIx"": 255, ""Code"": ""5555"" } ],
             ""Timers"": [ { ""Id"": 1, ""Name"": ""Office"", ""TStart"": 28800, ""TEnd"": 61200, ""MDay"": 31, ""Io"": 0 } ] }";
 
@@ -78,6 +79,26 @@ namespace XF_BrileRix.Tests
 
             Assert.Contains("LvUserList: list (1 rows)", screen);
             Assert.DoesNotContain(Reader(phone).Users, u => u.Id == 2);
+        }
+
+        [Fact]
+        public void AnAdminUserIsNotDeletedAndItsAdminFingerIsMovedToAnotherUser()
+        {
+            using var phone = OpenUsers();
+            phone.Do("row LvUserList 0");
+            // The reader never marks a finger admin (no reply carries it): the test marks Ana's as such a reply would.
+            XF_BrileRix.DataController.Users.GetById(1).FingerList.Single().FingerprintList.Single().Admin = true;
+            Assert.Contains("alert: Warning | The administrator user cannot be deleted.", phone.Do("tap Remove"));
+            phone.Do("alert yes");
+            Assert.Contains(Reader(phone).Users, u => u.Id == 1);
+
+            phone.Do("tap FingerSection");
+            phone.Do("tap btnFinger01");
+            Assert.Contains("popup AdminFingerDeletePopup", phone.Do("tap btnDelete"));
+            Assert.Contains("popup UserSelectPopup", phone.Do("tap btnConfirm"));
+            phone.Do("row LvUserList 1");
+            Assert.Contains("imgFinger03_admin: image admin_small", phone.Do("tap btnFinger03"));   // on Bor's hand
+            Assert.Contains(Reader(phone).Fingers, f => f.Id == 6 && f.UserIx == 2 && f.FingerNo == 3);
         }
 
         [Fact]
