@@ -48,6 +48,7 @@ namespace PhoneStandIn
     public sealed class PhoneSession : IDisposable
     {
         int toastsSeen;
+        string readerSsid;
         // What the calling thread ran before it became the phone's UI thread; it gets it back on Dispose.
         System.Threading.SynchronizationContext callerContext;
 
@@ -91,9 +92,9 @@ namespace PhoneStandIn
                     s.Reader.Reader.Said += o.ReaderSaid;
                 o.ReaderTcp = "127.0.0.1:" + s.Reader.Tcp.Port;
                 o.ReaderBle = "127.0.0.1:" + s.Reader.Ble.Port;
-                // The reader's access point is in range.
+                // The reader's access point is in range (until the reader goes: Dispose).
                 if (!Phone.WifiNetworks.Contains(s.Reader.Reader.State.Ssid))
-                    Phone.WifiNetworks.Add(s.Reader.Reader.State.Ssid);
+                    Phone.WifiNetworks.Add(s.readerSsid = s.Reader.Reader.State.Ssid);
             }
             if (o.ReaderTcp != null)
                 Environment.SetEnvironmentVariable("BRILERIX_READER_ADDRESS", o.ReaderTcp);
@@ -120,8 +121,7 @@ namespace PhoneStandIn
         /// initial values, no message subscriptions are left and its Bluetooth object is a new one.</summary>
         static void FreshProcess(Assembly app)
         {
-            CrossBluetoothLE.Reset();
-            typeof(MessagingCenter).GetMethod("ClearSubscribers", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+            EndProcess();
             var own = app.GetReferencedAssemblies().Where(n => n.Name.StartsWith("XF_BrileRix")).Select(Assembly.Load).Append(app);
             foreach (var type in own.SelectMany(a => a.GetTypes()).Where(t => !t.ContainsGenericParameters))
             {
@@ -138,6 +138,14 @@ namespace PhoneStandIn
                     rerun.Invoke(null, null);
                 }
             }
+        }
+
+        /// <summary>The app's process ends: its Bluetooth links drop, its message subscriptions, timers and queued work go.</summary>
+        static void EndProcess()
+        {
+            CrossBluetoothLE.Reset();
+            typeof(MessagingCenter).GetMethod("ClearSubscribers", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+            Headless.Loop.Clear();
         }
 
         static (string Host, string Port) Split(string hostPort)
@@ -335,7 +343,15 @@ namespace PhoneStandIn
         {
             foreach (var activity in Phone.Activities.ToList())
                 activity.Finish();
+            EndProcess();
             Reader?.Dispose();
+            // The reader's access point goes with it: the phone no longer sees it nor stays joined to it.
+            if (readerSsid != null)
+            {
+                Phone.WifiNetworks.Remove(readerSsid);
+                if (Phone.ConnectedSsid == readerSsid)
+                    Phone.ConnectedSsid = null;
+            }
             if (Broker != null)
                 Task.Run(() => Broker.DisposeAsync().AsTask()).Wait();
             System.Threading.SynchronizationContext.SetSynchronizationContext(callerContext);

@@ -83,14 +83,18 @@ namespace XF_BrileRix.Tests
             Assert.Matches(@"\[2\] [^\n]*AUTH_FP", fullLog);
         }
 
-        [Fact(Skip = "passes alone; failed once in a whole run under load")]
+        [Fact]
         public void AFirmwareUpgradeGoesOutAndTheReaderReportsTheNewVersion()
         {
             using var phone = OpenAdminMenu(", \"MainFirmware\": \"1.6.180\", \"FpSoftware\": \"17.1\"");
             phone.Do("tap btnNewFirmwareUpgrade");
             string screen = phone.Do("tap btnConfirm");
+            for (int i = 0; i < 20 && !screen.Contains("lblProgress: 100 %"); i++)     // the upload takes longer under load
+                screen = phone.Do("wait 500");
             Assert.Contains("lblProgress: 100 %", screen);
-            Assert.Contains("popup FirmwareFinishedPopup", phone.Do("wait 3000"));
+            for (int i = 0; i < 20 && !screen.Contains("popup FirmwareFinishedPopup"); i++)
+                screen = phone.Do("wait 500");
+            Assert.Contains("popup FirmwareFinishedPopup", screen);
             Assert.Equal("1.6.190", Reader(phone).Info.MainFirmware);
 
             phone.Do("alert yes");

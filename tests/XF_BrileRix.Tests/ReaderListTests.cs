@@ -156,7 +156,7 @@ namespace XF_BrileRix.Tests
             }
         }
 
-        [Fact(Skip = "passes alone, fails after some of its neighbours in the same process")]
+        [Fact]
         public void AReaderOutOfReachWhenAddedShowsBleErrorPopupAndOkTriesAgain()
         {
             using var phone = Start("\"[]\"", new PhoneOptions { NoBroker = true });
@@ -173,7 +173,7 @@ namespace XF_BrileRix.Tests
             Assert.Contains("popup BleErrorPopup", phone.Do("tap btnConfirm"));   // OK tries again
         }
 
-        [Fact(Skip = "passes alone and in the whole suite, fails after some of this class's tests: the rename popup does not come")]
+        [Fact]
         public void ANewReaderFoundOverBleIsPairedRenamedAndSaved()
         {
             using var phone = Start("\"[]\"");
@@ -181,10 +181,10 @@ namespace XF_BrileRix.Tests
             phone.Do("tap btnConfirm");                // Connect: the search
             // the list page shows its own notice of a new reader as soon as the scan finds one: OK goes on to the search
             string screen = phone.Do("wait 2000");
-            for (int i = 0; i < 20 && (screen.Contains("popup NewBtDevicePopup") || !screen.Contains("| BRILERIX_0001")); i++)
+            for (int i = 0; i < 20 && (screen.Contains("popup NewBtDevicePopup") || !screen.Contains("small | BRILERIX_0001")) && !screen.Contains("txtPassword"); i++)
                 screen = phone.Do(screen.Contains("popup NewBtDevicePopup") ? "tap btnConfirm" : "wait 500");
-            Assert.Contains("| BRILERIX_0001", screen);
-            phone.Do("row lvDevices 0");
+            if (!screen.Contains("txtPassword"))       // its row over Bluetooth (its access point is listed too)
+                phone.Do("row lvDevices " + screen.Split('\n').Where(l => l.Contains("] image ")).ToList().FindIndex(l => l.Contains("small | BRILERIX_0001")));
             phone.Do("type txtPassword abcd1234");
             screen = phone.Do("tap btnConnect");
             for (int i = 0; i < 10 && !screen.Contains("txtDeviceName"); i++)

@@ -160,7 +160,7 @@ namespace XF_BrileRix.Tests
             });
         }
 
-        [Fact(Skip = "fails after phone tests in the same process (leftover Bluetooth state); passes alone")]
+        [Fact]
         public void BluetoothTurnedOffDropsTheConnectedReader()
         {
             InApp(() =>
