@@ -87,7 +87,8 @@ namespace XF_BrileRix.Tests
             phone.Do("tap leftButtonLayout");
             phone.Do("row lvDevices 0");
             phone.Do("tap btnConnect");
-            string screen = phone.Do("wait 3000");
+            Xamarin.Forms.Platform.Android.Headless.Loop.RunUntil(() => phone.Screen().StartsWith("AdminMenu") && !phone.Screen().Contains("LoadingPopup"), 10000);
+            string screen = phone.Do("show");
             // the admin menu's own notices (firmware update, gateway set-up) are closed
             for (int i = 0; i < 3 && screen.Contains("popup "); i++)
                 screen = phone.Do("tap btnCancel");
@@ -241,6 +242,7 @@ namespace XF_BrileRix.Tests
             Assert.Contains("web https://www.youtube.com/embed/", phone.Do("tap btnVideoHelp3"));
             phone.Do("tap CloseImage");
             phone.Do("tap imgRight");
+            Xamarin.Forms.Platform.Android.Headless.Loop.RunUntil(() => phone.Screen().Contains("btnPdfHelp"), 10000);
             phone.Do("tap btnPdfHelp");
             Assert.Contains(Xamarin.Forms.Platform.Android.Headless.OpenedUris, u => u.AbsoluteUri.StartsWith("https://www.manuals-portal.example/wp-content/uploads/"));
         }
