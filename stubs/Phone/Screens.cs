@@ -64,6 +64,8 @@ namespace PhoneStandIn
                 CheckBox _ => CheckBox.IsCheckedProperty,
                 Entry _ => Entry.TextProperty,
                 TimePicker _ => TimePicker.TimeProperty,
+                Picker _ => Picker.SelectedItemProperty,
+                Slider _ => Slider.ValueProperty,
                 _ => null,
             };
             var context = property == null ? null : GetContext.Invoke(view, new object[] { property });

@@ -11,14 +11,15 @@ namespace XF_BrileRix.Tests
     public class SettingsTests
     {
         /// <summary>The app started against a saved reader FRONTDOOR with current firmware and Ana's keypad code 1234
-        /// (READER: more of its state, INFO: more of its device info), connected, on the settings page.</summary>
-        static PhoneSession OpenSettings(string reader = "", string info = "")
+        /// (READER: more of its state, INFO: more of its device info, PERIPHERAL: its peripherals), connected, on the settings page.</summary>
+        static PhoneSession OpenSettings(string reader = "", string info = "", int peripheral = 1)
         {
             string dir = AppCollection.SeedPhone("{ \"Name\": \"FRONTDOOR\", \"Ssid\": \"FRONTDOOR\", \"Password\": \"12345678\","
-                + " \"Info\": { \"Peripheral\": 1, \"MainFirmware\": \"1.6.190\", \"IoFirmware\": \"1.2.60\" " + info + " },"
+                + " \"Info\": { \"Peripheral\": " + peripheral + ", \"MainFirmware\": \"1.6.190\", \"IoFirmware\": \"1.2.60\" " + info + " },"
                 + " \"Users\": [ { \"Id\": 1, \"Name\": \"Ana\" } ], \"Keycodes\": [ { \"Id\": 0, \"UserIx\": 1, \"Code\": \"1234\" } ] " + reader + " }",
                 "[{\"Name\":\"FRONTDOOR\",\"SSID\":\"FRONTDOOR\",\"Password\":\"12345678\",\"CommunicationType\":1}]");
             var phone = PhoneSession.Start(new PhoneOptions { NoBroker = true, ReaderState = Path.Combine(dir, "reader.json") });
+            phone.Do("location 48.2 16.37");
             phone.Do("tap leftButtonLayout");
             phone.Do("wait 3000");
             phone.Do("row lvDevices 0");
@@ -30,6 +31,16 @@ namespace XF_BrileRix.Tests
         }
 
         static DoorDevice.DeviceState Reader(PhoneSession phone) => phone.Reader.Reader.State;
+
+        [Fact]
+        public void TheKeySensitivityLevelSetsTheReadersKeypadThreshold()
+        {
+            using var phone = OpenSettings();
+            Assert.Contains("popup KeySensitivityChangedPopup", phone.Do("slide KeySensitivitySlider 3"));
+            phone.Do("wait 1000");
+
+            Assert.Equal(20, Reader(phone).Ui.Values[5]);   // model R: level 3 of 30, 25, 20, 18
+        }
 
         [Fact]
         public void ANewKeycodeLengthReachesTheReaderAndTheUsersCodesGo()
@@ -54,6 +65,79 @@ namespace XF_BrileRix.Tests
 
             Assert.Contains("The fingerprint security level has been changed.", phone.Do("wait 1000"));
             Assert.Equal(3, Reader(phone).FpFar);
+        }
+
+        [Fact]
+        public void TheLedAndBuzzerLevelsReachTheReader()
+        {
+            using var phone = OpenSettings();
+            phone.Do("tap btnAdvancedSettingsUI");
+            phone.Do("slide KeyboardLEDPower 70");
+            phone.Do("slide KeyboardLEDActPower 60");
+            phone.Do("slide RgbLEDPower 40");
+            phone.Do("slide RgbLEDActPower 90");
+            phone.Do("slide BuzzerSoundVolume 30");
+            phone.Do("wait 1500");
+
+            Assert.Equal(new[] { 30, 90, 40, 70, 60 }, Reader(phone).Ui.Values.Take(5));
+        }
+
+        [Fact]
+        public void TheKeyboardSetUpIsSavedAndRecalibratedThenSetBackToTheFactoryDefault()
+        {
+            using var phone = OpenSettings();
+            phone.Do("tap btnAdvancedSettingsKey");
+            phone.Do("type LP_MODE 1");
+            phone.Do("type TTD 7");
+            Assert.Contains("toast: Calibration in progress ...", phone.Do("tap btnSaveKeyboardSettings") + phone.Do("wait 1000"));
+            Assert.Equal(new[] { 1, 7 }, Reader(phone).Ui.Values.Skip(7).Take(2));
+
+            phone.Do("tap btnResetKeyboardSettings");
+            phone.Do("wait 1000");
+            Assert.Equal(new[] { 0, 5 }, Reader(phone).Ui.Values.Skip(7).Take(2));
+        }
+
+        [Fact]
+        public void TheExternalSignalAndTheUserRelayTimeReachTheReader()
+        {
+            using var phone = OpenSettings();
+            phone.Do("slide UserRelayTime 8");
+            phone.Do("tap btnExternalSignalSetting");
+            phone.Do("toggle ExternalKeyRelay");
+            phone.Do("tap btnConfirm");
+
+            Assert.Equal((80, 1), (Reader(phone).System.IoUser, Reader(phone).System.SensorIo));
+        }
+
+        [Fact]
+        public void TheMotorisedHandlesLedPowerAndAdvancedSettingsReachTheReader()
+        {
+            using var phone = OpenSettings(peripheral: 0x11);
+            phone.Do("tap btnMotorSettings");
+            phone.Do("slide MotorHandleLedSlider1 30");
+            phone.Do("tap btnAdvancedSettings");
+            phone.Do("type MotorHandleMSteps 12");
+            phone.Do("type MotorHandleCloseOffset -3");
+            phone.Do("type MotorHandleCloseDelayMs 2000");
+            Assert.Contains("toast: Nastavitve shranjene", phone.Do("tap btnSaveMotorSettings"));
+
+            var m = Reader(phone).MotorHandle;
+            Assert.Equal((30, 12, 253, 2000), (m.Led1, m.MSteps, m.CloseOffset, m.CloseDelayMs));
+        }
+
+        [Fact]
+        public void MqttOffAndTheGeofenceModeWithThePhonesPositionAreSavedForTheReader()
+        {
+            using var phone = OpenSettings(", \"Mqtt\": { \"User\": \"frontdoor\", \"Password\": \"pw123456\", \"Server\": \"127.0.0.1\","
+                + " \"ClientId\": \"A1B2C3D4E5F6\" }, \"Gateway\": { \"Firmware\": \"1.0.20\" }", peripheral: 0x09);
+            phone.Do("toggle chkUseMqttCommunication");
+            phone.Do("pick pickerDoorOpenMode 1");
+            phone.Do("wait 1000");
+
+            string saved = Xamarin.Essentials.Preferences.Get("BrilerixDeviceList", "");
+            Assert.Contains("\"UseMqttConnection\":false", saved);
+            Assert.Contains("\"DoorOpenMode\":1", saved);
+            Assert.Contains("\"Latitude\":48.2,\"Longitude\":16.37", saved);
         }
     }
 }

@@ -42,7 +42,8 @@ namespace XF_BrileRix.Views
 
 		private void btnConfirm_Clicked(object sender, EventArgs e)
 		{
-
+			DataController.sendMessages_SaveSystemSettings((int)Evbevio.SYSINFO_MASK.IO_SENSOR_INPUT);
+			Rutine.CloseAllPopups();
 		}
 
 		private void Sw_Toggled(object sender, ToggledEventArgs e)
