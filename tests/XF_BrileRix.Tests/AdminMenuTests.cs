@@ -19,11 +19,7 @@ namespace XF_BrileRix.Tests
                 "[{\"Name\":\"FRONTDOOR\",\"SSID\":\"FRONTDOOR\",\"Password\":\"12345678\",\"CommunicationType\":1}]");
             Android.StandIn.Phone.StorageDir = dir;
             var phone = PhoneSession.Start(new PhoneOptions { NoBroker = true, ReaderState = Path.Combine(dir, "reader.json") });
-            phone.Do("tap leftButtonLayout");
-            phone.Do("wait 3000");                     // the scan finds the saved reader
-            phone.Do("row lvDevices 0");
-            phone.Do("tap btnConnect");
-            phone.Do("wait 3000");
+            AppCollection.EnterAdminMode(phone);
             return phone;
         }
 

@@ -23,6 +23,16 @@ namespace XF_BrileRix.Tests
             return dir;
         }
 
+        /// <summary>From the door list: the reader list once the scan has found the saved reader, its first row, Connect.</summary>
+        public static void EnterAdminMode(PhoneStandIn.PhoneSession phone)
+        {
+            phone.Do("tap leftButtonLayout");
+            phone.Do("wait 3000");
+            phone.Do("row lvDevices 0");
+            phone.Do("tap btnConnect");
+            phone.Do("wait 3000");
+        }
+
         /// <summary>The id the phone's Bluetooth gives a reader, from the reader's Bluetooth address.</summary>
         public static Guid BleId(string address) => new Guid(MD5.HashData(Encoding.UTF8.GetBytes("reader " + address)));
     }

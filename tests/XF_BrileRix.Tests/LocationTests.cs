@@ -33,11 +33,7 @@ namespace XF_BrileRix.Tests
         static PhoneSession GeofenceSetAtTheDoor()
         {
             var phone = Start(Door);
-            phone.Do("tap leftButtonLayout");
-            phone.Do("wait 3000");
-            phone.Do("row lvDevices 0");
-            phone.Do("tap btnConnect");
-            phone.Do("wait 3000");
+            AppCollection.EnterAdminMode(phone);
             phone.Do("tap Settings");
             phone.Do("wait 1500");
             phone.Do("pick pickerDoorOpenMode 1");

@@ -20,11 +20,7 @@ namespace XF_BrileRix.Tests
                 "[{\"Name\":\"FRONTDOOR\",\"SSID\":\"FRONTDOOR\",\"Password\":\"12345678\",\"CommunicationType\":1}]");
             var phone = PhoneSession.Start(new PhoneOptions { NoBroker = true, ReaderState = Path.Combine(dir, "reader.json") });
             phone.Do("location 48.2 16.37");
-            phone.Do("tap leftButtonLayout");
-            phone.Do("wait 3000");
-            phone.Do("row lvDevices 0");
-            phone.Do("tap btnConnect");
-            phone.Do("wait 3000");
+            AppCollection.EnterAdminMode(phone);
             phone.Do("tap Settings");
             phone.Do("wait 1500");
             return phone;

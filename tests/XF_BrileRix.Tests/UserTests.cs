@@ -26,11 +26,7 @@ namespace XF_BrileRix.Tests
         {
             string dir = AppCollection.SeedPhone(Seed, "[{\"Name\":\"FRONTDOOR\",\"SSID\":\"iN00FRONTDOOR\",\"Password\":\"12345678\",\"CommunicationType\":1}]");
             var phone = PhoneSession.Start(new PhoneOptions { NoBroker = true, ReaderState = Path.Combine(dir, "reader.json") });
-            phone.Do("tap leftButtonLayout");
-            phone.Do("wait 3000");                     // the scan finds the reader
-            phone.Do("row lvDevices 0");
-            phone.Do("tap btnConnect");
-            phone.Do("wait 3000");
+            AppCollection.EnterAdminMode(phone);
             phone.Do("tap Users");
             return phone;
         }
