@@ -2403,9 +2403,9 @@ namespace XF_BrileRix
          * ignored). Numbers are big-endian and kept as upper-case hex text like the requests' fields;
          * str0 = UTF-8 text + 0x00. Every body starts with data_cmd u8 (0 unknown/failed, 1 ok,
          * 2 rejected; SET_NFC_INFO: 0 = OK) and data_err u8 (DATA_ERR). A shorter body fails the
-         * parse, extra bytes are ignored. /work/brief/reply_layouts.md holds the same table.
+         * parse, extra bytes are ignored.
          *
-         * Records: FINGER = uid u16, userix, io, active, timerx (FF none), timerx_en, fingerno (u8)
+         * Records: FINGER = uid u16, userix, io, active, timerx (FF none), timerx_en, fingerno, role (DATA_ROLE) (u8)
          *          NFC    = phoneix, userix, io, active, timerx, timerx_en, phone_type (u8), imei str0
          *          KEYCODE= keyix, userix, io, active, timerx, timerx_en (u8), keycode str0 (digits)
          *          USER   = userix u8, active u8, name str0
@@ -2499,8 +2499,8 @@ namespace XF_BrileRix
 
             public string Hex(int len)
             {
-                byte[] b = Bytes(len);
-                return Rutine.Byte2HexStr(b, 0, b.Length);
+                byte[] bytes = Bytes(len);
+                return Rutine.Byte2HexStr(bytes, 0, bytes.Length);
             }
 
             public int Int(int len)
@@ -2541,10 +2541,10 @@ namespace XF_BrileRix
                     Header.PacketIndex = packetIndex;
                     int end = Header.message_len + 4;
                     if (end > cResponse.Length || end < Header.HeaderLength() + 2) return false;
-                    C_ReplyReader r = new C_ReplyReader(cResponse, Header.HeaderLength(), end);
-                    data_cmd = r.Hex(1);
-                    data_err = r.Hex(1);
-                    ParseBody(r);
+                    C_ReplyReader reader = new C_ReplyReader(cResponse, Header.HeaderLength(), end);
+                    data_cmd = reader.Hex(1);
+                    data_err = reader.Hex(1);
+                    ParseBody(reader);
                     return true;
                 }
                 catch (Exception)
@@ -2553,98 +2553,238 @@ namespace XF_BrileRix
                 }
             }
 
-            protected virtual void ParseBody(C_ReplyReader r) { }
+            protected virtual void ParseBody(C_ReplyReader reader) { }
         }
 
         public class C_FingerItem
         {
-            public string data_uid, data_userix, data_io, data_active, data_timerx, data_timerx_en, data_fingerno;
+            public string data_uid = "";
+            public string data_userix = "";
+            public string data_io = "";
+            public string data_active = "";
+            public string data_timerx = "";
+            public string data_timerx_en = "";
+            public string data_fingerno = "";
+            public string data_role = "";
 
-            public static C_FingerItem Read(C_ReplyReader r)
+            public int data_uid_len = 2;
+            public int data_userix_len = 1;
+            public int data_io_len = 1;
+            public int data_active_len = 1;
+            public int data_timerx_len = 1;
+            public int data_timerx_en_len = 1;
+            public int data_fingerno_len = 1;
+            public int data_role_len = 1;
+
+            public static C_FingerItem Read(C_ReplyReader reader)
             {
-                return new C_FingerItem { data_uid = r.Hex(2), data_userix = r.Hex(1), data_io = r.Hex(1), data_active = r.Hex(1), data_timerx = r.Hex(1), data_timerx_en = r.Hex(1), data_fingerno = r.Hex(1) };
+                C_FingerItem item = new C_FingerItem();
+                item.data_uid = reader.Hex(item.data_uid_len);
+                item.data_userix = reader.Hex(item.data_userix_len);
+                item.data_io = reader.Hex(item.data_io_len);
+                item.data_active = reader.Hex(item.data_active_len);
+                item.data_timerx = reader.Hex(item.data_timerx_len);
+                item.data_timerx_en = reader.Hex(item.data_timerx_en_len);
+                item.data_fingerno = reader.Hex(item.data_fingerno_len);
+                item.data_role = reader.Hex(item.data_role_len);
+                return item;
             }
         }
 
         public class C_NfcItem
         {
-            public string data_phoneix, data_userix, data_io, data_active, data_timerx, data_timerx_en, data_phone_type, data_imei;
+            public string data_phoneix = "";
+            public string data_userix = "";
+            public string data_io = "";
+            public string data_active = "";
+            public string data_timerx = "";
+            public string data_timerx_en = "";
+            public string data_phone_type = "";
+            public string data_imei = "";
 
-            public static C_NfcItem Read(C_ReplyReader r)
+            public int data_phoneix_len = 1;
+            public int data_userix_len = 1;
+            public int data_io_len = 1;
+            public int data_active_len = 1;
+            public int data_timerx_len = 1;
+            public int data_timerx_en_len = 1;
+            public int data_phone_type_len = 1;
+
+            public static C_NfcItem Read(C_ReplyReader reader)
             {
-                return new C_NfcItem { data_phoneix = r.Hex(1), data_userix = r.Hex(1), data_io = r.Hex(1), data_active = r.Hex(1), data_timerx = r.Hex(1), data_timerx_en = r.Hex(1), data_phone_type = r.Hex(1), data_imei = r.Str0() };
+                C_NfcItem item = new C_NfcItem();
+                item.data_phoneix = reader.Hex(item.data_phoneix_len);
+                item.data_userix = reader.Hex(item.data_userix_len);
+                item.data_io = reader.Hex(item.data_io_len);
+                item.data_active = reader.Hex(item.data_active_len);
+                item.data_timerx = reader.Hex(item.data_timerx_len);
+                item.data_timerx_en = reader.Hex(item.data_timerx_en_len);
+                item.data_phone_type = reader.Hex(item.data_phone_type_len);
+                item.data_imei = reader.Str0();
+                return item;
             }
         }
 
         public class C_KeyCodeItem
         {
-            public string data_keyix, data_UserIx, data_io, data_active, data_timerx, data_timerxen, data_KeyCode;
+            public string data_keyix = "";
+            public string data_UserIx = "";
+            public string data_io = "";
+            public string data_active = "";
+            public string data_timerx = "";
+            public string data_timerxen = "";
+            public string data_KeyCode = "";
 
-            public static C_KeyCodeItem Read(C_ReplyReader r)
+            public int data_keyix_len = 1;
+            public int data_UserIx_len = 1;
+            public int data_io_len = 1;
+            public int data_active_len = 1;
+            public int data_timerx_len = 1;
+            public int data_timerxen_len = 1;
+
+            public static C_KeyCodeItem Read(C_ReplyReader reader)
             {
-                return new C_KeyCodeItem { data_keyix = r.Hex(1), data_UserIx = r.Hex(1), data_io = r.Hex(1), data_active = r.Hex(1), data_timerx = r.Hex(1), data_timerxen = r.Hex(1), data_KeyCode = r.Str0() };
+                C_KeyCodeItem item = new C_KeyCodeItem();
+                item.data_keyix = reader.Hex(item.data_keyix_len);
+                item.data_UserIx = reader.Hex(item.data_UserIx_len);
+                item.data_io = reader.Hex(item.data_io_len);
+                item.data_active = reader.Hex(item.data_active_len);
+                item.data_timerx = reader.Hex(item.data_timerx_len);
+                item.data_timerxen = reader.Hex(item.data_timerxen_len);
+                item.data_KeyCode = reader.Str0();
+                return item;
             }
         }
 
         public class C_UserItem
         {
-            public string data_userix, data_active, data_name;
+            public string data_userix = "";
+            public string data_active = "";
+            public string data_name = "";
 
-            public static C_UserItem Read(C_ReplyReader r)
+            public int data_userix_len = 1;
+            public int data_active_len = 1;
+
+            public static C_UserItem Read(C_ReplyReader reader)
             {
-                return new C_UserItem { data_userix = r.Hex(1), data_active = r.Hex(1), data_name = r.Str0() };
+                C_UserItem item = new C_UserItem();
+                item.data_userix = reader.Hex(item.data_userix_len);
+                item.data_active = reader.Hex(item.data_active_len);
+                item.data_name = reader.Str0();
+                return item;
             }
         }
 
         public class C_TimerItem
         {
-            public string data_timerx, data_active, data_name, data_tstart, data_tend, data_ttype, data_mday, data_io;
+            public string data_timerx = "";
+            public string data_active = "";
+            public string data_name = "";
+            public string data_tstart = "";
+            public string data_tend = "";
+            public string data_ttype = "";
+            public string data_mday = "";
+            public string data_io = "";
             public System.Collections.Generic.List<string> data_users = new System.Collections.Generic.List<string>();
 
-            public static C_TimerItem Read(C_ReplyReader r)
+            public int data_timerx_len = 1;
+            public int data_active_len = 1;
+            public int data_tstart_len = 4;
+            public int data_tend_len = 4;
+            public int data_ttype_len = 1;
+            public int data_mday_len = 1;
+            public int data_io_len = 1;
+            public int data_user_count_len = 1;
+            public int data_userix_len = 1;
+
+            public static C_TimerItem Read(C_ReplyReader reader)
             {
-                C_TimerItem t = new C_TimerItem { data_timerx = r.Hex(1), data_active = r.Hex(1), data_name = r.Str0(), data_tstart = r.Hex(4), data_tend = r.Hex(4), data_ttype = r.Hex(1), data_mday = r.Hex(1), data_io = r.Hex(1) };
-                int users = r.Int(1);
-                for (int i = 0; i < users; i++) t.data_users.Add(r.Hex(1));
-                return t;
+                C_TimerItem item = new C_TimerItem();
+                item.data_timerx = reader.Hex(item.data_timerx_len);
+                item.data_active = reader.Hex(item.data_active_len);
+                item.data_name = reader.Str0();
+                item.data_tstart = reader.Hex(item.data_tstart_len);
+                item.data_tend = reader.Hex(item.data_tend_len);
+                item.data_ttype = reader.Hex(item.data_ttype_len);
+                item.data_mday = reader.Hex(item.data_mday_len);
+                item.data_io = reader.Hex(item.data_io_len);
+                int users = reader.Int(item.data_user_count_len);
+                for (int i = 0; i < users; i++) item.data_users.Add(reader.Hex(item.data_userix_len));
+                return item;
             }
         }
 
         public class C_LogItem
         {
-            public string data_id, data_type, data_time, data_userix, data_auth_id, data_source;
+            public string data_id = "";
+            public string data_type = "";
+            public string data_time = "";
+            public string data_userix = "";
+            public string data_auth_id = "";
+            public string data_source = "";
 
-            public static C_LogItem Read(C_ReplyReader r)
+            public int data_id_len = 2;
+            public int data_type_len = 1;
+            public int data_time_len = 4;
+            public int data_userix_len = 1;
+            public int data_auth_id_len = 1;
+            public int data_source_len = 1;
+
+            public static C_LogItem Read(C_ReplyReader reader)
             {
-                return new C_LogItem { data_id = r.Hex(2), data_type = r.Hex(1), data_time = r.Hex(4), data_userix = r.Hex(1), data_auth_id = r.Hex(1), data_source = r.Hex(1) };
+                C_LogItem item = new C_LogItem();
+                item.data_id = reader.Hex(item.data_id_len);
+                item.data_type = reader.Hex(item.data_type_len);
+                item.data_time = reader.Hex(item.data_time_len);
+                item.data_userix = reader.Hex(item.data_userix_len);
+                item.data_auth_id = reader.Hex(item.data_auth_id_len);
+                item.data_source = reader.Hex(item.data_source_len);
+                return item;
             }
         }
 
-        private static System.Collections.Generic.List<T> ReadList<T>(C_ReplyReader r, int countLen, Func<C_ReplyReader, T> read)
+        private static System.Collections.Generic.List<T> ReadList<T>(C_ReplyReader reader, int countLen, Func<C_ReplyReader, T> read)
         {
             var list = new System.Collections.Generic.List<T>();
-            int count = r.Int(countLen);
-            for (int i = 0; i < count; i++) list.Add(read(r));
+            int count = reader.Int(countLen);
+            for (int i = 0; i < count; i++) list.Add(read(reader));
             return list;
         }
 
         public class C_GetFingerUID_Response : C_Response
         {
             public C_FingerItem data_finger;
-            protected override void ParseBody(C_ReplyReader r) { data_finger = C_FingerItem.Read(r); }
+
+            protected override void ParseBody(C_ReplyReader reader)
+            {
+                data_finger = C_FingerItem.Read(reader);
+            }
         }
 
         public class C_GetFingerName_Response : C_Response
         {
             public string data_userix = "";
             public string data_name = "";
-            protected override void ParseBody(C_ReplyReader r) { data_userix = r.Hex(1); data_name = r.Str0(); }
+
+            public int data_userix_len = 1;
+
+            protected override void ParseBody(C_ReplyReader reader)
+            {
+                data_userix = reader.Hex(data_userix_len);
+                data_name = reader.Str0();
+            }
         }
 
         public class C_GetFingerAll_Response : C_Response
         {
             public System.Collections.Generic.List<C_FingerItem> data_fingers;
-            protected override void ParseBody(C_ReplyReader r) { data_fingers = ReadList(r, 2, C_FingerItem.Read); }
+
+            public int data_count_len = 2;
+
+            protected override void ParseBody(C_ReplyReader reader)
+            {
+                data_fingers = ReadList(reader, data_count_len, C_FingerItem.Read);
+            }
         }
 
         public class C_SetFingerInfo_Response : C_Response { }
@@ -2654,69 +2794,159 @@ namespace XF_BrileRix
         public class C_GetSysClock_Response : C_Response
         {
             public string data_time = "";
-            protected override void ParseBody(C_ReplyReader r) { data_time = r.Hex(8); }
+
+            public int data_time_len = 8;
+
+            protected override void ParseBody(C_ReplyReader reader)
+            {
+                data_time = reader.Hex(data_time_len);
+            }
         }
 
         public class C_SetTimerxInfo_Response : C_Response
         {
             public string data_timerx = "";
-            protected override void ParseBody(C_ReplyReader r) { data_timerx = r.Hex(1); }
+
+            public int data_timerx_len = 1;
+
+            protected override void ParseBody(C_ReplyReader reader)
+            {
+                data_timerx = reader.Hex(data_timerx_len);
+            }
         }
 
         public class C_GetTimerxInfo_Response : C_Response
         {
             public System.Collections.Generic.List<C_TimerItem> data_timers;
-            protected override void ParseBody(C_ReplyReader r) { data_timers = ReadList(r, 1, C_TimerItem.Read); }
+
+            public int data_count_len = 1;
+
+            protected override void ParseBody(C_ReplyReader reader)
+            {
+                data_timers = ReadList(reader, data_count_len, C_TimerItem.Read);
+            }
         }
 
         public class C_SetNfcNew_Response : C_Response
         {
             public int nfcid;
-            protected override void ParseBody(C_ReplyReader r) { nfcid = r.Int(1); }
+
+            public int nfcid_len = 1;
+
+            protected override void ParseBody(C_ReplyReader reader)
+            {
+                nfcid = reader.Int(nfcid_len);
+            }
         }
 
         public class C_SetNfcInfo_Response : C_Response { }
 
         public class C_GetNfcInfo_Response : C_Response
         {
-            public string data_phoneix, data_userix, data_io, data_active, data_timerx, data_timerx_en, data_phone_type, data_imei;
-            protected override void ParseBody(C_ReplyReader r)
+            public string data_phoneix = "";
+            public string data_userix = "";
+            public string data_io = "";
+            public string data_active = "";
+            public string data_timerx = "";
+            public string data_timerx_en = "";
+            public string data_phone_type = "";
+            public string data_imei = "";
+
+            protected override void ParseBody(C_ReplyReader reader)
             {
-                C_NfcItem n = C_NfcItem.Read(r);
-                data_phoneix = n.data_phoneix; data_userix = n.data_userix; data_io = n.data_io; data_active = n.data_active;
-                data_timerx = n.data_timerx; data_timerx_en = n.data_timerx_en; data_phone_type = n.data_phone_type; data_imei = n.data_imei;
+                C_NfcItem nfc = C_NfcItem.Read(reader);
+                data_phoneix = nfc.data_phoneix;
+                data_userix = nfc.data_userix;
+                data_io = nfc.data_io;
+                data_active = nfc.data_active;
+                data_timerx = nfc.data_timerx;
+                data_timerx_en = nfc.data_timerx_en;
+                data_phone_type = nfc.data_phone_type;
+                data_imei = nfc.data_imei;
             }
         }
 
         public class C_GetNfcAll_Response : C_Response
         {
             public System.Collections.Generic.List<C_NfcItem> data_nfcs;
-            protected override void ParseBody(C_ReplyReader r) { data_nfcs = ReadList(r, 1, C_NfcItem.Read); }
+
+            public int data_count_len = 1;
+
+            protected override void ParseBody(C_ReplyReader reader)
+            {
+                data_nfcs = ReadList(reader, data_count_len, C_NfcItem.Read);
+            }
         }
 
         public class C_SetUserName_Response : C_Response
         {
             public int userid;
-            protected override void ParseBody(C_ReplyReader r) { userid = r.Int(1); }
+
+            public int userid_len = 1;
+
+            protected override void ParseBody(C_ReplyReader reader)
+            {
+                userid = reader.Int(userid_len);
+            }
         }
 
         public class C_GetUserAll_Response : C_Response
         {
             public System.Collections.Generic.List<C_UserItem> data_users;
-            protected override void ParseBody(C_ReplyReader r) { data_users = ReadList(r, 1, C_UserItem.Read); }
+
+            public int data_count_len = 1;
+
+            protected override void ParseBody(C_ReplyReader reader)
+            {
+                data_users = ReadList(reader, data_count_len, C_UserItem.Read);
+            }
         }
 
         public class C_SetNewEnroll_Response : C_Response { }
 
         public class C_GetSystemInfo_Response : C_Response
         {
-            public string data_ip, data_port, data_encryption, data_ssid, data_pwd, data_hled, data_sled, data_io_locker, data_io_user,
-                data_key_length, data_bell_io, data_sensor_io, data_admin_IMEI;
-            protected override void ParseBody(C_ReplyReader r)
+            public string data_ip = "";
+            public string data_port = "";
+            public string data_encryption = "";
+            public string data_ssid = "";
+            public string data_pwd = "";
+            public string data_hled = "";
+            public string data_sled = "";
+            public string data_io_locker = "";
+            public string data_io_user = "";
+            public string data_key_length = "";
+            public string data_bell_io = "";
+            public string data_sensor_io = "";
+            public string data_admin_IMEI = "";
+
+            public int data_ip_len = 4;
+            public int data_port_len = 2;
+            public int data_encryption_len = 1;
+            public int data_hled_len = 1;
+            public int data_sled_len = 1;
+            public int data_io_locker_len = 2;
+            public int data_io_user_len = 2;
+            public int data_key_length_len = 1;
+            public int data_bell_io_len = 1;
+            public int data_sensor_io_len = 1;
+            public int data_admin_IMEI_len = 8;
+
+            protected override void ParseBody(C_ReplyReader reader)
             {
-                data_ip = r.Hex(4); data_port = r.Hex(2); data_encryption = r.Hex(1); data_ssid = r.Str0(); data_pwd = r.Str0();
-                data_hled = r.Hex(1); data_sled = r.Hex(1); data_io_locker = r.Hex(2); data_io_user = r.Hex(2);
-                data_key_length = r.Hex(1); data_bell_io = r.Hex(1); data_sensor_io = r.Hex(1); data_admin_IMEI = r.Hex(8);
+                data_ip = reader.Hex(data_ip_len);
+                data_port = reader.Hex(data_port_len);
+                data_encryption = reader.Hex(data_encryption_len);
+                data_ssid = reader.Str0();
+                data_pwd = reader.Str0();
+                data_hled = reader.Hex(data_hled_len);
+                data_sled = reader.Hex(data_sled_len);
+                data_io_locker = reader.Hex(data_io_locker_len);
+                data_io_user = reader.Hex(data_io_user_len);
+                data_key_length = reader.Hex(data_key_length_len);
+                data_bell_io = reader.Hex(data_bell_io_len);
+                data_sensor_io = reader.Hex(data_sensor_io_len);
+                data_admin_IMEI = reader.Hex(data_admin_IMEI_len);
             }
         }
 
@@ -2724,83 +2954,237 @@ namespace XF_BrileRix
 
         public class C_GetDeviceInfo_Response : C_Response
         {
-            public string data_model, data_model_hw, data_model_io, data_model_io_hw, data_model_no, data_extra_data_fsw, data_protocol_version,
-                data_fw_checksum, data_main_fw_version, data_main_fw_update_counter, data_main_fw_built, data_main_fw_uid1, data_main_fw_uid2,
-                data_main_fw_uid3, data_io_fw_version, data_io_fw_built, data_io_fw_uid1, data_io_fw_uid2, data_io_fw_uid3, data_bt_stack_version,
-                data_data_storage, data_max_fp, data_fp, data_fp_sw, data_peripheral, data_uptime, data_counter_main_lock, data_temperature;
+            public string data_model = "";
+            public string data_model_hw = "";
+            public string data_model_io = "";
+            public string data_model_io_hw = "";
+            public string data_model_no = "";
+            public string data_extra_data_fsw = "";
+            public string data_protocol_version = "";
+            public string data_fw_checksum = "";
+            public string data_main_fw_version = "";
+            public string data_main_fw_update_counter = "";
+            public string data_main_fw_built = "";
+            public string data_main_fw_uid1 = "";
+            public string data_main_fw_uid2 = "";
+            public string data_main_fw_uid3 = "";
+            public string data_io_fw_version = "";
+            public string data_io_fw_built = "";
+            public string data_io_fw_uid1 = "";
+            public string data_io_fw_uid2 = "";
+            public string data_io_fw_uid3 = "";
+            public string data_bt_stack_version = "";
+            public string data_data_storage = "";
+            public string data_max_fp = "";
+            public string data_fp = "";
+            public string data_fp_sw = "";
+            public string data_peripheral = "";
+            public string data_uptime = "";
+            public string data_counter_main_lock = "";
+            public string data_temperature = "";
 
-            protected override void ParseBody(C_ReplyReader r)
+            public int data_model_len = 1;
+            public int data_model_hw_len = 1;
+            public int data_model_io_len = 1;
+            public int data_model_io_hw_len = 1;
+            public int data_model_no_len = 1;
+            public int data_extra_data_fsw_len = 1;
+            public int data_protocol_version_len = 1;
+            public int data_fw_checksum_len = 1;
+            public int data_main_fw_update_counter_len = 2;
+            public int data_main_fw_built_len = 4;
+            public int data_main_fw_uid1_len = 4;
+            public int data_main_fw_uid2_len = 4;
+            public int data_main_fw_uid3_len = 4;
+            public int data_io_fw_built_len = 4;
+            public int data_io_fw_uid1_len = 4;
+            public int data_io_fw_uid2_len = 4;
+            public int data_io_fw_uid3_len = 4;
+            public int data_data_storage_len = 2;
+            public int data_max_fp_len = 2;
+            public int data_fp_len = 2;
+            public int data_peripheral_len = 4;
+            public int data_uptime_len = 4;
+            public int data_counter_main_lock_len = 4;
+            public int data_temperature_len = 1;
+
+            protected override void ParseBody(C_ReplyReader reader)
             {
-                data_model = r.Hex(1); data_model_hw = r.Hex(1); data_model_io = r.Hex(1); data_model_io_hw = r.Hex(1); data_model_no = r.Hex(1);
-                data_extra_data_fsw = r.Hex(1); data_protocol_version = r.Hex(1); data_fw_checksum = r.Hex(1);
-                data_main_fw_version = r.Int(1) + "." + r.Int(1) + "." + r.Int(2);
-                data_main_fw_update_counter = r.Hex(2); data_main_fw_built = r.Hex(4);
-                data_main_fw_uid1 = r.Hex(4); data_main_fw_uid2 = r.Hex(4); data_main_fw_uid3 = r.Hex(4);
-                data_io_fw_version = r.Int(1) + "." + r.Int(1) + "." + r.Int(2);
-                data_io_fw_built = r.Hex(4); data_io_fw_uid1 = r.Hex(4); data_io_fw_uid2 = r.Hex(4); data_io_fw_uid3 = r.Hex(4);
-                data_bt_stack_version = r.Str0(); data_data_storage = r.Hex(2); data_max_fp = r.Hex(2); data_fp = r.Hex(2);
-                data_fp_sw = r.Str0(); data_peripheral = r.Hex(4); data_uptime = r.Hex(4); data_counter_main_lock = r.Hex(4);
-                data_temperature = r.Hex(1);
+                data_model = reader.Hex(data_model_len);
+                data_model_hw = reader.Hex(data_model_hw_len);
+                data_model_io = reader.Hex(data_model_io_len);
+                data_model_io_hw = reader.Hex(data_model_io_hw_len);
+                data_model_no = reader.Hex(data_model_no_len);
+                data_extra_data_fsw = reader.Hex(data_extra_data_fsw_len);
+                data_protocol_version = reader.Hex(data_protocol_version_len);
+                data_fw_checksum = reader.Hex(data_fw_checksum_len);
+                data_main_fw_version = reader.Int(1) + "." + reader.Int(1) + "." + reader.Int(2);
+                data_main_fw_update_counter = reader.Hex(data_main_fw_update_counter_len);
+                data_main_fw_built = reader.Hex(data_main_fw_built_len);
+                data_main_fw_uid1 = reader.Hex(data_main_fw_uid1_len);
+                data_main_fw_uid2 = reader.Hex(data_main_fw_uid2_len);
+                data_main_fw_uid3 = reader.Hex(data_main_fw_uid3_len);
+                data_io_fw_version = reader.Int(1) + "." + reader.Int(1) + "." + reader.Int(2);
+                data_io_fw_built = reader.Hex(data_io_fw_built_len);
+                data_io_fw_uid1 = reader.Hex(data_io_fw_uid1_len);
+                data_io_fw_uid2 = reader.Hex(data_io_fw_uid2_len);
+                data_io_fw_uid3 = reader.Hex(data_io_fw_uid3_len);
+                data_bt_stack_version = reader.Str0();
+                data_data_storage = reader.Hex(data_data_storage_len);
+                data_max_fp = reader.Hex(data_max_fp_len);
+                data_fp = reader.Hex(data_fp_len);
+                data_fp_sw = reader.Str0();
+                data_peripheral = reader.Hex(data_peripheral_len);
+                data_uptime = reader.Hex(data_uptime_len);
+                data_counter_main_lock = reader.Hex(data_counter_main_lock_len);
+                data_temperature = reader.Hex(data_temperature_len);
             }
         }
 
         public class C_SetTimerxNew_Response : C_Response
         {
             public int timerxid;
-            protected override void ParseBody(C_ReplyReader r) { timerxid = r.Int(1); }
+
+            public int timerxid_len = 1;
+
+            protected override void ParseBody(C_ReplyReader reader)
+            {
+                timerxid = reader.Int(timerxid_len);
+            }
         }
 
         public class C_GetSystemState_Response : C_Response
         {
             public string data_state = "";
             public string data_state_ext = "";
-            protected override void ParseBody(C_ReplyReader r) { data_state = r.Hex(2); data_state_ext = r.Hex(1); }
+
+            public int data_state_len = 2;
+            public int data_state_ext_len = 1;
+
+            protected override void ParseBody(C_ReplyReader reader)
+            {
+                data_state = reader.Hex(data_state_len);
+                data_state_ext = reader.Hex(data_state_ext_len);
+            }
         }
 
         public class C_SetKeyCodeNew_Response : C_Response
         {
             public int keycodeId;
-            protected override void ParseBody(C_ReplyReader r) { keycodeId = r.Int(1); }
+
+            public int keycodeId_len = 1;
+
+            protected override void ParseBody(C_ReplyReader reader)
+            {
+                keycodeId = reader.Int(keycodeId_len);
+            }
         }
 
         public class C_SetKeyCodeInfo_Response : C_Response { }
 
         public class C_GetKeyCodeInfo_Response : C_Response
         {
-            public string data_keyix, data_UserIx, data_io, data_active, data_timerx, data_timerxen, data_KeyCode;
-            protected override void ParseBody(C_ReplyReader r)
+            public string data_keyix = "";
+            public string data_UserIx = "";
+            public string data_io = "";
+            public string data_active = "";
+            public string data_timerx = "";
+            public string data_timerxen = "";
+            public string data_KeyCode = "";
+
+            protected override void ParseBody(C_ReplyReader reader)
             {
-                C_KeyCodeItem k = C_KeyCodeItem.Read(r);
-                data_keyix = k.data_keyix; data_UserIx = k.data_UserIx; data_io = k.data_io; data_active = k.data_active;
-                data_timerx = k.data_timerx; data_timerxen = k.data_timerxen; data_KeyCode = k.data_KeyCode;
+                C_KeyCodeItem keycode = C_KeyCodeItem.Read(reader);
+                data_keyix = keycode.data_keyix;
+                data_UserIx = keycode.data_UserIx;
+                data_io = keycode.data_io;
+                data_active = keycode.data_active;
+                data_timerx = keycode.data_timerx;
+                data_timerxen = keycode.data_timerxen;
+                data_KeyCode = keycode.data_KeyCode;
             }
         }
 
         public class C_GetKeyCodeAll_Response : C_Response
         {
             public System.Collections.Generic.List<C_KeyCodeItem> data_keycodes;
-            protected override void ParseBody(C_ReplyReader r) { data_keycodes = ReadList(r, 1, C_KeyCodeItem.Read); }
+
+            public int data_count_len = 1;
+
+            protected override void ParseBody(C_ReplyReader reader)
+            {
+                data_keycodes = ReadList(reader, data_count_len, C_KeyCodeItem.Read);
+            }
         }
 
         public class C_GetLogData_Response : C_Response
         {
             public System.Collections.Generic.List<C_LogItem> data_logs;
-            protected override void ParseBody(C_ReplyReader r) { data_logs = ReadList(r, 2, C_LogItem.Read); }
+
+            public int data_count_len = 2;
+
+            protected override void ParseBody(C_ReplyReader reader)
+            {
+                data_logs = ReadList(reader, data_count_len, C_LogItem.Read);
+            }
         }
 
         public class C_SetUiInfo_Response : C_Response { }
 
         public class C_GetUiInfo_Response : C_Response
         {
-            public string data_buzzer, data_rgb, data_rgb_idle, data_keyboard, data_keyboard_act, data_keyboard_thre, data_bell_thre,
-                data_key_config_LP_MODE, data_key_config_TTD, data_key_config_ATD, data_key_config_DI, data_key_config_TRD,
-                data_key_config_DHT, data_key_config_CHARGE_TIME, data_key_config_PULSE_SCALE, data_key_config_KEY_PRESS_TIME;
-            protected override void ParseBody(C_ReplyReader r)
+            public string data_buzzer = "";
+            public string data_rgb = "";
+            public string data_rgb_idle = "";
+            public string data_keyboard = "";
+            public string data_keyboard_act = "";
+            public string data_keyboard_thre = "";
+            public string data_bell_thre = "";
+            public string data_key_config_LP_MODE = "";
+            public string data_key_config_TTD = "";
+            public string data_key_config_ATD = "";
+            public string data_key_config_DI = "";
+            public string data_key_config_TRD = "";
+            public string data_key_config_DHT = "";
+            public string data_key_config_CHARGE_TIME = "";
+            public string data_key_config_PULSE_SCALE = "";
+            public string data_key_config_KEY_PRESS_TIME = "";
+
+            public int data_buzzer_len = 1;
+            public int data_rgb_len = 1;
+            public int data_rgb_idle_len = 1;
+            public int data_keyboard_len = 1;
+            public int data_keyboard_act_len = 1;
+            public int data_keyboard_thre_len = 1;
+            public int data_bell_thre_len = 1;
+            public int data_key_config_LP_MODE_len = 1;
+            public int data_key_config_TTD_len = 1;
+            public int data_key_config_ATD_len = 1;
+            public int data_key_config_DI_len = 1;
+            public int data_key_config_TRD_len = 1;
+            public int data_key_config_DHT_len = 1;
+            public int data_key_config_CHARGE_TIME_len = 1;
+            public int data_key_config_PULSE_SCALE_len = 1;
+            public int data_key_config_KEY_PRESS_TIME_len = 1;
+
+            protected override void ParseBody(C_ReplyReader reader)
             {
-                data_buzzer = r.Hex(1); data_rgb = r.Hex(1); data_rgb_idle = r.Hex(1); data_keyboard = r.Hex(1); data_keyboard_act = r.Hex(1);
-                data_keyboard_thre = r.Hex(1); data_bell_thre = r.Hex(1); data_key_config_LP_MODE = r.Hex(1); data_key_config_TTD = r.Hex(1);
-                data_key_config_ATD = r.Hex(1); data_key_config_DI = r.Hex(1); data_key_config_TRD = r.Hex(1); data_key_config_DHT = r.Hex(1);
-                data_key_config_CHARGE_TIME = r.Hex(1); data_key_config_PULSE_SCALE = r.Hex(1); data_key_config_KEY_PRESS_TIME = r.Hex(1);
+                data_buzzer = reader.Hex(data_buzzer_len);
+                data_rgb = reader.Hex(data_rgb_len);
+                data_rgb_idle = reader.Hex(data_rgb_idle_len);
+                data_keyboard = reader.Hex(data_keyboard_len);
+                data_keyboard_act = reader.Hex(data_keyboard_act_len);
+                data_keyboard_thre = reader.Hex(data_keyboard_thre_len);
+                data_bell_thre = reader.Hex(data_bell_thre_len);
+                data_key_config_LP_MODE = reader.Hex(data_key_config_LP_MODE_len);
+                data_key_config_TTD = reader.Hex(data_key_config_TTD_len);
+                data_key_config_ATD = reader.Hex(data_key_config_ATD_len);
+                data_key_config_DI = reader.Hex(data_key_config_DI_len);
+                data_key_config_TRD = reader.Hex(data_key_config_TRD_len);
+                data_key_config_DHT = reader.Hex(data_key_config_DHT_len);
+                data_key_config_CHARGE_TIME = reader.Hex(data_key_config_CHARGE_TIME_len);
+                data_key_config_PULSE_SCALE = reader.Hex(data_key_config_PULSE_SCALE_len);
+                data_key_config_KEY_PRESS_TIME = reader.Hex(data_key_config_KEY_PRESS_TIME_len);
             }
         }
 
@@ -2810,7 +3194,15 @@ namespace XF_BrileRix
         {
             public string data_time = "";
             public string data_io = "";
-            protected override void ParseBody(C_ReplyReader r) { data_time = r.Hex(2); data_io = r.Hex(1); }
+
+            public int data_time_len = 2;
+            public int data_io_len = 1;
+
+            protected override void ParseBody(C_ReplyReader reader)
+            {
+                data_time = reader.Hex(data_time_len);
+                data_io = reader.Hex(data_io_len);
+            }
         }
 
         public class C_SetIORelay_Response : C_Response { }
@@ -2823,13 +3215,25 @@ namespace XF_BrileRix
         {
             public string data_far = "";
             public string data_coverage = "";
-            protected override void ParseBody(C_ReplyReader r) { data_far = r.Hex(1); data_coverage = r.Hex(1); }
+
+            public int data_far_len = 1;
+            public int data_coverage_len = 1;
+
+            protected override void ParseBody(C_ReplyReader reader)
+            {
+                data_far = reader.Hex(data_far_len);
+                data_coverage = reader.Hex(data_coverage_len);
+            }
         }
 
         public class C_GetFPImage_Response : C_Response
         {
             public byte[] data_image;
-            protected override void ParseBody(C_ReplyReader r) { data_image = r.Rest(); }
+
+            protected override void ParseBody(C_ReplyReader reader)
+            {
+                data_image = reader.Rest();
+            }
         }
 
         public class C_GetRLoginAccess_Response : C_Response
@@ -2837,7 +3241,17 @@ namespace XF_BrileRix
             public string data_sys_info = "";
             public string data_token = "";
             public string data_challenge = "";
-            protected override void ParseBody(C_ReplyReader r) { data_sys_info = r.Hex(4); data_token = r.Hex(4); data_challenge = r.Hex(16); }
+
+            public int data_sys_info_len = 4;
+            public int data_token_len = 4;
+            public int data_challenge_len = 16;
+
+            protected override void ParseBody(C_ReplyReader reader)
+            {
+                data_sys_info = reader.Hex(data_sys_info_len);
+                data_token = reader.Hex(data_token_len);
+                data_challenge = reader.Hex(data_challenge_len);
+            }
         }
 
         public class C_SetRLoginTask_Response : C_Response { }
@@ -2848,12 +3262,40 @@ namespace XF_BrileRix
 
         public class C_GetGeoData_Response : C_Response
         {
-            public string data_latitude, data_longitude, data_height, data_time_zone, data_daylight, data_enable, data_horizont_off,
-                data_status, data_sunrise, data_sunset;
-            protected override void ParseBody(C_ReplyReader r)
+            public string data_latitude = "";
+            public string data_longitude = "";
+            public string data_height = "";
+            public string data_time_zone = "";
+            public string data_daylight = "";
+            public string data_enable = "";
+            public string data_horizont_off = "";
+            public string data_status = "";
+            public string data_sunrise = "";
+            public string data_sunset = "";
+
+            public int data_latitude_len = 4;
+            public int data_longitude_len = 4;
+            public int data_height_len = 2;
+            public int data_time_zone_len = 1;
+            public int data_daylight_len = 1;
+            public int data_enable_len = 1;
+            public int data_horizont_off_len = 1;
+            public int data_status_len = 1;
+            public int data_sunrise_len = 2;
+            public int data_sunset_len = 2;
+
+            protected override void ParseBody(C_ReplyReader reader)
             {
-                data_latitude = r.Hex(4); data_longitude = r.Hex(4); data_height = r.Hex(2); data_time_zone = r.Hex(1); data_daylight = r.Hex(1);
-                data_enable = r.Hex(1); data_horizont_off = r.Hex(1); data_status = r.Hex(1); data_sunrise = r.Hex(2); data_sunset = r.Hex(2);
+                data_latitude = reader.Hex(data_latitude_len);
+                data_longitude = reader.Hex(data_longitude_len);
+                data_height = reader.Hex(data_height_len);
+                data_time_zone = reader.Hex(data_time_zone_len);
+                data_daylight = reader.Hex(data_daylight_len);
+                data_enable = reader.Hex(data_enable_len);
+                data_horizont_off = reader.Hex(data_horizont_off_len);
+                data_status = reader.Hex(data_status_len);
+                data_sunrise = reader.Hex(data_sunrise_len);
+                data_sunset = reader.Hex(data_sunset_len);
             }
         }
 
@@ -2861,12 +3303,33 @@ namespace XF_BrileRix
 
         public class C_GetMQTTInfo_Response : C_Response
         {
-            public string data_user_name, data_user_pwd, data_port, data_server, data_client_id, data_user_status, data_encryption_f,
-                data_encryption_u, data_secret_key;
-            protected override void ParseBody(C_ReplyReader r)
+            public string data_user_name = "";
+            public string data_user_pwd = "";
+            public string data_port = "";
+            public string data_server = "";
+            public string data_client_id = "";
+            public string data_user_status = "";
+            public string data_encryption_f = "";
+            public string data_encryption_u = "";
+            public string data_secret_key = "";
+
+            public int data_port_len = 2;
+            public int data_user_status_len = 1;
+            public int data_encryption_f_len = 1;
+            public int data_encryption_u_len = 1;
+            public int data_secret_key_len = 16;
+
+            protected override void ParseBody(C_ReplyReader reader)
             {
-                data_user_name = r.Str0(); data_user_pwd = r.Str0(); data_port = r.Hex(2); data_server = r.Str0(); data_client_id = r.Str0();
-                data_user_status = r.Hex(1); data_encryption_f = r.Hex(1); data_encryption_u = r.Hex(1); data_secret_key = r.Hex(16);
+                data_user_name = reader.Str0();
+                data_user_pwd = reader.Str0();
+                data_port = reader.Hex(data_port_len);
+                data_server = reader.Str0();
+                data_client_id = reader.Str0();
+                data_user_status = reader.Hex(data_user_status_len);
+                data_encryption_f = reader.Hex(data_encryption_f_len);
+                data_encryption_u = reader.Hex(data_encryption_u_len);
+                data_secret_key = reader.Hex(data_secret_key_len);
             }
         }
 
@@ -2874,14 +3337,52 @@ namespace XF_BrileRix
 
         public class C_GetGatewayInfo_Response : C_Response
         {
-            public string data_w_ssid, data_w_pwd, data_connection, data_connect, data_ntp, data_time_relay1, data_time_relay2, data_fw_version,
-                data_model, data_connection_status, data_rssi, data_ntp_status, data_mqtt_status, data_mqtt_subscribed, data_mqtt_last_packet;
-            protected override void ParseBody(C_ReplyReader r)
+            public string data_w_ssid = "";
+            public string data_w_pwd = "";
+            public string data_connection = "";
+            public string data_connect = "";
+            public string data_ntp = "";
+            public string data_time_relay1 = "";
+            public string data_time_relay2 = "";
+            public string data_fw_version = "";
+            public string data_model = "";
+            public string data_connection_status = "";
+            public string data_rssi = "";
+            public string data_ntp_status = "";
+            public string data_mqtt_status = "";
+            public string data_mqtt_subscribed = "";
+            public string data_mqtt_last_packet = "";
+
+            public int data_connection_len = 1;
+            public int data_connect_len = 1;
+            public int data_ntp_len = 1;
+            public int data_time_relay1_len = 2;
+            public int data_time_relay2_len = 2;
+            public int data_model_len = 1;
+            public int data_connection_status_len = 1;
+            public int data_rssi_len = 1;
+            public int data_ntp_status_len = 1;
+            public int data_mqtt_status_len = 1;
+            public int data_mqtt_subscribed_len = 1;
+            public int data_mqtt_last_packet_len = 4;
+
+            protected override void ParseBody(C_ReplyReader reader)
             {
-                data_w_ssid = r.Str0(); data_w_pwd = r.Str0(); data_connection = r.Hex(1); data_connect = r.Hex(1); data_ntp = r.Hex(1);
-                data_time_relay1 = r.Hex(2); data_time_relay2 = r.Hex(2); data_fw_version = r.Str0(); data_model = r.Hex(1);
-                data_connection_status = r.Hex(1); data_rssi = r.Hex(1); data_ntp_status = r.Hex(1); data_mqtt_status = r.Hex(1);
-                data_mqtt_subscribed = r.Hex(1); data_mqtt_last_packet = r.Hex(4);
+                data_w_ssid = reader.Str0();
+                data_w_pwd = reader.Str0();
+                data_connection = reader.Hex(data_connection_len);
+                data_connect = reader.Hex(data_connect_len);
+                data_ntp = reader.Hex(data_ntp_len);
+                data_time_relay1 = reader.Hex(data_time_relay1_len);
+                data_time_relay2 = reader.Hex(data_time_relay2_len);
+                data_fw_version = reader.Str0();
+                data_model = reader.Hex(data_model_len);
+                data_connection_status = reader.Hex(data_connection_status_len);
+                data_rssi = reader.Hex(data_rssi_len);
+                data_ntp_status = reader.Hex(data_ntp_status_len);
+                data_mqtt_status = reader.Hex(data_mqtt_status_len);
+                data_mqtt_subscribed = reader.Hex(data_mqtt_subscribed_len);
+                data_mqtt_last_packet = reader.Hex(data_mqtt_last_packet_len);
             }
         }
 
@@ -2889,10 +3390,25 @@ namespace XF_BrileRix
 
         public class C_GetMotorHandleInfo_Response : C_Response
         {
-            public string data_led1, data_led2, data_m_steps, data_close_offset, data_close_delay_ms;
-            protected override void ParseBody(C_ReplyReader r)
+            public string data_led1 = "";
+            public string data_led2 = "";
+            public string data_m_steps = "";
+            public string data_close_offset = "";
+            public string data_close_delay_ms = "";
+
+            public int data_led1_len = 1;
+            public int data_led2_len = 1;
+            public int data_m_steps_len = 1;
+            public int data_close_offset_len = 1;
+            public int data_close_delay_ms_len = 2;
+
+            protected override void ParseBody(C_ReplyReader reader)
             {
-                data_led1 = r.Hex(1); data_led2 = r.Hex(1); data_m_steps = r.Hex(1); data_close_offset = r.Hex(1); data_close_delay_ms = r.Hex(2);
+                data_led1 = reader.Hex(data_led1_len);
+                data_led2 = reader.Hex(data_led2_len);
+                data_m_steps = reader.Hex(data_m_steps_len);
+                data_close_offset = reader.Hex(data_close_offset_len);
+                data_close_delay_ms = reader.Hex(data_close_delay_ms_len);
             }
         }
 

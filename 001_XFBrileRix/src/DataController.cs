@@ -206,7 +206,8 @@ namespace XF_BrileRix
                 BrilerixTcpMessage request;
                 lock (RequestListLock)
                 {
-                    request = RequestList.FirstOrDefault(r => r.Header?.SessionID == response.SessionID);
+                    // the newest request of that session: a new Wi-Fi connector starts the session ids again
+                    request = RequestList.LastOrDefault(r => r.Header?.SessionID == response.SessionID);
                 }
 
                 // A reply no request of ours asked for (e.g. one left over from before ResetData)
@@ -278,9 +279,10 @@ namespace XF_BrileRix
 
         /// <summary>
         /// Loads the connected reader's data step by step, each step waiting for its reply, and
-        /// reports progress in ReaderConnection.InitSequenceDebug/InitSequenceLoadingPercent. With
-        /// newConnection the reader's clock is set first unless it was checked already. In
-        /// ReadGatewayInfoMode only the gateway and MQTT settings are read. Ends with InitDataLoad.
+        /// reports progress in ReaderConnection.InitSequenceDebug/InitSequenceLoadingPercent. The
+        /// admin login comes first; with newConnection the reader's clock is set next unless it was
+        /// checked already. In ReadGatewayInfoMode only the gateway and MQTT settings are read. Ends
+        /// with InitDataLoad.
         /// </summary>
         public static void InitData(bool newConnection)
         {
@@ -314,7 +316,7 @@ namespace XF_BrileRix
 
         private static async Task<bool> RunInitSequence(bool newConnection)
         {
-            var mm = new C_MsgsManager();
+            var msgsManager = new C_MsgsManager();
             var device = ReaderConnection.ConnectedDoorDevice;
             bool ok = true;
 
@@ -329,47 +331,53 @@ namespace XF_BrileRix
 
             if (ReadGatewayInfoMode)
             {
-                await Step("GatewayInfo", mm.GetGatewayInfo());
-                await Step("MqttInfo", mm.GetMQTTInfo());
+                await Step("GatewayInfo", msgsManager.GetGatewayInfo());
+                await Step("MqttInfo", msgsManager.GetMQTTInfo());
                 return ok;
             }
 
+            // admin mode: the reader's remote login for administration opens the session whose token the
+            // requests carry; a reader that denies it is left (AdminSessionIsNotActive, AdminModeDisabled)
+            AdminSessionToken = "";
+            await Step("AdminLogin", RLoginAccess(Evbevio.BLE_RTASK.ADMINISTRATION));
+            if (AdminSessionToken == "") return false;
+
             if (newConnection && device != null && !device.DateTimeChecked)
             {
-                await Step("SetSysClock", mm.SetSysClockMsg());
+                await Step("SetSysClock", msgsManager.SetSysClockMsg());
                 device.DateTimeChecked = true;
             }
-            await Step("SysClock", mm.GetSysClockMsg(false));
+            await Step("SysClock", msgsManager.GetSysClockMsg(false));
             SystemSettings.DeviceInfoDataSync = true;
-            await Step("DeviceInfo", mm.GetDeviceInfoMsg());
+            await Step("DeviceInfo", msgsManager.GetDeviceInfoMsg());
             SystemSettings.SystemSettingsDataSync = true;
-            await Step("SystemInfo", mm.GetSystemInfoMsg());
-            await Step("UiInfo", mm.GetUiInfoMsg());
+            await Step("SystemInfo", msgsManager.GetSystemInfoMsg());
+            await Step("UiInfo", msgsManager.GetUiInfoMsg());
             if (SystemSettings.HasFPSensor)
-                await Step("FpInfo", mm.GetFpInfoMsg());
+                await Step("FpInfo", msgsManager.GetFpInfoMsg());
 
             Users.UserDataSync = true;
-            await Step("Users", mm.GetUserAllMsg());
+            await Step("Users", msgsManager.GetUserAllMsg());
             Users.FingerDataSync = true;
-            await Step("Fingers", mm.GetFingerAllDMsg(Evbevio.DATA_SELECT.ALL));
+            await Step("Fingers", msgsManager.GetFingerAllDMsg(Evbevio.DATA_SELECT.ALL));
             Users.NfcDataSync = true;
-            await Step("NfcDevices", mm.GetNfcAllMsg(Evbevio.DATA_SELECT.ALL));
+            await Step("NfcDevices", msgsManager.GetNfcAllMsg(Evbevio.DATA_SELECT.ALL));
             Users.KeycodeDataSync = true;
-            await Step("Keycodes", mm.GetKeyCodeAllDMsg(Evbevio.DATA_SELECT.ALL));
+            await Step("Keycodes", msgsManager.GetKeyCodeAllDMsg(Evbevio.DATA_SELECT.ALL));
 
             DeviceTimers.DataSync = true;
-            await Step("Timers", mm.GetTimerxInfoMsg(Evbevio.TIMERX_DATASELECT_MASK.ALL, 0));
-            await Step("FreeEntrance", mm.GetUnlockedEntranceMsg());
-            await Step("GeoData", mm.GetGeoData());
-            await Step("SystemState", mm.GetSystemStateMsg());
+            await Step("Timers", msgsManager.GetTimerxInfoMsg(Evbevio.TIMERX_DATASELECT_MASK.ALL, 0));
+            await Step("FreeEntrance", msgsManager.GetUnlockedEntranceMsg());
+            await Step("GeoData", msgsManager.GetGeoData());
+            await Step("SystemState", msgsManager.GetSystemStateMsg());
 
             if (SystemSettings.GatewayAvailable)
             {
-                await Step("GatewayInfo", mm.GetGatewayInfo());
-                await Step("MqttInfo", mm.GetMQTTInfo());
+                await Step("GatewayInfo", msgsManager.GetGatewayInfo());
+                await Step("MqttInfo", msgsManager.GetMQTTInfo());
             }
             if (SystemSettings.MotorHandleAvailable)
-                await Step("MotorHandleInfo", mm.GetMotorHandleInfoMsg());
+                await Step("MotorHandleInfo", msgsManager.GetMotorHandleInfoMsg());
 
             Users.UserDataSync = Users.FingerDataSync = Users.NfcDataSync = Users.KeycodeDataSync = false;
             DeviceTimers.DataSync = false;
@@ -452,20 +460,20 @@ namespace XF_BrileRix
 
         private static void SendSystemInfo(int mask, string ssid = null, string pwd = null, string imei = "", int? encryption = null)
         {
-            var s = SystemSettings;
+            var settings = SystemSettings;
             Send(new C_MsgsManager().SetSystemInfoMsg(mask,
-                string.IsNullOrWhiteSpace(s.CurrentIP) ? "00000000" : s.ConvertIPToHex(s.CurrentIP),
-                s.CurrentPort,
-                encryption ?? s.CurrentEncryption,
-                ssid ?? s.CurrentSSID ?? "",
-                pwd ?? s.CurrentPassword ?? "",
-                s.IntegratedLEDPower,
-                s.ExternalLEDPower,
+                string.IsNullOrWhiteSpace(settings.CurrentIP) ? "00000000" : settings.ConvertIPToHex(settings.CurrentIP),
+                settings.CurrentPort,
+                encryption ?? settings.CurrentEncryption,
+                ssid ?? settings.CurrentSSID ?? "",
+                pwd ?? settings.CurrentPassword ?? "",
+                settings.IntegratedLEDPower,
+                settings.ExternalLEDPower,
                 0,
-                RelayTime(s.UserRelayTime),
-                s.KeyCodeLength,
-                s.BellKeySetting,
-                s.ExternalKeySetting,
+                RelayTime(settings.UserRelayTime),
+                settings.KeyCodeLength,
+                settings.BellKeySetting,
+                settings.ExternalKeySetting,
                 imei));
         }
 
@@ -494,16 +502,18 @@ namespace XF_BrileRix
             SendSystemInfo((int)Evbevio.SYSINFO_MASK.IO_BELL_SETTINGS);
         }
 
+        /// <summary>
+        /// A rename (the phone's id given) sends IP, port, encryption, SSID and password, the mask 0x1F
+        /// that AdminMenu takes as the rename's answer; a new password alone sends SSID and password.
+        /// </summary>
         public static void sendMessages_SaveSystemSettingsRename(string ssid, string pwd, string imei, bool ble)
         {
             int mask = (int)(Evbevio.SYSINFO_MASK.SSID | Evbevio.SYSINFO_MASK.PWD);
-            if (!string.IsNullOrEmpty(imei)) mask |= (int)Evbevio.SYSINFO_MASK.ADMIN_IMEI;
             int? encryption = null;
+            if (!string.IsNullOrEmpty(imei))
+                mask |= (int)(Evbevio.SYSINFO_MASK.IP | Evbevio.SYSINFO_MASK.PORT | Evbevio.SYSINFO_MASK.ENCRYPTION);
             if (ble)
-            {
-                mask |= (int)Evbevio.SYSINFO_MASK.ENCRYPTION;
                 encryption = ReaderConnection.ConnectedDoorDevice?.ApEncryption ?? SystemSettings.CurrentEncryption;
-            }
             SendSystemInfo(mask, ssid, pwd ?? "", imei ?? "", encryption);
         }
 
@@ -526,7 +536,17 @@ namespace XF_BrileRix
 
         public static void sendMessages_GetRLogin(Evbevio.BLE_RTASK task)
         {
-            Send(new C_MsgsManager().GetRLoginAccessMsg(Evbevio.BLE_RUSER.USER_PHONE, task, 0, 0));
+            Send(RLoginAccess(task));
+        }
+
+        /// <summary>
+        /// GET_RLOGIN_ACCESS; its two id words carry the phone's id as the admin IMEI field has it
+        /// (EncyptIMEI4BT), by which the reader knows its admin phone.
+        /// </summary>
+        private static C_MsgsManager.C_GetRLoginAccess_Request RLoginAccess(Evbevio.BLE_RTASK task)
+        {
+            long.TryParse(cIMEI.Replace("L", "0"), out long id);
+            return new C_MsgsManager().GetRLoginAccessMsg(Evbevio.BLE_RUSER.USER_PHONE, task, (int)(id >> 32), (int)id);
         }
 
         public static void sendMessages_SetGeoData(double latitude, double longitude, double altitude, int timeZoneHours, bool daylight, bool automatic)
@@ -581,21 +601,44 @@ namespace XF_BrileRix
             int? lpMode = null, int? ttd = null, int? atd = null, int? di = null, int? trd = null, int? dht = null,
             int? chargeTime = null, int? pulseScale = null, int? keyPressTime = null)
         {
-            var s = SystemSettings;
+            var settings = SystemSettings;
             Send(new C_MsgsManager().SetUiInfoMsg((int)mask,
-                buzzer ?? s.BuzzerSoundVolume, rgbAct ?? s.RgbLEDActPower, rgb ?? s.RgbLEDPower,
-                keyboard ?? s.KeyboardLEDPower, keyboardAct ?? s.KeyboardLEDActPower,
-                keyboardThre ?? s.NumpadThresholdlevel, bellThre ?? s.BellThresholdlevel,
-                lpMode ?? s.LP_MODE, ttd ?? s.TTD, atd ?? s.ATD, di ?? s.DI, trd ?? s.TRD, dht ?? s.DHT,
-                chargeTime ?? s.CHARGE_TIME, pulseScale ?? s.PULSE_SCALE, keyPressTime ?? s.KEY_PRESS_TIME));
+                buzzer ?? settings.BuzzerSoundVolume, rgbAct ?? settings.RgbLEDActPower, rgb ?? settings.RgbLEDPower,
+                keyboard ?? settings.KeyboardLEDPower, keyboardAct ?? settings.KeyboardLEDActPower,
+                keyboardThre ?? settings.NumpadThresholdlevel, bellThre ?? settings.BellThresholdlevel,
+                lpMode ?? settings.LP_MODE, ttd ?? settings.TTD, atd ?? settings.ATD, di ?? settings.DI, trd ?? settings.TRD, dht ?? settings.DHT,
+                chargeTime ?? settings.CHARGE_TIME, pulseScale ?? settings.PULSE_SCALE, keyPressTime ?? settings.KEY_PRESS_TIME));
         }
 
-        public static void callSetKeyboardLEDLevel(int level) => SendUiInfo(Evbevio.UI_INFO.DATA_KEYBOARD, keyboard: level);
-        public static void callSetKeyboardActLEDLevel(int level) => SendUiInfo(Evbevio.UI_INFO.DATA_KEYBOARD_ACT, keyboardAct: level);
-        public static void callSetRGBActLEDLevel(int level) => SendUiInfo(Evbevio.UI_INFO.DATA_RGB_ACT, rgbAct: level);
-        public static void callSetBuzzer(int volume) => SendUiInfo(Evbevio.UI_INFO.DATA_BUZZER, buzzer: volume);
-        public static void callSetNumKeyboardThresholdLevel(int level) => SendUiInfo(Evbevio.UI_INFO.DATA_KEYBOARD_THRE, keyboardThre: level);
-        public static void callSetBellTreshholdLevel(int level) => SendUiInfo(Evbevio.UI_INFO.DATA_BELL_THRE, bellThre: level);
+        public static void callSetKeyboardLEDLevel(int level)
+        {
+            SendUiInfo(Evbevio.UI_INFO.DATA_KEYBOARD, keyboard: level);
+        }
+
+        public static void callSetKeyboardActLEDLevel(int level)
+        {
+            SendUiInfo(Evbevio.UI_INFO.DATA_KEYBOARD_ACT, keyboardAct: level);
+        }
+
+        public static void callSetRGBActLEDLevel(int level)
+        {
+            SendUiInfo(Evbevio.UI_INFO.DATA_RGB_ACT, rgbAct: level);
+        }
+
+        public static void callSetBuzzer(int volume)
+        {
+            SendUiInfo(Evbevio.UI_INFO.DATA_BUZZER, buzzer: volume);
+        }
+
+        public static void callSetNumKeyboardThresholdLevel(int level)
+        {
+            SendUiInfo(Evbevio.UI_INFO.DATA_KEYBOARD_THRE, keyboardThre: level);
+        }
+
+        public static void callSetBellTreshholdLevel(int level)
+        {
+            SendUiInfo(Evbevio.UI_INFO.DATA_BELL_THRE, bellThre: level);
+        }
 
         public static void callSetKeyboardLevel(int keyboard, int keyboardAct, int rgb, int rgbAct)
         {
@@ -615,16 +658,42 @@ namespace XF_BrileRix
                 chargeTime: chargeTime, pulseScale: pulseScale, keyPressTime: keyPressTime);
         }
 
-        public static void callKeyboardRecalibration() => SendUiInfo(Evbevio.UI_INFO.RECALIBRATION);
-        public static void callKeyboardFactoryDefault() => SendUiInfo(Evbevio.UI_INFO.KEYBOARD_FACTORY_DEFAULT_RESET);
+        public static void callKeyboardRecalibration()
+        {
+            SendUiInfo(Evbevio.UI_INFO.RECALIBRATION);
+        }
+
+        public static void callKeyboardFactoryDefault()
+        {
+            SendUiInfo(Evbevio.UI_INFO.KEYBOARD_FACTORY_DEFAULT_RESET);
+        }
 
         // users
 
-        public static void CallAddUser(string name) => Send(new C_MsgsManager().SetUserName(Evbevio.USER_ACTION.ADD, name, 0));
-        public static void callUpdateUser(BrilerixUser user) => Send(new C_MsgsManager().SetUserName(Evbevio.USER_ACTION.UPDATE, user.Name, user.Id));
-        public static void callDeleteUser(BrilerixUser user) => Send(new C_MsgsManager().SetUserName(Evbevio.USER_ACTION.DELETE_CASCADE, user.Name, user.Id));
-        public static void callEnableUser(BrilerixUser user) => Send(new C_MsgsManager().SetUserName(Evbevio.USER_ACTION.ENABLE, user.Name, user.Id));
-        public static void callDisableUser(BrilerixUser user) => Send(new C_MsgsManager().SetUserName(Evbevio.USER_ACTION.DISABLE, user.Name, user.Id));
+        public static void CallAddUser(string name)
+        {
+            Send(new C_MsgsManager().SetUserName(Evbevio.USER_ACTION.ADD, name, 0));
+        }
+
+        public static void callUpdateUser(BrilerixUser user)
+        {
+            Send(new C_MsgsManager().SetUserName(Evbevio.USER_ACTION.UPDATE, user.Name, user.Id));
+        }
+
+        public static void callDeleteUser(BrilerixUser user)
+        {
+            Send(new C_MsgsManager().SetUserName(Evbevio.USER_ACTION.DELETE_CASCADE, user.Name, user.Id));
+        }
+
+        public static void callEnableUser(BrilerixUser user)
+        {
+            Send(new C_MsgsManager().SetUserName(Evbevio.USER_ACTION.ENABLE, user.Name, user.Id));
+        }
+
+        public static void callDisableUser(BrilerixUser user)
+        {
+            Send(new C_MsgsManager().SetUserName(Evbevio.USER_ACTION.DISABLE, user.Name, user.Id));
+        }
 
         public static void callFingerEnroll(int userId, int fingerNo, int? timerId)
         {
@@ -639,6 +708,11 @@ namespace XF_BrileRix
         public static void callKeyCodeEnroll(int userId, int? timerId)
         {
             Send(new C_MsgsManager().SetNewEnrollMsg(Evbevio.ENROLL_REQUEST.KEYCODE_ENROLL, userId, 0, timerId));
+        }
+
+        public static void callAddKeyCode(string code, int userId, int? timerId)
+        {
+            Send(new C_MsgsManager().SetKeyCodeNewMsg(code, (int)Evbevio.DATA_IO.LOCKER, (int)Evbevio.DATA_ACTIVE.ENABLED, timerId, timerId != null, userId));
         }
 
         /// <summary>
@@ -667,9 +741,20 @@ namespace XF_BrileRix
             Send(new C_MsgsManager().SetKeyCodeInfoMsg(keycode.Id, (int)mask, userId, IoBits(keycode), keycode.Enabled ? 1 : 0, timerId, timerId != null));
         }
 
-        public static void CallFingerConfigureIO(Finger f) => SetFinger(f, Evbevio.DATA_INFO_MASK.IO, f.UserID, f.TimerID, f.FingerNo);
-        public static void CallFingerEnable(Finger f) => SetFinger(f, Evbevio.DATA_INFO_MASK.ACTIVE, f.UserID, f.TimerID, f.FingerNo);
-        public static void callDeleteFinger(Finger f) => SetFinger(f, Evbevio.DATA_INFO_MASK.DELETE, f.UserID, f.TimerID, f.FingerNo);
+        public static void CallFingerConfigureIO(Finger finger)
+        {
+            SetFinger(finger, Evbevio.DATA_INFO_MASK.IO, finger.UserID, finger.TimerID, finger.FingerNo);
+        }
+
+        public static void CallFingerEnable(Finger finger)
+        {
+            SetFinger(finger, Evbevio.DATA_INFO_MASK.ACTIVE, finger.UserID, finger.TimerID, finger.FingerNo);
+        }
+
+        public static void callDeleteFinger(Finger finger)
+        {
+            SetFinger(finger, Evbevio.DATA_INFO_MASK.DELETE, finger.UserID, finger.TimerID, finger.FingerNo);
+        }
 
         public static void CallAssignFingeprintToUserAndFinger(Finger finger, BrilerixUser user, int fingerNo)
         {
@@ -678,17 +763,50 @@ namespace XF_BrileRix
             SetFinger(finger, mask, user.Id, user.TimerId, fingerNo);
         }
 
-        public static void CallNfcDeviceConfigureIO(NfcDevice n) => SetNfc(n, Evbevio.DATA_INFO_MASK.IO, n.UserID, n.TimerID);
-        public static void CallNfcDeviceEnable(NfcDevice n) => SetNfc(n, Evbevio.DATA_INFO_MASK.ACTIVE, n.UserID, n.TimerID);
-        public static void callDeleteNfcDevice(NfcDevice n) => SetNfc(n, Evbevio.DATA_INFO_MASK.DELETE, n.UserID, n.TimerID);
-        public static void CallAssignNfcToUser(NfcDevice n, BrilerixUser user) => SetNfc(n, Evbevio.DATA_INFO_MASK.USERIX, user.Id, n.TimerID);
+        public static void CallNfcDeviceConfigureIO(NfcDevice nfc)
+        {
+            SetNfc(nfc, Evbevio.DATA_INFO_MASK.IO, nfc.UserID, nfc.TimerID);
+        }
 
-        public static void CallKeycodeConfigureIO(KeyCode k) => SetKeycode(k, Evbevio.DATA_INFO_MASK.IO, k.UserID, k.TimerID);
-        public static void CallKeycodeEnable(KeyCode k) => SetKeycode(k, Evbevio.DATA_INFO_MASK.ACTIVE, k.UserID, k.TimerID);
-        public static void callDeleteKeycode(KeyCode k) => SetKeycode(k, Evbevio.DATA_INFO_MASK.DELETE, k.UserID, k.TimerID);
-        public static void CallAssignKeycodeToUser(KeyCode k, BrilerixUser user) => SetKeycode(k, Evbevio.DATA_INFO_MASK.USERIX, user.Id, k.TimerID);
+        public static void CallNfcDeviceEnable(NfcDevice nfc)
+        {
+            SetNfc(nfc, Evbevio.DATA_INFO_MASK.ACTIVE, nfc.UserID, nfc.TimerID);
+        }
 
-        public static void CallGetKeyCode(int id) => Send(new C_MsgsManager().GetKeyCodeInfoMsg(id));
+        public static void callDeleteNfcDevice(NfcDevice nfc)
+        {
+            SetNfc(nfc, Evbevio.DATA_INFO_MASK.DELETE, nfc.UserID, nfc.TimerID);
+        }
+
+        public static void CallAssignNfcToUser(NfcDevice nfc, BrilerixUser user)
+        {
+            SetNfc(nfc, Evbevio.DATA_INFO_MASK.USERIX, user.Id, nfc.TimerID);
+        }
+
+        public static void CallKeycodeConfigureIO(KeyCode keycode)
+        {
+            SetKeycode(keycode, Evbevio.DATA_INFO_MASK.IO, keycode.UserID, keycode.TimerID);
+        }
+
+        public static void CallKeycodeEnable(KeyCode keycode)
+        {
+            SetKeycode(keycode, Evbevio.DATA_INFO_MASK.ACTIVE, keycode.UserID, keycode.TimerID);
+        }
+
+        public static void callDeleteKeycode(KeyCode keycode)
+        {
+            SetKeycode(keycode, Evbevio.DATA_INFO_MASK.DELETE, keycode.UserID, keycode.TimerID);
+        }
+
+        public static void CallAssignKeycodeToUser(KeyCode keycode, BrilerixUser user)
+        {
+            SetKeycode(keycode, Evbevio.DATA_INFO_MASK.USERIX, user.Id, keycode.TimerID);
+        }
+
+        public static void CallGetKeyCode(int id)
+        {
+            Send(new C_MsgsManager().GetKeyCodeInfoMsg(id));
+        }
 
         public static void LoadKeycodesAll()
         {
@@ -709,10 +827,10 @@ namespace XF_BrileRix
         public static void SendMessage_AssignTimer2User(BrilerixUser user, BrilerixTimer timer, int mask)
         {
             int? timerId = timer?.TimerID;
-            var m = (Evbevio.DATA_INFO_MASK)mask;
-            user.FingerList.ToList().ForEach(f => SetFinger(f, m, user.Id, timerId, f.FingerNo));
-            user.NfcDeviceList.ToList().ForEach(n => SetNfc(n, m, user.Id, timerId));
-            user.KeyCodeList.ToList().ForEach(k => SetKeycode(k, m, user.Id, timerId));
+            var infoMask = (Evbevio.DATA_INFO_MASK)mask;
+            user.FingerList.ToList().ForEach(finger => SetFinger(finger, infoMask, user.Id, timerId, finger.FingerNo));
+            user.NfcDeviceList.ToList().ForEach(nfc => SetNfc(nfc, infoMask, user.Id, timerId));
+            user.KeyCodeList.ToList().ForEach(keycode => SetKeycode(keycode, infoMask, user.Id, timerId));
         }
 
         // timers
@@ -720,12 +838,35 @@ namespace XF_BrileRix
         private const Evbevio.TIMERX_MASK TimerData = Evbevio.TIMERX_MASK.DATA_TSTART | Evbevio.TIMERX_MASK.DATA_TEND
             | Evbevio.TIMERX_MASK.DATA_TTYPE | Evbevio.TIMERX_MASK.DATA_MDAY | Evbevio.TIMERX_MASK.DATA_IO;
 
-        public static void callAddTimer(BrilerixTimer timer) => Send(new C_MsgsManager().SetTimerxNewMsg(timer));
-        public static void callUpdateTimer(BrilerixTimer timer) => Send(new C_MsgsManager().SetTimerxInfoMsg((int)(TimerData | Evbevio.TIMERX_MASK.NAME), timer));
-        public static void callUpdateTimerWithoutName(BrilerixTimer timer) => Send(new C_MsgsManager().SetTimerxInfoMsg((int)TimerData, timer));
-        public static void callEnableTimer(BrilerixTimer timer) => Send(new C_MsgsManager().SetTimerxInfoMsg((int)Evbevio.TIMERX_MASK.ENABLED, timer));
-        public static void callDisableTimer(BrilerixTimer timer) => Send(new C_MsgsManager().SetTimerxInfoMsg((int)Evbevio.TIMERX_MASK.DISABLED, timer));
-        public static void callDeleteTimer(BrilerixTimer timer) => Send(new C_MsgsManager().SetTimerxInfoMsg((int)Evbevio.TIMERX_MASK.DELETE, timer));
+        public static void callAddTimer(BrilerixTimer timer)
+        {
+            Send(new C_MsgsManager().SetTimerxNewMsg(timer));
+        }
+
+        public static void callUpdateTimer(BrilerixTimer timer)
+        {
+            Send(new C_MsgsManager().SetTimerxInfoMsg((int)(TimerData | Evbevio.TIMERX_MASK.NAME), timer));
+        }
+
+        public static void callUpdateTimerWithoutName(BrilerixTimer timer)
+        {
+            Send(new C_MsgsManager().SetTimerxInfoMsg((int)TimerData, timer));
+        }
+
+        public static void callEnableTimer(BrilerixTimer timer)
+        {
+            Send(new C_MsgsManager().SetTimerxInfoMsg((int)Evbevio.TIMERX_MASK.ENABLED, timer));
+        }
+
+        public static void callDisableTimer(BrilerixTimer timer)
+        {
+            Send(new C_MsgsManager().SetTimerxInfoMsg((int)Evbevio.TIMERX_MASK.DISABLED, timer));
+        }
+
+        public static void callDeleteTimer(BrilerixTimer timer)
+        {
+            Send(new C_MsgsManager().SetTimerxInfoMsg((int)Evbevio.TIMERX_MASK.DELETE, timer));
+        }
 
         public static void LoadTimersAll()
         {
@@ -751,9 +892,9 @@ namespace XF_BrileRix
 
         public static void sendMessage_SetGatewayInfo(decimal relay1Time, decimal relay2Time)
         {
-            var d = ReaderConnection.ConnectedDoorDevice;
-            SendGatewayInfo(Evbevio.GATEWAY_MASK.DATA_TIME_RELAY12, d?.Gateway_AP_SSID, d?.Gateway_AP_Password,
-                d?.Gateway_Connection ?? 0, d?.Gateway_ConnectMode ?? 0, d?.Gateway_NTP ?? 0, relay1Time, relay2Time);
+            var device = ReaderConnection.ConnectedDoorDevice;
+            SendGatewayInfo(Evbevio.GATEWAY_MASK.DATA_TIME_RELAY12, device?.Gateway_AP_SSID, device?.Gateway_AP_Password,
+                device?.Gateway_Connection ?? 0, device?.Gateway_ConnectMode ?? 0, device?.Gateway_NTP ?? 0, relay1Time, relay2Time);
         }
 
         public static void sendMessage_SetGatewayInfoFactoryReset()
@@ -768,9 +909,9 @@ namespace XF_BrileRix
 
         public static void sendMessage_SetMqttInfo(string user, string pwd, string url, int port)
         {
-            var d = ReaderConnection.ConnectedDoorDevice;
-            Send(new C_MsgsManager().SetMQTTInfoMsg((int)(Evbevio.MQTT_MASK.USERNAME | Evbevio.MQTT_MASK.PWD | Evbevio.MQTT_MASK.PORT | Evbevio.MQTT_MASK.SERVER),
-                user ?? "", pwd ?? "", url ?? "", port, d?.MqttClientID ?? "", d?.MqttUserStatus ?? false, d?.MqttEncryptionF ?? 0, d?.MqttEncryptionU ?? 0));
+            var device = ReaderConnection.ConnectedDoorDevice;
+            Send(new C_MsgsManager().SetMQTTInfoMsg((int)(Evbevio.MQTT_MASK.USERNAME | Evbevio.MQTT_MASK.PWD | Evbevio.MQTT_MASK.PORT | Evbevio.MQTT_MASK.SERVER | Evbevio.MQTT_MASK.DATA_ENCRYPT_F),
+                user ?? "", pwd ?? "", url ?? "", port, device?.MqttClientID ?? "", device?.MqttUserStatus ?? false, device?.MqttEncryptionF ?? 0, device?.MqttEncryptionU ?? 0));
         }
 
         public static void sendMessage_SetMqttInfo(string user, string pwd, string url, int port, string clientId, bool userStatus, int encryptionF, int encryptionU)
@@ -793,11 +934,11 @@ namespace XF_BrileRix
 
         public static void sendMessage_SetMotorHandleLedPower(int led1, int led2)
         {
-            var d = ReaderConnection.ConnectedDoorDevice;
-            int offset = d?.MotorHandleCloseOffset ?? 0;
+            var device = ReaderConnection.ConnectedDoorDevice;
+            int offset = device?.MotorHandleCloseOffset ?? 0;
             if (offset < 0) offset = 255 + offset + 1;
             Send(new C_MsgsManager().SetMotorHandleInfoMsg((int)Evbevio.MOTOR_HANDLE_MASK.DATA_LED, led1, led2,
-                d?.MotorHandleMSteps ?? 0, offset, d?.MotorHandleCloseDelayMs ?? 0));
+                device?.MotorHandleMSteps ?? 0, offset, device?.MotorHandleCloseDelayMs ?? 0));
         }
 
         public static void sendMessage_GetMotorHandleInfo()
@@ -809,13 +950,24 @@ namespace XF_BrileRix
 
         #region Replies into the view models
 
-        private static int H(string hex) => Convert.ToInt32(hex, 16);
-        private static int? Id(string timerxEn, string timerx) => H(timerxEn) != 0 && H(timerx) != 0xFF ? H(timerx) : (int?)null;
-        private static DateTime FromUnix(long seconds) => new DateTime(1970, 1, 1).AddSeconds(seconds);
+        private static int HexToInt(string hex)
+        {
+            return Convert.ToInt32(hex, 16);
+        }
+
+        private static int? TimerIdOf(string timerxEn, string timerx)
+        {
+            return HexToInt(timerxEn) != 0 && HexToInt(timerx) != 0xFF ? HexToInt(timerx) : (int?)null;
+        }
+
+        private static DateTime FromUnix(long seconds)
+        {
+            return new DateTime(1970, 1, 1).AddSeconds(seconds);
+        }
 
         private static void SetIo(AuthenticationItem item, string io)
         {
-            int bits = H(io);
+            int bits = HexToInt(io);
             item.MainDoorRelay = (bits & (int)Evbevio.DATA_IO.LOCKER) != 0;
             item.UserRelay = (bits & (int)Evbevio.DATA_IO.RELAY) != 0;
             item.GatewayRelay1 = (bits & (int)Evbevio.DATA_IO.GATEWAY_RELAY1) != 0;
@@ -838,148 +990,152 @@ namespace XF_BrileRix
         }
 
         /// <summary>
-        /// Puts a confirmed Get reply into the view models. Setting values runs with
+        /// Puts a confirmed Get reply into the view models. Setting the settings' values runs with
         /// SystemSettings.Init up, so that the settings setters do not send them back to the reader.
         /// </summary>
         private static void FillViewModels(Evbevio.MSG_TYPE msgType, BrilerixResponseMessage parsed, BrilerixTcpMessage request)
         {
-            var reply = parsed as C_MsgsManager.C_Response;
-            if (reply == null || H(reply.data_cmd) != (int)Evbevio.DATA_CMD.CONFIRMED) return;
+            var response = parsed as C_MsgsManager.C_Response;
+            if (response == null || HexToInt(response.data_cmd) != (int)Evbevio.DATA_CMD.CONFIRMED) return;
 
-            var s = SystemSettings;
+            var settings = SystemSettings;
             var device = ReaderConnection.ConnectedDoorDevice;
-            bool wasInit = s.Init;
-            s.Init = true;
+            // only the replies filled into the settings raise Init: lowering it marks every setting synced
+            bool fillsSettings = parsed is C_MsgsManager.C_GetSysClock_Response || parsed is C_MsgsManager.C_GetDeviceInfo_Response
+                || parsed is C_MsgsManager.C_GetSystemInfo_Response || parsed is C_MsgsManager.C_GetUiInfo_Response
+                || parsed is C_MsgsManager.C_GetFpInfo_Response || parsed is C_MsgsManager.C_GetGeoData_Response;
+            bool wasInit = settings.Init;
+            if (fillsSettings) settings.Init = true;
             try
             {
                 switch (parsed)
                 {
-                    case C_MsgsManager.C_GetSysClock_Response r:
-                        s.SysDateTime = FromUnix(Convert.ToInt64(r.data_time, 16));
+                    case C_MsgsManager.C_GetSysClock_Response reply:
+                        settings.SysDateTime = FromUnix(Convert.ToInt64(reply.data_time, 16));
                         break;
 
-                    case C_MsgsManager.C_GetDeviceInfo_Response r:
-                        s.Device_Model = (Evbevio.MODELS)H(r.data_model);
-                        s.Device_Model_HW = r.data_model_hw;
-                        s.Device_Model_IO = (Evbevio.MODELS_IO)H(r.data_model_io);
-                        s.Device_Model_IO_HW = r.data_model_io_hw;
-                        s.Device_ModelNo = (Evbevio.MODELS)H(r.data_model_no);
-                        s.Device_ExtraDataFSW = H(r.data_extra_data_fsw) != 0;
-                        s.Device_ProtocolVersion = H(r.data_protocol_version);
-                        s.Device_FirmwareChecksum = H(r.data_fw_checksum) != 0;
-                        s.Device_MainModulFirmWareVersion = r.data_main_fw_version;
-                        s.Device_MainModulFirmWareUpdateCounter = H(r.data_main_fw_update_counter);
-                        s.Device_MainModulFirmWareBuilded = FromUnix(Convert.ToInt64(r.data_main_fw_built, 16));
-                        s.Device_MainModulFirmWareUID1 = r.data_main_fw_uid1;
-                        s.Device_MainModulFirmWareUID2 = r.data_main_fw_uid2;
-                        s.Device_MainModulFirmWareUID3 = r.data_main_fw_uid3;
-                        s.Device_IOModulFirmWareVersion = r.data_io_fw_version;
-                        s.Device_IOModulFirmWareBuilded = FromUnix(Convert.ToInt64(r.data_io_fw_built, 16));
-                        s.Device_IOFirmWareUID1 = r.data_io_fw_uid1;
-                        s.Device_IOFirmWareUID2 = r.data_io_fw_uid2;
-                        s.Device_IOFirmWareUID3 = r.data_io_fw_uid3;
-                        s.Device_BluetoothStackVersion = r.data_bt_stack_version;
-                        s.Device_DataStorage = H(r.data_data_storage);
-                        s.Device_MaxFP = H(r.data_max_fp);
-                        s.Device_FP = H(r.data_fp);
-                        s.Device_FP_SW = r.data_fp_sw;
-                        s.Device_Peripheral = (Evbevio.DATA_PERIPHERAL)Convert.ToUInt32(r.data_peripheral, 16);
-                        s.Device_UpTime = Convert.ToInt64(r.data_uptime, 16);
-                        s.Device_CounterMainLock = (int)Convert.ToUInt32(r.data_counter_main_lock, 16);
-                        sbyte temperature = Convert.ToSByte(r.data_temperature, 16);
-                        s.ReaderDeviceTemperature = temperature == sbyte.MinValue ? (int?)null : temperature;
-                        s.DeviceInfoDataSync = false;
+                    case C_MsgsManager.C_GetDeviceInfo_Response reply:
+                        settings.Device_Model = (Evbevio.MODELS)HexToInt(reply.data_model);
+                        settings.Device_Model_HW = reply.data_model_hw;
+                        settings.Device_Model_IO = (Evbevio.MODELS_IO)HexToInt(reply.data_model_io);
+                        settings.Device_Model_IO_HW = reply.data_model_io_hw;
+                        settings.Device_ModelNo = (Evbevio.MODELS)HexToInt(reply.data_model_no);
+                        settings.Device_ExtraDataFSW = HexToInt(reply.data_extra_data_fsw) != 0;
+                        settings.Device_ProtocolVersion = HexToInt(reply.data_protocol_version);
+                        settings.Device_FirmwareChecksum = HexToInt(reply.data_fw_checksum) != 0;
+                        settings.Device_MainModulFirmWareVersion = reply.data_main_fw_version;
+                        settings.Device_MainModulFirmWareUpdateCounter = HexToInt(reply.data_main_fw_update_counter);
+                        settings.Device_MainModulFirmWareBuilded = FromUnix(Convert.ToInt64(reply.data_main_fw_built, 16));
+                        settings.Device_MainModulFirmWareUID1 = reply.data_main_fw_uid1;
+                        settings.Device_MainModulFirmWareUID2 = reply.data_main_fw_uid2;
+                        settings.Device_MainModulFirmWareUID3 = reply.data_main_fw_uid3;
+                        settings.Device_IOModulFirmWareVersion = reply.data_io_fw_version;
+                        settings.Device_IOModulFirmWareBuilded = FromUnix(Convert.ToInt64(reply.data_io_fw_built, 16));
+                        settings.Device_IOFirmWareUID1 = reply.data_io_fw_uid1;
+                        settings.Device_IOFirmWareUID2 = reply.data_io_fw_uid2;
+                        settings.Device_IOFirmWareUID3 = reply.data_io_fw_uid3;
+                        settings.Device_BluetoothStackVersion = reply.data_bt_stack_version;
+                        settings.Device_DataStorage = HexToInt(reply.data_data_storage);
+                        settings.Device_MaxFP = HexToInt(reply.data_max_fp);
+                        settings.Device_FP = HexToInt(reply.data_fp);
+                        settings.Device_FP_SW = reply.data_fp_sw;
+                        settings.Device_Peripheral = (Evbevio.DATA_PERIPHERAL)Convert.ToUInt32(reply.data_peripheral, 16);
+                        settings.Device_UpTime = Convert.ToInt64(reply.data_uptime, 16);
+                        settings.Device_CounterMainLock = (int)Convert.ToUInt32(reply.data_counter_main_lock, 16);
+                        sbyte temperature = Convert.ToSByte(reply.data_temperature, 16);
+                        settings.ReaderDeviceTemperature = temperature == sbyte.MinValue ? (int?)null : temperature;
+                        settings.DeviceInfoDataSync = false;
                         break;
 
-                    case C_MsgsManager.C_GetSystemInfo_Response r:
-                        s.CurrentIP = s.ConvertIPFromHex(r.data_ip);
-                        s.CurrentPort = H(r.data_port);
-                        s.CurrentEncryption = H(r.data_encryption);
-                        s.CurrentSSID = r.data_ssid;
-                        s.CurrentPassword = r.data_pwd;
-                        s.IntegratedLEDPower = H(r.data_hled);
-                        s.ExternalLEDPower = H(r.data_sled);
-                        s.UserRelayTime = H(r.data_io_user) / 10M;
-                        s.KeyCodeLength = H(r.data_key_length);
-                        s.BellKeySetting = (Evbevio.SYSINFO_IO_BELL)H(r.data_bell_io);
-                        s.ExternalKeySetting = (Evbevio.SYSINFO_IO_SENSOR)H(r.data_sensor_io);
-                        s.SystemSettingsDataSync = false;
+                    case C_MsgsManager.C_GetSystemInfo_Response reply:
+                        settings.CurrentIP = settings.ConvertIPFromHex(reply.data_ip);
+                        settings.CurrentPort = HexToInt(reply.data_port);
+                        settings.CurrentEncryption = HexToInt(reply.data_encryption);
+                        settings.CurrentSSID = reply.data_ssid;
+                        settings.CurrentPassword = reply.data_pwd;
+                        settings.IntegratedLEDPower = HexToInt(reply.data_hled);
+                        settings.ExternalLEDPower = HexToInt(reply.data_sled);
+                        settings.UserRelayTime = HexToInt(reply.data_io_user) / 10M;
+                        settings.KeyCodeLength = HexToInt(reply.data_key_length);
+                        settings.BellKeySetting = (Evbevio.SYSINFO_IO_BELL)HexToInt(reply.data_bell_io);
+                        settings.ExternalKeySetting = (Evbevio.SYSINFO_IO_SENSOR)HexToInt(reply.data_sensor_io);
+                        settings.SystemSettingsDataSync = false;
                         break;
 
-                    case C_MsgsManager.C_GetUiInfo_Response r:
-                        s.BuzzerSoundVolume = H(r.data_buzzer);
-                        s.RgbLEDActPower = H(r.data_rgb);
-                        s.RgbLEDPower = H(r.data_rgb_idle);
-                        s.KeyboardLEDPower = H(r.data_keyboard);
-                        s.KeyboardLEDActPower = H(r.data_keyboard_act);
-                        s.NumpadThresholdlevel = H(r.data_keyboard_thre);
-                        s.BellThresholdlevel = H(r.data_bell_thre);
-                        s.LP_MODE = H(r.data_key_config_LP_MODE);
-                        s.TTD = H(r.data_key_config_TTD);
-                        s.ATD = H(r.data_key_config_ATD);
-                        s.DI = H(r.data_key_config_DI);
-                        s.TRD = H(r.data_key_config_TRD);
-                        s.DHT = H(r.data_key_config_DHT);
-                        s.CHARGE_TIME = H(r.data_key_config_CHARGE_TIME);
-                        s.PULSE_SCALE = H(r.data_key_config_PULSE_SCALE);
-                        s.KEY_PRESS_TIME = H(r.data_key_config_KEY_PRESS_TIME);
-                        s.CalculateKeySensitivityLevel();
+                    case C_MsgsManager.C_GetUiInfo_Response reply:
+                        settings.BuzzerSoundVolume = HexToInt(reply.data_buzzer);
+                        settings.RgbLEDActPower = HexToInt(reply.data_rgb);
+                        settings.RgbLEDPower = HexToInt(reply.data_rgb_idle);
+                        settings.KeyboardLEDPower = HexToInt(reply.data_keyboard);
+                        settings.KeyboardLEDActPower = HexToInt(reply.data_keyboard_act);
+                        settings.NumpadThresholdlevel = HexToInt(reply.data_keyboard_thre);
+                        settings.BellThresholdlevel = HexToInt(reply.data_bell_thre);
+                        settings.LP_MODE = HexToInt(reply.data_key_config_LP_MODE);
+                        settings.TTD = HexToInt(reply.data_key_config_TTD);
+                        settings.ATD = HexToInt(reply.data_key_config_ATD);
+                        settings.DI = HexToInt(reply.data_key_config_DI);
+                        settings.TRD = HexToInt(reply.data_key_config_TRD);
+                        settings.DHT = HexToInt(reply.data_key_config_DHT);
+                        settings.CHARGE_TIME = HexToInt(reply.data_key_config_CHARGE_TIME);
+                        settings.PULSE_SCALE = HexToInt(reply.data_key_config_PULSE_SCALE);
+                        settings.KEY_PRESS_TIME = HexToInt(reply.data_key_config_KEY_PRESS_TIME);
+                        settings.CalculateKeySensitivityLevel();
                         break;
 
-                    case C_MsgsManager.C_GetFpInfo_Response r:
-                        s.FPFAR = (Evbevio.FAR_LEVEL)H(r.data_far);
+                    case C_MsgsManager.C_GetFpInfo_Response reply:
+                        settings.FPFAR = (Evbevio.FAR_LEVEL)HexToInt(reply.data_far);
                         break;
 
-                    case C_MsgsManager.C_GetUserAll_Response r:
-                        var ids = r.data_users.Select(u => H(u.data_userix)).ToList();
+                    case C_MsgsManager.C_GetUserAll_Response reply:
+                        var ids = reply.data_users.Select(u => HexToInt(u.data_userix)).ToList();
                         Users.UserList.Where(u => !ids.Contains(u.Id) && u.Id != (int)Evbevio.GENERIC_USER_MASK.ID).ToList()
                             .ForEach(u => Users.UserList.Remove(u));
-                        foreach (var item in r.data_users)
+                        foreach (var item in reply.data_users)
                         {
-                            var user = Users.GetById(H(item.data_userix));
+                            var user = Users.GetById(HexToInt(item.data_userix));
                             if (user == null)
                             {
-                                user = new BrilerixUser { Id = H(item.data_userix) };
+                                user = new BrilerixUser { Id = HexToInt(item.data_userix) };
                                 Users.UserList.Add(user);
                             }
                             user.Name = item.data_name;
-                            user.Enabled = H(item.data_active) == 1;
+                            user.Enabled = HexToInt(item.data_active) == 1;
                         }
                         Users.UserDataSync = false;
                         break;
 
-                    case C_MsgsManager.C_GetFingerAll_Response r:
+                    case C_MsgsManager.C_GetFingerAll_Response reply:
                         Users.UserList.ToList().ForEach(u => u.FingerList.Clear());
-                        foreach (var item in r.data_fingers)
+                        foreach (var item in reply.data_fingers)
                         {
-                            var user = Owner(H(item.data_userix));
-                            int fingerNo = H(item.data_fingerno);
+                            var user = Owner(HexToInt(item.data_userix));
+                            int fingerNo = HexToInt(item.data_fingerno);
                             var finger = user.FingerList.FirstOrDefault(f => f.FingerNo == fingerNo);
                             if (finger == null)
                             {
-                                finger = new Finger(H(item.data_uid), fingerNo) { UserID = user.Id };
+                                finger = new Finger(HexToInt(item.data_uid), fingerNo) { UserID = user.Id };
                                 user.FingerList.Add(finger);
                             }
-                            finger.Enabled = H(item.data_active) == 1;
-                            finger.TimerID = Id(item.data_timerx_en, item.data_timerx);
+                            finger.Enabled = HexToInt(item.data_active) == 1;
+                            finger.TimerID = TimerIdOf(item.data_timerx_en, item.data_timerx);
                             SetIo(finger, item.data_io);
-                            finger.FingerprintList.Add(new Fingerprint { Id = H(item.data_uid) });
+                            finger.FingerprintList.Add(new Fingerprint { Id = HexToInt(item.data_uid), Admin = HexToInt(item.data_role) == (int)Evbevio.DATA_ROLE.ADMIN });
                         }
                         Users.FingerDataSync = false;
                         Users.Changed();
                         break;
 
-                    case C_MsgsManager.C_GetNfcAll_Response r:
+                    case C_MsgsManager.C_GetNfcAll_Response reply:
                         Users.UserList.ToList().ForEach(u => u.NfcDeviceList.Clear());
-                        foreach (var item in r.data_nfcs)
+                        foreach (var item in reply.data_nfcs)
                         {
-                            var user = Owner(H(item.data_userix));
-                            var nfc = new NfcDevice(item.data_imei, H(item.data_phoneix))
+                            var user = Owner(HexToInt(item.data_userix));
+                            var nfc = new NfcDevice(item.data_imei, HexToInt(item.data_phoneix))
                             {
                                 UserID = user.Id,
-                                PhoneType = H(item.data_phone_type),
-                                Enabled = H(item.data_active) == 1,
-                                TimerID = Id(item.data_timerx_en, item.data_timerx),
+                                PhoneType = HexToInt(item.data_phone_type),
+                                Enabled = HexToInt(item.data_active) == 1,
+                                TimerID = TimerIdOf(item.data_timerx_en, item.data_timerx),
                             };
                             SetIo(nfc, item.data_io);
                             user.NfcDeviceList.Add(nfc);
@@ -988,16 +1144,16 @@ namespace XF_BrileRix
                         Users.Changed();
                         break;
 
-                    case C_MsgsManager.C_GetKeyCodeAll_Response r:
+                    case C_MsgsManager.C_GetKeyCodeAll_Response reply:
                         Users.UserList.ToList().ForEach(u => u.KeyCodeList.Clear());
-                        foreach (var item in r.data_keycodes)
+                        foreach (var item in reply.data_keycodes)
                         {
-                            var user = Owner(H(item.data_UserIx));
-                            var keycode = new KeyCode(H(item.data_keyix), long.Parse(item.data_KeyCode))
+                            var user = Owner(HexToInt(item.data_UserIx));
+                            var keycode = new KeyCode(HexToInt(item.data_keyix), long.Parse(item.data_KeyCode))
                             {
                                 UserID = user.Id,
-                                Enabled = H(item.data_active) == 1,
-                                TimerID = Id(item.data_timerxen, item.data_timerx),
+                                Enabled = HexToInt(item.data_active) == 1,
+                                TimerID = TimerIdOf(item.data_timerxen, item.data_timerx),
                             };
                             SetIo(keycode, item.data_io);
                             user.KeyCodeList.Add(keycode);
@@ -1006,18 +1162,18 @@ namespace XF_BrileRix
                         Users.Changed();
                         break;
 
-                    case C_MsgsManager.C_GetTimerxInfo_Response r:
+                    case C_MsgsManager.C_GetTimerxInfo_Response reply:
                         DeviceTimers.TimerList.Clear();
-                        foreach (var item in r.data_timers)
+                        foreach (var item in reply.data_timers)
                         {
-                            int start = H(item.data_tstart), end = H(item.data_tend);
-                            bool periodic = H(item.data_ttype) == (int)Evbevio.TIMERX_PERIOD.PERIODIC;
-                            int io = H(item.data_io);
+                            int start = HexToInt(item.data_tstart), end = HexToInt(item.data_tend);
+                            bool periodic = HexToInt(item.data_ttype) == (int)Evbevio.TIMERX_PERIOD.PERIODIC;
+                            int io = HexToInt(item.data_io);
                             var timer = new BrilerixTimer
                             {
-                                TimerID = H(item.data_timerx),
+                                TimerID = HexToInt(item.data_timerx),
                                 Name = item.data_name,
-                                Enabled = H(item.data_active) == 1,
+                                Enabled = HexToInt(item.data_active) == 1,
                                 Repeatable = periodic,
                                 StartInterval = periodic ? DateTime.Today.AddSeconds(start) : BrilerixTimer.GetDateTimeFromNumber(start),
                                 EndInterval = periodic ? DateTime.Today.AddSeconds(end) : BrilerixTimer.GetDateTimeFromNumber(end),
@@ -1026,7 +1182,7 @@ namespace XF_BrileRix
                                 FreePass = io == (int)Evbevio.DATA_IO_TIMER.FREE_PASS,
                                 UserAuthenticaton = io == (int)Evbevio.DATA_IO_TIMER.USER_FINGER_PHONE || io == (int)Evbevio.DATA_IO_TIMER.AUTH,
                             };
-                            int mday = H(item.data_mday);
+                            int mday = HexToInt(item.data_mday);
                             for (int i = 0; i < 7; i++)
                                 timer.WeekDaysList[i] = (mday & (1 << i)) != 0;
                             DeviceTimers.TimerList.Add(timer);
@@ -1035,38 +1191,38 @@ namespace XF_BrileRix
                         DeviceTimers.DataChanged();
                         break;
 
-                    case C_MsgsManager.C_GetUnlockedEntrance_Response r:
-                        DeviceTimers.FreeEntranceIO = H(r.data_io);
-                        DeviceTimers.FreeEntranceLength = H(r.data_time);
+                    case C_MsgsManager.C_GetUnlockedEntrance_Response reply:
+                        DeviceTimers.FreeEntranceIO = HexToInt(reply.data_io);
+                        DeviceTimers.FreeEntranceLength = HexToInt(reply.data_time);
                         break;
 
-                    case C_MsgsManager.C_GetGeoData_Response r:
-                        var geo = s.TimerGeoData;
-                        geo.Latitude = H(r.data_latitude) / 1000000M;
-                        geo.Longitude = H(r.data_longitude) / 1000000M;
-                        geo.Altitude = H(r.data_height);
-                        geo.Status = (Evbevio.GEOTIMER_STATUS)H(r.data_status);
+                    case C_MsgsManager.C_GetGeoData_Response reply:
+                        var geo = settings.TimerGeoData;
+                        geo.Latitude = HexToInt(reply.data_latitude) / 1000000M;
+                        geo.Longitude = HexToInt(reply.data_longitude) / 1000000M;
+                        geo.Altitude = HexToInt(reply.data_height);
+                        geo.Status = (Evbevio.GEOTIMER_STATUS)HexToInt(reply.data_status);
                         geo.TimerValid = (geo.Status & Evbevio.GEOTIMER_STATUS.ENABLED) != 0;
-                        geo.Sunrise = DateTime.Today.AddMinutes(H(r.data_sunrise));
-                        geo.Sunset = DateTime.Today.AddMinutes(H(r.data_sunset));
+                        geo.Sunrise = DateTime.Today.AddMinutes(HexToInt(reply.data_sunrise));
+                        geo.Sunset = DateTime.Today.AddMinutes(HexToInt(reply.data_sunset));
                         // the reader's automatic (sunset to sunrise) switch belongs to the LED timer
-                        DeviceTimers.TimerList.Where(t => t.DoorLED).ToList().ForEach(t => t.Automatic = H(r.data_enable) == (int)Evbevio.DATA_ACTIVE.ENABLED);
-                        geo.Status = (Evbevio.GEOTIMER_STATUS)H(r.data_status);
+                        DeviceTimers.TimerList.Where(t => t.DoorLED).ToList().ForEach(t => t.Automatic = HexToInt(reply.data_enable) == (int)Evbevio.DATA_ACTIVE.ENABLED);
+                        geo.Status = (Evbevio.GEOTIMER_STATUS)HexToInt(reply.data_status);
                         break;
 
-                    case C_MsgsManager.C_GetLogData_Response r:
-                        foreach (var item in r.data_logs)
+                    case C_MsgsManager.C_GetLogData_Response reply:
+                        foreach (var item in reply.data_logs)
                         {
-                            int userix = H(item.data_userix), authId = H(item.data_auth_id);
-                            var type = (Evbevio.LOG_EVENT_TYPE)H(item.data_type);
+                            int userix = HexToInt(item.data_userix), authId = HexToInt(item.data_auth_id);
+                            var type = (Evbevio.LOG_EVENT_TYPE)HexToInt(item.data_type);
                             var logEvent = new DeviceLogEvent
                             {
-                                Id = H(item.data_id),
+                                Id = HexToInt(item.data_id),
                                 MsgType = type,
                                 Created = FromUnix(Convert.ToInt64(item.data_time, 16)),
                                 UserId = userix == 0xFF ? (int?)null : userix,
                                 AuthItemId = authId == 0xFF ? (int?)null : authId,
-                                EventSource = (Evbevio.LOG_EVENT_SOURCE)H(item.data_source),
+                                EventSource = (Evbevio.LOG_EVENT_SOURCE)HexToInt(item.data_source),
                                 DeviceBlocked = type == Evbevio.LOG_EVENT_TYPE.DEVICE_LOCKED,
                             };
                             var user = logEvent.UserId == null ? null : Users.GetById(logEvent.UserId.Value);
@@ -1080,8 +1236,11 @@ namespace XF_BrileRix
                                     logEvent.UserName = Resources.StringResources.EventUnsuccesfullText;
                                     break;
                                 case Evbevio.LOG_EVENT_TYPE.AUTH_FP:
-                                case Evbevio.LOG_EVENT_TYPE.AUTH_KEYCODE:
                                     // the user's name is joined in by PrepareResultsUI
+                                    break;
+                                case Evbevio.LOG_EVENT_TYPE.AUTH_KEYCODE:
+                                    // the code, after the user's name PrepareResultsUI joins in
+                                    logEvent.UserName = logEvent.AuthItemId == null ? null : getAllUsers().Select(u => u.getKeycodeById(logEvent.AuthItemId.Value)).FirstOrDefault(k => k != null)?.FullCode;
                                     break;
                                 case Evbevio.LOG_EVENT_TYPE.AUTH_NFC:
                                     // the phone id: its last character tells the phone type
@@ -1098,64 +1257,67 @@ namespace XF_BrileRix
                         MessagingCenter.Send(new DataChanged(), Evbevio.MessageCenterMsgs.LogDataChanged.ToString());
                         break;
 
-                    case C_MsgsManager.C_GetMQTTInfo_Response r when device != null:
-                        device.MqttBrokerUsername = r.data_user_name;
-                        device.MqttBrokerPassword = r.data_user_pwd;
-                        device.MqttBrokerPort = H(r.data_port);
-                        device.MqttBrokerUrl = r.data_server;
-                        device.MqttClientID = r.data_client_id;
-                        device.MqttUserStatus = H(r.data_user_status) != 0;
-                        device.MqttEncryptionF = H(r.data_encryption_f);
-                        device.MqttEncryptionU = H(r.data_encryption_u);
-                        device.MqttSecretKey = r.data_secret_key;
+                    case C_MsgsManager.C_GetMQTTInfo_Response reply when device != null:
+                        device.MqttBrokerUsername = reply.data_user_name;
+                        device.MqttBrokerPassword = reply.data_user_pwd;
+                        device.MqttBrokerPort = HexToInt(reply.data_port);
+                        device.MqttBrokerUrl = reply.data_server;
+                        device.MqttClientID = reply.data_client_id;
+                        device.MqttUserStatus = HexToInt(reply.data_user_status) != 0;
+                        device.MqttEncryptionF = HexToInt(reply.data_encryption_f);
+                        device.MqttEncryptionU = HexToInt(reply.data_encryption_u);
+                        device.MqttSecretKey = reply.data_secret_key;
                         break;
 
-                    case C_MsgsManager.C_GetGatewayInfo_Response r when device != null:
-                        device.Gateway_AP_SSID = r.data_w_ssid;
-                        device.Gateway_AP_Password = r.data_w_pwd;
-                        device.Gateway_Connection = (Evbevio.GATEWAY_CONNECTION)H(r.data_connection);
-                        device.Gateway_ConnectMode = (Evbevio.GATEWAY_CONNECT)H(r.data_connect);
-                        device.Gateway_NTP = (Evbevio.GATEWAY_NTP)H(r.data_ntp);
-                        device.GatewayRelay1Time = H(r.data_time_relay1) / 10M;
-                        device.GatewayRelay2Time = H(r.data_time_relay2) / 10M;
-                        device.Gateway_FirmwareVersion = r.data_fw_version;
-                        device.Gateway_Model = H(r.data_model);
-                        device.GatewayModel = H(r.data_model);
-                        device.Gateway_ConnectionStatus = (Evbevio.GATEWAY_CONNECTION_STATUS)H(r.data_connection_status);
-                        device.Gateway_RSSI = Convert.ToSByte(r.data_rssi, 16);
-                        device.Gateway_NTP_Status = (Evbevio.GATEWAY_NTP_STATUS)H(r.data_ntp_status);
-                        device.MqttConnectionStatus = (Evbevio.GATEWAY_MQTT_STATUS)H(r.data_mqtt_status);
-                        device.MqttSubscriptionSuccessful = H(r.data_mqtt_subscribed) != 0;
-                        device.MqttLastPacketTimeElapsed = (int)Convert.ToUInt32(r.data_mqtt_last_packet, 16);
+                    case C_MsgsManager.C_GetGatewayInfo_Response reply when device != null:
+                        device.Gateway_AP_SSID = reply.data_w_ssid;
+                        device.Gateway_AP_Password = reply.data_w_pwd;
+                        device.Gateway_Connection = (Evbevio.GATEWAY_CONNECTION)HexToInt(reply.data_connection);
+                        device.Gateway_ConnectMode = (Evbevio.GATEWAY_CONNECT)HexToInt(reply.data_connect);
+                        device.Gateway_NTP = (Evbevio.GATEWAY_NTP)HexToInt(reply.data_ntp);
+                        device.GatewayRelay1Time = HexToInt(reply.data_time_relay1) / 10M;
+                        device.GatewayRelay2Time = HexToInt(reply.data_time_relay2) / 10M;
+                        device.Gateway_FirmwareVersion = reply.data_fw_version;
+                        device.Gateway_Model = HexToInt(reply.data_model);
+                        device.GatewayModel = HexToInt(reply.data_model);
+                        device.Gateway_ConnectionStatus = (Evbevio.GATEWAY_CONNECTION_STATUS)HexToInt(reply.data_connection_status);
+                        device.Gateway_RSSI = Convert.ToSByte(reply.data_rssi, 16);
+                        device.Gateway_NTP_Status = (Evbevio.GATEWAY_NTP_STATUS)HexToInt(reply.data_ntp_status);
+                        device.MqttConnectionStatus = (Evbevio.GATEWAY_MQTT_STATUS)HexToInt(reply.data_mqtt_status);
+                        device.MqttSubscriptionSuccessful = HexToInt(reply.data_mqtt_subscribed) != 0;
+                        device.MqttLastPacketTimeElapsed = (int)Convert.ToUInt32(reply.data_mqtt_last_packet, 16);
                         break;
 
-                    case C_MsgsManager.C_GetMotorHandleInfo_Response r when device != null:
-                        device.MotorHandleLed1 = H(r.data_led1);
-                        device.MotorHandleLed2 = H(r.data_led2);
-                        device.MotorHandleMSteps = H(r.data_m_steps);
-                        device.MotorHandleCloseOffset = Convert.ToSByte(r.data_close_offset, 16);
-                        device.MotorHandleCloseDelayMs = H(r.data_close_delay_ms);
+                    case C_MsgsManager.C_GetMotorHandleInfo_Response reply when device != null:
+                        device.MotorHandleLed1 = HexToInt(reply.data_led1);
+                        device.MotorHandleLed2 = HexToInt(reply.data_led2);
+                        device.MotorHandleMSteps = HexToInt(reply.data_m_steps);
+                        device.MotorHandleCloseOffset = Convert.ToSByte(reply.data_close_offset, 16);
+                        device.MotorHandleCloseDelayMs = HexToInt(reply.data_close_delay_ms);
                         break;
 
-                    case C_MsgsManager.C_GetRLoginAccess_Response r:
+                    case C_MsgsManager.C_GetRLoginAccess_Response reply:
                         var access = request as C_MsgsManager.C_GetRLoginAccess_Request;
                         if (access == null) break;
-                        var task = (Evbevio.BLE_RTASK)H(access.data_rtask);
-                        if ((Convert.ToInt64(r.data_sys_info, 16) & (long)Evbevio.BLE_SYS_INFO.DENIED) != 0)
+                        var task = (Evbevio.BLE_RTASK)HexToInt(access.data_rtask);
+                        bool denied = (Convert.ToInt64(reply.data_sys_info, 16) & (long)Evbevio.BLE_SYS_INFO.DENIED) != 0;
+                        if (task == Evbevio.BLE_RTASK.ADMINISTRATION)
+                            settings.AdminSessionIsNotActive = denied;
+                        if (denied)
                         {
                             MessagingCenter.Send(new InitDataLoad(), Evbevio.MessageCenterMsgs.AdminModeDisabled.ToString());
                             break;
                         }
                         if (task == Evbevio.BLE_RTASK.ADMINISTRATION)
-                            AdminSessionToken = r.data_token;
+                            AdminSessionToken = reply.data_token;
                         // the phone id, RC6-encrypted with the reader's challenge
-                        Send(new C_MsgsManager().SetRLoginTask(Rutine.EncryptRC6_S1(cIMEI, r.data_challenge), task, "00000000"));
+                        Send(new C_MsgsManager().SetRLoginTask(Rutine.EncryptRC6_S1(cIMEI, reply.data_challenge), task, "00000000"));
                         break;
                 }
             }
             finally
             {
-                s.Init = wasInit;
+                if (fillsSettings) settings.Init = wasInit;
             }
         }
 

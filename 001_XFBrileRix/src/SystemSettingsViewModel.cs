@@ -911,7 +911,7 @@ namespace XF_BrileRix
                     return _appVersion;
                 }
 
-                Version v = typeof(SystemSettingsViewModel).GetTypeInfo().Assembly.GetName().Version; // the app assembly, as App is
+                Version v = typeof(App).GetTypeInfo().Assembly.GetName().Version;
                 _appVersion = string.Format("{0}.{1}.{2}", v.Major, v.Minor, v.Build);
                 return _appVersion;
             }

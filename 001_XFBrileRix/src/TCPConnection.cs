@@ -178,10 +178,8 @@ namespace XF_BrileRix
                         rcrvBytes.Add(state.buffer[i]);
                     }
 
-                    // A reply longer than one read is handed on only when all of it is in: its
-                    // message length (bytes 6-7) + 4, as MqttAdapter.ProcessReceivedData reassembles.
-                    if (rcrvBytes.Count >= 8 && rcrvBytes.Count >= ((rcrvBytes[6] << 8) | rcrvBytes[7]) + 4)
-                    {
+					client.BeginReceive(state.buffer, 0, 1024, 0, ReceiveCallback, state);
+
 					var protokollMessage = new EvbevioProtokolMsg();
 
                     protokollMessage.Response = rcrvBytes.ToArray();
@@ -189,9 +187,6 @@ namespace XF_BrileRix
                     ReceiveDone.Set();
                     
                     MessagingCenter.Send(protokollMessage, MessageCenterMsgs.PacketResponse.ToString());
-                    }
-
-					client.BeginReceive(state.buffer, 0, 1024, 0, ReceiveCallback, state);
 				}
                 else
                 {

@@ -1,7 +1,7 @@
 /*
  * Rutine members for the screen and the phone: toasts through the platform's IToastMessage,
  * closing all popups, the UI language, and the permission and location checks through the
- * platform's IFeatureService. The byte, hex and crypto helpers are in Rutine.cs.
+ * platform's IFeatureService, and dropping the reader link. The byte, hex and crypto helpers are in Rutine.cs.
  */
 using System.Globalization;
 using Rg.Plugins.Popup.Services;
@@ -105,6 +105,15 @@ namespace XF_BrileRix.Common
 
             if (!features.IsLocationAvailable())
                 features.OpenLocationSetting();
+        }
+
+        /// <summary>
+        /// Disconnects the connected reader over the link in use (Wi-Fi, BLE or MQTT) and clears
+        /// it, as App.StopConnectionManagers does, without starting a new scan.
+        /// </summary>
+        public static void DisconnectCommunicationAdapter()
+        {
+            ((App)Application.Current).StopConnectionManagers(false);
         }
     }
 }

@@ -5,6 +5,7 @@
  * pages. The UI and permission members are in Rutine.UI.cs.
  */
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
@@ -166,6 +167,12 @@ namespace XF_BrileRix.Common
         public static bool ValidateUsernameLength(string name)
         {
             return !string.IsNullOrWhiteSpace(name) && name.Length <= 28;
+        }
+
+        /// <summary>True when no saved reader has this name yet (case ignored).</summary>
+        public static bool ValidateUsernameExist(string name, List<BrilerixDoorDevice> devices)
+        {
+            return !devices.Any(d => string.Equals(d.Name, name, StringComparison.OrdinalIgnoreCase));
         }
 
         #endregion

@@ -1,7 +1,8 @@
 /*
  * The BLE manager: App creates it on StartBTManager and disposes it in StopBLEConnection. It scans
  * for readers on ScanBTDevices and hands each scan's readers to App as BTDevicesList, connects on
- * ConnectToBleDevice and disconnects on DisconnectBleDevice or StopBTManager. While a reader is
+ * ConnectToBleDevice (bonding with the reader's password as the passkey; the pairing states go out as BTEvent) and
+ * disconnects on DisconnectBleDevice or StopBTManager. While a reader is
  * connected, every PacketRequest meant for BLE is written to it in MtuSize chunks, and its
  * notifications are joined into whole replies (as MqttAdapter.ProcessReceivedData does) and sent as
  * PacketResponse. Connection changes go to ReaderConnection.BTConnectionState and out as BTEvent; the
@@ -28,7 +29,6 @@ namespace XF_BrileRix.Services
         /// <summary>How long one scan listens for advertisements before its readers are reported.</summary>
         private const int ScanTimeoutMs = 2000;
 
-        private readonly bool _asForegroundService;
         private readonly IBluetoothLE _ble = CrossBluetoothLE.Current;
         private readonly IAdapter _adapter;
         private readonly SemaphoreSlim _writeLock = new SemaphoreSlim(1, 1);
@@ -47,7 +47,6 @@ namespace XF_BrileRix.Services
 
         public BLE_service(bool asForegroundService)
         {
-            _asForegroundService = asForegroundService;
             _adapter = _ble.Adapter;
             _adapter.ScanTimeout = ScanTimeoutMs;
             _adapter.DeviceDiscovered += Adapter_DeviceDiscovered;
@@ -157,6 +156,16 @@ namespace XF_BrileRix.Services
             {
                 await _adapter.StopScanningForDevicesAsync();
                 await _adapter.ConnectToDeviceAsync(bleDevice);
+
+                // the reader's link is bonded with its password as the passkey
+                SendState(BTState.BTParingStarting);
+                if (!await _adapter.BondAsync(bleDevice, device.Password))
+                {
+                    await _adapter.DisconnectDeviceAsync(bleDevice);
+                    SendState(BTState.BTParingFailed);
+                    return;
+                }
+                SendState(BTState.BTParingSuccess);
 
                 var mtu = await bleDevice.RequestMtuAsync(DataController.ReaderConnection.MtuSize + 3);
                 DataController.ReaderConnection.MtuSize = mtu - 3;

@@ -49,6 +49,17 @@ namespace XF_BrileRix.Views
                 {
                     return;
                 }
+                if (DataController.SystemSettings.AdminSessionIsNotActive)
+                {
+                    // the reader denied administration: the reader list waits for it (WaitAdminModePopup) on this link
+                    Device.BeginInvokeOnMainThread(async () =>
+                    {
+                        if (PopupNavigation.Instance.PopupStack.Count > 0)
+                            await PopupNavigation.Instance.PopAllAsync();
+                        await Navigation.PopAsync();
+                    });
+                    return;
+                }
                 if (!DataController.ReaderConnection.ConnectedDoorDevice.IsFactorySSID() && !_inFirmwareUpdate && !DataController.SystemSettings.FirmwareVersionChecked && !DataController.ReaderConnection.CommunicationTypeMqtt)
                 {
                     CheckFirmwareVersion();
@@ -604,7 +615,7 @@ namespace XF_BrileRix.Views
 
                 if (DataController.ReaderConnection.ConnectedDoorDevice != null && DataController.ReaderConnection.CommunicationType == CurrentCommunicationType.MQTT)
                 {
-                    MessagingCenter.Send(DataController.ReaderConnection.ConnectedDoorDevice, Evbevio.MessageCenterMsgs.DisconnectMqttDevice.ToString());
+                    MessagingCenter.Send(DataController.ReaderConnection.BrilerixBleDoorDeviceList.FirstOrDefault(), Evbevio.MessageCenterMsgs.DisconnectMqttDevice.ToString());
                 }
 
                 MessagingCenter.Unsubscribe<EvbevioProtokolMsgResponse>(this, Evbevio.MessageCenterMsgs.ResponsePacketParsed.ToString());

@@ -278,8 +278,7 @@ namespace XF_BrileRix.Views
             // Wifi
             if (device.CommunicationType == ReaderCommunicationType.Wifi)
             {
-                if (!this.CheckWifiAvailable())
-                    return;
+                this.CheckWifiAvailable();
             }
 
             // Ble
@@ -291,7 +290,7 @@ namespace XF_BrileRix.Views
                 {
                     await this.DisplayAlert(XF_BrileRix.Resources.StringResources.NoPermissionAlertTitleText,
                         XF_BrileRix.Resources.StringResources.NoBlePermissionAlertText, XF_BrileRix.Resources.StringResources.DialogButtonOKText);
-                    Common.Rutine.RequestPermissions(true, false, false, true);
+                    Common.Rutine.RequestPermissions(false, false, false, true);
                     return;
                 }
             }

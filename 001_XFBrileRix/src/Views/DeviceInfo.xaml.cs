@@ -423,7 +423,7 @@ namespace XF_BrileRix.Views
                     _inFirmwareUpdate = false;
                     Device.BeginInvokeOnMainThread(async () =>
                     {
-                        await DisplayAlert(StringResources.ErrorTextLabel, string.Format(StringResources.ToastFWUpgradeError, e.Id), StringResources.DialogCloseButtonText);
+                        await DisplayAlert(StringResources.ErrorTextLabel, string.Format(StringResources.ToastFWUpgradeError, e.Id), "Zapri");
                     });
 
                     Rutine.CloseAllPopups();
@@ -432,9 +432,9 @@ namespace XF_BrileRix.Views
                     break;
             }
 
-            Device.BeginInvokeOnMainThread(async () =>
+            Device.BeginInvokeOnMainThread(() =>
             {
-                await Task.Delay(2000);
+                Thread.Sleep(2000);
                 DataController.LoadDeviceInfo();
                 DataController.ReaderConnection.PingEnabled = true;
             });

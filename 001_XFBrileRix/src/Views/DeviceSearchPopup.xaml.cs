@@ -88,6 +88,7 @@ namespace XF_BrileRix.Views
                     case Evbevio.BTState.BTDisconnected:
                     case Evbevio.BTState.BTGeneralException:
                     case Evbevio.BTState.BTDeviceNotFound:
+                    case Evbevio.BTState.BTOff:
                         if (_connecting && _selectedDevice?.CommunicationType == ReaderCommunicationType.BLE)
                             ConnectFailed();
                         break;
@@ -287,7 +288,9 @@ namespace XF_BrileRix.Views
 
             if (_selectedDevice.IsFactorySSID())
             {
-                // the admin menu asks for the reader's name; the renamed reader is saved there
+                // the admin menu asks for the reader's name; the renamed reader is saved there. The rename sends the
+                // reader's address, port and encryption back as they are: they are read first.
+                DataController.LoadDeviceInfo();
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     _parent.Navigation.PushAsync(new AdminMenu());

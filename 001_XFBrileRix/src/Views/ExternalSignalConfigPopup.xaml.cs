@@ -57,6 +57,8 @@ namespace XF_BrileRix.Views
 
 		private void UpdateSwitches()
         {
+            // the four switches show the setting again: a switch turned off leaves the setting as it was
+            DataController.SystemSettings.ExternalKeySetting = DataController.SystemSettings.ExternalKeySetting;
         }
 	}
 }

@@ -42,7 +42,8 @@ namespace XF_BrileRix.Views
                 if (_openingDevice == null) return;
                 if (result.State == BTState.BTConnected)
                     DataController.sendMessages_GetRLogin(_openingTask);
-                else if (result.State == BTState.BTUnreachable || result.State == BTState.BTDeviceNotFound || result.State == BTState.BTGeneralException)
+                else if (result.State == BTState.BTUnreachable || result.State == BTState.BTDeviceNotFound || result.State == BTState.BTGeneralException
+                    || result.State == BTState.BTParingFailed)
                     OpeningFinished(false);
             });
             MessagingCenter.Subscribe<MqttEvent>(this, MessageCenterMsgs.MqttEvent.ToString(), result =>

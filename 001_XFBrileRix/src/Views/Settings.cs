@@ -62,7 +62,7 @@ namespace XF_BrileRix.Views
                 lblTitle.Text = XF_BrileRix.Resources.StringResources.AdminMenuSettings;
             }
 
-            btnMotorSettings.IsVisible = DataController.SystemSettings.MotorHandleAvailable;
+            btnMotorSettings.IsVisible = false;
 
             DataController.SystemSettings.InitRefreshTimer();
 
@@ -352,6 +352,7 @@ namespace XF_BrileRix.Views
                         if ((newDoorOpenMode.Key == 1) || (newDoorOpenMode.Key == 2))
                         {
                             DataController.SystemSettings.GeofenceSensibility = 2;
+                            DependencyService.Get<ILocationService>().StartService();
                         }
 
                         DataController.SystemSettings.RetrievingLocation = false;

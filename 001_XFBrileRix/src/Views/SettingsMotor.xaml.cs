@@ -27,6 +27,7 @@ namespace XF_BrileRix.Views
             BindingContext = DataController.ReaderConnection.ConnectedDoorDevice;
             InitializeComponent();
             DataController.sendMessage_GetMotorHandleInfo();
+            btnAdvancedSettings.IsVisible = false;
         }
 
         protected override void OnAppearing()

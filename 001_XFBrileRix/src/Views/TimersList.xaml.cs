@@ -178,6 +178,12 @@ public partial class TimersList : AdminContentPage, IDisposable
         {
             string toastMsg = "";
 
+            // the reader's sun times follow the position just sent: read them again, as TimerDetail does
+            if (evbevioMsgReponse.msgType == Evbevio.MSG_TYPE.SET_GEO_DATA && (Evbevio.DATA_CMD)Convert.ToInt16(((C_MsgsManager.C_SetGeoData_Response)evbevioMsgReponse.parsedResponse).data_cmd) == Evbevio.DATA_CMD.CONFIRMED)
+            {
+                DataController.sendMessages_GetGeoData();
+            }
+
             if (evbevioMsgReponse.msgType == Evbevio.MSG_TYPE.SET_TIMERX_NEW)
             {
                 Device.BeginInvokeOnMainThread(() => { DataController.DeviceTimers.DataSync = false; });

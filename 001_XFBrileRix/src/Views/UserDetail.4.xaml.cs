@@ -75,6 +75,60 @@ namespace XF_BrileRix.Views
         {
         }
 
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+
+            AppGlobalEvent.OnPropertyChanged -= OnPropertiesChanged;
+            MessagingCenter.Unsubscribe<AccessKeyCell, AccessKeyCellArg>(this, have_change_pincode_mesg);
+        }
+
+        protected override async void OnAppearing()
+        {
+            Device.BeginInvokeOnMainThread(async () =>
+            {
+                OneUserViewModel _viewModel = (OneUserViewModel)this._viewModel;
+                if (_viewModel == null)
+                {
+                    return;
+                }
+
+                base.OnAppearing();
+
+                MyGlobal.GlobalCancellationTokenSource = new System.Threading.CancellationTokenSource();
+                CancellationToken ct = MyGlobal.GlobalCancellationTokenSource.Token;
+
+                MessagingCenter.Unsubscribe<AccessKeyCell, AccessKeyCellArg>(this, have_change_pincode_mesg);
+                MessagingCenter.Subscribe<AccessKeyCell, AccessKeyCellArg>(this, have_change_pincode_mesg, (sender, arg) =>
+                {
+                    _viewModel.OnKeyManageChanged(KeyItem.KEYTYPE.KEY_PIN, arg.CodeItem != null);
+                });
+
+                if (FrameWorkHelper.CheckReturnPage(true) == false && FrameWorkHelper.CheckReturnPage() == false)
+                {
+                    return;
+                }
+
+                btnChangePhoto.IsEnabled = true;
+
+                if (DependencyService.Get<IChoicePoupPageRequired>().ChoicePopupPageOn())
+                    btnChangePhoto.IsEnabled = false;
+
+                await _viewModel.LoadData();
+
+                Device.BeginInvokeOnMainThread(async () => await _viewModel.LoadFPData());
+                Device.BeginInvokeOnMainThread(async () => await _viewModel.LoadNfcData());
+                Device.BeginInvokeOnMainThread(() => _viewModel.LoadTimerData());
+
+                await _viewModel.LoadPinCodes();
+
+                await FrameWorkHelper.DoEvents();
+                await FrameWorkHelper.SleepExWhile(100, () => IsFocused == false, ct);
+
+                SetSubscriptions();
+            });
+        }
+
         private void OnDigitalKeyRecieved(object source, DigitalKeyEvent e)
         {
         }

@@ -41,6 +41,10 @@ namespace XF_BrileRix.Views
         {
             base.OnAppearing();
             MessagingCenter.Subscribe<EvbevioProtokolMsgResponse>(this, MessageCenterMsgs.ResponsePacketParsed.ToString(), ProcessResponse);
+            // the login is asked again until the reader grants it (the admin finger at the reader), also after a reconnect
+            MessagingCenter.Subscribe<BTEvent>(this, MessageCenterMsgs.BTEvent.ToString(), result => { if (result.State == BTState.BTConnected) RetryLogin(); });
+            MessagingCenter.Subscribe<InitDataLoad>(this, MessageCenterMsgs.AdminModeDisabled.ToString(), message => RetryLogin());
+            RetryLogin();
         }
 
         private void RetryLogin()

@@ -197,7 +197,7 @@ namespace XF_BrileRix.Droid
         //API >28 was restricting APIs that access to  IMEI.  Using a "Private" API to obtain...
         //https://stackoverflow.com/questions/46302067/cannot-get-android-device-imei-code-in-xamarin-forms
         //https://stackoverflow.com/questions/49992047/how-to-detect-when-we-have-phone-permissions-in-android-o
-        private string GetIMEI()
+        private static string GetIMEI()
         {
             var device_Imei = string.Empty;
 
@@ -257,20 +257,17 @@ namespace XF_BrileRix.Droid
 
         /// <summary>
         /// Resolves the device identifier once, while cIMEI is empty or still the sentinel, using
-        /// GetIMEI on API 29+ and TelephonyManager below that. It then normalises the identifier
-        /// and enables foreground dispatch, so tags reach OnNewIntent only while the activity is in
-        /// front.
+        /// GetIMEI on API 29+ and TelephonyManager below that. It then normalises the identifier.
+        /// OnResume calls it, and the background service after a restart, when no activity has run.
+        /// True when the identifier was missing and has been resolved now.
         /// </summary>
         [Obsolete]
-        protected override void OnResume()
+        internal static bool ResolveIMEI()
         {
-            base.OnResume();
-
-
-            if (DataController.cIMEI.Length == 0 | DataController.cIMEI == "0123456789ABCDEF")
+            bool missing = DataController.cIMEI.Length == 0 | DataController.cIMEI == "0123456789ABCDEF";
+            if (missing)
             {
-                lastNFCWriteOccur = DateTime.Now.AddSeconds(-5);
-                TelephonyManager mTelephonyMgr = (TelephonyManager)ApplicationContext.GetSystemService(Context.TelephonyService);
+                TelephonyManager mTelephonyMgr = (TelephonyManager)Android.App.Application.Context.GetSystemService(Context.TelephonyService);
 
                 try
                 {
@@ -308,17 +305,33 @@ namespace XF_BrileRix.Droid
                 }
             }
 
-            if (DataController.cIMEI.Length <= 0)
-            {
-                return;
-            }
-
             // A 15-character identifier always ends in "L". For example, "355123456789012" becomes
             // "35512345678901L", which matches the 14 characters plus "L" shape that GetIMEI
             // produces.
             if (DataController.cIMEI.Length == 15 && DataController.cIMEI.Substring(14, 1) != "L")
             {
                 DataController.cIMEI = DataController.cIMEI.Substring(0, 14) + "L";
+            }
+            return missing;
+        }
+
+        /// <summary>
+        /// Resolves the device identifier (ResolveIMEI) and enables foreground dispatch, so tags
+        /// reach OnNewIntent only while the activity is in front.
+        /// </summary>
+        [Obsolete]
+        protected override void OnResume()
+        {
+            base.OnResume();
+
+            if (ResolveIMEI())
+            {
+                lastNFCWriteOccur = DateTime.Now.AddSeconds(-5);
+            }
+
+            if (DataController.cIMEI.Length <= 0)
+            {
+                return;
             }
 
             // NFC availability is checked again on every resume because the user may have switched

@@ -22,10 +22,14 @@ namespace miviTor.Droid.Services
     /// reader (the first saved reader whose door opens otherwise than by hand) and automatic opening is on, it opens
     /// that reader's door over Bluetooth as the door list does: scan, connect, the remote login with the open task.
     /// The geofence reports leaving only after three outside readings, so the door opens again only after that.
+    /// Started with StartForegroundService, it shows its notification (StartForeground) at once, as Android requires.
     /// </summary>
     [Service]
-    public class EvbevioBackgroundService : Service
+    public class EvbevioBackgroundService : Service, INotification
     {
+        const string NotificationChannelId = "geofence";
+        const int NotificationId = 1;
+
         public static bool isRunning;
 
         public static bool BootAutoStart = true;
@@ -45,9 +49,13 @@ namespace miviTor.Droid.Services
         public override StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)
         {
             isRunning = true;
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
+                StartForeground(NotificationId, ReturnNotif());
             if (!_started)
             {
                 _started = true;
+                // after a restart no activity has run: the phone's id the reader knows is resolved here
+                XF_BrileRix.Droid.MainActivity.ResolveIMEI();
                 MessagingCenter.Subscribe<GeoDynamicInterval>(this, MessageCenterMsgs.GeoDynamicInterval.ToString(), message => _interval = message.interval);
                 MessagingCenter.Subscribe<GeofenceEvent>(this, MessageCenterMsgs.GeofenceStatus.ToString(), GeofenceStatusChanged);
                 GF = new Geofence();
@@ -55,6 +63,18 @@ namespace miviTor.Droid.Services
                 FollowLocation();
             }
             return StartCommandResult.Sticky;
+        }
+
+        /// <summary>The notification the service shows while it runs, on its own channel.</summary>
+        public Notification ReturnNotif()
+        {
+            string appName = Resources.GetString(XF_BrileRix.Droid.Resource.String.app_name);
+            ((NotificationManager)GetSystemService(NotificationService)).CreateNotificationChannel(
+                new NotificationChannel(NotificationChannelId, appName, NotificationImportance.Low));
+            return new Notification.Builder(this, NotificationChannelId)
+                .SetContentTitle(appName)
+                .SetSmallIcon(XF_BrileRix.Droid.Resource.Drawable.favicon5)
+                .Build();
         }
 
         public override void OnDestroy()
