@@ -1,5 +1,6 @@
 // Stands in for the door reader device: the gateway's MQTT payload encryption (RC6-32/20 in ECB
-// and the 0x80/0x81/0x82/0x84 schemes of /work/brief/reply_layouts.md), from the reader's side.
+// and the 0x80/0x81/0x82/0x84 schemes that 001's MqttAdapter decrypts, around
+// the frames of the Response region of C_MsgsManager.cs), from the reader's side.
 using System.Buffers.Binary;
 using System.Numerics;
 using System.Security.Cryptography;

@@ -25,6 +25,8 @@ namespace DoorDevice
     public class FingerRecord : AuthRecord
     {
         public int FingerNo;
+        /// <summary>DATA_ROLE: 0 a user's finger, 1 the admin's.</summary>
+        public int Role;
     }
 
     public class PhoneRecord : AuthRecord
@@ -152,7 +154,7 @@ namespace DoorDevice
         public string Server = "mqtt.broker-host.example";
         public string ClientId = "";
         public int UserStatus;
-        public int EncryptionF = 0x82;   // the encryption the app's MQTT setup takes a new gateway account to have
+        public int EncryptionF = 0x80;
         public int EncryptionU;
         public string SecretKey = "";
     }
@@ -169,6 +171,8 @@ namespace DoorDevice
         public string Name = "BRILERIX_0001";
         /// <summary>The Bluetooth address the phone knows the reader by (Android derives the device's id from it).</summary>
         public string Address = "C0:FF:EE:00:00:01";
+        /// <summary>How strongly the phone receives the reader's Bluetooth advertisement, in dBm.</summary>
+        public int Rssi = -60;
         public string Ssid = "BRILERIX_0001";
         public string Password = "12345678";
         public DeviceInfo Info = new DeviceInfo();

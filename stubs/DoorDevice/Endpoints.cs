@@ -1,6 +1,6 @@
 // Stands in for the door reader device: its links on loopback. TCP as the reader's Wi-Fi access
 // point serves it (plain frames, one reply per request, each reply written in one call), and a
-// BLE loopback endpoint carrying what GATT writes and notifications carry (/work/brief/ble_endpoint.md).
+// BLE loopback endpoint carrying what GATT writes and notifications carry (frames as in the Response region of 001_XFBrileRix/src/C_MsgsManager.cs).
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -86,7 +86,9 @@ namespace DoorDevice
         /// <summary>Answers a request: the reply, then what it changed.</summary>
         public void Answer(Frame f)
         {
-            _out.Writer.TryWrite(_reader.Handle(f));
+            var reply = _reader.Handle(f, this, Send);
+            if (reply != null)
+                _out.Writer.TryWrite(reply);
             _reader.Flush();
         }
 
@@ -94,6 +96,7 @@ namespace DoorDevice
 
         public void Close()
         {
+            _reader.LinkClosed(this);
             _reader.Notify -= _push;
             _out.Writer.TryComplete();
         }
@@ -159,14 +162,17 @@ namespace DoorDevice
 
     /// <summary>
     /// The BLE side on a loopback socket. Records: type u8, length u16 (big-endian), payload.
-    /// 0x00 reader to client on connect: advertisement, payload = UTF-8 name, a line feed, the Bluetooth address;
-    /// 0x01 client to reader: one write to the write characteristic;
+    /// 0x00 reader to client on connect: advertisement, payload = UTF-8 name, the Bluetooth address and the RSSI, each
+    /// after a line feed;
+    /// 0x01 client to reader: one write to the write characteristic (dropped until the link is bonded);
     /// 0x02 reader to client: one notification (at most MTU - 3 bytes);
-    /// 0x03 client to reader: MTU request u16, answered with 0x03 and the MTU in force.
+    /// 0x03 client to reader: MTU request u16, answered with 0x03 and the MTU in force;
+    /// 0x04 client to reader: bonding with the UTF-8 passkey, answered with 0x04 and 1 (bonded: the passkey is the
+    /// reader's password) or 0 (refused).
     /// </summary>
     public sealed class BleEndpoint : IDisposable
     {
-        public const byte Advert = 0x00, Write = 0x01, Notify = 0x02, Mtu = 0x03;
+        public const byte Advert = 0x00, Write = 0x01, Notify = 0x02, Mtu = 0x03, Bond = 0x04;
 
         private readonly Reader _reader;
         private readonly TcpListener _listener;
@@ -207,12 +213,13 @@ namespace DoorDevice
         private async Task Serve(Socket s)
         {
             int mtu = _mtu;
+            bool bonded = false;
             var asm = new FrameAssembler();
             using var stream = new NetworkStream(s, true);
             // a reply or a frame of the reader's own goes out as notifications of at most MTU - 3 bytes
             var link = new LinkWriter(_reader, async frame =>
             {
-                if (frame[0] == Mtu)
+                if (frame[0] == Mtu || frame[0] == Bond)
                 {
                     await stream.WriteAsync(frame, _cts.Token);
                     return;
@@ -222,7 +229,7 @@ namespace DoorDevice
             }, _cts.Token);
             try
             {
-                var name = Encoding.UTF8.GetBytes(_reader.State.Name + "\n" + _reader.State.Address);
+                var name = Encoding.UTF8.GetBytes(_reader.State.Name + "\n" + _reader.State.Address + "\n" + _reader.State.Rssi);
                 await stream.WriteAsync(Record(Advert, name, 0, name.Length), _cts.Token);
                 var head = new byte[3];
                 while (true)
@@ -239,7 +246,13 @@ namespace DoorDevice
                         mtu = asked;
                         continue;
                     }
-                    if (head[0] != Write)
+                    if (head[0] == Bond)
+                    {
+                        bonded = Encoding.UTF8.GetString(payload) == _reader.State.Password;
+                        link.Send(Record(Bond, new[] { (byte)(bonded ? 1 : 0) }, 0, 1));
+                        continue;
+                    }
+                    if (head[0] != Write || !bonded)
                         continue;
                     foreach (var f in asm.Add(payload, payload.Length))
                         link.Answer(f);

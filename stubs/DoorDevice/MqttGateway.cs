@@ -13,24 +13,16 @@ namespace DoorDevice
     public sealed class MqttGateway : IDisposable
     {
         private readonly Reader _reader;
-        private readonly string _hostOverride;
-        private readonly int? _portOverride;
         private readonly bool _tls;
         private readonly CancellationTokenSource _cts = new CancellationTokenSource();
         private CancellationTokenSource _session;
         private string _lastError;
 
-        /// <param name="broker">host:port to connect to instead of the server the reader was told (null: the told one).</param>
-        public MqttGateway(Reader reader, string broker, bool tls)
+        /// <summary>The gateway connects to the MQTT server and port the reader was told (SET_MQTT_INFO).</summary>
+        public MqttGateway(Reader reader, bool tls)
         {
             _reader = reader;
             _tls = tls;
-            if (!string.IsNullOrEmpty(broker))
-            {
-                var p = broker.Split(':');
-                _hostOverride = p[0];
-                _portOverride = p.Length > 1 ? int.Parse(p[1]) : null;
-            }
             _reader.GatewaySettingsChanged += () => _session?.Cancel();
             _ = Run();
         }
@@ -66,7 +58,7 @@ namespace DoorDevice
             using var client = factory.CreateMqttClient();
             var builder = new MqttClientOptionsBuilder()
                 .WithProtocolVersion(MQTTnet.Formatter.MqttProtocolVersion.V311)
-                .WithTcpServer(_hostOverride ?? m.Server, _portOverride ?? m.Port)
+                .WithTcpServer(m.Server, m.Port)
                 .WithClientId(m.ClientId)
                 .WithCleanSession(true);
             if (!string.IsNullOrEmpty(m.User))

@@ -12,15 +12,13 @@ namespace DoorDevice
         public int TcpPort = 55555;
         public int BlePort = 55556;
         public int Mtu = 244;
-        /// <summary>host:port the gateway connects to instead of the MQTT server the reader was told.</summary>
-        public string Broker;
         public bool BrokerTls = true;
         public bool Mqtt = true;
 
         public const string Usage =
             "options: --state FILE.json  --address 127.0.0.1  --tcp-port 55555  --ble-port 55556  --mtu 244\n" +
-            "         --broker HOST:PORT  --broker-tls on|off  --no-mqtt\n" +
-            "at the reader: finger [UID] | code DIGITS | phone IMEI | admin-confirm | admin-refuse | fail | cancel\n" +
+            "         --broker-tls on|off  --no-mqtt\n" +
+            "at the reader: finger [UID] | admin-finger [UID] | code DIGITS | phone IMEI | admin-confirm | admin-refuse | fail | cancel\n" +
             "               | learn | state | log | quit";
 
         public static DeviceOptions Parse(string[] args)
@@ -36,7 +34,6 @@ namespace DoorDevice
                     case "--tcp-port": o.TcpPort = int.Parse(Next()); break;
                     case "--ble-port": o.BlePort = int.Parse(Next()); break;
                     case "--mtu": o.Mtu = int.Parse(Next()); break;
-                    case "--broker": o.Broker = Next(); break;
                     case "--broker-tls": o.BrokerTls = Next() != "off"; break;
                     case "--no-mqtt": o.Mqtt = false; break;
                     default: throw new ArgumentException("unknown option " + args[i] + "\n" + Usage);
@@ -61,7 +58,7 @@ namespace DoorDevice
             Tcp = new TcpEndpoint(Reader, address, o.TcpPort);
             Ble = new BleEndpoint(Reader, address, o.BlePort, o.Mtu);
             if (o.Mqtt)
-                Gateway = new MqttGateway(Reader, o.Broker, o.BrokerTls);
+                Gateway = new MqttGateway(Reader, o.BrokerTls);
         }
 
         public static DoorDeviceHost Start(DeviceOptions options, DeviceState state = null) =>
@@ -77,6 +74,7 @@ namespace DoorDevice
             switch (p[0])
             {
                 case "finger": return Reader.Finger(arg == null ? null : int.Parse(arg));
+                case "admin-finger": return Reader.Finger(arg == null ? null : int.Parse(arg), admin: true);
                 case "code": return Reader.Code(arg ?? "");
                 case "phone": return Reader.Phone(arg ?? "");
                 case "admin-confirm": return Reader.AdminConfirm(true);
@@ -109,7 +107,7 @@ namespace DoorDevice
             using var host = DoorDeviceHost.Start(o);
             host.Reader.Said += s => Console.WriteLine("[reader] " + s);
             Console.WriteLine($"door reader '{host.Reader.State.Name}': tcp {o.Address}:{host.Tcp.Port}, ble {o.Address}:{host.Ble.Port}" +
-                (o.Mqtt ? ", mqtt gateway " + (o.Broker ?? "to the server it is told") : ""));
+                (o.Mqtt ? ", mqtt gateway to the server it is told" : ""));
             var quit = new ManualResetEventSlim();
             Console.CancelKeyPress += (_, e) => { e.Cancel = true; quit.Set(); };
             string line;

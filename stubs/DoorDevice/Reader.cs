@@ -1,5 +1,5 @@
 // Stands in for the door reader device: reads each request frame, changes its in-memory state and
-// answers with the reply layout of /work/brief/reply_layouts.md. Also what a person does at the
+// answers with the reply layout of the Response region of 001_XFBrileRix/src/C_MsgsManager.cs. Also what a person does at the
 // reader (a finger, a code, a phone, the admin finger), which drives GET_SYSTEM_STATE.
 using System.Security.Cryptography;
 using System.Text;
@@ -18,7 +18,7 @@ namespace DoorDevice
         // DATA_ERR values used here
         private const int ErrOk = 0x00, ErrUser = 0x01, ErrUid = 0x02, ErrImei = 0x03, ErrTimerx = 0x04,
             ErrBadParameter = 0x08, ErrMemFull = 0x09, ErrUserix = 0x0A, ErrBadPhone = 0x0D, ErrFileLen = 0x10,
-            ErrFileType = 0x11, ErrKeyLen = 0x13;
+            ErrFileType = 0x11, ErrKeyLen = 0x13, ErrAdminGrant = 0x14;
 
         private const int MaxBody = 1024 - Frame.HeaderLength;
 
@@ -33,7 +33,12 @@ namespace DoorDevice
         private MemoryStream _fw;
         private int _fwType;
         private long _fwLength;
+        /// <summary>Complete uploads waiting for the EOT (a main image, then an IO image) or a reset.</summary>
+        private readonly List<(int Type, byte[] Data)> _fwUploads = new List<(int Type, byte[] Data)>();
         private byte[] _lastImage = Array.Empty<byte>();
+        /// <summary>A GET_FP_IMAGE for the next finger, answered on its link when a finger comes.</summary>
+        private Frame _imageRequest;
+        private Action<byte[]> _imageLink, _link;
         private bool _phoneLearning;
         private bool _inRequest;
         private readonly List<byte[]> _pending = new List<byte[]>();
@@ -43,7 +48,10 @@ namespace DoorDevice
         public event Action<byte[]> Notify;
 
         public DeviceState State { get; private set; }
+        /// <summary>The open admin session's token (all zero: none) and the link it was opened on; it ends with that link.</summary>
         public byte[] AdminToken { get; private set; } = new byte[4];
+        private bool AdminSessionOpen => AdminToken.Any(b => b != 0);
+        private object _sessionLink, _requestLink;
 
         /// <summary>Told for everything the reader does, e.g. "door opened".</summary>
         public event Action<string> Said;
@@ -62,22 +70,41 @@ namespace DoorDevice
                 State.Mqtt.SecretKey = Convert.ToHexString(RandomNumberGenerator.GetBytes(16));
             if (string.IsNullOrEmpty(State.Mqtt.ClientId))
                 State.Mqtt.ClientId = Convert.ToHexString(RandomNumberGenerator.GetBytes(6));
+            // a state file that gives no finger a role: a finger its log says was added as the admin's (ADD_ADMIN) is the admin's
+            if (State.Fingers.All(x => x.Role == 0))
+                foreach (var fp in State.Fingers.Where(x => State.Log.Any(l => l.Type == 23 && l.AuthId == x.Id)))
+                    fp.Role = 1;
             _seed = State.Copy();
             _timer = new Timer(_ => { lock (_lock) CheckTimeout(); }, null, 1000, 1000);
         }
 
         public void Dispose() => _timer.Dispose();
 
+        /// <summary>A link closed: the admin session opened on it ends.</summary>
+        public void LinkClosed(object link)
+        {
+            lock (_lock)
+                if (link != null && link == _sessionLink)
+                {
+                    AdminToken = new byte[4];
+                    _sessionLink = null;
+                    Say("admin session ended");
+                }
+        }
+
         /// <summary>The reader clock: seconds, on the clock SET_SYS_CLOCK set.</summary>
         public long Now => DateTimeOffset.UtcNow.ToUnixTimeSeconds() + State.ClockOffset;
 
         private void Say(string text) => Said?.Invoke(text);
 
-        /// <summary>Answers one request frame; the reply is one frame of at most 1024 bytes.</summary>
-        public byte[] Handle(Frame f)
+        /// <summary>Answers one request frame that came in on link; the reply is one frame of at most 1024 bytes, or null
+        /// when it comes later through send.</summary>
+        public byte[] Handle(Frame f, object link = null, Action<byte[]> send = null)
         {
             lock (_lock)
             {
+                _requestLink = link;
+                _link = send;
                 var w = new BodyWriter();
                 var r = new BodyReader(f.Body);
                 int cmd = 1, err = ErrOk;
@@ -85,7 +112,11 @@ namespace DoorDevice
                 _inRequest = true;
                 try
                 {
-                    (cmd, err) = Dispatch(f, r, w);
+                    // while an admin session is open, a request other than a remote login needs its token in the header
+                    if (AdminSessionOpen && f.MessageId != 35 && f.MessageId != 36 && !f.Flags.SequenceEqual(AdminToken))
+                        (cmd, err) = (2, ErrAdminGrant);
+                    else
+                        (cmd, err) = Dispatch(f, r, w);
                 }
                 catch (IndexOutOfRangeException)
                 {
@@ -101,6 +132,8 @@ namespace DoorDevice
                 {
                     _inRequest = false;
                 }
+                if (cmd < 0)
+                    return null;
                 var body = w.ToArray();
                 body[0] = (byte)cmd;
                 body[1] = (byte)err;
@@ -248,6 +281,9 @@ namespace DoorDevice
                         ReadAuthFields(k, r, userLast: true);
                         var (cmd, err, id) = AddKeycode(k, 1);
                         w.U8(id);
+                        // a code typed on the phone ends the keypad code enrolment as one typed on the keypad does
+                        if (_state == LearnKeycode || (_state == LearnFinger && _enrollKind == 4))
+                            Finish(cmd == 1 ? KeycodeSuccess : KeycodeFailed, id);
                         return (cmd, err);
                     }
                 case 21: // SET_KEYCODE_INFO
@@ -313,15 +349,21 @@ namespace DoorDevice
                 case 34: // GET_FP_IMAGE
                     {
                         int what = r.U8();
+                        _imageRequest = null;
                         if (what == 0xA5)
                             return (1, ErrOk);
+                        if (what == 0x00) // GET_NEW_IMAGE: the next finger on the sensor
+                        {
+                            (_imageRequest, _imageLink) = (f, _link);
+                            return (-1, ErrOk);
+                        }
                         if (_lastImage.Length == 0)
                             return (0, ErrOk);
                         w.Bytes(_lastImage.Take(MaxBody - 2).ToArray());
                         return (1, ErrOk);
                     }
                 case 35: // GET_RLOGIN_ACCESS
-                    return RLoginAccess(r.U8(), r.U8(), w);
+                    return RLoginAccess(r.U8(), r.U8(), Convert.ToHexString(r.Bytes(8)), w);
                 case 36: // SET_RLOGIN_TASK
                     {
                         int task = r.U8();
@@ -432,7 +474,7 @@ namespace DoorDevice
         }
 
         private static void WriteFinger(BodyWriter w, FingerRecord f) =>
-            w.U16(f.Id).U8(f.UserIx).U8(f.Io).U8(f.Active).U8(f.Timerx).U8(f.TimerxEn).U8(f.FingerNo);
+            w.U16(f.Id).U8(f.UserIx).U8(f.Io).U8(f.Active).U8(f.Timerx).U8(f.TimerxEn).U8(f.FingerNo).U8(f.Role);
 
         private static void WritePhone(BodyWriter w, PhoneRecord p) =>
             w.U8(p.Id).U8(p.UserIx).U8(p.Io).U8(p.Active).U8(p.Timerx).U8(p.TimerxEn).U8(p.PhoneType).Str0(p.Imei);
@@ -665,12 +707,21 @@ namespace DoorDevice
             if ((mask & 0x0080) != 0) s.AdminImei = Convert.ToHexString(imei);
             if ((mask & 0x0100) != 0) s.IoLocker = locker;
             if ((mask & 0x0200) != 0) s.SLed = sled;
-            if ((mask & 0x0400) != 0) s.KeyLength = keyLen;
+            if ((mask & 0x0400) != 0 && s.KeyLength != keyLen)
+            {
+                // codes of the old length no longer fit the keypad
+                s.KeyLength = keyLen;
+                State.Keycodes.Clear();
+            }
             if ((mask & 0x0800) != 0) s.BellIo = bell;
             if ((mask & 0x1000) != 0) s.SensorIo = sensor;
             if ((mask & 0x1FFF) != 0) AddLog(60);
             if ((mask & 0x6000) != 0)
             {
+                // a complete upload that no EOT ended is installed at the reset
+                KeepCompleteUpload();
+                if (_fwUploads.Count > 0)
+                    InstallUploads();
                 AddLog(200);
                 Final(DeviceReset, (mask & 0x2000) != 0 ? 1 : 2);
                 Say("reset " + ((mask & 0x2000) != 0 ? "main module" : "io module"));
@@ -722,8 +773,10 @@ namespace DoorDevice
             for (int i = 0; i < 16; i++)
                 v[i] = r.U8();
             var ui = State.Ui.Values;
-            if ((mask & 0x8000) != 0 || (mask & 0x1000) != 0)
+            if ((mask & 0x8000) != 0)
                 Array.Copy(_seed.Ui.Values, ui, 16);
+            else if ((mask & 0x1000) != 0) // the keyboard's factory default: its thresholds and key set-up
+                Array.Copy(_seed.Ui.Values, 5, ui, 5, 11);
             for (int bit = 0; bit < 7; bit++)
                 if ((mask & (1 << bit)) != 0)
                     ui[bit] = v[bit];
@@ -807,40 +860,60 @@ namespace DoorDevice
             {
                 if (length <= 0 || length > 16 * 1024 * 1024)
                     return (2, ErrFileLen);
+                KeepCompleteUpload();
                 _fw = new MemoryStream();
                 _fwType = type;
                 _fwLength = length;
                 Say($"firmware upload started: type {type}, {length} bytes");
                 return (1, ErrOk);
             }
-            if (_fw == null)
-                return (2, ErrFileType);
-            var data = _fw.ToArray();
-            _fw = null;
-            if (data.Length != _fwLength)
+            if (_fw != null && _fw.Length != _fwLength)
             {
-                Say($"firmware upload ended short: {data.Length} of {_fwLength} bytes");
+                Say($"firmware upload ended short: {_fw.Length} of {_fwLength} bytes");
+                _fw = null;
                 return (2, ErrFileLen);
             }
-            var versions = Regex.Matches(Encoding.ASCII.GetString(data), @"(?<![\d.])\d{1,3}\.\d{1,3}\.\d{1,5}(?![\d.])")
-                .Select(m => m.Value).ToList();
-            if (versions.Count == 0)
+            KeepCompleteUpload();
+            return InstallUploads();
+        }
+
+        /// <summary>The upload under way, if complete, waits with the others for the EOT or a reset.</summary>
+        private void KeepCompleteUpload()
+        {
+            if (_fw != null && _fw.Length == _fwLength)
+                _fwUploads.Add((_fwType, _fw.ToArray()));
+            _fw = null;
+        }
+
+        /// <summary>Installs the complete uploads in the order they came, each image naming its version.</summary>
+        private (int, int) InstallUploads()
+        {
+            var uploads = _fwUploads.ToList();
+            _fwUploads.Clear();
+            if (uploads.Count == 0)
                 return (2, ErrFileType);
-            switch (_fwType)
+            foreach (var (type, data) in uploads)
             {
-                case 0: State.Info.MainFirmware = versions[0]; State.Info.MainFirmwareUpdateCounter++; break;
-                case 1: State.Info.IoFirmware = versions[0]; break;
-                case 2: State.Gateway.Firmware = versions[0]; break;
-                case 16:
-                    State.Info.MainFirmware = versions[0];
-                    State.Info.MainFirmwareUpdateCounter++;
-                    State.Info.IoFirmware = versions.Count > 1 ? versions[1] : State.Info.IoFirmware;
-                    break;
-                default: return (2, ErrFileType);
+                var versions = Regex.Matches(Encoding.ASCII.GetString(data), @"(?<![\d.])\d{1,3}\.\d{1,3}\.\d{1,5}(?![\d.])")
+                    .Select(m => m.Value).ToList();
+                if (versions.Count == 0)
+                    return (2, ErrFileType);
+                switch (type)
+                {
+                    case 0: State.Info.MainFirmware = versions[0]; State.Info.MainFirmwareUpdateCounter++; break;
+                    case 1: State.Info.IoFirmware = versions[0]; break;
+                    case 2: State.Gateway.Firmware = versions[0]; break;
+                    case 16:
+                        State.Info.MainFirmware = versions[0];
+                        State.Info.MainFirmwareUpdateCounter++;
+                        State.Info.IoFirmware = versions.Count > 1 ? versions[1] : State.Info.IoFirmware;
+                        break;
+                    default: return (2, ErrFileType);
+                }
+                State.Info.MainFirmwareBuilt = Now;
+                AddLog(200);
+                Say($"firmware type {type} accepted: {string.Join(", ", versions.Take(2))}");
             }
-            State.Info.MainFirmwareBuilt = Now;
-            AddLog(200);
-            Say($"firmware type {_fwType} accepted: {string.Join(", ", versions.Take(2))}");
             return (1, ErrOk);
         }
 

@@ -157,23 +157,42 @@ namespace DoorDevice
 
         /// <summary>
         /// GET_RLOGIN_ACCESS: pairing (LEARN_NEW_DEVICE) is DENIED unless the reader is in pairing
-        /// mode (`learn`, the admin finger with nothing pending, or NFC enrolment); the reply carries
-        /// the admin session token and a fresh challenge for SET_RLOGIN_TASK.
+        /// mode (`learn`, the admin finger with nothing pending, or NFC enrolment). ADMINISTRATION is
+        /// granted to the reader's admin phone (any phone while it has none), the phone id in the
+        /// request's two id words as the admin IMEI field holds it; the reply carries the session's
+        /// token (a new session is bound to this link). Another phone is DENIED, and the reader asks
+        /// for the admin finger, which makes that phone its admin phone. Every reply carries a fresh
+        /// challenge for SET_RLOGIN_TASK.
         /// </summary>
-        private (int, int) RLoginAccess(int ruser, int task, BodyWriter w)
+        private (int, int) RLoginAccess(int ruser, int task, string phone, BodyWriter w)
         {
             long sysInfo = 0;
+            var token = new byte[4];
+            Say($"remote login asked: user {ruser}, task {task}");
             if (task == 160)
                 sysInfo = Learning ? 0x00000001 : 0x80000000;
             else if (task == 162)
                 sysInfo = 0x00000002;
-            else if (task == 161 && AdminToken.Any(b => b != 0))
-                sysInfo = 0x00001000;
-            if (task == 161 && AdminToken.All(b => b == 0))
-                AdminToken = RandomNumberGenerator.GetBytes(4);
+            else if (task == 161 && State.System.AdminImei.Any(c => c != '0') && !State.System.AdminImei.Equals(phone, StringComparison.OrdinalIgnoreCase))
+            {
+                sysInfo = 0x80000000;
+                if (_state != AdminRequested)
+                {
+                    AddLog(5);
+                    _afterAdmin = () => { State.System.AdminImei = phone; Say("admin phone " + phone); };
+                    SetState(AdminRequested);
+                    Say("administration refused: not the admin phone; the reader waits for the admin finger");
+                }
+            }
+            else if (task == 161 && AdminSessionOpen)
+                (sysInfo, token) = (0x00001000, AdminToken);
+            else if (task == 161)
+            {
+                token = AdminToken = RandomNumberGenerator.GetBytes(4);
+                _sessionLink = _requestLink;
+            }
             _challenge = RandomNumberGenerator.GetBytes(16);
-            w.U32(sysInfo).Bytes(AdminToken, 4).Bytes(_challenge);
-            Say($"remote login asked: user {ruser}, task {task}");
+            w.U32(sysInfo).Bytes(token, 4).Bytes(_challenge);
             return (1, ErrOk);
         }
 
@@ -215,15 +234,9 @@ namespace DoorDevice
                     if (_state == LearnNfc)
                         Finish(NfcSuccess, id);
                     return (1, ErrOk);
-                case 161: // ADMINISTRATION: a paired phone (or the first phone of a new reader)
-                    if (known == null && State.Phones.Count > 0)
-                    {
-                        AddLog(5);
-                        return (2, 0x14);
-                    }
-                    if (known == null)
-                        AddPhone(new PhoneRecord { Imei = imei }, 1);
-                    AddLog(1, known?.UserIx ?? 0xFF, known?.Id ?? 0xFF);
+                case 161: // ADMINISTRATION: in the session its login opened
+                    if (!AdminSessionOpen)
+                        return (2, ErrAdminGrant);
                     Say("admin session granted to " + imei);
                     return (1, ErrOk);
                 case 162: // DELETE
@@ -232,8 +245,9 @@ namespace DoorDevice
                     State.Phones.Remove(known);
                     AddLog(33, known.UserIx, known.Id);
                     return (1, ErrOk);
-                default:
-                    if (known != null && !Allowed(known))
+                default: // a door: for a phone the reader holds and allows; a reader that holds no phone yet opens for any
+                    // phone id (logged as no user, no item); an empty id never opens
+                    if (imei.Length == 0 || (State.Phones.Count > 0 && !Allowed(known)))
                         return (2, ErrBadPhone);
                     int io = task switch { 0 or 1 => 0x01, 2 => 0x04, 3 => 0x10, 4 => 0x20, 5 => 0x30, _ => 0 };
                     OpenDoor(io, known?.UserIx ?? 0xFF, known?.Id ?? 0xFF, 1);
@@ -251,12 +265,18 @@ namespace DoorDevice
 
         #region at the reader
 
-        /// <summary>A finger on the sensor: enrols during finger enrolment, else opens for a known finger.</summary>
-        public string Finger(int? uid = null)
+        /// <summary>A finger on the sensor: enrols during finger enrolment (admin: as the admin's finger, logging ADD_ADMIN),
+        /// else opens for a known finger.</summary>
+        public string Finger(int? uid = null, bool admin = false)
         {
             lock (_lock)
             {
                 _lastImage = RandomNumberGenerator.GetBytes(256);
+                if (_imageRequest != null)
+                {
+                    _imageLink?.Invoke(_imageRequest.Reply(new BodyWriter().U8(1).U8(0).Bytes(_lastImage).ToArray()));
+                    _imageRequest = null;
+                }
                 if (_state == LearnFinger || _state == NextFinger)
                 {
                     if (++_fingerTouches < 2)
@@ -268,14 +288,16 @@ namespace DoorDevice
                     {
                         Id = uid ?? FreeId(State.Fingers.Select(x => x.Id), 0),
                         UserIx = _enrollUser, FingerNo = _enrollFingerNo, Timerx = _enrollTimer,
-                        TimerxEn = _enrollTimer != 0xFF ? 1 : 0,
+                        TimerxEn = _enrollTimer != 0xFF ? 1 : 0, Role = admin ? 1 : 0,
                     };
                     State.Fingers.RemoveAll(x => x.Id == fp.Id);
                     State.Fingers.Add(fp);
-                    AddLog(20, fp.UserIx, fp.Id, 0);
+                    AddLog(admin ? 23 : 20, fp.UserIx, fp.Id, 0);
                     Finish(FingerSuccess, fp.Id);
-                    return "finger " + fp.Id + " enrolled";
+                    return (admin ? "admin finger " : "finger ") + fp.Id + " enrolled";
                 }
+                if (admin)
+                    return "no finger enrolment";
                 var known = State.Fingers.FirstOrDefault(x => x.Id == uid);
                 if (!Allowed(known))
                 {
@@ -450,8 +472,16 @@ namespace DoorDevice
             double cosH = (Math.Sin(-0.833 * Math.PI / 180) - Math.Sin(lat * Math.PI / 180) * Math.Sin(decl))
                 / (Math.Cos(lat * Math.PI / 180) * Math.Cos(decl));
             double h = Math.Acos(Math.Clamp(cosH, -1, 1)) * 180 / Math.PI;
-            double noon = 720 - 4 * lon - eot + (g.TimeZone + g.Daylight) * 60;
+            int daylight = g.Daylight != 0 && day >= LastSunday(day.Year, 3) && day < LastSunday(day.Year, 10) ? 1 : 0;
+            double noon = 720 - 4 * lon - eot + (g.TimeZone + daylight) * 60;
             return ((int)Math.Round(noon - 4 * h + 1440) % 1440, (int)Math.Round(noon + 4 * h + 1440) % 1440);
+        }
+
+        /// <summary>The summer-time season the reader's daylight switch follows: the last Sunday of March to that of October.</summary>
+        private static DateTime LastSunday(int year, int month)
+        {
+            var last = new DateTime(year, month, DateTime.DaysInMonth(year, month));
+            return last.AddDays(-(int)last.DayOfWeek);
         }
     }
 }

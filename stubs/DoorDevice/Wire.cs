@@ -1,5 +1,5 @@
 // Stands in for the door reader device: the frame layout as the reader reads and writes it
-// (16-byte header, body by message_len, zero padding to 16 bytes; /work/brief/reply_layouts.md).
+// (16-byte header, body by message_len, zero padding to 16 bytes; the Response region of 001_XFBrileRix/src/C_MsgsManager.cs).
 using System.Text;
 
 namespace DoorDevice

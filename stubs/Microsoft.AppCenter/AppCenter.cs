@@ -8,11 +8,8 @@ namespace Microsoft.AppCenter
 {
     public static class AppCenter
     {
-        public static bool Started { get; private set; }
-
         public static void Start(string appSecret, params Type[] services)
         {
-            Started = true;
             Log.Write("AppCenter", "started with " + string.Join(", ", services.Select(s => s.Name)));
         }
     }

@@ -41,13 +41,13 @@ namespace PhoneStandIn
 
         public const string Actions =
             "actions: tap NAME | type NAME TEXT | toggle NAME | slide NAME VALUE | pick NAME INDEX | row LIST INDEX\n" +
-            "         | alert yes|no | back | nfc URI|reader | location LAT LON | bt on|off | wifi [SSID ...] | sleep | resume | boot\n" +
+            "         | alert yes|no | back | nfc URI|reader|on|off | location LAT LON | bt on|off | wifi on|off|[SSID ...] | sleep | resume | boot\n" +
             "         | reader ACTION (at the reader: finger, code DIGITS, ...) | wait MS | show | quit\n";
     }
 
     public sealed class PhoneSession : IDisposable
     {
-        int toastsSeen;
+        int toastsSeen, urisSeen, launchesSeen = Xamarin.Essentials.Launched.Calls.Count;
         string readerSsid;
         // What the calling thread ran before it became the phone's UI thread; it gets it back on Dispose.
         System.Threading.SynchronizationContext callerContext;
@@ -86,7 +86,7 @@ namespace PhoneStandIn
             {
                 s.Reader = DoorDevice.DoorDeviceHost.Start(new DoorDevice.DeviceOptions
                 {
-                    StateFile = o.ReaderState, TcpPort = 0, BlePort = 0, Broker = o.Broker, Mqtt = o.Broker != null,
+                    StateFile = o.ReaderState, TcpPort = 0, BlePort = 0, Mqtt = o.Broker != null,
                 });
                 if (o.ReaderSaid != null)
                     s.Reader.Reader.Said += o.ReaderSaid;
@@ -95,6 +95,8 @@ namespace PhoneStandIn
                 // The reader's access point is in range (until the reader goes: Dispose).
                 if (!Phone.WifiNetworks.Contains(s.Reader.Reader.State.Ssid))
                     Phone.WifiNetworks.Add(s.readerSsid = s.Reader.Reader.State.Ssid);
+                var reader = s.Reader.Reader;
+                Phone.WifiPassphrases[reader.State.Ssid] = () => reader.State.Password;
             }
             if (o.ReaderTcp != null)
                 Environment.SetEnvironmentVariable("BRILERIX_READER_ADDRESS", o.ReaderTcp);
@@ -116,6 +118,9 @@ namespace PhoneStandIn
             Headless.Loop.Pump(300);
             return s;
         }
+
+        // A crash ends the app's process as a restart does.
+        static PhoneSession() => Phone.ProcessEnded += EndProcess;
 
         /// <summary>A new process holds nothing of the last one: the app's static fields start again from their
         /// initial values, no message subscriptions are left and its Bluetooth object is a new one.</summary>
@@ -187,9 +192,11 @@ namespace PhoneStandIn
                 case "row": Row(a1, int.Parse(a2)); break;
                 case "alert": Alert(a1 == "yes"); break;
                 case "back": Phone.Back(); break;
+                case "nfc" when a1 == "on" || a1 == "off": Phone.NfcEnabled = a1 == "on"; break;
                 case "nfc": said = Nfc(line.Trim().Substring(4).Trim()); break;
                 case "location": Xamarin.Essentials.Geolocation.Current = new Xamarin.Essentials.Location(Number(a1), Number(a2)); break;
                 case "bt": CrossBluetoothLE.Radio.State = a1 == "off" ? BluetoothState.Off : BluetoothState.On; break;
+                case "wifi" when a1 == "on" || a1 == "off": Phone.WifiEnabled = a1 == "on"; break;
                 case "wifi":
                     Phone.WifiNetworks.Clear();
                     Phone.WifiNetworks.AddRange(p.Skip(1).SelectMany(x => x.Split(' ', StringSplitOptions.RemoveEmptyEntries)));
@@ -342,6 +349,18 @@ namespace PhoneStandIn
             foreach (var toast in Phone.Toasts.Skip(toastsSeen))
                 text.AppendLine("toast: " + toast);
             toastsSeen = Phone.Toasts.Count;
+            // What the app handed to the phone's browser or another app (share, map, settings) since the last look.
+            if (urisSeen > Headless.OpenedUris.Count)
+                urisSeen = 0;                          // a restart cleared them
+            foreach (var uri in Headless.OpenedUris.Skip(urisSeen))
+                text.AppendLine("opened: browser " + uri);
+            urisSeen = Headless.OpenedUris.Count;
+            foreach (var call in Xamarin.Essentials.Launched.Calls.Skip(launchesSeen))
+                text.AppendLine("opened: " + call);
+            launchesSeen = Xamarin.Essentials.Launched.Calls.Count;
+            foreach (var crash in Phone.Crashes)
+                text.AppendLine("crash: " + crash);
+            Phone.Crashes.Clear();
             foreach (var error in Headless.Loop.Errors)
                 text.AppendLine("error: " + error.GetType().Name + ": " + error.Message);
             Headless.Loop.Errors.Clear();
@@ -358,6 +377,7 @@ namespace PhoneStandIn
             if (readerSsid != null)
             {
                 Phone.WifiNetworks.Remove(readerSsid);
+                Phone.WifiPassphrases.Remove(readerSsid);
                 if (Phone.ConnectedSsid == readerSsid)
                     Phone.ConnectedSsid = null;
             }

@@ -43,9 +43,9 @@ namespace PhoneStandIn
             if (element is View view)
             {
                 views.Add(view);
-                // A control without an x:Name goes by the property its value is bound to.
-                if (!names.ContainsKey(view) && BoundPath(view) is string path)
-                    names[view] = path;
+                // A control without an x:Name goes by the property its value is bound to, else by its tap handler.
+                if (!names.ContainsKey(view) && (BoundPath(view) is string path && path != "." ? path : HandlerName(view)) is string name)
+                    names[view] = name;
             }
             if (element is ListView)
                 return;
@@ -70,6 +70,20 @@ namespace PhoneStandIn
             };
             var context = property == null ? null : GetContext.Invoke(view, new object[] { property });
             return (context?.GetType().GetField("Binding")?.GetValue(context) as Binding)?.Path;
+        }
+
+        /// <summary>The page's method that a list's row tap or a tap gesture calls, without its event part:
+        /// ItemList_OnItemTapped names the list ItemList.</summary>
+        static string HandlerName(View view)
+        {
+            var handler = view is ListView
+                ? typeof(ListView).GetField("ItemTapped", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(view) as System.Delegate
+                : view.GestureRecognizers.OfType<TapGestureRecognizer>().Select(tap => typeof(TapGestureRecognizer)
+                    .GetField("Tapped", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(tap) as System.Delegate).FirstOrDefault(d => d != null);
+            string method = handler?.GetInvocationList()[0].Method.Name;
+            if (method == null || method.Contains('<'))
+                return null;
+            return method.IndexOf('_') > 0 ? method.Substring(0, method.IndexOf('_')) : method;
         }
 
         public static void Print(Page page, StringBuilder text)

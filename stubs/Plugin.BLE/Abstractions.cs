@@ -85,6 +85,7 @@ namespace Plugin.BLE.Abstractions.Contracts
         Task StartScanningForDevicesAsync(Guid[] serviceUuids = null, Func<IDevice, bool> deviceFilter = null, bool allowDuplicatesKey = false, CancellationToken cancellationToken = default);
         Task StopScanningForDevicesAsync();
         Task ConnectToDeviceAsync(IDevice device, CancellationToken cancellationToken = default);
+        Task<bool> BondAsync(IDevice device, string passkey);
         Task DisconnectDeviceAsync(IDevice device);
     }
 

@@ -75,6 +75,8 @@ namespace Plugin.BLE
             link?.Dispose();
         }
 
+        internal Task<bool> BondAsync(string passkey) => _link?.BondAsync(passkey) ?? Task.FromResult(false);
+
         internal async Task<bool> WriteAsync(byte[] data, CancellationToken token)
         {
             var link = _link;

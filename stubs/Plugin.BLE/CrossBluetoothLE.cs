@@ -2,7 +2,7 @@
 // readers "in range" are the door reader stand-ins' BLE endpoints on this machine: a list of host:port
 // taken from ReaderEndpoints (the phone stand-in or a test sets it) or else from the environment
 // variable BRILERIX_BLE_READERS ("127.0.0.1:5001,127.0.0.1:5002"). A scan probes each endpoint for its
-// advertisement; a connection is a socket to the endpoint (ReaderLink).
+// advertisement; a connection is a socket to the endpoint (ReaderLink), bonded with the passkey the app gives.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -136,12 +136,16 @@ namespace Plugin.BLE
             lock (_connected) _connected.Add(bleDevice);
         }
 
+        /// <summary>Pairs with a connected reader, Android's pairing request answered with the passkey (as
+        /// BluetoothDevice.SetPin does); the reader keeps the bond only for its own password.</summary>
+        public Task<bool> BondAsync(IDevice device, string passkey) => ((BleDevice)device).BondAsync(passkey);
+
         public Task DisconnectDeviceAsync(IDevice device)
         {
             var bleDevice = (BleDevice)device;
             lock (_connected) _connected.Remove(bleDevice);
-            bleDevice.Close();
-            return Task.CompletedTask;
+            // the link ends a moment later, when the radio tells of it (Android's connection-state callback)
+            return Task.Run(bleDevice.Close);
         }
 
         internal void ConnectionLost(BleDevice device)

@@ -1,8 +1,9 @@
 // Stands in for the air between the phone's Bluetooth LE radio and a door reader: a socket to the
 // reader stand-in's BLE endpoint on this machine (stubs/DoorDevice, BleEndpoint). Both sides send
 // records: type (1 byte), length (2 bytes, big-endian), payload. The reader opens with 0x00 (its
-// advertisement: the UTF-8 name); the phone sends 0x01 (one GATT write) and 0x03 (the ATT MTU asked
-// for, answered by 0x03 with the MTU in force); the reader sends 0x02 (one notification).
+// advertisement: the UTF-8 name, its radio address and RSSI); the phone sends 0x01 (one GATT write), 0x03 (the ATT
+// MTU asked for, answered by 0x03 with the MTU in force) and 0x04 (bonding with a passkey, answered by 0x04: 1 bonded,
+// 0 refused); the reader sends 0x02 (one notification).
 using System;
 using System.Net.Sockets;
 using System.Security.Cryptography;
@@ -14,23 +15,23 @@ namespace Plugin.BLE
 {
     internal sealed class ReaderLink : IDisposable
     {
-        const byte AdvertRecord = 0x00, WriteRecord = 0x01, NotifyRecord = 0x02, MtuRecord = 0x03;
+        const byte AdvertRecord = 0x00, WriteRecord = 0x01, NotifyRecord = 0x02, MtuRecord = 0x03, BondRecord = 0x04;
 
         /// <summary>
-        /// What a scan shows of a reader. The endpoint sends only the name; the id stands for the
-        /// reader's radio address, so it is made from the endpoint address and stays the same.
+        /// What a scan shows of a reader: its name, an id made from its radio address (it stays the same) and
+        /// the strength it is received with.
         /// </summary>
         internal class Advertisement
         {
             public string Name { get; set; }
             public Guid Id { get; set; }
-            public int Rssi { get; set; } = -60;
+            public int Rssi { get; set; }
         }
 
         readonly TcpClient _client;
         NetworkStream _stream;
         readonly SemaphoreSlim _writeLock = new SemaphoreSlim(1, 1);
-        TaskCompletionSource<int> _mtuAnswer;
+        TaskCompletionSource<int> _mtuAnswer, _bondAnswer;
 
         ReaderLink(TcpClient client)
         {
@@ -89,12 +90,13 @@ namespace Plugin.BLE
         {
             using (var md5 = MD5.Create())
             {
-                // name, line feed, Bluetooth address: the id follows the address, as Android's does.
+                // name, Bluetooth address and RSSI, a line each: the id follows the address, as Android's does.
                 var advert = Encoding.UTF8.GetString(payload).Split('\n');
                 return new Advertisement
                 {
                     Name = advert[0],
-                    Id = new Guid(md5.ComputeHash(Encoding.UTF8.GetBytes("reader " + advert[1])))
+                    Id = new Guid(md5.ComputeHash(Encoding.UTF8.GetBytes("reader " + advert[1]))),
+                    Rssi = int.Parse(advert[2])
                 };
             }
         }
@@ -112,6 +114,17 @@ namespace Plugin.BLE
             return answer.Task.Result;
         }
 
+        /// <summary>Bonds with the passkey; false when the reader refuses it.</summary>
+        internal async Task<bool> BondAsync(string passkey)
+        {
+            var answer = new TaskCompletionSource<int>(TaskCreationOptions.RunContinuationsAsynchronously);
+            _bondAnswer = answer;
+            await SendFrameAsync(BondRecord, Encoding.UTF8.GetBytes(passkey ?? ""), CancellationToken.None);
+            if (await Task.WhenAny(answer.Task, Task.Delay(3000)) != answer.Task)
+                throw new TimeoutException("no pairing answer");
+            return answer.Task.Result == 1;
+        }
+
         /// <summary>The next notification, or null when the reader hangs up.</summary>
         internal async Task<byte[]> ReadNotificationAsync()
         {
@@ -121,6 +134,8 @@ namespace Plugin.BLE
                 if (payload == null || kind == NotifyRecord) return payload;
                 if (kind == MtuRecord && payload.Length == 2)
                     _mtuAnswer?.TrySetResult((payload[0] << 8) | payload[1]);
+                if (kind == BondRecord && payload.Length == 1)
+                    _bondAnswer?.TrySetResult(payload[0]);
             }
         }
 

@@ -1,9 +1,11 @@
-// Stand-in for Plugin.Permissions (not served here): the answer for each permission is what the
-// phone's user has given, kept in the implementation's state (set with Given); a permission not
-// listed there is granted. A request answers from the same state, and, as on Android, the app
-// should explain a permission before asking again only after the user has denied it.
-using System.Collections.Generic;
+// Stand-in for Plugin.Permissions (not served here): as the plug-in does on Android, a permission is granted when the
+// phone holds the Android permissions behind it, a request shows the phone's permission dialog on the activity in
+// front, and the app should explain a permission before asking again only after the user has refused it
+// (stubs/Android: the phone's permission state and its dialog).
+using System.Linq;
 using System.Threading.Tasks;
+using Android.App;
+using Android.StandIn;
 using Plugin.Permissions.Abstractions;
 
 namespace Plugin.Permissions.Abstractions
@@ -39,29 +41,30 @@ namespace Plugin.Permissions
 
     public class PermissionsImplementation : IPermissions
     {
-        readonly Dictionary<Permission, PermissionStatus> _given = new Dictionary<Permission, PermissionStatus>();
-
-        // What the user answers for a permission from now on (the phone stand-in or a test sets it).
-        public void Given(Permission permission, PermissionStatus status)
-        {
-            lock (_given)
-                _given[permission] = status;
-        }
-
         public Task<PermissionStatus> CheckPermissionStatusAsync<T>() where T : BasePermission, new() =>
-            Task.FromResult(StatusOf(new T().Permission));
+            Task.FromResult(Holds(new T().AndroidPermissions) ? PermissionStatus.Granted : PermissionStatus.Denied);
 
-        public Task<PermissionStatus> RequestPermissionAsync<T>() where T : BasePermission, new() =>
-            CheckPermissionStatusAsync<T>();
-
-        public Task<bool> ShouldShowRequestPermissionRationaleAsync(Permission permission) =>
-            Task.FromResult(StatusOf(permission) == PermissionStatus.Denied);
-
-        PermissionStatus StatusOf(Permission permission)
+        public Task<PermissionStatus> RequestPermissionAsync<T>() where T : BasePermission, new()
         {
-            lock (_given)
-                return _given.TryGetValue(permission, out var status) ? status : PermissionStatus.Granted;
+            if (!Holds(new T().AndroidPermissions))
+                Xamarin.Essentials.Platform.CurrentActivity?.RequestPermissions(new T().AndroidPermissions, 0);
+            return CheckPermissionStatusAsync<T>();
         }
+
+        public Task<bool> ShouldShowRequestPermissionRationaleAsync(Permission permission)
+        {
+            string[] android = AndroidPermissionsOf(permission);
+            return Task.FromResult(!Holds(android) && Phone.PermissionRequests.Any(asked => asked.Intersect(android).Any()));
+        }
+
+        static bool Holds(string[] androidPermissions) =>
+            androidPermissions.All(p => Application.Context.CheckSelfPermission(p) == Android.Content.PM.Permission.Granted);
+
+        internal static string[] AndroidPermissionsOf(Permission permission) => permission switch
+        {
+            Permission.Location => new[] { "android.permission.ACCESS_COARSE_LOCATION", "android.permission.ACCESS_FINE_LOCATION" },
+            _ => new string[0],
+        };
     }
 
     public abstract class BasePermission
@@ -69,6 +72,8 @@ namespace Plugin.Permissions
         protected BasePermission(Permission permission) => Permission = permission;
 
         public Permission Permission { get; }
+
+        internal string[] AndroidPermissions => PermissionsImplementation.AndroidPermissionsOf(Permission);
     }
 
     public class LocationPermission : BasePermission

@@ -1,6 +1,6 @@
 // Stand-in for Xamarin.Essentials' DeviceInfo, DeviceDisplay and FileSystem (the served netstandard
 // build throws): the plain values of an Android 13 phone (those the Android stand-in starts with),
-// and a cache folder in the temp folder.
+// and a cache folder in the app's private folder, as Android keeps it.
 using System;
 using System.IO;
 
@@ -78,7 +78,8 @@ namespace Xamarin.Essentials
         {
             get
             {
-                var path = Path.Combine(Path.GetTempPath(), "XF_BrileRix", "cache");
+                // as Android's Context.CacheDir: in the app's private folder
+                var path = Path.Combine(Android.StandIn.Phone.DataDir, "cache");
                 Directory.CreateDirectory(path);
                 return path;
             }

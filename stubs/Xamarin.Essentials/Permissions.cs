@@ -1,9 +1,11 @@
-// Stand-in for Xamarin.Essentials.Permissions (the served netstandard build throws): the answer for
-// each permission is what the phone's user has given, kept in Permissions.Given; a permission not
-// listed there is granted. A request answers from the same state.
-using System;
-using System.Collections.Generic;
+// Stand-in for Xamarin.Essentials.Permissions (the served netstandard build throws): as Essentials does on Android, a
+// permission is granted when the phone holds the Android permissions behind it, and a request shows the phone's
+// permission dialog on the activity in front (stubs/Android: the phone's permission state and its dialog).
+using System.Linq;
 using System.Threading.Tasks;
+using Android.App;
+using Android.Content.PM;
+using Android.OS;
 
 namespace Xamarin.Essentials
 {
@@ -16,17 +18,6 @@ namespace Xamarin.Essentials
 
     public static class Permissions
     {
-        static readonly object _locker = new object();
-
-        static readonly Dictionary<Type, PermissionStatus> _given = new Dictionary<Type, PermissionStatus>();
-
-        // What the user answers for a permission from now on (the phone stand-in or a test sets it).
-        public static void Given<TPermission>(PermissionStatus status) where TPermission : BasePermission
-        {
-            lock (_locker)
-                _given[typeof(TPermission)] = status;
-        }
-
         public static Task<PermissionStatus> CheckStatusAsync<TPermission>() where TPermission : BasePermission, new() =>
             new TPermission().CheckStatusAsync();
 
@@ -35,21 +26,32 @@ namespace Xamarin.Essentials
 
         public abstract class BasePermission
         {
-            public Task<PermissionStatus> CheckStatusAsync()
-            {
-                lock (_locker)
-                    return Task.FromResult(_given.TryGetValue(GetType(), out var status) ? status : PermissionStatus.Granted);
-            }
+            /// <summary>The Android permissions this one stands for.</summary>
+            internal abstract string[] AndroidPermissions { get; }
 
-            public Task<PermissionStatus> RequestAsync() => CheckStatusAsync();
+            public Task<PermissionStatus> CheckStatusAsync() =>
+                Task.FromResult(AndroidPermissions.All(p => Application.Context.CheckSelfPermission(p) == Permission.Granted)
+                    ? PermissionStatus.Granted : PermissionStatus.Denied);
+
+            public Task<PermissionStatus> RequestAsync()
+            {
+                if (CheckStatusAsync().Result != PermissionStatus.Granted)
+                    Platform.CurrentActivity?.RequestPermissions(AndroidPermissions, 0);
+                return CheckStatusAsync();
+            }
         }
 
         public class LocationWhenInUse : BasePermission
         {
+            internal override string[] AndroidPermissions => new[] { "android.permission.ACCESS_COARSE_LOCATION", "android.permission.ACCESS_FINE_LOCATION" };
         }
 
         public class LocationAlways : BasePermission
         {
+            // From Android 10 on, the position in the background is a permission of its own.
+            internal override string[] AndroidPermissions => Build.VERSION.SdkInt >= BuildVersionCodes.Q
+                ? new[] { "android.permission.ACCESS_COARSE_LOCATION", "android.permission.ACCESS_FINE_LOCATION", "android.permission.ACCESS_BACKGROUND_LOCATION" }
+                : new[] { "android.permission.ACCESS_COARSE_LOCATION", "android.permission.ACCESS_FINE_LOCATION" };
         }
     }
 }

@@ -97,11 +97,66 @@ namespace Android.App
 
         public abstract IBinder OnBind(Intent intent);
 
-        public void StartForeground(int id, Notification notification) => Phone.Notifications.Add(notification);
+        /// <summary>StartForeground was called: a service started with StartForegroundService must call it in time.</summary>
+        internal bool IsForeground { get; private set; }
+
+        public void StartForeground(int id, Notification notification)
+        {
+            // Android takes no notification without an icon, nor one on a channel the app has not made (API 26+):
+            // the app's main thread gets the crash next.
+            if (notification.SmallIcon == 0 || (Phone.SdkInt >= 26 && !NotificationManager.Channels.Contains(notification.ChannelId)))
+            {
+                Xamarin.Forms.Platform.Android.Headless.Loop.Post(_ => Phone.Crash("RemoteServiceException: Bad notification for startForeground"), null);
+                return;
+            }
+            IsForeground = true;
+            Phone.Notifications.Add(notification);
+        }
     }
 
     public class Notification : Java.Lang.Object
     {
+        public string ChannelId { get; private set; }
+        public string Title { get; private set; }
+        public int SmallIcon { get; private set; }
+
+        public class Builder : Java.Lang.Object
+        {
+            readonly Notification notification;
+
+            public Builder(Context context, string channelId) => notification = new Notification { ChannelId = channelId };
+
+            public Builder SetContentTitle(string title)
+            {
+                notification.Title = title;
+                return this;
+            }
+
+            public Builder SetSmallIcon(int icon)
+            {
+                notification.SmallIcon = icon;
+                return this;
+            }
+
+            public Notification Build() => notification;
+        }
+    }
+
+    public enum NotificationImportance { None = 0, Min = 1, Low = 2, Default = 3, High = 4 }
+
+    public class NotificationChannel : Java.Lang.Object
+    {
+        public NotificationChannel(string id, string name, [GeneratedEnum] NotificationImportance importance) => Id = id;
+
+        public string Id { get; }
+    }
+
+    public class NotificationManager : Java.Lang.Object
+    {
+        /// <summary>The ids of the channels the app has made (the system keeps them while the app is installed).</summary>
+        internal static HashSet<string> Channels { get; } = new HashSet<string>();
+
+        public void CreateNotificationChannel(NotificationChannel channel) => Channels.Add(channel.Id);
     }
 
     [Flags]

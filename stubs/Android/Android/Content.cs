@@ -24,6 +24,7 @@ namespace Android.Content
         public const string PowerService = "power";
         public const string ActivityService = "activity";
         public const string WindowService = "window";
+        public const string NotificationService = "notification";
 
         static readonly Dictionary<string, Java.Lang.Object> services = new Dictionary<string, Java.Lang.Object>();
         Resources resources;
@@ -53,6 +54,7 @@ namespace Android.Content
                         PowerService => new PowerManager(),
                         ActivityService => new ActivityManager(),
                         WindowService => new Android.Views.WindowManager(),
+                        NotificationService => new NotificationManager(),
                         _ => null,
                     };
                     services[name] = service;
@@ -70,7 +72,12 @@ namespace Android.Content
             return new ComponentName(intent.ComponentType);
         }
 
-        public ComponentName StartForegroundService(Intent intent) => StartService(intent);
+        /// <summary>As StartService; the service must then call StartForeground in time (Phone.StartService).</summary>
+        public ComponentName StartForegroundService(Intent intent)
+        {
+            Xamarin.Forms.Platform.Android.Headless.Loop.Post(_ => Phone.StartService(intent, foreground: true), null);
+            return new ComponentName(intent.ComponentType);
+        }
 
         public bool StopService(Intent intent) => Phone.StopService(intent);
 

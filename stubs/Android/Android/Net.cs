@@ -1,6 +1,7 @@
 // Stand-in for Android.Net and Android.Net.Wifi: the phone's Wi-Fi radio as Android.StandIn.Phone describes it (the
-// networks it sees, the one it is joined to). A network request for a network in range is granted and its
-// SocketFactory opens real sockets; scans and connection changes are broadcast as Android does.
+// networks it sees, their passphrases, the one it is joined to). A network request for a network in range that takes
+// the passphrase given is granted and its SocketFactory opens real sockets; scans and connection changes are broadcast
+// as Android does.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -70,15 +71,16 @@ namespace Android.Net
         readonly List<NetworkCallback> callbacks = new List<NetworkCallback>();
 
         /// <summary>Asks for a network; Android's "connect to device" dialog is answered with the network asked for
-        /// when the phone sees it, else cancelled. The callback runs off the UI thread, as on Android.</summary>
+        /// when the phone sees it and the network takes the passphrase given, else cancelled. The callback runs off the UI thread, as on Android.</summary>
         public void RequestNetwork(NetworkRequest request, NetworkCallback networkCallback)
         {
             lock (callbacks)
                 callbacks.Add(networkCallback);
-            var ssid = (request.Specifier as Android.Net.Wifi.WifiNetworkSpecifier)?.Ssid;
+            var specifier = request.Specifier as Android.Net.Wifi.WifiNetworkSpecifier;
+            var ssid = specifier?.Ssid;
             Task.Run(() =>
             {
-                if (ssid != null && Phone.WifiEnabled && Phone.WifiNetworks.Contains(ssid))
+                if (ssid != null && Phone.WifiEnabled && Phone.WifiNetworks.Contains(ssid) && Android.Net.Wifi.WifiManager.Admits(ssid, specifier.Wpa2Passphrase))
                     networkCallback.OnAvailable(new Network());
                 else
                     networkCallback.OnUnavailable();
@@ -238,20 +240,24 @@ namespace Android.Net.Wifi
             return true;
         }
 
-        /// <summary>Joins a configured network when the phone sees it.</summary>
+        /// <summary>Joins a configured network when the phone sees it and the network takes its key.</summary>
         public bool EnableNetwork(int netId, bool attemptConnect)
         {
             var config = configured.FirstOrDefault(c => c.NetworkId == netId);
             if (config == null)
                 return false;
             var ssid = config.Ssid.Trim('"');
-            if (attemptConnect && Phone.WifiEnabled && Phone.WifiNetworks.Contains(ssid))
+            if (attemptConnect && Phone.WifiEnabled && Phone.WifiNetworks.Contains(ssid) && Admits(ssid, config.PreSharedKey?.Trim('"')))
             {
                 Phone.ConnectedSsid = ssid;
                 Changed(NetworkInfo.DetailedState.Connected);
             }
             return true;
         }
+
+        /// <summary>Whether the network takes the passphrase: a secured one only its own, an open one any.</summary>
+        internal static bool Admits(string ssid, string passphrase) =>
+            !Phone.WifiPassphrases.TryGetValue(ssid, out var held) || held() == passphrase;
 
         static void Changed(NetworkInfo.DetailedState state) => Headless.Loop.Post(_ =>
         {

@@ -75,6 +75,10 @@ namespace Android.StandIn
         /// <summary>SSIDs of the Wi-Fi networks the phone sees (a scan lists these).</summary>
         public static List<string> WifiNetworks { get; } = new List<string>();
 
+        /// <summary>The passphrase each secured network holds now, by SSID (a reader's access point: its live password);
+        /// a network not listed is open.</summary>
+        public static Dictionary<string, Func<string>> WifiPassphrases { get; } = new Dictionary<string, Func<string>>();
+
         /// <summary>The Wi-Fi network the phone is joined to (null: none); DhcpServer is its DHCP server's address.</summary>
         public static string ConnectedSsid { get; set; }
         public static string DhcpServer { get; set; }
@@ -106,6 +110,12 @@ namespace Android.StandIn
 
         /// <summary>The app's activities, the one in front last.</summary>
         public static List<Activity> Activities { get; } = new List<Activity>();
+
+        /// <summary>Crashes that ended the app's process ("the app keeps stopping"), not yet shown.</summary>
+        public static List<string> Crashes { get; } = new List<string>();
+
+        /// <summary>The app's process has ended by a crash: what the phone stand-in holds of it goes too.</summary>
+        public static event Action ProcessEnded;
 
         /// <summary>Services started and not stopped.</summary>
         public static Dictionary<Type, Service> Services { get; } = new Dictionary<Type, Service>();
@@ -224,7 +234,7 @@ namespace Android.StandIn
         /// delivers it with no filters (ACTION_TAG_DISCOVERED). False when no app takes it.</summary>
         public static bool TouchTag(Tag tag) => NfcAdapter.Dispatch(tag);
 
-        internal static void StartService(Intent intent)
+        internal static void StartService(Intent intent, bool foreground = false)
         {
             if (!Services.TryGetValue(intent.ComponentType, out var service))
             {
@@ -233,9 +243,26 @@ namespace Android.StandIn
                 service.OnCreate();
             }
             service.OnStartCommand(intent, StartCommandFlags.None, ++startIds);
+            // A service started with StartForegroundService that has not called StartForeground within Android's
+            // 10 s ends the app's process.
+            if (foreground && !service.IsForeground)
+                Xamarin.Forms.Platform.Android.Headless.Loop.StartTimer(TimeSpan.FromSeconds(10), () =>
+                {
+                    if (!service.IsForeground)
+                        Crash("ForegroundServiceDidNotStartInTimeException: Context.startForegroundService() did not then call Service.startForeground()");
+                    return false;
+                });
         }
 
         static int startIds;
+
+        /// <summary>Android ends the app's process for a fault it finds in the app (a crash): nothing of it runs on.</summary>
+        internal static void Crash(string error)
+        {
+            Reset();
+            Crashes.Add(error);
+            ProcessEnded?.Invoke();
+        }
 
         internal static bool StopService(Intent intent)
         {
