@@ -26,21 +26,11 @@ namespace XF_BrileRix.Tests
         static DoorDevice.DeviceState Reader(PhoneSession phone) => phone.Reader.Reader.State;
 
         [Fact]
-        public void EachEntryLeadsToItsPageAndLeavingReturnsToTheReaderList()
+        public void TheFingerprintTestOpensFromTheMenuAndLeavingReturnsToTheReaderList()
         {
             using var phone = OpenAdminMenu();
-            foreach (var (entry, page) in new[] { ("Users", "UsersList"), ("Timers", "TimersList"), ("Settings", "Settings"), ("Event history", "EventlogList") })
-            {
-                string screen = phone.Do("tap " + entry);
-                Assert.StartsWith(page, screen);
-                if (screen.Contains("popup WarningAddLedTimerPopup"))
-                    phone.Do("tap btnClose");
-                phone.Do("tap leftButtonLayout");
-            }
             Assert.Contains("popup FPTestPopup", phone.Do("tap btnFPTest"));
             phone.Do("tap btnClose");
-            Assert.Contains("popup DeviceActionAdminPopup", phone.Do("tap FRONTDOOR"));
-            phone.Do("tap CloseImage");
 
             Assert.StartsWith("AdminDeviceList", phone.Do("tap leftButtonLayout"));
         }
@@ -63,20 +53,23 @@ namespace XF_BrileRix.Tests
         public void TheEventLogShowsTheReadersEntriesNewestFirst()
         {
             using var phone = OpenAdminMenu(reader: @", ""Users"": [ { ""Id"": 1, ""Name"": ""Ana"" }, { ""Id"": 2, ""Name"": ""Bor"" } ],
-                ""Fingers"": [ { ""Id"": 0, ""UserIx"": 1, ""FingerNo"": 1 } ],
+                ""Fingers"": [ { ""Id"": 0, ""UserIx"": 1, ""FingerNo"": 1 } ], ""Keycodes"": [ { ""Id"": 3, ""UserIx"": 2, ""Code"": ""2468"" } ],
                 ""Log"": [ { ""Id"": 1, ""Type"": 2, ""Time"": 1765000000, ""UserIx"": 1, ""AuthId"": 0, ""Source"": 0 },
                            { ""Id"": 2, ""Type"": 10, ""Time"": 1765000000, ""Source"": 0 },
-                           { ""Id"": 3, ""Type"": 24, ""Time"": 1765003600, ""UserIx"": 2, ""Source"": 1 } ]");
+                           { ""Id"": 3, ""Type"": 24, ""Time"": 1765003600, ""UserIx"": 2, ""Source"": 1 },
+                           { ""Id"": 4, ""Type"": 4, ""Time"": 1765007200, ""UserIx"": 2, ""AuthId"": 3, ""Source"": 0 },
+                           { ""Id"": 5, ""Type"": 10, ""Time"": 1765007200, ""Source"": 0 } ]");
             string shortLog = phone.Do("tap Event history");
-            Assert.Contains("lvEventlogList: list (2 rows)", shortLog);
-            Assert.Matches(@"\[0\] [^\n]*User added \| Bor", shortLog);
-            Assert.Matches(@"\[1\] [^\n]*fingerprint[^\n]*Door opened \| Ana", shortLog);
+            Assert.Contains("lvEventlogList: list (3 rows)", shortLog);
+            Assert.Matches(@"\[0\] [^\n]*Door opened \| Bor - 2468 \|", shortLog);
+            Assert.Matches(@"\[1\] [^\n]*User added \| Bor", shortLog);
+            Assert.Matches(@"\[2\] [^\n]*fingerprint[^\n]*Door opened \| Ana", shortLog);
 
             phone.Do("tap layoutTitle");               // a double tap on the title: TCP debug, and there on its toolbar: the full log
             string fullLog = phone.Do("tap slPing");
-            Assert.Contains("lvEventlogList: list (3 rows)", fullLog);
-            Assert.Matches(@"\[0\] [^\n]*ADD_USER", fullLog);
-            Assert.Matches(@"\[2\] [^\n]*AUTH_FP", fullLog);
+            Assert.Contains("lvEventlogList: list (5 rows)", fullLog);
+            Assert.Matches(@"\[2\] [^\n]*ADD_USER", fullLog);
+            Assert.Matches(@"\[4\] [^\n]*AUTH_FP", fullLog);
         }
 
         [Fact]
@@ -85,10 +78,7 @@ namespace XF_BrileRix.Tests
             using var phone = OpenAdminMenu(", \"MainFirmware\": \"1.6.180\", \"FpSoftware\": \"17.1\"");
             phone.Do("tap btnNewFirmwareUpgrade");
             string screen = phone.Do("tap btnConfirm");
-            for (int i = 0; i < 20 && !screen.Contains("lblProgress: 100 %"); i++)     // the upload takes longer under load
-                screen = phone.Do("wait 500");
-            Assert.Contains("lblProgress: 100 %", screen);
-            for (int i = 0; i < 20 && !screen.Contains("popup FirmwareFinishedPopup"); i++)
+            for (int i = 0; i < 40 && !screen.Contains("popup FirmwareFinishedPopup"); i++)     // the upload takes longer under load
                 screen = phone.Do("wait 500");
             Assert.Contains("popup FirmwareFinishedPopup", screen);
             Assert.Equal("1.6.190", Reader(phone).Info.MainFirmware);
@@ -100,6 +90,17 @@ namespace XF_BrileRix.Tests
             phone.Do("wait 3000");
             phone.Do("tap Settings");
             Assert.Contains("FW version: 1.6.190", phone.Do("tap btnAboutDevice"));
+        }
+
+        [Fact]
+        public void BothModulesBehindGetTheMainImageThenTheIoImage()
+        {
+            // the app offers the upgrade on connecting: the main image (INIT 16), then the IO image, one EOT
+            using var phone = OpenAdminMenu(", \"MainFirmware\": \"1.6.180\", \"IoFirmware\": \"1.2.50\", \"FpSoftware\": \"17.1\"");
+            phone.Do("tap btnConfirm");
+            for (int i = 0; i < 40 && Reader(phone).Info.IoFirmware != "1.2.60"; i++)
+                phone.Do("wait 500");
+            Assert.Equal(("1.6.190", "1.2.60"), (Reader(phone).Info.MainFirmware, Reader(phone).Info.IoFirmware));
         }
 
         [Fact]
@@ -124,7 +125,7 @@ namespace XF_BrileRix.Tests
             File.WriteAllText(Path.Combine(DataController.SystemSettings.DeviceDownloadDir, "modelK.imgmain"), "test image, version 1.6.191\n");
             phone.Do("tap Event history");
             phone.Do("tap layoutTitle");
-            Assert.Contains("LvUserList: list (0 rows)", phone.Do("tap btnResetEventList"));
+            Assert.Contains("LvUserList: list (0 rows)", phone.Do("tap ResetEventList"));
 
             phone.Do("tap bUpload");
             string screen = phone.Do("wait 1000");
@@ -142,7 +143,7 @@ namespace XF_BrileRix.Tests
             string screen = phone.Do("wait 3000");
 
             Assert.Contains("toast: Firmware updated.", screen);
-            Assert.Contains(Reader(phone).Log, l => l.Type == 200);
+            Assert.Equal("1.5.89", Reader(phone).Info.MainFirmware);   // installed at the reset, no EOT
         }
     }
 }

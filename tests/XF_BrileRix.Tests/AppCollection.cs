@@ -33,6 +33,10 @@ namespace XF_BrileRix.Tests
             phone.Do("wait 3000");
         }
 
+        /// <summary>The reader holds this phone, as a paired phone is held: the id the app made of its Android ID.</summary>
+        public static void HoldThisPhone(DoorDevice.DeviceState reader) =>
+            reader.Phones.Add(new DoorDevice.PhoneRecord { Imei = DataController.cIMEI });
+
         /// <summary>The id the phone's Bluetooth gives a reader, from the reader's Bluetooth address.</summary>
         public static Guid BleId(string address) => new Guid(MD5.HashData(Encoding.UTF8.GetBytes("reader " + address)));
     }

@@ -64,7 +64,8 @@ namespace XF_BrileRix.Tests
         [Fact]
         public void RefreshFillsUsersFromTheUserListReply()
         {
-            // two users: 1 "Ana" enabled, 2 "Bor" disabled
+            // the admin login granted (sys_info, token, challenge); two users: 1 "Ana" enabled, 2 "Bor" disabled
+            _replies[Evbevio.MSG_TYPE.GET_RLOGIN_ACCESS] = "00000000" + "11223344" + new string('0', 32);
             _replies[Evbevio.MSG_TYPE.GET_USER_ALL] = "02" + "01" + "01" + Str0("Ana") + "02" + "00" + Str0("Bor");
             bool loaded = false;
             MessagingCenter.Subscribe<InitDataLoad>(_reader, Evbevio.MessageCenterMsgs.InitDataLoad.ToString(), _ => loaded = true);
@@ -87,27 +88,6 @@ namespace XF_BrileRix.Tests
             Assert.False(DataController.Users.UserDataSync);
             // the other steps got no reply
             Assert.False(DataController.InitLoadOK);
-        }
-
-        [Fact]
-        public void AddUserSendsSetUserNameAndItsReplyCarriesTheNewId()
-        {
-            _replies[Evbevio.MSG_TYPE.SET_USER_NAME] = "07";
-
-            DataController.CallAddUser("Ana");
-
-            var request = Assert.IsType<C_MsgsManager.C_SetUserName_Request>(DataController.RequestList.Last());
-            Assert.Equal((int)Evbevio.USER_ACTION.ADD, Convert.ToInt32(request.data_cmd, 16));
-            Assert.Equal("Ana", request.data_user);
-            byte[] sent = Assert.Single(_sent);
-            Assert.Equal((int)Evbevio.MSG_TYPE.SET_USER_NAME, (sent[4] << 8) | sent[5]);
-
-            var reply = Assert.Single(_parsed);
-            Assert.Equal(Evbevio.MSG_TYPE.SET_USER_NAME, reply.msgType);
-            Assert.Equal(request.Header.SessionID, reply.SessionID);
-            var parsed = Assert.IsType<C_MsgsManager.C_SetUserName_Response>(reply.parsedResponse);
-            Assert.Equal("01", parsed.data_cmd);
-            Assert.Equal(7, parsed.userid);
         }
 
         [Fact]

@@ -88,7 +88,7 @@ namespace XF_BrileRix.Tests
             phone.Do("tap btnFactoryReset");
             phone.Do("wait 3000");
             state = phone.Reader.Reader.State;
-            Assert.Equal(("", 0x82, 0, 1), (state.Mqtt.User, state.Mqtt.EncryptionF, state.Mqtt.UserStatus, state.Gateway.Ntp));
+            Assert.Equal(("", 0x80, 0, 1), (state.Mqtt.User, state.Mqtt.EncryptionF, state.Mqtt.UserStatus, state.Gateway.Ntp));
         }
 
         [Fact]
@@ -111,16 +111,12 @@ namespace XF_BrileRix.Tests
         [Fact]
         public void TheDoorOpensOverMqttWithTheAccountMadeAndTheEncryptionTheReaderWasGiven()
         {
-            using var phone = OpenMqttSettings();
-            phone.Do("tap btnAdvancedSettings");
-            phone.Do("type MqttEncryptionF 132");   // 0x84
-            phone.Do("tap btnSaveMqttSettings");
-            phone.Do("wait 3000");
-            foreach (var step in new[] { "back", "back", "back", "back", "wait 2000", "back", "alert yes", "bt off", "wait 2000", "row lvDoors 0" })
+            using var phone = Connect(out _);   // the reader's own encryption is 0x80; MQTT setup gives it the phone's 0x82
+            foreach (var step in new[] { "alert no", "tap CloseImage", "back", "wait 2000", "back", "bt off", "wait 2000", "row lvDoors 0" })
                 phone.Do(step);
             phone.Do("slide Slide to unlock 300");
             phone.Do("wait 3000");
-            Assert.Equal(0x84, phone.Reader.Reader.State.Mqtt.EncryptionF);
+            Assert.Equal(0x82, phone.Reader.Reader.State.Mqtt.EncryptionF);
             Assert.Contains(phone.Reader.Reader.State.Log, l => l.Type == 10);   // door opened
         }
 

@@ -22,6 +22,7 @@ namespace XF_BrileRix.Tests
             string dir = AppCollection.SeedPhone(Reader, "[{\"Name\":\"FRONTDOOR\",\"SSID\":\"iN00FRONTDOOR\",\"Password\":\"abcd1234\","
                 + "\"CommunicationType\":1,\"DoorOpenPermission\":true,\"DeviceUuid\":\"" + AppCollection.BleId("C0:FF:EE:00:00:01") + "\"" + fields + "}]");
             var phone = PhoneSession.Start(new PhoneOptions { NoBroker = true, ReaderState = Path.Combine(dir, "reader.json") });
+            AppCollection.HoldThisPhone(phone.Reader.Reader.State);
             phone.Do("location " + at);
             return phone;
         }
@@ -29,15 +30,13 @@ namespace XF_BrileRix.Tests
         const string GeofenceAtTheDoor = ",\"DoorOpenMode\":1,\"Latitude\":48.2,\"Longitude\":16.37";
 
         /// <summary>Standing at the door, the reader's settings page in admin mode: the door-open mode set to the
-        /// geofence. The first choice stores it with the phone's position; the picker's next round starts the service.</summary>
+        /// geofence, stored with the phone's position, and the location service started.</summary>
         static PhoneSession GeofenceSetAtTheDoor()
         {
             var phone = Start(Door);
             AppCollection.EnterAdminMode(phone);
             phone.Do("tap Settings");
             phone.Do("wait 1500");
-            phone.Do("pick pickerDoorOpenMode 1");
-            phone.Do("pick pickerDoorOpenMode 0");
             phone.Do("pick pickerDoorOpenMode 1");
             return phone;
         }
@@ -78,6 +77,9 @@ namespace XF_BrileRix.Tests
             using var phone = GeofenceSetAtTheDoor();
             phone.Do("location 48.2003 16.37");
             Assert.Contains("btnSetGeoLocation", phone.Do("wait 10000"));   // the service's next reading
+            phone.Do("back");
+            phone.Do("tap Settings");                                         // opened again: the door's position stays
+            Assert.Contains("\"Latitude\":48.2,\"Longitude\":16.37", Xamarin.Essentials.Preferences.Get("BrilerixDeviceList", ""));
             Assert.Contains("toast: Nova lokacija vrat je shranjena", phone.Do("tap btnSetGeoLocation"));
             Assert.Contains("map: map at 48.2003,16.37, circle 150 m around 48.2003,16.37", phone.Do("tap btnShowGeoLocation"));
         }
@@ -103,11 +105,16 @@ namespace XF_BrileRix.Tests
         public void AfterARestartTheBootReceiverStartsTheServiceThatOpensOnArrival()
         {
             using var phone = Start(Away, GeofenceAtTheDoor);
+            // the reader knows this phone (its id as the app resolved it) as Ana's phone 3
+            var held = phone.Reader.Reader.State.Phones.Single(p => p.Imei == DataController.cIMEI);
+            (held.Id, held.UserIx) = (3, 1);
             Assert.Contains("(the app is closed)", phone.Do("boot"));
             phone.Do("wait 1000");
             phone.Do("location " + Door);
-            phone.Do("wait 10000");
+            Assert.DoesNotContain("crash:", phone.Do("wait 10000"));   // the service went to the foreground in time
             Assert.Equal(1, Openings(phone));
+            var opened = phone.Reader.Reader.State.Log.Single(l => l.Type == 10);
+            Assert.Equal((1, 3), (opened.UserIx, opened.AuthId));     // the phone's id after the restart, no activity run
         }
     }
 }

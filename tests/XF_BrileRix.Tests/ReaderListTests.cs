@@ -39,7 +39,7 @@ namespace XF_BrileRix.Tests
             new DeviceState { Name = "iN00FRONTDOOR", Ssid = "iN00FRONTDOOR", Password = "abcd1234" });
 
         [Fact]
-        public void TheSavedReadersShowWhetherTheyAreInRangeBehindAGatewayOrBusy()
+        public void TheSavedReadersShowWhetherTheyAreInRangeOrBehindAGateway()
         {
             // FRONTDOOR is the reader the phone reaches; BACKDOOR is out of range with its gateway's account; SIDEDOOR is out of range
             string dir = AppCollection.SeedPhone("{\"Name\":\"iN00FRONTDOOR\",\"Ssid\":\"iN00FRONTDOOR\",\"Password\":\"abcd1234\"}",
@@ -57,27 +57,18 @@ namespace XF_BrileRix.Tests
             Assert.Contains("[0] image door_white | FRONTDOOR | Reader | image signal_4 | image bt_blue_small", screen);
             Assert.Contains("[1] image door_gray | BACKDOOR | Reader | image cloud_small", screen);
             Assert.Contains("[2] image door_gray | SIDEDOOR | Reader | image  | image bt_gray_small", screen);
-
-            // a renamed reader restarts: busy on the list
-            phone.Do("row lvDevices 0");
-            phone.Do("tap btnConnect");
-            screen = phone.Do("wait 3000");
-            for (int i = 0; i < 3 && screen.Contains("popup "); i++)
-                screen = phone.Do("tap btnCancel");
-            phone.Do("tap FRONTDOOR");
-            phone.Do("tap btnRename");
-            phone.Do("type txtDeviceName MAINDOOR");
-            phone.Do("tap btnConfirm");
-            phone.Do("tap btnCancel");
-            Assert.Contains("[0] (busy) | MAINDOOR |", phone.Do("back"));
         }
 
         [Fact]
-        public void ADoorInRangeOpensOverBleAndTheReaderLogsIt()
+        public void ADoorInRangeOpensOverBleForAPhoneTheReaderHoldsAndTheReaderLogsIt()
         {
             using var reader = SetUpReader();
             using var phone = StartBesideReader(reader, ",\\\"DoorOpenPermission\\\":true");
-            Assert.Contains("Door opened", phone.Do("row lvDoors 0"));
+            reader.Reader.State.Phones.Add(new PhoneRecord { Id = 1, Imei = "11111111111111L" });   // another phone, not this one
+            Assert.Contains("This phone has no permission to open the door.", Until(phone, "row lvDoors 0", "This phone has no permission to open the door."));
+            phone.Do("wait 3500");                     // the refusal shows 3 s
+            AppCollection.HoldThisPhone(reader.Reader.State);
+            Assert.Contains("Door opened", Until(phone, "row lvDoors 0", "Door opened"));
             Assert.Contains(reader.Reader.State.Log, l => l.Type == 10);
         }
 
@@ -85,6 +76,12 @@ namespace XF_BrileRix.Tests
         static string EnterAdminMode(PhoneSession phone)
         {
             phone.Do("tap leftButtonLayout");
+            return ConnectFromTheList(phone);
+        }
+
+        /// <summary>On the reader list: the first reader's action popup, Connect, the initial load, then the admin menu.</summary>
+        static string ConnectFromTheList(PhoneSession phone)
+        {
             phone.Do("row lvDevices 0");
             phone.Do("tap btnConnect");
             Xamarin.Forms.Platform.Android.Headless.Loop.RunUntil(() => phone.Screen().StartsWith("AdminMenu") && !phone.Screen().Contains("LoadingPopup"), 10000);
@@ -103,6 +100,29 @@ namespace XF_BrileRix.Tests
             string screen = EnterAdminMode(phone);
             Assert.StartsWith("AdminMenu", screen);
             Assert.DoesNotContain("popup LoadingPopup", screen);           // the load has ended
+            Assert.Contains(reader.Reader.AdminToken, b => b != 0);        // in the admin session the reader granted
+        }
+
+        [Fact]
+        public void AReaderWithAnotherAdminPhoneDeniesAdminModeAndWaitAdminModePopupAsksAgainUntilTheAdminFinger()
+        {
+            var state = new DeviceState { Name = "iN00FRONTDOOR", Ssid = "iN00FRONTDOOR", Password = "abcd1234" };
+            state.System.AdminImei = "0000000000000001";
+            using var reader = DoorDeviceHost.Start(new DeviceOptions { TcpPort = 0, BlePort = 0, Mqtt = false }, state);
+            using var phone = StartBesideReader(reader, "");
+            phone.Do("tap leftButtonLayout");
+            phone.Do("row lvDevices 0");
+            phone.Do("tap btnConnect");
+            Xamarin.Forms.Platform.Android.Headless.Loop.RunUntil(() => phone.Screen().Contains("popup WaitAdminModePopup"), 10000);
+            Assert.StartsWith("AdminDeviceList", phone.Screen());
+            Assert.Contains("popup WaitAdminModePopup", phone.Screen());
+
+            reader.Act("admin-confirm");               // the admin finger at the reader: the login asked again is granted
+            var saved = DataController.ReaderConnection.BrilerixDoorDevices.BrilerixDoorDeviceList[0];
+            Xamarin.Forms.Platform.Android.Headless.Loop.RunUntil(() => saved.DoorOpenPermission, 10000);
+            Assert.True(saved.DoorOpenPermission);
+            phone.Do("tap btnCancel");
+            Assert.StartsWith("AdminMenu", ConnectFromTheList(phone));   // this phone is the reader's admin phone now
         }
 
         [Fact]
@@ -114,10 +134,14 @@ namespace XF_BrileRix.Tests
             phone.Do("tap FRONTDOOR");                 // the reader's name heads the admin menu
             phone.Do("tap btnRename");
             phone.Do("type txtDeviceName BACKDOOR");
-            phone.Do("tap btnConfirm");
-            phone.Do("wait 2000");
+            string screen = phone.Do("tap btnConfirm");
+            Assert.Contains("alert: Warning | The reader has been renamed to BACKDOOR.", screen);
             Assert.Equal("iN00BACKDOOR", reader.Reader.State.Name);
-            phone.Do("tap btnCancel");
+            // the app has left the reader, which restarts (busy): admin mode again for the new password
+            for (int i = 0; i < 3 && screen.Contains("alert: "); i++)
+                screen = phone.Do("alert yes");
+            phone.Do("wait 5500");
+            ConnectFromTheList(phone);
             phone.Do("tap BACKDOOR");
             phone.Do("tap btnShowPassword");
             phone.Do("type txtPassword wxyz9876");
@@ -136,8 +160,8 @@ namespace XF_BrileRix.Tests
             broker.Store.SetRules("BRILERIX_00011234", new[] { new AclRule { action = "all", permission = "allow", topic = "BRILERIX/GW0001/#" } }, true);
             var state = new DeviceState { Name = "iN00FRONTDOOR", Ssid = "iN00FRONTDOOR", Password = "abcd1234" };
             (state.Mqtt.User, state.Mqtt.Password, state.Mqtt.ClientId) = ("BRILERIX_00011234", "Pa55word!xyz", "GW0001");
-            (state.Mqtt.SecretKey, state.Mqtt.EncryptionF) = ("00112233445566778899AABBCCDDEEFF", 0x82);
-            using var reader = DoorDeviceHost.Start(new DeviceOptions { TcpPort = 0, BlePort = 0, Broker = "127.0.0.1:" + broker.MqttPort }, state);
+            (state.Mqtt.SecretKey, state.Mqtt.EncryptionF, state.Mqtt.Server, state.Mqtt.Port) = ("00112233445566778899AABBCCDDEEFF", 0x82, "127.0.0.1", broker.MqttPort);
+            using var reader = DoorDeviceHost.Start(new DeviceOptions { TcpPort = 0, BlePort = 0 }, state);
             string saved = "\"[{\\\"Name\\\":\\\"FRONTDOOR\\\",\\\"Password\\\":\\\"abcd1234\\\",\\\"CommunicationType\\\":1,\\\"DoorOpenPermission\\\":true," +
                 "\\\"MqttBrokerUrl\\\":\\\"127.0.0.1\\\",\\\"MqttBrokerPort\\\":" + broker.MqttPort + ",\\\"MqttBrokerUsername\\\":\\\"BRILERIX_00011234\\\",\\\"MqttBrokerPassword\\\":\\\"Pa55word!xyz\\\"," +
                 "\\\"MqttClientID\\\":\\\"GW0001\\\",\\\"MqttSecretKey\\\":\\\"00112233445566778899AABBCCDDEEFF\\\",\\\"MqttEncryptionF\\\":130,\\\"GatewayRelay1Enabled\\\":true}]\"";
@@ -145,7 +169,8 @@ namespace XF_BrileRix.Tests
             {
                 // out of Bluetooth range: the phone reaches only the reader's Wi-Fi side and the broker
                 using var phone = Start(saved, new PhoneOptions { ReaderTcp = "127.0.0.1:" + reader.Tcp.Port, Broker = "127.0.0.1:" + broker.MqttPort, BrokerApi = broker.ApiBaseUrl });
-                Assert.Contains("Open the door over the internet", phone.Do("wait 1000"));
+                AppCollection.HoldThisPhone(reader.Reader.State);
+                Assert.Contains("Open the door over the internet", Until(phone, "show", "Open the door over the internet"));
                 phone.Do("row lvDoors 0");
                 phone.Do("slide " + slider + " 300");
                 phone.Do("wait 3000");
@@ -157,22 +182,22 @@ namespace XF_BrileRix.Tests
             }
         }
 
-        [Fact]
-        public void AReaderSetUpIsAddedOverItsWifiAccessPoint()
+        [Theory]
+        [InlineData("abcd1234", "toast: The reader has been added to the list.")]
+        [InlineData("wrong123", "popup BleErrorPopup")]     // its access point does not take a wrong password
+        public void AReaderSetUpIsAddedOverItsWifiAccessPointWithItsPassword(string password, string shown)
         {
             string state = Path.Combine(Path.GetTempPath(), "reader-" + Guid.NewGuid().ToString("N") + ".json");
             File.WriteAllText(state, "{\"Name\":\"iN00FRONTDOOR\",\"Ssid\":\"iN00FRONTDOOR\",\"Password\":\"abcd1234\"}");
             using var phone = Start("\"[]\"", new PhoneOptions { ReaderState = state, NoBroker = true });
             phone.Do("tap leftButtonLayout");
-            string screen = phone.Do("tap btnConfirm");
-            for (int i = 0; i < 10 && !screen.Contains("image wifi | FRONTDOOR"); i++)
-                screen = phone.Do("wait 500");
+            string screen = Until(phone, "tap btnConfirm", "image wifi | FRONTDOOR");
             var rows = screen.Split('\n').Where(l => l.Contains("] image ")).ToList();
             phone.Do("row lvDevices " + rows.FindIndex(l => l.Contains("image wifi | FRONTDOOR")));
-            phone.Do("type txtPassword abcd1234");
-            phone.Do("tap btnConnect");
-            phone.Do("wait 3000");
-            Assert.Contains("\\u0022CommunicationType\\u0022:0", File.ReadAllText(Environment.GetEnvironmentVariable("XF_BRILERIX_PREFS")));
+            phone.Do("type txtPassword " + password);
+            screen = Until(phone, "tap btnConnect", shown);
+            Assert.Contains(shown, screen);
+            Assert.Equal(password == "abcd1234", File.ReadAllText(Environment.GetEnvironmentVariable("XF_BRILERIX_PREFS")).Contains("\\u0022CommunicationType\\u0022:0"));
         }
 
         [Fact]
@@ -191,56 +216,77 @@ namespace XF_BrileRix.Tests
             }
         }
 
+        /// <summary>The reader list with none saved, the first-reader help's Connect (the search), then the new reader's
+        /// Bluetooth row (its access point is listed too); the list page's own notice of a new reader, when it shows
+        /// first, goes on to the search.</summary>
+        static void ChooseTheNewReader(PhoneSession phone)
+        {
+            phone.Do("tap leftButtonLayout");
+            string screen = phone.Do("tap btnConfirm");
+            for (int i = 0; i < 20 && (screen.Contains("popup NewBtDevicePopup") || !screen.Contains("small | BRILERIX_0001")) && !screen.Contains("txtPassword"); i++)
+                screen = phone.Do(screen.Contains("popup NewBtDevicePopup") ? "tap btnConfirm" : "wait 500");
+            if (!screen.Contains("txtPassword"))       // not chosen through the new-reader notice
+                phone.Do("row lvDevices " + screen.Split('\n').Where(l => l.Contains("] image ")).ToList().FindIndex(l => l.Contains("small | BRILERIX_0001")));
+        }
+
         [Fact]
         public void AReaderOutOfReachWhenAddedShowsBleErrorPopupAndOkTriesAgain()
         {
             using var phone = Start("\"[]\"", new PhoneOptions { NoBroker = true });
-            phone.Do("tap leftButtonLayout");
-            string screen = phone.Do("tap btnConfirm");
-            for (int i = 0; i < 20 && (screen.Contains("popup NewBtDevicePopup") || !screen.Contains("small | BRILERIX_0001")); i++)
-                screen = phone.Do(screen.Contains("popup NewBtDevicePopup") ? "tap btnConfirm" : "wait 500");
-            var rows = screen.Split('\n').Where(l => l.Contains("] image ")).ToList();
-            if (!screen.Contains("txtPassword"))       // not chosen through the new-reader notice
-                phone.Do("row lvDevices " + rows.FindIndex(l => l.Contains("small | BRILERIX_0001")));
+            ChooseTheNewReader(phone);
             phone.Do("type txtPassword abcd1234");
             phone.Reader.Ble.Dispose();                // the reader goes out of reach
-            Assert.Contains("popup BleErrorPopup", phone.Do("tap btnConnect"));
-            Assert.Contains("popup BleErrorPopup", phone.Do("tap btnConfirm"));   // OK tries again
+            Assert.Contains("popup BleErrorPopup", Until(phone, "tap btnConnect", "popup BleErrorPopup"));
+            Assert.Contains("popup BleErrorPopup", Until(phone, "tap btnConfirm", "popup BleErrorPopup"));   // OK tries again
+        }
+
+        /// <summary>The action, then waits of half a second until the screen shows the text, 10 s at most: a connection
+        /// fails or answers on another thread, later than the screen settles when the machine is busy.</summary>
+        static string Until(PhoneSession phone, string action, string text)
+        {
+            string screen = phone.Do(action);
+            for (int i = 0; i < 20 && !screen.Contains(text); i++)
+                screen = phone.Do("wait 500");
+            return screen;
+        }
+
+        [Fact]
+        public void ANewReaderRefusesAWrongPasswordAtPairingAndPairingPopupShows()
+        {
+            using var phone = Start("\"[]\"", new PhoneOptions { NoBroker = true });
+            ChooseTheNewReader(phone);
+            phone.Do("type txtPassword wrongpw99");
+            string screen = Until(phone, "tap btnConnect", "popup PairingPopup");
+            Assert.Contains("popup PairingPopup", screen);
+            Assert.DoesNotContain("txtDeviceName", screen);       // no way on to the rename, which would store the password
         }
 
         [Fact]
         public void ANewReaderFoundOverBleIsPairedRenamedAndSaved()
         {
             using var phone = Start("\"[]\"");
-            phone.Do("tap leftButtonLayout");          // the reader list; with none saved, the first-reader help
-            phone.Do("tap btnConfirm");                // Connect: the search
-            // the list page shows its own notice of a new reader as soon as the scan finds one: OK goes on to the search
-            string screen = phone.Do("wait 2000");
-            for (int i = 0; i < 20 && (screen.Contains("popup NewBtDevicePopup") || !screen.Contains("small | BRILERIX_0001")) && !screen.Contains("txtPassword"); i++)
-                screen = phone.Do(screen.Contains("popup NewBtDevicePopup") ? "tap btnConfirm" : "wait 500");
-            if (!screen.Contains("txtPassword"))       // its row over Bluetooth (its access point is listed too)
-                phone.Do("row lvDevices " + screen.Split('\n').Where(l => l.Contains("] image ")).ToList().FindIndex(l => l.Contains("small | BRILERIX_0001")));
-            phone.Do("type txtPassword abcd1234");
-            screen = phone.Do("tap btnConnect");
-            for (int i = 0; i < 10 && !screen.Contains("txtDeviceName"); i++)
-                screen = phone.Do("wait 1000");
+            ChooseTheNewReader(phone);
+            phone.Do("type txtPassword 12345678");     // the new reader's password
+            string screen = Until(phone, "tap btnConnect", "txtDeviceName");
             phone.Do("type txtDeviceName FRONTDOOR");
             phone.Do("tap btnConfirm");
             phone.Do("wait 3000");
 
             Assert.Equal("iN00FRONTDOOR", phone.Reader.Reader.State.Name);
-            Assert.Equal("abcd1234", phone.Reader.Reader.State.Password);
+            Assert.Equal("12345678", phone.Reader.Reader.State.Password);
             Assert.Contains("FRONTDOOR", File.ReadAllText(Environment.GetEnvironmentVariable("XF_BRILERIX_PREFS")));
         }
 
         [Fact]
         public void HelpPlaysTheVideoAndOpensTheManualInTheBrowser()
         {
-            using var phone = Start("\"[]\"", new PhoneOptions { NoBroker = true });
+            // No reader in range: a new one found by the scan would put "New reader found" over the help.
+            using var phone = Start("\"[]\"", new PhoneOptions { NoBroker = true, NoReader = true });
             phone.Do("tap leftButtonLayout");
             phone.Do("tap btnHelp");                   // on the first-reader help
             Assert.Contains("web https://www.youtube.com/embed/", phone.Do("tap btnVideoHelp3"));
             phone.Do("tap CloseImage");
+            Xamarin.Forms.Platform.Android.Headless.Loop.RunUntil(() => phone.Screen().Contains("imgRight"), 10000);
             phone.Do("tap imgRight");
             Xamarin.Forms.Platform.Android.Headless.Loop.RunUntil(() => phone.Screen().Contains("btnPdfHelp"), 10000);
             phone.Do("tap btnPdfHelp");

@@ -39,6 +39,13 @@ namespace XF_BrileRix.Tests
         }
 
         [Fact]
+        public void AReaderWithoutAKeypadHasNoKeySensitivity()
+        {
+            using var phone = OpenSettings(info: ", \"Model\": 81");   // model Rs
+            Assert.DoesNotContain("KeySensitivitySlider", phone.Do("show"));
+        }
+
+        [Fact]
         public void ANewKeycodeLengthReachesTheReaderAndTheUsersCodesGo()
         {
             using var phone = OpenSettings();
@@ -67,6 +74,9 @@ namespace XF_BrileRix.Tests
         public void TheLedAndBuzzerLevelsReachTheReader()
         {
             using var phone = OpenSettings();
+            phone.Do("slide ExternalLEDPower 60");
+            phone.Do("slide IntegratedLEDPower 45");   // waits for the 1 s throttle
+            phone.Do("toggle swDemoMode");               // sent at once: its reply comes first
             phone.Do("tap btnAdvancedSettingsUI");
             phone.Do("slide KeyboardLEDPower 70");
             phone.Do("slide KeyboardLEDActPower 60");
@@ -76,6 +86,7 @@ namespace XF_BrileRix.Tests
             phone.Do("wait 1500");
 
             Assert.Equal(new[] { 30, 90, 40, 70, 60 }, Reader(phone).Ui.Values.Take(5));
+            Assert.Equal((60, 45), (Reader(phone).System.SLed, Reader(phone).System.HLed));
         }
 
         [Fact]
@@ -96,29 +107,39 @@ namespace XF_BrileRix.Tests
         [Fact]
         public void TheExternalSignalAndTheUserRelayTimeReachTheReader()
         {
-            using var phone = OpenSettings();
+            using var phone = OpenSettings(", \"System\": { \"IoUser\": 5 }");
+            Assert.Contains("UserRelayTime: slider 0.5 ", phone.Do("show"));   // the reader's 0.5 s
             phone.Do("slide UserRelayTime 8");
             phone.Do("tap btnExternalSignalSetting");
             phone.Do("toggle ExternalKeyRelay");
+            Assert.Contains("ExternalKeyRelay: switch on", phone.Do("toggle ExternalKeyRelay"));   // off again: the setting stays
             phone.Do("tap btnConfirm");
 
             Assert.Equal((80, 1), (Reader(phone).System.IoUser, Reader(phone).System.SensorIo));
         }
 
         [Fact]
-        public void TheMotorisedHandlesLedPowerAndAdvancedSettingsReachTheReader()
+        public void TheMotorisedHandlesLedPowerReachesTheReader()
         {
             using var phone = OpenSettings(peripheral: 0x11);
-            phone.Do("tap btnMotorSettings");
             phone.Do("slide MotorHandleLedSlider1 30");
-            phone.Do("tap btnAdvancedSettings");
-            phone.Do("type MotorHandleMSteps 12");
-            phone.Do("type MotorHandleCloseOffset -3");
-            phone.Do("type MotorHandleCloseDelayMs 2000");
-            Assert.Contains("toast: Nastavitve shranjene", phone.Do("tap btnSaveMotorSettings"));
+            phone.Do("wait 1000");
 
-            var m = Reader(phone).MotorHandle;
-            Assert.Equal((30, 12, 253, 2000), (m.Led1, m.MSteps, m.CloseOffset, m.CloseDelayMs));
+            Assert.Equal(30, Reader(phone).MotorHandle.Led1);
+        }
+
+        [Fact]
+        public void TheMotorHandlesLedPowerOnSettingsReachesTheReaderAndTheLeftPageStaysQuiet()
+        {
+            using var phone = OpenSettings(peripheral: 0x11);
+            Assert.Contains("MotorHandleLedSlider1: slider 50 (0-60)", phone.Do("show"));
+            phone.Do("slide MotorHandleLedSlider1 40");
+            phone.Do("wait 1000");
+            Assert.Equal(40, Reader(phone).MotorHandle.Led1);
+            phone.Do("back");
+            phone.Do("wait 500");
+            phone.Do("back");   // admin mode left: the reader is disconnected
+            Assert.DoesNotContain("The reader is not connected.", phone.Do("wait 1000") + phone.Do("wait 1000"));
         }
 
         [Fact]

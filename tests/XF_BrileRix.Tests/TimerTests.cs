@@ -88,7 +88,8 @@ namespace XF_BrileRix.Tests
             Assert.Equal((1, 1), (code.Timerx, code.TimerxEn));
         }
 
-        // Opening the list made the automatic LED timer and gave the reader the phone's position for the sun times.
+        // Opening the list made the automatic LED timer, gave the reader the phone's position and read back the sun times
+        // of that position (the reader's earlier one is Ljubljana's).
         [Fact]
         public void TheLedTimerIsMadeWithThePhonesPosition()
         {
@@ -96,6 +97,7 @@ namespace XF_BrileRix.Tests
 
             Assert.Contains(Reader(phone).Timers, t => t.Name == "LED");
             Assert.Equal((48200000, 16370000), (Reader(phone).Geo.Latitude, Reader(phone).Geo.Longitude));
+            Assert.Equal(48.2M, DataController.SystemSettings.TimerGeoData.Latitude);
         }
 
         [Fact]

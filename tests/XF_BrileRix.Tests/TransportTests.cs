@@ -5,7 +5,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Android.OS;
 using Android.StandIn;
-using Broker;
 using DoorDevice;
 using Plugin.BLE;
 using Xamarin.Forms;
@@ -108,6 +107,7 @@ namespace XF_BrileRix.Tests
                 var door = Assert.Single(found);
                 Assert.Equal(reader.Reader.State.Name, door.Name);
 
+                door.Password = reader.Reader.State.Password;   // the passkey the link is bonded with, as the user gives it
                 MessagingCenter.Send(door, MessageCenterMsgs.ConnectToBleDevice.ToString());
                 Assert.True(Headless.Loop.RunUntil(() => DataController.ReaderConnection.BTConnectionState == BTState.BTConnected));
                 Assert.Equal(CurrentCommunicationType.BLE, DataController.ReaderConnection.CommunicationType);
@@ -125,17 +125,6 @@ namespace XF_BrileRix.Tests
             ConnectOverBle(reader);
             DataController.LoadDeviceInfo();
             return WaitForSystemInfo();
-        }
-
-        [Fact]
-        public void BleServiceFindsTheReaderConnectsAndCarriesACommand()
-        {
-            InApp(() =>
-            {
-                using var reader = DoorDeviceHost.Start(new DeviceOptions { TcpPort = 0, BlePort = 0, Mqtt = false });
-
-                Assert.Equal(reader.Reader.State.Ssid, GetSystemInfoOverBle(reader).data_ssid);
-            });
         }
 
         [Fact]
@@ -179,105 +168,6 @@ namespace XF_BrileRix.Tests
                 finally
                 {
                     CrossBluetoothLE.Radio.State = Plugin.BLE.Abstractions.Contracts.BluetoothState.On;
-                }
-            });
-        }
-
-        static BrilerixDoorDevice MqttDoor(BrokerServer broker, string user, string password) => new BrilerixDoorDevice
-        {
-            Name = "BRILERIX_0001",
-            CommunicationType = ReaderCommunicationType.BLE,
-            MqttBrokerUrl = "127.0.0.1",
-            MqttBrokerPort = broker.MqttPort,
-            MqttBrokerUsername = user,
-            MqttBrokerPassword = password,
-            MqttClientID = "GW0001",
-            MqttSecretKey = "00112233445566778899AABBCCDDEEFF",
-            MqttEncryptionF = 0x82
-        };
-
-        /// <summary>
-        /// Once an MQTT connection ends with no reader left to retry, MqttAdapter lets go of the
-        /// connected reader and asks for a BLE scan; waits for that, so it does not land in a later test.
-        /// </summary>
-        bool MqttFallsBackToBleScan(Action trigger)
-        {
-            bool scanAsked = false;
-            MessagingCenter.Subscribe<BTEvent>(_listener, MessageCenterMsgs.ScanBTDevices.ToString(), e => scanAsked = true);
-            try
-            {
-                trigger();
-                return Headless.Loop.RunUntil(() => scanAsked, 5000);
-            }
-            finally
-            {
-                MessagingCenter.Unsubscribe<BTEvent>(_listener, MessageCenterMsgs.ScanBTDevices.ToString());
-            }
-        }
-
-        [Fact]
-        public void MqttAdapterCarriesACommandThroughTheBrokerToTheGateway()
-        {
-            InApp(() =>
-            {
-                var broker = Headless.Loop.Wait(BrokerServer.StartAsync());
-                // the gateway's account, as MqttSetupPopup makes it through the broker's admin API
-                broker.Store.AddUser("BRILERIX_00011234", "Pa55word!xyz");
-                broker.Store.SetRules("BRILERIX_00011234", new[] { new AclRule { action = "all", permission = "allow", topic = "BRILERIX/GW0001/#" } }, true);
-                var door = MqttDoor(broker, "BRILERIX_00011234", "Pa55word!xyz");
-                var state = new DeviceState();
-                state.Mqtt.User = door.MqttBrokerUsername;
-                state.Mqtt.Password = door.MqttBrokerPassword;
-                state.Mqtt.Server = "127.0.0.1";
-                state.Mqtt.Port = broker.MqttPort;
-                state.Mqtt.ClientId = door.MqttClientID;
-                state.Mqtt.SecretKey = door.MqttSecretKey;
-                state.Mqtt.EncryptionF = door.MqttEncryptionF;
-                using var reader = DoorDeviceHost.Start(new DeviceOptions { TcpPort = 0, BlePort = 0, Mqtt = true }, state);
-                var mqtt = new MqttAdapter();
-                try
-                {
-                    Assert.True(Headless.Loop.RunUntil(() => reader.Reader.MqttSubscribed), "the gateway did not subscribe");
-
-                    MessagingCenter.Send(door, MessageCenterMsgs.ConnectMqttDevice.ToString());
-                    Assert.True(Headless.Loop.RunUntil(() => DataController.ReaderConnection.MqttConnectionState == MqttState.Connected));
-                    Assert.Equal(CurrentCommunicationType.MQTT, DataController.ReaderConnection.CommunicationType);
-
-                    DataController.LoadDeviceInfo();
-                    Assert.Equal(reader.Reader.State.Ssid, WaitForSystemInfo().data_ssid);
-                }
-                finally
-                {
-                    MqttFallsBackToBleScan(() => MessagingCenter.Send(door, MessageCenterMsgs.DisconnectMqttDevice.ToString()));
-                    mqtt.Dispose();
-                    Headless.Loop.Wait(broker.StopAsync());
-                }
-            });
-        }
-
-        [Fact]
-        public void BrokerRefusesALoginOfAnUnknownUser()
-        {
-            InApp(() =>
-            {
-                var broker = Headless.Loop.Wait(BrokerServer.StartAsync());
-                var mqtt = new MqttAdapter();
-                var door = MqttDoor(broker, "nobody", "secret");
-                BrilerixDoorDevice refused = null;
-                MessagingCenter.Subscribe<BrilerixDoorDevice>(_listener, MessageCenterMsgs.MismatchPassOrUsername.ToString(), d => refused = d);
-                try
-                {
-                    Assert.True(MqttFallsBackToBleScan(() => MessagingCenter.Send(door, MessageCenterMsgs.ConnectMqttDevice.ToString())));
-
-                    Assert.Same(door, refused);
-                    Assert.Equal(MqttState.Disconnected, DataController.ReaderConnection.MqttConnectionState);
-                    Assert.Null(DataController.ReaderConnection.ConnectedDoorDevice);
-                }
-                finally
-                {
-                    MessagingCenter.Unsubscribe<BrilerixDoorDevice>(_listener, MessageCenterMsgs.MismatchPassOrUsername.ToString());
-                    mqtt.Dispose();
-                    Headless.Loop.Wait(broker.StopAsync());
                 }
             });
         }

@@ -11,13 +11,13 @@ namespace XF_BrileRix.Tests
     [Collection("App")]
     public class UserTests
     {
-        // A set-up reader FRONTDOOR with current firmware and NFC (no gateway); Ana (id 1) with her left pinky (finger 6) and
-        // keypad code 1234, Bor (id 2);
+        // A set-up reader FRONTDOOR with current firmware and NFC (no gateway); Ana (id 1) with her left pinky (finger 6, the
+        // admin's) and keypad code 1234, Bor (id 2);
         // a finger and a keypad code of no user; one timer for users.
         const string Seed = @"{ ""Name"": ""FRONTDOOR"", ""Info"": { ""MainFirmware"": ""1.6.190"", ""IoFirmware"": ""1.2.60"", ""Peripheral"": 1 },
             ""System"": { ""KeyLength"": 4 },
             ""Users"": [ { ""Id"": 1, ""Name"": ""Ana"" }, { ""Id"": 2, ""Name"": ""Bor"" } ],
-            ""Fingers"": [ { ""Id"": 5, ""UserIx"": 255, ""FingerNo"": 0 }, { ""Id"": 6, ""UserIx"": 1, ""FingerNo"": 1 } ],
+            ""Fingers"": [ { ""Id"": 5, ""UserIx"": 255, ""FingerNo"": 0 }, { ""Id"": 6, ""UserIx"": 1, ""FingerNo"": 1, ""Role"": 1 } ],
             ""Keycodes"": [ { ""Id"": 2, ""UserIx"": 1, ""Code"": ""1234"" }, { ""Id"": 3, ""UserIx"": 255, ""Code"": ""5555"" } ],
             ""Timers"": [ { ""Id"": 1, ""Name"": ""Office"", ""TStart"": 28800, ""TEnd"": 61200, ""MDay"": 31, ""Io"": 0 } ] }";
 
@@ -82,8 +82,6 @@ namespace XF_BrileRix.Tests
         {
             using var phone = OpenUsers();
             phone.Do("row LvUserList 0");
-            // The reader never marks a finger admin (no reply carries it): the test marks Ana's as such a reply would.
-            XF_BrileRix.DataController.Users.GetById(1).FingerList.Single().FingerprintList.Single().Admin = true;
             Assert.Contains("alert: Warning | The administrator user cannot be deleted.", phone.Do("tap Remove"));
             phone.Do("alert yes");
             Assert.Contains(Reader(phone).Users, u => u.Id == 1);
@@ -104,7 +102,7 @@ namespace XF_BrileRix.Tests
             phone.Do("row LvUserList 0");
             phone.Do("tap FingerSection");
             phone.Do("tap btnFinger02");
-            Assert.Contains("Place the finger on the sensor once more.", phone.Do("reader finger 77"));
+            Assert.Contains("Lift the finger and place it on the sensor again.", phone.Do("reader finger 77"));
             Assert.Contains("The fingerprint has been saved.", phone.Do("reader finger 77"));
             Assert.Contains(Reader(phone).Fingers, f => f.Id == 77 && f.UserIx == 1 && f.FingerNo == 2);
 
@@ -133,6 +131,22 @@ namespace XF_BrileRix.Tests
             phone.Do("tap Remove");
             phone.Do("alert yes");
             Assert.DoesNotContain(Reader(phone).Keycodes, k => k.Code == "4321");
+        }
+
+        [Fact]
+        public void TypeAKeypadCodeOnThePhone()
+        {
+            using var phone = OpenUsers();
+            phone.Do("row LvUserList 1");
+            phone.Do("tap Add keypad code");
+            phone.Do("type txtKeycode 123");
+            Assert.Contains("lblHelp: Keypad code length: 4", phone.Do("tap btnConfirm"));
+            phone.Do("type txtKeycode 7177");
+            Assert.Contains("lblHelp: The code has too many repeated digits.", phone.Do("tap btnConfirm"));
+            phone.Do("type txtKeycode 7178");
+            Assert.Contains("The keypad code has been saved.", phone.Do("tap btnConfirm"));
+            Assert.Contains("Code 7178", phone.Do("tap btnClose"));
+            Assert.Contains(Reader(phone).Keycodes, k => k.Code == "7178" && k.UserIx == 2 && k.Io == 1);
         }
 
         [Fact]
