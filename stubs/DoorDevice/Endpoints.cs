@@ -166,7 +166,8 @@ namespace DoorDevice
     /// after a line feed;
     /// 0x01 client to reader: one write to the write characteristic (dropped until the link is bonded);
     /// 0x02 reader to client: one notification (at most MTU - 3 bytes);
-    /// 0x03 client to reader: MTU request u16, answered with 0x03 and the MTU in force;
+    /// 0x03 client to reader: MTU request u16, answered with 0x03 and the MTU in force, the smaller of
+    /// the request and the reader's own (--mtu);
     /// 0x04 client to reader: bonding with the UTF-8 passkey, answered with 0x04 and 1 (bonded: the passkey is the
     /// reader's password) or 0 (refused).
     /// </summary>
@@ -239,11 +240,10 @@ namespace DoorDevice
                     await stream.ReadExactlyAsync(payload, _cts.Token);
                     if (head[0] == Mtu)
                     {
-                        int asked = Math.Clamp(Frame.U16(payload, 0), 23, 517);
+                        mtu = Math.Min(Math.Clamp(Frame.U16(payload, 0), 23, 517), _mtu);
                         var m = new byte[2];
-                        Frame.PutU16(m, 0, asked);
+                        Frame.PutU16(m, 0, mtu);
                         link.Send(Record(Mtu, m, 0, 2));
-                        mtu = asked;
                         continue;
                     }
                     if (head[0] == Bond)

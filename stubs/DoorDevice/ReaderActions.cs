@@ -158,7 +158,7 @@ namespace DoorDevice
         /// <summary>
         /// GET_RLOGIN_ACCESS: pairing (LEARN_NEW_DEVICE) is DENIED unless the reader is in pairing
         /// mode (`learn`, the admin finger with nothing pending, or NFC enrolment). ADMINISTRATION is
-        /// granted to the reader's admin phone (any phone while it has none), the phone id in the
+        /// granted to the reader's admin phone (any phone while it has none, which becomes it), the phone id in the
         /// request's two id words as the admin IMEI field holds it; the reply carries the session's
         /// token (a new session is bound to this link). Another phone is DENIED, and the reader asks
         /// for the admin finger, which makes that phone its admin phone. Every reply carries a fresh
@@ -190,6 +190,7 @@ namespace DoorDevice
             {
                 token = AdminToken = RandomNumberGenerator.GetBytes(4);
                 _sessionLink = _requestLink;
+                if (State.System.AdminImei.All(c => c == '0')) State.System.AdminImei = phone;
             }
             _challenge = RandomNumberGenerator.GetBytes(16);
             w.U32(sysInfo).Bytes(token, 4).Bytes(_challenge);

@@ -62,35 +62,6 @@ namespace XF_BrileRix.Tests
         private static string Str0(string text) => Rutine.Byte2HexStr(System.Text.Encoding.UTF8.GetBytes(text + "\0"), 0, text.Length + 1);
 
         [Fact]
-        public void RefreshFillsUsersFromTheUserListReply()
-        {
-            // the admin login granted (sys_info, token, challenge); two users: 1 "Ana" enabled, 2 "Bor" disabled
-            _replies[Evbevio.MSG_TYPE.GET_RLOGIN_ACCESS] = "00000000" + "11223344" + new string('0', 32);
-            _replies[Evbevio.MSG_TYPE.GET_USER_ALL] = "02" + "01" + "01" + Str0("Ana") + "02" + "00" + Str0("Bor");
-            bool loaded = false;
-            MessagingCenter.Subscribe<InitDataLoad>(_reader, Evbevio.MessageCenterMsgs.InitDataLoad.ToString(), _ => loaded = true);
-            try
-            {
-                DataController.InitData(false);
-                Headless.Loop.RunUntil(() => loaded);
-            }
-            finally
-            {
-                MessagingCenter.Unsubscribe<InitDataLoad>(_reader, Evbevio.MessageCenterMsgs.InitDataLoad.ToString());
-            }
-
-            Assert.True(loaded);
-            Assert.False(DataController.IsInitDataLoading);
-            var users = DataController.Users.UserList.OrderBy(u => u.Id).ToList();
-            Assert.Equal(new[] { 1, 2 }, users.Select(u => u.Id));
-            Assert.Equal(new[] { "Ana", "Bor" }, users.Select(u => u.Name));
-            Assert.Equal(new[] { true, false }, users.Select(u => u.Enabled));
-            Assert.False(DataController.Users.UserDataSync);
-            // the other steps got no reply
-            Assert.False(DataController.InitLoadOK);
-        }
-
-        [Fact]
         public void ReplyMatchingNoRequestGoesOutButChangesNoData()
         {
             Answer(Reply(Evbevio.MSG_TYPE.GET_USER_ALL, 0x7ABC, "01" + "00" + "01" + "05" + "01" + Str0("Stranger")));

@@ -200,15 +200,19 @@ namespace XF_BrileRix.Tests
             Assert.Equal(password == "abcd1234", File.ReadAllText(Environment.GetEnvironmentVariable("XF_BRILERIX_PREFS")).Contains("\\u0022CommunicationType\\u0022:0"));
         }
 
-        [Fact]
-        public void WithWifiOffAddingAReaderShowsNoWifiPopup()
+        [Theory]
+        [InlineData("\"[]\"", "tap btnConfirm")]   // adding: the first-reader help's Connect
+        [InlineData("\"[{\\\"Name\\\":\\\"GARAGE\\\",\\\"Password\\\":\\\"gara9999\\\",\\\"CommunicationType\\\":0}]\"", "row lvDevices 0", "tap btnConnect")]   // Connect on a saved Wi-Fi reader
+        public void WithWifiOffAddingOrConnectingAReaderShowsNoWifiPopup(string saved, params string[] taps)
         {
-            using var phone = Start("\"[]\"", new PhoneOptions { NoBroker = true });
+            using var phone = Start(saved, new PhoneOptions { NoBroker = true });
             Android.StandIn.Phone.WifiEnabled = false;
             try
             {
                 phone.Do("tap leftButtonLayout");
-                Assert.Contains("popup NoWifiPopup", phone.Do("tap btnConfirm"));
+                foreach (string tap in taps)
+                    phone.Do(tap);
+                Assert.Contains("popup NoWifiPopup", phone.Do("wait 1000"));
             }
             finally
             {

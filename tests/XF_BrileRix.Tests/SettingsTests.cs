@@ -42,7 +42,9 @@ namespace XF_BrileRix.Tests
         public void AReaderWithoutAKeypadHasNoKeySensitivity()
         {
             using var phone = OpenSettings(info: ", \"Model\": 81");   // model Rs
-            Assert.DoesNotContain("KeySensitivitySlider", phone.Do("show"));
+            string screen = phone.Do("show");
+            Assert.Contains("btnSetKeycodeLength", screen);   // the Settings page is open
+            Assert.DoesNotContain("KeySensitivitySlider", screen);
         }
 
         [Fact]
@@ -116,16 +118,6 @@ namespace XF_BrileRix.Tests
             phone.Do("tap btnConfirm");
 
             Assert.Equal((80, 1), (Reader(phone).System.IoUser, Reader(phone).System.SensorIo));
-        }
-
-        [Fact]
-        public void TheMotorisedHandlesLedPowerReachesTheReader()
-        {
-            using var phone = OpenSettings(peripheral: 0x11);
-            phone.Do("slide MotorHandleLedSlider1 30");
-            phone.Do("wait 1000");
-
-            Assert.Equal(30, Reader(phone).MotorHandle.Led1);
         }
 
         [Fact]

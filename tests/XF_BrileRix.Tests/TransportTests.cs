@@ -132,8 +132,8 @@ namespace XF_BrileRix.Tests
         {
             InApp(() =>
             {
-                using var reader = DoorDeviceHost.Start(new DeviceOptions { TcpPort = 0, BlePort = 0, Mqtt = false });
-                DataController.ReaderConnection.MtuSize = 20; // the smallest ATT MTU: 20-byte writes and notifications
+                // the smallest ATT MTU: 20-byte writes and notifications
+                using var reader = DoorDeviceHost.Start(new DeviceOptions { TcpPort = 0, BlePort = 0, Mqtt = false, Mtu = 23 });
                 try
                 {
                     var reply = GetSystemInfoOverBle(reader);
@@ -144,7 +144,7 @@ namespace XF_BrileRix.Tests
                 }
                 finally
                 {
-                    DataController.ReaderConnection.MtuSize = 244;
+                    DataController.ReaderConnection.MtuSize = 244;   // the next connections ask the app's first MTU again
                 }
             });
         }

@@ -52,12 +52,8 @@ namespace XF_BrileRix.Views
                 if (DataController.SystemSettings.AdminSessionIsNotActive)
                 {
                     // the reader denied administration: the reader list waits for it (WaitAdminModePopup) on this link
-                    Device.BeginInvokeOnMainThread(async () =>
-                    {
-                        if (PopupNavigation.Instance.PopupStack.Count > 0)
-                            await PopupNavigation.Instance.PopAllAsync();
-                        await Navigation.PopAsync();
-                    });
+                    Rutine.CloseAllPopups();
+                    Device.BeginInvokeOnMainThread(() => { Navigation.PopAsync(); });
                     return;
                 }
                 if (!DataController.ReaderConnection.ConnectedDoorDevice.IsFactorySSID() && !_inFirmwareUpdate && !DataController.SystemSettings.FirmwareVersionChecked && !DataController.ReaderConnection.CommunicationTypeMqtt)

@@ -278,7 +278,7 @@ namespace XF_BrileRix.Views
             // Wifi
             if (device.CommunicationType == ReaderCommunicationType.Wifi)
             {
-                this.CheckWifiAvailable();
+                if (!this.CheckWifiAvailable()) return;
             }
 
             // Ble

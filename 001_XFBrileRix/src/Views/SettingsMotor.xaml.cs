@@ -68,7 +68,6 @@ namespace XF_BrileRix.Views
         {
             base.OnDisappearing();
             MessagingCenter.Unsubscribe<EvbevioProtokolMsgResponse>(this, Evbevio.MessageCenterMsgs.ResponsePacketParsed.ToString());
-            Dispose();
         }
 
         public void Dispose()
