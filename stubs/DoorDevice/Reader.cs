@@ -70,6 +70,10 @@ namespace DoorDevice
                 State.Mqtt.SecretKey = Convert.ToHexString(RandomNumberGenerator.GetBytes(16));
             if (string.IsNullOrEmpty(State.Mqtt.ClientId))
                 State.Mqtt.ClientId = Convert.ToHexString(RandomNumberGenerator.GetBytes(6));
+            // a state file that gives no finger a role: a finger its log says was added as the admin's (ADD_ADMIN) is the admin's
+            if (State.Fingers.All(x => x.Role == 0))
+                foreach (var fp in State.Fingers.Where(x => State.Log.Any(l => l.Type == 23 && l.AuthId == x.Id)))
+                    fp.Role = 1;
             _seed = State.Copy();
             _timer = new Timer(_ => { lock (_lock) CheckTimeout(); }, null, 1000, 1000);
         }
