@@ -201,18 +201,22 @@ namespace XF_BrileRix.Tests
         }
 
         [Theory]
-        [InlineData("\"[]\"", "tap btnConfirm")]   // adding: the first-reader help's Connect
-        [InlineData("\"[{\\\"Name\\\":\\\"GARAGE\\\",\\\"Password\\\":\\\"gara9999\\\",\\\"CommunicationType\\\":0}]\"", "row lvDevices 0", "tap btnConnect")]   // Connect on a saved Wi-Fi reader
-        public void WithWifiOffAddingOrConnectingAReaderShowsNoWifiPopup(string saved, params string[] taps)
+        [InlineData("\"[]\"", "btnConfirm", "tap btnConfirm")]   // adding: the first-reader help's Connect
+        [InlineData("\"[{\\\"Name\\\":\\\"GARAGE\\\",\\\"Password\\\":\\\"gara9999\\\",\\\"CommunicationType\\\":0}]\"", "lvDevices: list (1 rows)", "row lvDevices 0", "btnConnect", "tap btnConnect")]   // Connect on a saved Wi-Fi reader
+        public void WithWifiOffAddingOrConnectingAReaderShowsNoWifiPopup(string saved, params string[] shownThenDone)
         {
-            using var phone = Start(saved, new PhoneOptions { NoBroker = true });
+            // no reader in Bluetooth range: a new one found by the scan would show its own popup instead
+            using var phone = Start(saved, new PhoneOptions { NoBroker = true, NoReader = true });
             Android.StandIn.Phone.WifiEnabled = false;
             try
             {
                 phone.Do("tap leftButtonLayout");
-                foreach (string tap in taps)
-                    phone.Do(tap);
-                Assert.Contains("popup NoWifiPopup", phone.Do("wait 1000"));
+                for (int i = 0; i < shownThenDone.Length; i += 2)
+                {
+                    Until(phone, "show", shownThenDone[i]);   // the view shows, then the tap
+                    phone.Do(shownThenDone[i + 1]);
+                }
+                Assert.Contains("popup NoWifiPopup", Until(phone, "show", "popup NoWifiPopup"));
             }
             finally
             {
