@@ -711,7 +711,7 @@ namespace XF_BrileRix
         {
             // Only the device-list subscription is removed. The other BLE handlers are dropped in
             // UnsubscribeToBLEManager.
-            MessagingCenter.Unsubscribe<BTEvent, ThreadSafeBindableCollection<BrilerixDoorDevice>>(this, Evbevio.MessageCenterMsgs.BTDevicesList.ToString());
+            MessagingCenter.Unsubscribe<BTEvent, List<BrilerixDoorDevice>>(this, Evbevio.MessageCenterMsgs.BTDevicesList.ToString());
         }
 
         /// <summary>
@@ -833,7 +833,7 @@ namespace XF_BrileRix
             try
             {
                 var filename = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "LocationStorage.txt");
-                File.AppendAllText(filename, $"GEOFENCE in : Lat={e.Latitude}, Long={e.Longitude}, Cas: {e.Timestamp.ToString("dd.MM.yyyy hh:mm:ss")} {Environment.NewLine}");
+                File.AppendAllText(filename, $"GEOFENCE in : Lat={e.Latitude}, Long={e.Longitude}, Cas: {e.Timestamp.ToString("dd.MM.yyyy HH:mm:ss")} {Environment.NewLine}");
 
                 MessagingCenter.Send(this, "refresh");
             }
@@ -852,7 +852,7 @@ namespace XF_BrileRix
             try
             {
                 var filename = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "LocationStorage.txt");
-                File.AppendAllText(filename, $"GEOFENCE out : Lat={e.Latitude}, Long={e.Longitude}, Cas: {e.Timestamp.ToString("dd.MM.yyyy hh:mm:ss")} {Environment.NewLine}");
+                File.AppendAllText(filename, $"GEOFENCE out : Lat={e.Latitude}, Long={e.Longitude}, Cas: {e.Timestamp.ToString("dd.MM.yyyy HH:mm:ss")} {Environment.NewLine}");
 
                 MessagingCenter.Send(this, "refresh");
             }
