@@ -17,10 +17,10 @@ namespace App10.Common
         private double B;
         private double C;
         /// <summary>
-        /// x and cov start at 0, so the first outputs are pulled toward 0.
+        /// x and cov are unset until the first measurement, which then becomes the first estimate.
         /// </summary>
-        private double x;
-        private double cov;
+        private double x = double.NaN;
+        private double cov = double.NaN;
 
         public KalmanFilter(double r, double q, double a, double b, double c)
         {
@@ -49,11 +49,17 @@ namespace App10.Common
         }
 
         /// <summary>
-        /// Example with R=1, Q=1 and default A, B, C: measuring -60 first gives predictX=0,
-        /// predictCov=1, gain=0.5, x=-30, cov=0.5.
+        /// Example with R=1, Q=1 and default A, B, C: measuring -60 first gives x=-60, cov=1.
         /// </summary>
         public double applyFilter(double measurement, double u)
         {
+            if (double.IsNaN(x))
+            {
+                x = (1 / C) * measurement;
+                cov = (1 / C) * Q * (1 / C);
+                return x;
+            }
+
             //  perform prediction
             double predictX = predictValue(u);
             double predictCov = getUncertainty();
