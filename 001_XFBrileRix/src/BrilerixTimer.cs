@@ -436,7 +436,7 @@ namespace XF_BrileRix
             C_Timer c_timer = new C_Timer
             {
                 DATA_TSTART = Rutine.Int2HexStr(CalculateDateTimeNumber(from), 4),
-                DATA_TEND = Rutine.Int2HexStr(CalculateDateTimeNumber(to), 4)
+                DATA_TEND = Rutine.Int2HexStr((int)to.Subtract(new DateTime(from.Year, 1, 1, 0, 0, 0)).TotalSeconds, 4)
             };
 
             int fDay = CalculateWeekDays(days);
