@@ -27,7 +27,8 @@ namespace XF_BrileRix.Common {
       }
     }
     public void Reset() {
-      _alpha = 00;
+      _average = 0;
+      _initialized = false;
     }
 
     public void Add(double newValue) {
