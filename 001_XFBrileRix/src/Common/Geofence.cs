@@ -264,14 +264,14 @@ namespace XF_BrileRix.Common {
     /// </summary>
     private async Task CheckHomeLocationAsync(int ponovitev) {
       // Takes the home point from the first reader whose open mode isn't manual, and only a
-      // positive latitude counts as set. Otherwise it reloads the local reader list and calls
+      // non-zero latitude counts as set. Otherwise it reloads the local reader list and calls
       // itself again after 3 s, for ponovitev 0 through 9, so there are at most ten retries and
       // about 30 s in total. When no such reader exists, the list is reloaded once if empty, with
       // no retry, and HomeLocation keeps its previous value.
       try {
         using (var cDevice = DataController.ReaderConnection.BrilerixDoorDevices.BrilerixDoorDeviceList.FirstOrDefault(d => d.DoorOpenMode != DoorOpenType.Manual)) {
           if (cDevice != null) {
-            if (cDevice.Latitude > 0) {
+            if (cDevice.Latitude != 0) {
               HomeLocation = new Location(cDevice.Latitude, cDevice.Longitude);
             } else {
               HomeLocation = null;
@@ -354,7 +354,7 @@ namespace XF_BrileRix.Common {
               IsInsideGeofence = IsInsideGeofence,
               Distance = DistanceToHomeLocation,
               Speed = speedKMH,
-              Accuracy = DataController.CurrentLocation.Accuracy.Value,
+              Accuracy = DataController.CurrentLocation.Accuracy ?? 0,
               Error = ""
             }, MC.GeofenceStatus.ToString());
             // The interval is reconsidered only for readings that were sent.
