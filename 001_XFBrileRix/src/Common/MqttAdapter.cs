@@ -267,6 +267,7 @@ namespace XF_BrileRix.Common
                             }
                         });
 
+                        _connectRetryCounter = 0;
                         DataController.ReaderConnection.ConnectedDoorDevice = _doorDevice;
                         DataController.ReaderConnection.MqttConnectionState = MqttState.Connected;
                         DataController.ReaderConnection.CommunicationType = CurrentCommunicationType.MQTT;
@@ -295,6 +296,7 @@ namespace XF_BrileRix.Common
                             var applicationMessage = new MqttApplicationMessageBuilder().WithTopic(transmitTopic).WithPayload(jsonMsg).WithQualityOfServiceLevel(MqttQualityOfServiceLevel.AtMostOnce).WithRetainFlag(false).Build();
                             await mqttClient.PublishAsync(applicationMessage, _MqttConnectionCancellation);
                         });
+                        _connectRetryCounter = 0;
                         DataController.ReaderConnection.MqttConnectionState = MqttState.Connected;
                         DataController.ReaderConnection.CommunicationType = CurrentCommunicationType.MQTT;
                         MessagingCenter.Send(new MqttEvent { State = MqttState.Connected }, MessageCenterMsgs.MqttEvent.ToString());
@@ -305,8 +307,9 @@ namespace XF_BrileRix.Common
 
                 try
                 {
-                    await mqttClient.ConnectAsync(mqttClientOptions, _MqttConnectionCancellation);
-                    while (!cancel)
+                    var connectionToken = _MqttConnectionCancellation;
+                    await mqttClient.ConnectAsync(mqttClientOptions, connectionToken);
+                    while (!cancel && !connectionToken.IsCancellationRequested)
                     {
                         await Task.Delay(5000);
                     }
@@ -356,6 +359,7 @@ namespace XF_BrileRix.Common
             }
             else if (_bridge)
             {
+                _bridge = false;
                 DataController.StartSubscription();
             }
             else
@@ -444,6 +448,8 @@ namespace XF_BrileRix.Common
         {
             MessagingCenter.Unsubscribe<BrilerixDoorDevice>(this, MessageCenterMsgs.ConnectMqttDevice.ToString());
             MessagingCenter.Unsubscribe<BrilerixDoorDevice>(this, MessageCenterMsgs.StartBleMqttBridge.ToString());
+            MessagingCenter.Unsubscribe<BrilerixDoorDevice>(this, MessageCenterMsgs.MuteMqttCommunication.ToString());
+            MessagingCenter.Unsubscribe<BrilerixDoorDevice>(this, MessageCenterMsgs.UnmuteMqttCommunication.ToString());
             MessagingCenter.Unsubscribe<BrilerixDoorDevice>(subscriber, MessageCenterMsgs.DisconnectMqttDevice.ToString());
             MessagingCenter.Unsubscribe<EvbevioProtokolMsg>(subscriber, MessageCenterMsgs.PacketRequest.ToString());
             if (_bridge)
