@@ -239,6 +239,8 @@ namespace XF_BrileRix.Common
                     }
                 }
             }
+            block = EncryptBloc(block);
+            Array.Copy(block, 0, dSalida, dSalida.Length - 16, block.Length);
             Array.Copy(dSalida, 0, block, 0, 16);
             return block;
         }
