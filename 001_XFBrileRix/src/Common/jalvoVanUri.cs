@@ -21,6 +21,8 @@ namespace XF_BrileRix.Common
                 {
                     prefiks = "";
                     payload = "";
+                    this.IsValidiSmartUri = false;
+                    this.PairNewDevice = false;
 
                     string RawUri;
                     if (value[0] == 0x13)
