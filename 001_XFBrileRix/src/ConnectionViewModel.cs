@@ -94,6 +94,7 @@ namespace XF_BrileRix
 
                 _connectedDoorDevice = value;
                 OnPropertyChanged("ConnectedDoorDevice");
+                OnPropertyChanged(nameof(BTDevice));
 
                 if (value == null)
                 {
@@ -220,6 +221,7 @@ namespace XF_BrileRix
             {
                 _dataSync = value;
                 OnPropertyChanged("DataSync");
+                OnPropertyChanged(nameof(ConnectionReadyAndNoDataSync));
                 OnPropertyChanged(nameof(BluetoothPairedDoorReaders));
                 OnPropertyChanged(nameof(OpenPermissionBleDoorReaders));
                 OnPropertyChanged(nameof(ShowNfcActivateButtonIOS));
