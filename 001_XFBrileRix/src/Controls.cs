@@ -37,12 +37,17 @@ namespace XF_BrileRix
             }
             else
             {
+                bool append = index == this.Count;
                 MainThread.BeginInvokeOnMainThread(() =>
                 {
                     lock (_lockObj)
                     {
                         try
                         {
+                            if (append)
+                            {
+                                index = this.Count;
+                            }
                             if (index <= this.Count)
                             {
                                 base.InsertItem(index, item);
@@ -153,13 +158,15 @@ namespace XF_BrileRix
             }
             else
             {
+                T removed = this[index];
                 MainThread.BeginInvokeOnMainThread(() =>
                 {
                     lock (_lockObj)
                     {
                         try
                         {
-                            if (this.Count > 0 && index < this.Count)
+                            index = this.IndexOf(removed);
+                            if (this.Count > 0 && index >= 0 && index < this.Count)
                             {
                                 base.RemoveItem(index);
                             }
