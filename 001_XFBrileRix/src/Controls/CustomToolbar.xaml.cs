@@ -179,6 +179,9 @@ namespace XF_BrileRix.Controls
                         imgRight.IsVisible = true;
                         backButtonImage.IsVisible = true;
                         backButtonImage.IsEnabled = true;
+                        leftButtonLayout.IsVisible = true;
+                        progressWaiting.IsVisible = false;
+                        progressWaiting.IsRunning = false;
                        
                     });
                 }
