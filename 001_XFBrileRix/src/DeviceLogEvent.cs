@@ -414,7 +414,7 @@ namespace XF_BrileRix
 						return "door_open_white";
 
 					case LOG_EVENT_TYPE_UI.DB_CORRUPTED_FACTORY_RESET:
-						return "menu_settings+";
+						return "menu_settings";
 
 					case LOG_EVENT_TYPE_UI.BT_ENABLED:
 						return "bt_blue_small";
