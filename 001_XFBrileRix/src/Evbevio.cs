@@ -263,7 +263,7 @@ namespace XF_BrileRix
             USER_NOT_EXIST = 0x0001,
             WRONG_IO = 0x0002,
             WRONG_ACTIVE = 0x0004,
-            WRONG_TIMERX = 0x0012,
+            WRONG_TIMERX = 0x0008,
             WRONG_TIMERXEN = 0x0010,
 
             PHONE_NOT_EXIST = 0x8000,
