@@ -17,7 +17,7 @@ namespace XF_BrileRix
         {
             get
             {
-                return FingerprintList.FirstOrDefault().Id;
+                return FingerprintList.FirstOrDefault()?.Id ?? default(int);
 
             }
         }
@@ -67,7 +67,7 @@ namespace XF_BrileRix
 
             if (newId < 0)
             {
-                maxId = FingerprintList.Select(fp => fp.Id).Concat(new[] { maxId }).Max();
+                maxId = FingerprintList.Any() ? FingerprintList.Max(fp => fp.Id) + 1 : maxId;
             }
             else
             {
