@@ -714,8 +714,9 @@ namespace XF_BrileRix
                             return;
                     }
                 }
-                // A non-blank IMEI whose last character is not a known type leaves IconSource
-                // unchanged, so the previous icon stays.
+                // A non-blank IMEI whose last character is not a known type gets the generic
+                // nfc_gray icon.
+                IconSource = "nfc_gray";
                 return;
             }
 
