@@ -65,8 +65,9 @@ namespace Lorvinor.EvbevioLocationTester.ViewModels
                     // empty log readable afterwards.
                     System.IO.File.AppendAllText(filePath, "test" + Environment.NewLine);
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    Logs = "Napaka " + ex.Message;
                 }
             },
                 () =>
@@ -120,10 +121,10 @@ namespace Lorvinor.EvbevioLocationTester.ViewModels
                     }
                     else
                     {
-                        // The "when in use" status is read again here; if it is still not Granted
+                        // The "when in use" permission is requested here; if it is still not Granted
                         // the user goes to settings, otherwise the "always" check runs as in the
                         // first branch.
-                        var whenInUseRequestStatus = await Permissions.CheckStatusAsync<Permissions.LocationWhenInUse>();
+                        var whenInUseRequestStatus = await Permissions.RequestAsync<Permissions.LocationWhenInUse>();
                         if (whenInUseRequestStatus != PermissionStatus.Granted)
                         {
                             await Application.Current.MainPage.DisplayAlert("Info", "Location always must be granted", "Ok");
@@ -220,9 +221,9 @@ namespace Lorvinor.EvbevioLocationTester.ViewModels
             }
             catch (Exception)
             {
-                // On a read failure this sets Logs and returns an empty string, which callers then
+                // On a read failure this returns the error text, which callers then
                 // assign to Logs.
-                Logs = "Napaka pri branju.";
+                return Task<string>.FromResult("Napaka pri branju.");
             }
             return Task<string>.FromResult("");
         }
