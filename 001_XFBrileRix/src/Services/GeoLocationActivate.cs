@@ -29,6 +29,7 @@ namespace XF_BrileRix.Services
             }
             catch (Exception ex)
             {                
+                System.Diagnostics.Debug.WriteLine(ex);
             }
         }
 
@@ -42,9 +43,9 @@ namespace XF_BrileRix.Services
             try
             {
 
-                if (await Xamarin.Essentials.Permissions.CheckStatusAsync<Xamarin.Essentials.Permissions.LocationWhenInUse>() == Xamarin.Essentials.PermissionStatus.Granted)
+                if (await Xamarin.Essentials.Permissions.RequestAsync<Xamarin.Essentials.Permissions.LocationWhenInUse>() == Xamarin.Essentials.PermissionStatus.Granted)
                 {                    
-                    if (await Xamarin.Essentials.Permissions.CheckStatusAsync<Permissions.LocationAlways>() == PermissionStatus.Granted)
+                    if (await Xamarin.Essentials.Permissions.RequestAsync<Permissions.LocationAlways>() == PermissionStatus.Granted)
                     {
                         await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Info", "Location always granted, all ok", "Ok");
                     }
