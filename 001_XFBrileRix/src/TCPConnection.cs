@@ -54,7 +54,9 @@ namespace XF_BrileRix
                 IPEndPoint remoteEP = IPEndPoint.Parse(Environment.GetEnvironmentVariable("BRILERIX_READER_ADDRESS") ?? "192.168.5.1:55555");
                 IPAddress ipAddress = remoteEP.Address;
                 // Create a TCP/IP socket.  
+                socket?.Close();
                 socket = new Socket(ipAddress.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
+                ConnectDone.Reset();
                 socket.BeginConnect(remoteEP, ConnectCallback, socket);
 
                 if (ConnectDone.WaitOne(timeoutms))
@@ -72,7 +74,7 @@ namespace XF_BrileRix
 
         public void StopSocket()
         {
-            if (socket != null)
+            if (socket != null && socket.Connected)
             {
                 Thread.Sleep(500);
                 socket.BeginDisconnect(false, DisconnectCallback, socket);
@@ -92,6 +94,7 @@ namespace XF_BrileRix
             {
                 Crashes.TrackError(ex);
             }
+            client.Close();
             disConnectDone.Set();
         }
 
@@ -103,10 +106,11 @@ namespace XF_BrileRix
 
                 if (client == null) return;
 
+                client.EndConnect(ar);
+
                 if (client.Connected)
                 {
                     connectingInProgress = false;
-                    client.EndConnect(ar);
                     ConnectDone.Set();
 
                     DataController.ReaderConnection.WifiConnectionState = WifiState.WifiConnected;
@@ -121,6 +125,9 @@ namespace XF_BrileRix
             catch (Exception ex)
             {
 				Crashes.TrackError(ex);
+                if (ar.AsyncState != socket) return;
+                connectingInProgress = false;
+                ConnectDone.Set();
             }
         }
 
@@ -178,12 +185,12 @@ namespace XF_BrileRix
                         rcrvBytes.Add(state.buffer[i]);
                     }
 
-					client.BeginReceive(state.buffer, 0, 1024, 0, ReceiveCallback, state);
-
 					var protokollMessage = new EvbevioProtokolMsg();
 
                     protokollMessage.Response = rcrvBytes.ToArray();
                     rcrvBytes.Clear();
+
+					client.BeginReceive(state.buffer, 0, 1024, 0, ReceiveCallback, state);
                     ReceiveDone.Set();
                     
                     MessagingCenter.Send(protokollMessage, MessageCenterMsgs.PacketResponse.ToString());
@@ -204,6 +211,10 @@ namespace XF_BrileRix
             }
             catch (SocketException E)
             {
+                if (E.ErrorCode != 10050)
+                {
+                    Crashes.TrackError(E);
+                }
                 if (E.ErrorCode == 10050)
                 {
                     DataController.ReaderConnection.WifiConnectionState = WifiState.WifiNetworkSubsystemIsDown;
@@ -224,6 +235,8 @@ namespace XF_BrileRix
         {
             // Begin sending the data to the remote device.
             if (client.Connected == false) return;
+            SendDone.Reset();
+            ReceiveDone.Reset();
 
             client.BeginSend(data, 0, data.Length, 0, SendCallback, client);
 
