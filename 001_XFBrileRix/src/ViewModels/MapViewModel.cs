@@ -33,7 +33,7 @@ namespace XF_BrileRix.ViewModels
                 // The location is stored as "latitude;longitude" and read back by splitting on ';'
                 // and converting each half. A missing key falls back to the built-in pair, and the
                 // radius falls back to 50.
-                string locString = Preferences.Get("HomeLocation", $"{45.9373474121094};{15.0845388975135}");
+                string locString = Preferences.Get("HomeLocation", $"{45.64113215321959};{14.868340649202029}");
                 double radius = Preferences.Get("Radius", 50d);
                 string[] locList = locString.Split(';');
                 FenceRadius = radius;
