@@ -399,14 +399,17 @@ namespace XF_BrileRix.Views
                         _newBTControlUnitDialog.BTDevice.Password = _newBTControlUnitDialog.WifiDevice.Password;
                         DataController.ReaderConnection.BrilerixDoorDevices.SaveDoorDeviceListLocal();
                         DisplayAlert(XF_BrileRix.Resources.StringResources.DialogWarningTitle, String.Format(XF_BrileRix.Resources.StringResources.NewBTControlUnitChangedSuccess, _newBTControlUnitDialog.BTDevice.Name), XF_BrileRix.Resources.StringResources.DialogButtonOKText);
-                        _newBTControlUnitDialog = null;
                         _newBTControlUnitDialogClosed = false;
 
                     }
+                    _newBTControlUnitDialog = null;
                 });
             }
 
-            _newBleDeviceDialog = null;
+            else
+            {
+                _newBTControlUnitDialog = null;
+            }
         }
 
         private async Task ShareDeviceDebugInfo()
@@ -434,7 +437,7 @@ namespace XF_BrileRix.Views
                 }
             }
 
-            File.WriteAllText(file, jsonLastDevicesSaved);
+            File.WriteAllText(file, events + jsonLastDevicesSaved);
 
             await Share.RequestAsync(new ShareFileRequest
             {
