@@ -108,7 +108,7 @@ namespace XF_BrileRix.Views
                     {
                         Device.BeginInvokeOnMainThread(() =>
                         {
-                            DataController.ReaderConnection.ConnectedDoorDevice.SetBusy(13000);
+                            DataController.ReaderConnection.ConnectedDoorDevice?.SetBusy(13000);
                         });
                         Navigation.PopAsync();
 
@@ -116,7 +116,7 @@ namespace XF_BrileRix.Views
 
                     DisplayAlert(StringResources.DialogWarningTitle,
                         string.Format(StringResources.DeviceRenamedSuccess,
-                            DataController.ReaderConnection.ConnectedDoorDevice.Name), StringResources.DialogButtonOKText);
+                            DataController.ReaderConnection.ConnectedDoorDevice?.Name), StringResources.DialogButtonOKText);
                 });
             }
         }
@@ -419,10 +419,9 @@ namespace XF_BrileRix.Views
                 {
                     System.Threading.Thread.Sleep(1000);
 
-                    Dispose();
-
                     Device.BeginInvokeOnMainThread(() =>
                     {
+                        Dispose();
                         Navigation.PopAsync();
                         Rutine.CloseAllPopups();
                     });
