@@ -103,7 +103,7 @@ namespace XF_BrileRix.Views
                 }
 
                 bool previousVal = _authItem.Enabled;
-                _authItem.Enabled = true;
+                _authItem.Enabled = _authItem.MainDoorRelay || _authItem.UserRelay || _authItem.GatewayRelay1 || _authItem.GatewayRelay2;
 
                 if (_authItem.Enabled != previousVal)
                 {
