@@ -174,6 +174,10 @@ namespace XF_BrileRix.Views
                 DataController.ReaderConnection.BrilerixDoorDevices.BrilerixDoorDeviceList.Remove(device);
                 DataController.ReaderConnection.BrilerixDoorDevices.SaveDoorDeviceListLocal();
             }
+            else
+            {
+                return;
+            }
 
             Device.BeginInvokeOnMainThread(() =>
             {
@@ -201,7 +205,6 @@ namespace XF_BrileRix.Views
             btnConfirm.IsEnabled = false;
 
             var device = (BrilerixDoorDevice)this.BindingContext;
-            _renamingInProcess = true;
 
             if (!Rutine.ValidateUsernameLength(this.txtDeviceName.Text))
             {
@@ -226,6 +229,7 @@ namespace XF_BrileRix.Views
                 return;
             }
 
+            _renamingInProcess = true;
             NewDeviceName = this.txtDeviceName.Text.ToUpper();
             DataController.sendMessages_SaveSystemSettingsRename(BrilerixDoorDevice.FormatName(NewDeviceName), device.Password, Rutine.EncyptIMEI4BT(Convert.ToInt64(DataController.cIMEI.Replace("L", "0"))), device.CommunicationType == ReaderCommunicationType.BLE);
             //update name
