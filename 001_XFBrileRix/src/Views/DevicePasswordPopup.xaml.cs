@@ -16,6 +16,7 @@ namespace XF_BrileRix.Views
     {
         private BrilerixDoorDevice _selectedDevice;
         private bool _isProgress;
+        private string _previousPassword;
 
         public DevicePasswordPopup(BrilerixDoorDevice device)
         {
@@ -53,6 +54,7 @@ namespace XF_BrileRix.Views
                             {
                                 case DATA_CMD.UNKNOWN:
                                     Rutine.LongToast(StringResources.DevicePasswordChangedErrorToast);
+                                    RestoreAfterFailure();
                                     break;
 
                                 case DATA_CMD.CONFIRMED:
@@ -71,6 +73,7 @@ namespace XF_BrileRix.Views
 
                                 case DATA_CMD.REJECT:
                                     Rutine.LongToast(StringResources.DevicePasswordChangedErrorToast);
+                                    RestoreAfterFailure();
                                     break;
                             }
                             break;
@@ -94,6 +97,21 @@ namespace XF_BrileRix.Views
 
         private void OnSave(object sender, System.EventArgs e)
         {
+        }
+
+        private void RestoreAfterFailure()
+        {
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                _selectedDevice.Password = _previousPassword;
+                progressBar.IsVisible = false;
+                lblStatus.IsVisible = false;
+                txtPassword.IsVisible = true;
+                txtPassword.IsEnabled = true;
+                btnConfirm.IsVisible = true;
+                btnConfirm.IsEnabled = true;
+                _isProgress = false;
+            });
         }
 
         private void OnCloseButtonTapped(object sender, EventArgs e)
@@ -159,6 +177,7 @@ namespace XF_BrileRix.Views
                 txtPassword.IsVisible = false;
                 _isProgress = true;
 
+                _previousPassword = _selectedDevice.Password;
                 _selectedDevice.Password = txtPassword.Text;
                 _selectedDevice.SetBusy(13000);
 
