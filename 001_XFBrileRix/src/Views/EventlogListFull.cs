@@ -38,6 +38,8 @@ namespace XF_BrileRix.Views
                         lines.Skip(startIndex).ToList().ForEach(line =>
                         {
                             var lns = line.Split(';');
+                            if (lns.Length < 7)
+                                return;
                             var lge = new DeviceLogEvent
                             {
                                 Created = !string.IsNullOrWhiteSpace(lns[1]) ? Convert.ToDateTime(lns[1]) : default(DateTime),
