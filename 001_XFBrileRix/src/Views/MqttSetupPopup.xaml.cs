@@ -218,7 +218,8 @@ namespace XF_BrileRix.Views
             else
             {
                 result = await _brokerApi.CreateNewUserAsync(newUser);
-                result = await _brokerApi.SetupUserAclPermissionsAsync(newUser, _selectedDevice.MqttClientID);
+                if (result == MQTT_BROKER_RESPONSE_CODE.SAVE_SUCCESS)
+                    result = await _brokerApi.SetupUserAclPermissionsAsync(newUser, _selectedDevice.MqttClientID);
             }
 
             if (result == MQTT_BROKER_RESPONSE_CODE.SAVE_SUCCESS)
