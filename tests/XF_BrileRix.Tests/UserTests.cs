@@ -22,9 +22,9 @@ namespace XF_BrileRix.Tests
             ""Timers"": [ { ""Id"": 1, ""Name"": ""Office"", ""TStart"": 28800, ""TEnd"": 61200, ""MDay"": 31, ""Io"": 0 } ] }";
 
         /// <summary>The app started against the seeded reader, connected through the saved reader, on the users page.</summary>
-        static PhoneSession OpenUsers()
+        static PhoneSession OpenUsers(string reader = Seed, string saved = "")
         {
-            string dir = AppCollection.SeedPhone(Seed, "[{\"Name\":\"FRONTDOOR\",\"SSID\":\"iN00FRONTDOOR\",\"Password\":\"12345678\",\"CommunicationType\":1}]");
+            string dir = AppCollection.SeedPhone(reader, "[{\"Name\":\"FRONTDOOR\",\"SSID\":\"iN00FRONTDOOR\",\"Password\":\"12345678\",\"CommunicationType\":1" + saved + "}]");
             var phone = PhoneSession.Start(new PhoneOptions { NoBroker = true, ReaderState = Path.Combine(dir, "reader.json") });
             AppCollection.EnterAdminMode(phone);
             phone.Do("tap Users");
@@ -200,6 +200,20 @@ namespace XF_BrileRix.Tests
             phone.Do("tap btnDelete");
             phone.Do("alert yes");
             Assert.DoesNotContain(Reader(phone).Fingers, f => f.Id == 5);
+        }
+
+        [Fact]
+        public void DeletingAnotherPhoneOfNoUserLeavesThisPhoneItsDoorOpening()
+        {
+            using var phone = OpenUsers(Seed.TrimEnd('}', ' ') + @", ""Phones"": [ { ""Id"": 4, ""UserIx"": 255, ""Imei"": ""356938035643809"" } ] }",
+                ",\"DoorOpenPermission\":true");
+            string list = phone.Do("tap No user");
+            Assert.Contains("[1] image nfc_gray | 356938035643809", list);
+            phone.Do("row LvNonUserItem 1");
+            phone.Do("tap btnDelete");
+            phone.Do("alert yes");
+            Assert.Empty(Reader(phone).Phones);
+            Assert.True(DataController.ReaderConnection.BrilerixDoorDevices.BrilerixDoorDeviceList[0].DoorOpenPermission);
         }
     }
 }

@@ -119,9 +119,9 @@ namespace XF_BrileRix.Views
             DataController.Users.GenericUser.RemoveNfcDevice((NfcDevice)_authItem);
 
             var isThisDevice = ((NfcDevice)_authItem).IMEI == DataController.cIMEI;
-            if (DataController.SystemSettings.DoorOpenAvailable)
+            if (DataController.SystemSettings.DoorOpenAvailable && isThisDevice)
             {
-                DataController.ReaderConnection.ConnectedDoorDevice.DoorOpenPermission = isThisDevice;
+                DataController.ReaderConnection.ConnectedDoorDevice.DoorOpenPermission = false;
                 DataController.ReaderConnection.BrilerixDoorDevices.SaveDoorDeviceListLocal();
             }
             this.MC_ToolBar.Done();
@@ -229,6 +229,7 @@ namespace XF_BrileRix.Views
                 if (await DisplayAlert(StringResources.DialogWarningTitle, StringResources.DeleteFingerprintConfirmText, StringResources.DialogConfirmButtonText, StringResources.DialogCancelButtonText))
                 {
                     DataController.callDeleteFinger((Finger)_authItem);
+                    _authItem.DeleteinProgress = true;
                 }
             }
             if (_authItem is NfcDevice)
@@ -236,6 +237,7 @@ namespace XF_BrileRix.Views
                 if (await DisplayAlert(StringResources.DialogWarningTitle, StringResources.DeleteNfcConfirmText, StringResources.DialogConfirmButtonText, StringResources.DialogCancelButtonText))
                 {
                     DataController.callDeleteNfcDevice((NfcDevice)_authItem);
+                    _authItem.DeleteinProgress = true;
                 }
             }
             if (_authItem is KeyCode)
@@ -243,10 +245,9 @@ namespace XF_BrileRix.Views
                 if (await DisplayAlert(StringResources.DialogWarningTitle, StringResources.DeleteKeycodeConfirmText, StringResources.DialogConfirmButtonText, StringResources.DialogCancelButtonText))
                 {
                     DataController.callDeleteKeycode((KeyCode)_authItem);
+                    _authItem.DeleteinProgress = true;
                 }
             }
-
-            _authItem.DeleteinProgress = true;
         }
 
     }
