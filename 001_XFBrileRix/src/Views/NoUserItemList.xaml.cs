@@ -61,9 +61,38 @@ namespace XF_BrileRix.Views
             Navigation.PushAsync(new NoUserItemDetail(item), false);
         }
 
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            AttachListHandlers();
+            BindingContext = DataController.Users.GenericUser.AllAuthItemsList();
+        }
+
 		protected override void OnDisappearing()
         {
             base.OnDisappearing();
+            DetachListHandlers();
+        }
+
+        private void AttachListHandlers()
+        {
+            DetachListHandlers();
+            DataController.Users.GenericUser.FingerList.CollectionChanged += List_CollectionChanged;
+            DataController.Users.GenericUser.FingerList.ForEach(f => {
+                f.FingerprintList.CollectionChanged += List_CollectionChanged;
+            });
+            DataController.Users.GenericUser.NfcDeviceList.CollectionChanged += List_CollectionChanged;
+            DataController.Users.GenericUser.KeyCodeList.CollectionChanged += List_CollectionChanged;
+        }
+
+        private void DetachListHandlers()
+        {
+            DataController.Users.GenericUser.FingerList.CollectionChanged -= List_CollectionChanged;
+            DataController.Users.GenericUser.FingerList.ForEach(f => {
+                f.FingerprintList.CollectionChanged -= List_CollectionChanged;
+            });
+            DataController.Users.GenericUser.NfcDeviceList.CollectionChanged -= List_CollectionChanged;
+            DataController.Users.GenericUser.KeyCodeList.CollectionChanged -= List_CollectionChanged;
         }
     }
 }
