@@ -77,7 +77,7 @@ namespace XF_BrileRix.Views
 
 			// door open mode
 
-			SetDoorOpenModeText(ConnectedDoorDevice.KeycodeLength);
+			SetDoorOpenModeText(DataController.CommandManager.GetCurrentDoorOpenMode());
 
 			if (ConnectedDoorDevice.IsFarSwitch())
 			{
@@ -88,8 +88,6 @@ namespace XF_BrileRix.Views
 			{
 				FarSwitch.IsVisible = false;
 			}
-
-			UpdateSetting();
 		}
 
 		private void SetDoorOpenMode(bool isFirst, int doorOpenModeNumber = 0)
@@ -447,6 +445,7 @@ namespace XF_BrileRix.Views
 
                     if (ret_curSpeed == false || ret_motorSpeed == false || ret_doorTorque == false)
                     {
+                        ConnectorManager.GetInstance().ShowConnectionFailedMsg(false);
                     }
                     else
                     {
@@ -586,7 +585,6 @@ namespace XF_BrileRix.Views
                 {
                     DisplayAlert(Common.NAME_OF_APP, message, AppResource_Manager.Instance.Common_OK).ContinueWith(t =>
                     {
-                        if (t.Result)
                         {
                             // 바로가기
                             // continuing motor setting
