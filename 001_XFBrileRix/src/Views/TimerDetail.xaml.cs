@@ -202,6 +202,10 @@ namespace XF_BrileRix.Views
                 if (_timer.FreePass)
                 {
                     _timer.Name = StringResources.FreeEntranceButton;
+                    if (DataController.DeviceTimers.TimerList.Any(t => t != _timer && t.FreePass && t.Name == StringResources.FreeEntranceButton))
+                    {
+                        _timer.Name += " 2";
+                    }
                 }
 
                 if (_timer.Name != _oldTimerName)
@@ -428,8 +432,8 @@ namespace XF_BrileRix.Views
                                         if (_timer.FreePass)
                                         {
                                             _timer.AttachedUserList.Clear();
-                                            DataController.Users.DefinedUsers.ForEach(user => 
-                                                user.TimerId = 0);
+                                            DataController.Users.DefinedUsers.Where(u => u.TimerId == _timer.TimerID).ToList()
+                                                .ForEach(u => u.TimerId = 0);
 
                                         }
                                     }
