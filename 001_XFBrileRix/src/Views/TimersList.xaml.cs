@@ -112,9 +112,9 @@ public partial class TimersList : AdminContentPage, IDisposable
         base.OnAppearing();
         toolbar.AddButtonVisible = (DataController.DeviceTimers.TimerCount < DataController.SystemSettings.maxTimersNo);
 
+        _stopTimer = false;
         if (!_timerIsRunning)
         {
-            _stopTimer = false;
             _timerIsRunning = true;
             Device.StartTimer(TimeSpan.FromMinutes(1), () =>
             {
@@ -222,6 +222,7 @@ public partial class TimersList : AdminContentPage, IDisposable
                                 _ledTimerWarning.Disappearing += _ledTimerWarning_Disappearing;
                                 Device.BeginInvokeOnMainThread(() => PopupNavigation.Instance.PushAsync(_ledTimerWarning, true));
                             }
+                            DummyLedTimer = null;
                         }
                         return;
                     case Evbevio.DATA_CMD.REJECT:
