@@ -95,6 +95,8 @@ namespace XF_BrileRix.Views
 
                 base.OnAppearing();
 
+                MyGlobal.GlobalCancellationTokenSource?.Cancel();
+                MyGlobal.GlobalCancellationTokenSource?.Dispose();
                 MyGlobal.GlobalCancellationTokenSource = new System.Threading.CancellationTokenSource();
                 CancellationToken ct = MyGlobal.GlobalCancellationTokenSource.Token;
 
