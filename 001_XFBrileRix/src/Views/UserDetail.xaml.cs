@@ -154,7 +154,8 @@ namespace XF_BrileRix.Views
 
     private void UserDetail_NfcDeviceAssigned(object sender, EventArgs e)
     {
-      _user.AddNewNfcDevice(_newNfcDevice);
+      if (_newNfcDevice != null)
+        _user.AddNewNfcDevice(_newNfcDevice);
       _newNfcDevice = null;
     }
 
