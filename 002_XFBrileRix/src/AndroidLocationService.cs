@@ -29,6 +29,10 @@ internal class AndroidLocationService : ILocationService
                 context.StartForegroundService(newIntent);
                 Console.WriteLine("BrileRix - 如同可以自行管理藍芽讀寫，就從這裡繼續寫完...");
             }
+            else
+            {
+                context.StartService(newIntent);
+            }
 
             return;
         }
