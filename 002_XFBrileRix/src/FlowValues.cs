@@ -167,7 +167,9 @@ internal sealed class FlowValues
 				if (this.storedRemaining > 0)
 				{
 					int length = Math.Min(count, this.storedRemaining);
+					long bitsBefore = this.bitReader.totalBits;
 					this.bitReader.ReadStored(buffer, offset, length);
+					length = (int)((this.bitReader.totalBits - bitsBefore) >> 3);
 					// Stored bytes also enter the window, so a later Huffman block can refer back
 					// into them.
 					this.window.WriteBytes(buffer, offset, length);
