@@ -67,7 +67,7 @@ internal class CustomSliderRenderer : SliderRenderer
                 var progressd = (this.Control as Android.Widget.ProgressBar).ProgressDrawable;
 
                 // Change the track bounds              
-                progressd.SetBounds(0, (58 - 5), 100, 4 + (58 - 5));
+                progressd.SetBounds(0, (58 - 5), yyy.Width, 4 + (58 - 5));
                 
             }
         }
@@ -155,7 +155,7 @@ internal class CustomEntryRenderer : EntryRenderer
                 }
                 catch (Exception exc)
                 {
-                    Microsoft.AppCenter.Crashes.Crashes.TrackError(ex);
+                    Microsoft.AppCenter.Crashes.Crashes.TrackError(exc);
                 }
 
                 Microsoft.AppCenter.Crashes.Crashes.TrackError(ex);

@@ -196,6 +196,8 @@ namespace Android.Views
 
         public int Height { get; set; }
 
+        public int Width { get; set; }
+
         public (int Left, int Top, int Right, int Bottom) Padding { get; private set; }
 
         public void SetBackgroundColor(Android.Graphics.Color color) => BackgroundColor = color;
