@@ -146,7 +146,11 @@ namespace XF_BrileRix.Droid
                 {
                     if (Build.VERSION.SdkInt >= BuildVersionCodes.Q)
                     {
-                        if (AsynchronousClientQ.TcpClient == null) return;
+                        if (AsynchronousClientQ.TcpClient == null)
+                        {
+                            ReleaseNetworkRequest();
+                            return;
+                        }
                         AsynchronousClientQ.TcpClient.Close();
                         AsynchronousClientQ.TcpClient.Dispose();
                         AsynchronousClientQ.TcpClient = null;
@@ -157,11 +161,8 @@ namespace XF_BrileRix.Droid
                     {
                         if (asyncClient.socket != null)
                         {
-                            if (!asyncClient.socket.Connected)
-                            {
-                                asyncClient.socket.Dispose();
-                                asyncClient.socket = null;
-                            }
+                            asyncClient.socket.Dispose();
+                            asyncClient.socket = null;
                         }
                         asyncClient = null;
                     }
@@ -403,11 +404,13 @@ namespace XF_BrileRix.Droid
                     .Build();
                 connectivityManager = Android.App.Application.Context.GetSystemService(Android.Content.Context.
                     ConnectivityService) as ConnectivityManager;
+                ReleaseNetworkRequest();
                 connectivityManager?.RequestNetwork(networkRequest, networkCallBack);
                 networkRequested = true;
             }
             catch (Android.OS.OperationCanceledException e)
             {
+                wifiNetworkProcessInProgress = false;
                 DataController.ReaderConnection.WifiConnectionState = Evbevio.WifiState.OutOfReach;
 #pragma warning disable CA1416
                 Crashes.TrackError(e);
@@ -417,6 +420,7 @@ namespace XF_BrileRix.Droid
             {
                 DataController.ReaderConnection.WifiConnectionState = Evbevio.WifiState.NoNetwork;
                 MessagingCenter.Send(DataController.ReaderConnection, Enum.GetName(typeof(Evbevio.MessageCenterMsgs), Evbevio.MessageCenterMsgs.ReaderStateChange));
+                wifiNetworkProcessInProgress = false;
 #pragma warning disable CA1416
                 Crashes.TrackError(e);
 #pragma warning restore CA1416
@@ -425,7 +429,7 @@ namespace XF_BrileRix.Droid
 
         private void ReleaseNetworkRequest()
         {
-            if (networkCallBack == null || connectivityManager == null)
+            if (networkCallBack == null || connectivityManager == null || !networkRequested)
             {
                 return;
             }
@@ -433,6 +437,7 @@ namespace XF_BrileRix.Droid
             if (Build.VERSION.SdkInt >= BuildVersionCodes.Q)
             {
                 connectivityManager.UnregisterNetworkCallback(networkCallBack);
+                networkRequested = false;
             }
 
         }
@@ -695,7 +700,7 @@ namespace XF_BrileRix.Droid
                                     break;
                                 await Task.Delay(shortDelayMs, token);
                                 TimeSpan connectionDuration = DateTime.Now - lastDataReceived;
-                                checkPingRequired(connectionDuration.Seconds);
+                                checkPingRequired((int)connectionDuration.TotalSeconds);
                                 MoveCompleteListToScanList();
                                 if (AsynchronousClientQ.TcpClient != null)
                                 {
@@ -821,6 +826,8 @@ namespace XF_BrileRix.Droid
                                 }
 
                                 // collect the reply of the reader for a short time
+                                try
+                                {
                                 int receiveStart = Environment.TickCount;
                                 byte[]? msgBytesStreamIn = null;
                                 while (Environment.TickCount < receiveStart + 150)
@@ -852,6 +859,16 @@ namespace XF_BrileRix.Droid
                                         break;
                                     }
                                 }
+                                }
+                                catch (Exception e)
+                                {
+                                    DataController.ReaderConnection.WifiConnectionState = Evbevio.WifiState.SocketWaitingForConnection;
+                                    MessagingCenter.Send(DataController.ReaderConnection, Enum.GetName(typeof(Evbevio.MessageCenterMsgs), Evbevio.MessageCenterMsgs.ReaderStateChange));
+                                    AsynchronousClientQ.TcpClient?.Close();
+#pragma warning disable CA1416
+                                    Crashes.TrackError(e);
+#pragma warning restore CA1416
+                                }
                             }
                         }
                         else
@@ -860,9 +877,9 @@ namespace XF_BrileRix.Droid
                             {
                                 await Task.Delay(shortDelayMs, token);
                                 TimeSpan connectionDuration = DateTime.Now - lastDataReceived;
-                                checkPingRequired(connectionDuration.Seconds);
+                                checkPingRequired((int)connectionDuration.TotalSeconds);
                                 MoveCompleteListToScanList();
-                                if (asyncClient.socket != null)
+                                if (asyncClient?.socket != null)
                                 {
                                     if ((DataController.ReaderConnection.WifiConnectionState
                                          == Evbevio.WifiState.SocketConnected) && asyncClient.socket.IsBound)
@@ -879,7 +896,7 @@ namespace XF_BrileRix.Droid
 
                                 try
                                 {
-                                    if (asyncClient.socket == null)
+                                    if (asyncClient?.socket == null)
                                     {
                                         // wait for rx thread to fill list or state changes
                                         await Task.Delay(shortDelayMs, token);
