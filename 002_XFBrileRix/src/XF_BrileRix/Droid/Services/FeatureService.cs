@@ -181,7 +181,7 @@ namespace XF_BrileRix.Droid.Services
             }
 
             if (global::Android.App.Application.Context.GetSystemService(global::Android.Content.Context.LocationService) is global::Android.Locations.LocationManager locationManager)
-                global::XF_BrileRix.DataController.SystemSettings.IsLocationOn = locationManager.IsProviderEnabled(global::Android.Content.Context.LocationService);
+                global::XF_BrileRix.DataController.SystemSettings.IsLocationOn = locationManager.IsProviderEnabled(global::Android.Locations.LocationManager.GpsProvider);
 
             if (foregroundService)
                 RequestBatteryOptimization(global::Android.App.Application.Context);
