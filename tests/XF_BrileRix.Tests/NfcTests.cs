@@ -98,5 +98,27 @@ namespace XF_BrileRix.Tests
                 Phone.DataDir = before;
             }
         }
+
+        [Fact]
+        public void AnOlderPhoneWithoutAnImeiStillStarts()
+        {
+            int sdk = Phone.SdkInt;
+            string imei = Phone.Imei;
+            Phone.SdkInt = 28;
+            Phone.Imei = null;                          // no telephony: neither Imei nor DeviceId
+            DataController.cIMEI = "";
+            try
+            {
+                using var phone = Start();
+                Assert.Contains("Open door", phone.Do("show"));
+                Assert.Equal("", DataController.cIMEI);
+            }
+            finally
+            {
+                Phone.SdkInt = sdk;
+                Phone.Imei = imei;
+                DataController.cIMEI = "";
+            }
+        }
     }
 }

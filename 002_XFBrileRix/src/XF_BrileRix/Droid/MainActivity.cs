@@ -284,7 +284,7 @@ namespace XF_BrileRix.Droid
                         {
                             deviceId = mTelephonyMgr.DeviceId;
                         }
-                        DataController.cIMEI = deviceId;
+                        DataController.cIMEI = deviceId ?? "";
                     }
                 }
                 catch (Exception ex1)

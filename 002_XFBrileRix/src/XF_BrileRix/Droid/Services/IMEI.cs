@@ -38,7 +38,7 @@ namespace XF_BrileRix.Droid.Services
                         if (imei == null)
                             imei = mgr.DeviceId; //this is imei device id
 
-                        DataController.cIMEI = imei;
+                        DataController.cIMEI = imei ?? "";
                     }
                 }
                 catch (Exception ex)
