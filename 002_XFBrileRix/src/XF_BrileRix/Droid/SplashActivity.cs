@@ -22,6 +22,13 @@ namespace XF_BrileRix.Droid
             Window.AddFlags(WindowManagerFlags.TranslucentNavigation);
         }
 
+        protected override void OnCreate(Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+            // The base call must come before the window flag is added.
+            Window.AddFlags(WindowManagerFlags.TranslucentNavigation);
+        }
+
         protected override void OnResume()
         {
             base.OnResume();
