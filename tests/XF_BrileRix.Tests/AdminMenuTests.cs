@@ -5,7 +5,7 @@ using Xunit;
 
 namespace XF_BrileRix.Tests
 {
-    /// <summary>The admin menu, device information, event log, firmware upgrade, TCP debug and reset (issue 10), through
+    /// <summary>The admin menu, device information, event log, firmware upgrade, TCP debug and reset, through
     /// the phone stand-in against the reader stand-in.</summary>
     [Collection("App")]
     public class AdminMenuTests

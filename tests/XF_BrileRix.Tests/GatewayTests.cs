@@ -6,7 +6,7 @@ using Xunit;
 
 namespace XF_BrileRix.Tests
 {
-    /// <summary>Gateway and MQTT screens (issue 14), through the phone stand-in against the reader stand-in and the broker.</summary>
+    /// <summary>Gateway and MQTT screens, through the phone stand-in against the reader stand-in and the broker.</summary>
     [Collection("App")]
     public class GatewayTests
     {

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace XF_BrileRix.Tests
 {
-    /// <summary>Geofence door opening, the door's position on the map and the location tester (issue 15), through the
+    /// <summary>Geofence door opening, the door's position on the map and the location tester, through the
     /// phone stand-in against the reader stand-in.</summary>
     [Collection("App")]
     public class LocationTests

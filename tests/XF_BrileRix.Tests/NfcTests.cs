@@ -10,7 +10,7 @@ using static XF_BrileRix.Evbevio;
 
 namespace XF_BrileRix.Tests
 {
-    /// <summary>NFC and the phone's identity (issue 16): tags touched through the phone stand-in, the reader's own NFC
+    /// <summary>NFC and the phone's identity: tags touched through the phone stand-in, the reader's own NFC
     /// field (`nfc reader`) reading what the phone writes.</summary>
     [Collection("App")]
     public class NfcTests

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace XF_BrileRix.Tests
 {
-    /// <summary>The reader settings pages (issue 13), through the phone stand-in against the reader stand-in.</summary>
+    /// <summary>The reader settings pages, through the phone stand-in against the reader stand-in.</summary>
     [Collection("App")]
     public class SettingsTests
     {

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace XF_BrileRix.Tests
 {
-    /// <summary>Timers and free entrance (issue 12), through the phone stand-in against the reader stand-in.</summary>
+    /// <summary>Timers and free entrance, through the phone stand-in against the reader stand-in.</summary>
     [Collection("App")]
     public class TimerTests
     {

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace XF_BrileRix.Tests
 {
-    /// <summary>Users, their fingers, keypad codes, NFC phones and timer, and the items of no user (issue 11), through the
+    /// <summary>Users, their fingers, keypad codes, NFC phones and timer, and the items of no user, through the
     /// phone stand-in against the reader stand-in.</summary>
     [Collection("App")]
     public class UserTests
