@@ -55,19 +55,18 @@ internal class CustomSliderRenderer : SliderRenderer
         {
             if (this.Control != null)
             {
-                var yyy = this.Control;
-                var thump = yyy.Thumb;
-                var thumpOffset = yyy.Height/2;
+                var seekBar = this.Control;
+                var thumb = seekBar.Thumb;
 
                // change size of the slider
-                thump.SetBounds(-1, 50, 1, 60);
+                thumb.SetBounds(-1, 50, 1, 60);
 
-                   thump.Alpha = 230;
+                   thumb.Alpha = 230;
 
-                var progressd = (this.Control as Android.Widget.ProgressBar).ProgressDrawable;
+                var progressd = seekBar.ProgressDrawable;
 
                 // Change the track bounds              
-                progressd.SetBounds(0, (58 - 5), yyy.Width, 4 + (58 - 5));
+                progressd.SetBounds(0, (58 - 5), seekBar.Width, 4 + (58 - 5));
                 
             }
         }
