@@ -24,14 +24,7 @@ namespace XF_BrileRix.Views
             // The XAML ListView binds its ItemsSource to the binding context itself, so this list
             // is what the rows show.
             BindingContext = DataController.Users.GenericUser.AllAuthItemsList();
-            DataController.Users.GenericUser.FingerList.CollectionChanged += List_CollectionChanged;
-            // Each finger's own fingerprint list is also watched, for the fingers present when the
-            // page is built.
-            DataController.Users.GenericUser.FingerList.ForEach(f => {
-                f.FingerprintList.CollectionChanged += List_CollectionChanged;
-            });
-            DataController.Users.GenericUser.NfcDeviceList.CollectionChanged += List_CollectionChanged;
-            DataController.Users.GenericUser.KeyCodeList.CollectionChanged += List_CollectionChanged;
+            AttachListHandlers();
             
         }
 
@@ -78,6 +71,8 @@ namespace XF_BrileRix.Views
         {
             DetachListHandlers();
             DataController.Users.GenericUser.FingerList.CollectionChanged += List_CollectionChanged;
+            // Each finger's own fingerprint list is also watched, for the fingers present when the
+            // handlers are attached.
             DataController.Users.GenericUser.FingerList.ForEach(f => {
                 f.FingerprintList.CollectionChanged += List_CollectionChanged;
             });
