@@ -1607,7 +1607,7 @@ namespace XF_BrileRix
                 data_padding_length = 0;
                 Header.packet_type = 0;
                 Header.packet_id = 0;
-                Header.message_id = maxUserNameLength;     // Bit 4 - 8
+                Header.message_id = (int)Evbevio.MSG_TYPE.SET_SYSTEM_INFO;     // Bit 4 - 8
                 Header.flags = "00000000";  // Bit 1 - 3
                 string ssid = data_ssid.Trim() + '\0';
                 string pwd = data_pwd.Trim() + '\0';
