@@ -182,14 +182,14 @@ namespace XF_BrileRix
                                                     }
                                                     break;
                                                 case Evbevio.LOG_EVENT_TYPE.AUTH_NFC:
-                                                    BrilerixUser nfcUser = DataController.Users.UserList.ToList().FirstOrDefault(u => u.getNfcDeviceById((int)joinedEvent.AuthItemId) != null);
+                                                    BrilerixUser nfcUser = joinedEvent.AuthItemId == null ? null : DataController.Users.UserList.ToList().FirstOrDefault(u => u.getNfcDeviceById((int)joinedEvent.AuthItemId) != null);
                                                     if (nfcUser != null)
                                                     {
                                                         joinedEvent.UserName = nfcUser.Name + " - " + joinedEvent.UserName;
                                                     }
                                                     break;
                                                 case Evbevio.LOG_EVENT_TYPE.AUTH_KEYCODE:
-                                                    BrilerixUser keyUser = DataController.Users.UserList.ToList().FirstOrDefault(u => u.getKeycodeById((int)joinedEvent.AuthItemId) != null);
+                                                    BrilerixUser keyUser = joinedEvent.AuthItemId == null ? null : DataController.Users.UserList.ToList().FirstOrDefault(u => u.getKeycodeById((int)joinedEvent.AuthItemId) != null);
                                                     if (keyUser != null)
                                                     {
                                                         joinedEvent.UserName = keyUser.Name + " - " + joinedEvent.UserName;
