@@ -869,7 +869,7 @@ namespace XF_BrileRix
 
         public TimeSpan SysTime
         {
-            get => this.sysDateTime.TimeOfDay;
+            get => sysTime;
             set
             {
                 sysTime = value;
@@ -1408,7 +1408,7 @@ namespace XF_BrileRix
         {
             get
             {
-                return DoorOpenModes.FirstOrDefault(d => d.Key == (int)DataController.ReaderConnection?.ConnectedDoorDevice?.DoorOpenMode);
+                return DoorOpenModes.FirstOrDefault(d => d.Key == (int?)DataController.ReaderConnection?.ConnectedDoorDevice?.DoorOpenMode);
             }
             set
             {
@@ -1431,7 +1431,7 @@ namespace XF_BrileRix
                     {
                         if(DataController.ReaderConnection.ConnectedDoorDevice.GeofenceSensibility == 0)
                         {
-                            DataController.ReaderConnection.ConnectedDoorDevice.GeofenceSensibility = 2;
+                            DataController.ReaderConnection.ConnectedDoorDevice.GeofenceSensibility = GeoSensitivityList[1];
                         }
                     }
 
