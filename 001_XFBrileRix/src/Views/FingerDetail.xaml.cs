@@ -374,8 +374,8 @@ namespace XF_BrileRix.Views
                         FingerImagesSelected.ForEach ((i) => i.Opacity = 0);
                     });
 
+                    this.DataModel.SelectedFinger.DeleteinProgress = true;
                 }
-                this.DataModel.SelectedFinger.DeleteinProgress = true;
             }
         }
 
