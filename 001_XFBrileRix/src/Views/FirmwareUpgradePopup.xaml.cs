@@ -313,6 +313,7 @@ namespace XF_BrileRix.Views
             DataController.ReaderConnection.PingEnabled = false;
             _currentPacketNo = -1;
             _uploadInit = false;
+            _gwFirmwareUpdate = false;
 
             Device.BeginInvokeOnMainThread(() =>
             {
@@ -343,6 +344,7 @@ namespace XF_BrileRix.Views
                         {
                             Rutine.ShortToast(
                                 "Your Firmware is to old and cannot be updated. Please contact Brilerix support.");
+                            OnFailedUI();
                             return;
                         }
 
@@ -475,7 +477,6 @@ namespace XF_BrileRix.Views
                         if (_currentPacketNo <= 0)
                         {
                             _uploadInit = true;
-                            _gwFirmwareUpdate = true;
                             Device.BeginInvokeOnMainThread(() =>
                             {
                                 SetUpgradeLabelDetails(false, true, false, (_forceUploadMode || _forceUploadBEP), _forceUploadMode, _forceUploadGWMode);
@@ -496,6 +497,7 @@ namespace XF_BrileRix.Views
                         if (_currentPacketNo <= 0)
                         {
                             _uploadInit = true;
+                            _gwFirmwareUpdate = true;
                             Device.BeginInvokeOnMainThread(() =>
                             {
                                 SetUpgradeLabelDetails(false, false, true, (_forceUploadMode || _forceUploadBEP), _forceUploadMode, _forceUploadGWMode);
@@ -625,6 +627,7 @@ namespace XF_BrileRix.Views
                 }
                 case FirmwareFolder.Downloads:
                 {
+                    _fileContent = null;
                     var path = Path.Combine(DataController.SystemSettings.DeviceDownloadDir, file.FileName);
                     if (File.Exists(path))
                     {
