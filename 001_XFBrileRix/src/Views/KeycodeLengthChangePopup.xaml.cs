@@ -98,9 +98,9 @@ namespace XF_BrileRix.Views
                             kcList.ForEach(k => user.RemoveKeycode(k));
                         }
                     }
-                });
 
-                Rutine.CloseAllPopups();
+                    Rutine.CloseAllPopups();
+                });
             }
             else
             {
