@@ -259,7 +259,7 @@ namespace XF_BrileRix.Views
             _farChangePopup = null;
         }
 
-        private void FarSwitch_Toggled(object sender, ToggledEventArgs e)
+        private async void FarSwitch_Toggled(object sender, ToggledEventArgs e)
         {
             swFarSwitch.IsEnabled = false;
 
@@ -275,7 +275,8 @@ namespace XF_BrileRix.Views
                         (Evbevio.FAR_LEVEL) Evbevio.FAR_LEVEL.FAR_1_500000;
 
                     //sleep.
-                    System.Threading.Thread.Sleep(2000);
+                    await Task.Delay(2000);
+                    swFarSwitch.IsEnabled = true;
                     return;
                 }
                 else
@@ -355,7 +356,6 @@ namespace XF_BrileRix.Views
                             DependencyService.Get<ILocationService>().StartService();
                         }
 
-                        DataController.SystemSettings.RetrievingLocation = false;
                     }
 
                 }
@@ -378,6 +378,10 @@ namespace XF_BrileRix.Views
                 {
                     Crashes.TrackError(ex);
                     // Unable to get location
+                }
+                finally
+                {
+                    DataController.SystemSettings.RetrievingLocation = false;
                 }
             }
         }
