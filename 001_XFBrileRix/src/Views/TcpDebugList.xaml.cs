@@ -80,6 +80,7 @@ namespace XF_BrileRix.Views
                         {
                             case 0:
                                 toastMsg = "Unknown error by file download init";
+                                UploadStopped();
                                 break;
                             case 1:
                                 MC_PacketsDownload();
@@ -87,13 +88,13 @@ namespace XF_BrileRix.Views
                                 break;
                             case 2:
                                 toastMsg = "Error " + f_init.data_err + " by file download init";
+                                UploadStopped();
                                 break;
                         }
                         break;
 
                     case Evbevio.MSG_TYPE.FILE_DOWNLOAD_DATA:
                         var f_data = (C_MsgsManager.C_FileDownloadData_Response)evbevioMsgReponse.parsedResponse;
-                        currentPacketNoOK = f_data.PacketID;
 
                         switch (Convert.ToInt32(f_data.data_cmd))
                         {
@@ -111,6 +112,8 @@ namespace XF_BrileRix.Views
                                 toastMsg = "Error " + f_data.data_err + " at packet " + f_data.PacketID.ToString() + " download";
                                 break;
                         }
+                        // the upload loop reads the flag once it sees the packet id, so the id is set last
+                        currentPacketNoOK = f_data.PacketID;
                         break;
 
                     default:
@@ -186,14 +189,26 @@ namespace XF_BrileRix.Views
                     {
                         DisplayAlert("", "File "+ txtFilename.Text+" does not exists", StringResources.DialogButtonOKText);
                     });
-                   
+                    UploadStopped();
                 }
             }
             catch (Exception err)
             {
                 Rutine.LongToast(err.Message + err.StackTrace);
                 Crashes.TrackError(err);
+                UploadStopped();
             }
+        }
+
+        /// <summary>An upload that never starts gives the page back as a finished one does.</summary>
+        private void UploadStopped()
+        {
+            slProgress.IsVisible = false;
+            slDebugToolbar.IsVisible = true;
+            slPing.IsVisible = true;
+            progressActivity.IsRunning = false;
+            bUpload.IsEnabled = true;
+            DataController.ReaderConnection.PingEnabled = true;
         }
 
         private async void MC_PacketsDownload()
