@@ -632,7 +632,9 @@ namespace XF_BrileRix.Views
             byte[] bytes = System.Text.Encoding.UTF8.GetBytes(s);
             string actualNameString = System.Text.Encoding.UTF8.GetString(bytes);
             if (Rutine.Utf8EncodedLength(actualNameString) > DataController.SystemSettings.MaxTimerNameLength) {
-                ((CustomEntry)sender).Text = actualNameString.Substring(0, Math.Min(actualNameString.Length, DataController.SystemSettings.MaxTimerNameLength));
+                while (Rutine.Utf8EncodedLength(actualNameString) > DataController.SystemSettings.MaxTimerNameLength)
+                    actualNameString = actualNameString.Substring(0, actualNameString.Length - 1);
+                ((CustomEntry)sender).Text = actualNameString;
             }
         }
 

@@ -562,7 +562,9 @@ namespace XF_BrileRix.Views
 
             if (Rutine.Utf8EncodedLength(uNameUtf8) > DataController.SystemSettings.MaxUserNameLength)
             {
-                ((CustomEntry)sender).Text = uNameUtf8.Substring(0, Math.Min(uNameUtf8.Length, DataController.SystemSettings.MaxUserNameLength));
+                while (Rutine.Utf8EncodedLength(uNameUtf8) > DataController.SystemSettings.MaxUserNameLength)
+                    uNameUtf8 = uNameUtf8.Substring(0, uNameUtf8.Length - 1);
+                ((CustomEntry)sender).Text = uNameUtf8;
             }
         }
 
