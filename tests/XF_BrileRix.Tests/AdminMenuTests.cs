@@ -58,16 +58,19 @@ namespace XF_BrileRix.Tests
                            { ""Id"": 2, ""Type"": 10, ""Time"": 1765000000, ""Source"": 0 },
                            { ""Id"": 3, ""Type"": 24, ""Time"": 1765003600, ""UserIx"": 2, ""Source"": 1 },
                            { ""Id"": 4, ""Type"": 4, ""Time"": 1765007200, ""UserIx"": 2, ""AuthId"": 3, ""Source"": 0 },
-                           { ""Id"": 5, ""Type"": 10, ""Time"": 1765007200, ""Source"": 0 } ]");
+                           { ""Id"": 5, ""Type"": 10, ""Time"": 1765007200, ""Source"": 0 },
+                           { ""Id"": 6, ""Type"": 4, ""Time"": 1764990000, ""Source"": 0 },
+                           { ""Id"": 7, ""Type"": 10, ""Time"": 1764990000, ""Source"": 0 } ]");   // a code the reader names no item for
             string shortLog = phone.Do("tap Event history");
-            Assert.Contains("lvEventlogList: list (3 rows)", shortLog);
+            Assert.Contains("lvEventlogList: list (4 rows)", shortLog);
+            Assert.Matches(@"\[3\] [^\n]*Door opened", shortLog);
             Assert.Matches(@"\[0\] [^\n]*Door opened \| Bor - 2468 \|", shortLog);
             Assert.Matches(@"\[1\] [^\n]*User added \| Bor", shortLog);
             Assert.Matches(@"\[2\] [^\n]*fingerprint[^\n]*Door opened \| Ana", shortLog);
 
             phone.Do("tap layoutTitle");               // a double tap on the title: TCP debug, and there on its toolbar: the full log
             string fullLog = phone.Do("tap slPing");
-            Assert.Contains("lvEventlogList: list (5 rows)", fullLog);
+            Assert.Contains("lvEventlogList: list (7 rows)", fullLog);
             Assert.Matches(@"\[2\] [^\n]*ADD_USER", fullLog);
             Assert.Matches(@"\[4\] [^\n]*AUTH_FP", fullLog);
         }
@@ -101,6 +104,11 @@ namespace XF_BrileRix.Tests
             for (int i = 0; i < 40 && Reader(phone).Info.IoFirmware != "1.2.60"; i++)
                 phone.Do("wait 500");
             Assert.Equal(("1.6.190", "1.2.60"), (Reader(phone).Info.MainFirmware, Reader(phone).Info.IoFirmware));
+
+            string screen = phone.Screen();   // the reader restarts: the phone lets it go as after the main image alone
+            for (int i = 0; i < 40 && !screen.Contains("popup FirmwareFinishedPopup"); i++)
+                screen = phone.Do("wait 500");
+            Assert.Contains("popup FirmwareFinishedPopup", screen);
         }
 
         [Fact]
@@ -127,11 +135,26 @@ namespace XF_BrileRix.Tests
             phone.Do("tap layoutTitle");
             Assert.Contains("LvUserList: list (0 rows)", phone.Do("tap ResetEventList"));
 
+            phone.Do("type txtFilename missing.imgmain");
+            Assert.Contains("File missing.imgmain does not exists", phone.Do("tap bUpload"));
+            phone.Do("alert yes");
+            phone.Do("type txtFilename modelK.imgmain");   // the page is given back
             phone.Do("tap bUpload");
             string screen = phone.Do("wait 1000");
             Assert.Contains("alert: Message | Download finished", screen);
             Assert.Contains("FILE_DOWNLOAD_DATA", screen);
             Assert.Contains("FILE_DOWNLOAD_INIT", screen);
+        }
+
+        [Fact]
+        public void AReaderBelowFirmware140IsNotUpgradedAndThePopupCanBeClosed()
+        {
+            using var phone = OpenAdminMenu(", \"MainFirmware\": \"1.3.9\"");
+            string screen = phone.Do("tap btnConfirm") + phone.Do("wait 1000");
+
+            Assert.Contains("toast: Your Firmware is to old and cannot be updated.", screen);
+            Assert.Contains("lblTitle: Firmware update failed.", screen);
+            Assert.Equal("1.3.9", Reader(phone).Info.MainFirmware);
         }
 
         [Fact]

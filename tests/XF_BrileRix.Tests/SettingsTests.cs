@@ -12,14 +12,15 @@ namespace XF_BrileRix.Tests
     {
         /// <summary>The app started against a saved reader FRONTDOOR with current firmware and Ana's keypad code 1234
         /// (READER: more of its state, INFO: more of its device info, PERIPHERAL: its peripherals), connected, on the settings page.</summary>
-        static PhoneSession OpenSettings(string reader = "", string info = "", int peripheral = 1)
+        static PhoneSession OpenSettings(string reader = "", string info = "", int peripheral = 1, bool located = true)
         {
             string dir = AppCollection.SeedPhone("{ \"Name\": \"FRONTDOOR\", \"Ssid\": \"FRONTDOOR\", \"Password\": \"12345678\","
                 + " \"Info\": { \"Peripheral\": " + peripheral + ", \"MainFirmware\": \"1.6.190\", \"IoFirmware\": \"1.2.60\" " + info + " },"
                 + " \"Users\": [ { \"Id\": 1, \"Name\": \"Ana\" } ], \"Keycodes\": [ { \"Id\": 0, \"UserIx\": 1, \"Code\": \"1234\" } ] " + reader + " }",
                 "[{\"Name\":\"FRONTDOOR\",\"SSID\":\"FRONTDOOR\",\"Password\":\"12345678\",\"CommunicationType\":1}]");
             var phone = PhoneSession.Start(new PhoneOptions { NoBroker = true, ReaderState = Path.Combine(dir, "reader.json") });
-            phone.Do("location 48.2 16.37");
+            if (located)
+                phone.Do("location 48.2 16.37");
             AppCollection.EnterAdminMode(phone);
             phone.Do("tap Settings");
             phone.Do("wait 1500");
@@ -147,6 +148,16 @@ namespace XF_BrileRix.Tests
             Assert.Contains("\"UseMqttConnection\":false", saved);
             Assert.Contains("\"DoorOpenMode\":1", saved);
             Assert.Contains("\"Latitude\":48.2,\"Longitude\":16.37", saved);
+        }
+
+        [Fact]
+        public void WithoutThePhonesPositionTheGeofenceModeWaitsNoLonger()
+        {
+            using var phone = OpenSettings(located: false);
+            phone.Do("pick pickerDoorOpenMode 1");
+
+            Assert.DoesNotContain("(busy)", phone.Do("wait 1000"));
+            Assert.DoesNotContain("\"DoorOpenMode\":1", Xamarin.Essentials.Preferences.Get("BrilerixDeviceList", ""));
         }
     }
 }

@@ -48,6 +48,7 @@ namespace XF_BrileRix.Tests
             phone.Do("type Name  ");
             Assert.Contains("alert: Warning | Timer name is required.", phone.Do("tap leftButtonLayout"));
             phone.Do("alert no");
+            Assert.Contains("entry \"ŽŽŽŽŽŽŽŽ\"", phone.Do("type Name ŽŽŽŽŽŽŽŽŽŽ"));   // cut to the reader's 16 bytes
             phone.Do("type Name Night");
             phone.Do("type tpStartTime 20:00");
             phone.Do("type tpEndTime 23:30");

@@ -54,6 +54,8 @@ namespace XF_BrileRix.Tests
         {
             using var phone = OpenUsers();
             phone.Do("row LvUserList 0");
+            phone.Do("type txtUserName ČČČČČČČČČČ");
+            Assert.Contains("txtUserName: entry \"ČČČČČČČČ\"", phone.Do("show"));   // cut to the reader's 16 bytes, not 16 characters
             phone.Do("type txtUserName Anna");
             phone.Do("toggle swEnabled");
             Assert.Contains("UsersList", phone.Do("tap leftButtonLayout"));
