@@ -200,7 +200,7 @@ namespace XF_BrileRix.Views
             }
         }
 
-        /// <summary>An upload that never starts gives the page back as a finished one does.</summary>
+        /// <summary>Gives the page back when an upload ends or never starts.</summary>
         private void UploadStopped()
         {
             slProgress.IsVisible = false;
@@ -306,14 +306,8 @@ namespace XF_BrileRix.Views
                 }
             });
 
-            slProgress.IsVisible = false;
-            slDebugToolbar.IsVisible = true;
-            progressActivity.IsRunning = false;
-            bUpload.IsEnabled = true;
+            UploadStopped();
             txtFilename.IsEnabled = true;
-            DataController.ReaderConnection.PingEnabled = true;
-
-            slPing.IsVisible = true;
         }
 
         private int CalculatePacketsNo(long fileLength, int packetSize)
