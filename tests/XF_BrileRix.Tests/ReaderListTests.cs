@@ -171,9 +171,12 @@ namespace XF_BrileRix.Tests
                 using var phone = Start(saved, new PhoneOptions { ReaderTcp = "127.0.0.1:" + reader.Tcp.Port, Broker = "127.0.0.1:" + broker.MqttPort, BrokerApi = broker.ApiBaseUrl });
                 AppCollection.HoldThisPhone(reader.Reader.State);
                 Assert.Contains("Open the door over the internet", Until(phone, "show", "Open the door over the internet"));
+                for (int i = 0; i < 20 && !reader.Reader.MqttSubscribed; i++)   // the reader listens before the phone sends
+                    phone.Do("wait 500");
                 phone.Do("row lvDoors 0");
                 phone.Do("slide " + slider + " 300");
-                phone.Do("wait 3000");
+                for (int i = 0; i < 20 && !reader.Reader.State.Log.Any(l => l.Type == logged); i++)
+                    phone.Do("wait 500");
                 Assert.Contains(reader.Reader.State.Log, l => l.Type == logged);
             }
             finally
