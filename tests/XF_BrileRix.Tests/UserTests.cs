@@ -56,6 +56,7 @@ namespace XF_BrileRix.Tests
             phone.Do("row LvUserList 0");
             phone.Do("type txtUserName ČČČČČČČČČČ");
             Assert.Contains("txtUserName: entry \"ČČČČČČČČ\"", phone.Do("show"));   // cut to the reader's 16 bytes, not 16 characters
+            Assert.Contains("txtUserName: entry \"Ana Maria Lop\"", phone.Do("type txtUserName Ana Maria Lop😀"));   // a character of two UTF-16 halves goes whole
             phone.Do("type txtUserName Anna");
             phone.Do("toggle swEnabled");
             Assert.Contains("UsersList", phone.Do("tap leftButtonLayout"));

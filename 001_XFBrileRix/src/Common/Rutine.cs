@@ -93,6 +93,14 @@ namespace XF_BrileRix.Common
             return Encoding.UTF8.GetByteCount(text ?? "");
         }
 
+        /// <summary>TEXT cut at its end to at most MAX UTF-8 bytes, a whole character at a time (a surrogate pair goes whole).</summary>
+        public static string CutToUtf8Length(string text, int max)
+        {
+            while (Utf8EncodedLength(text) > max)
+                text = text.Substring(0, text.Length - (text.Length > 1 && char.IsSurrogatePair(text[text.Length - 2], text[text.Length - 1]) ? 2 : 1));
+            return text;
+        }
+
         /// <summary>Android reports an SSID in quotes: "ABC" gives ABC.</summary>
         public static string CleanSSID(string ssid)
         {

@@ -632,9 +632,7 @@ namespace XF_BrileRix.Views
             byte[] bytes = System.Text.Encoding.UTF8.GetBytes(s);
             string actualNameString = System.Text.Encoding.UTF8.GetString(bytes);
             if (Rutine.Utf8EncodedLength(actualNameString) > DataController.SystemSettings.MaxTimerNameLength) {
-                while (Rutine.Utf8EncodedLength(actualNameString) > DataController.SystemSettings.MaxTimerNameLength)
-                    actualNameString = actualNameString.Substring(0, actualNameString.Length - 1);
-                ((CustomEntry)sender).Text = actualNameString;
+                ((CustomEntry)sender).Text = Rutine.CutToUtf8Length(actualNameString, DataController.SystemSettings.MaxTimerNameLength);
             }
         }
 

@@ -562,9 +562,7 @@ namespace XF_BrileRix.Views
 
             if (Rutine.Utf8EncodedLength(uNameUtf8) > DataController.SystemSettings.MaxUserNameLength)
             {
-                while (Rutine.Utf8EncodedLength(uNameUtf8) > DataController.SystemSettings.MaxUserNameLength)
-                    uNameUtf8 = uNameUtf8.Substring(0, uNameUtf8.Length - 1);
-                ((CustomEntry)sender).Text = uNameUtf8;
+                ((CustomEntry)sender).Text = Rutine.CutToUtf8Length(uNameUtf8, DataController.SystemSettings.MaxUserNameLength);
             }
         }
 
