@@ -11,14 +11,21 @@ namespace XF_BrileRix.Tests
     public class AdminMenuTests
     {
         /// <summary>The app started against a saved reader FRONTDOOR with current firmware and no gateway (INFO, READER: more of
-        /// its device info and state), connected, on the admin menu.</summary>
-        static PhoneSession OpenAdminMenu(string info = "", string reader = "")
+        /// its device info and state), connected, on the admin menu; before that the user leaves the app with back and
+        /// opens it again REOPENED times, in the same process.</summary>
+        static PhoneSession OpenAdminMenu(string info = "", string reader = "", int reopened = 0)
         {
             string dir = AppCollection.SeedPhone("{ \"Name\": \"FRONTDOOR\", \"Ssid\": \"FRONTDOOR\", \"Password\": \"12345678\","
                 + " \"Info\": { \"Peripheral\": 1, \"MainFirmware\": \"1.6.190\", \"IoFirmware\": \"1.2.60\" " + info + " } " + reader + " }",
                 "[{\"Name\":\"FRONTDOOR\",\"SSID\":\"FRONTDOOR\",\"Password\":\"12345678\",\"CommunicationType\":1}]");
             Android.StandIn.Phone.StorageDir = dir;
             var phone = PhoneSession.Start(new PhoneOptions { NoBroker = true, ReaderState = Path.Combine(dir, "reader.json") });
+            for (int i = 0; i < reopened; i++)
+            {
+                phone.Do("back");
+                Android.StandIn.Phone.Launch(phone.Launched.GetType());
+                phone.Do("wait 500");
+            }
             AppCollection.EnterAdminMode(phone);
             return phone;
         }
@@ -144,6 +151,21 @@ namespace XF_BrileRix.Tests
             Assert.Contains("alert: Message | Download finished", screen);
             Assert.Contains("FILE_DOWNLOAD_DATA", screen);
             Assert.Contains("FILE_DOWNLOAD_INIT", screen);
+        }
+
+        [Fact]
+        public void TcpDebugStillUploadsAfterTheAppIsOpenedAgainFourTimes()
+        {
+            using var phone = OpenAdminMenu(reopened: 4);
+            File.WriteAllText(Path.Combine(DataController.SystemSettings.DeviceDownloadDir, "modelK.imgmain"), "test image, version 1.6.191\n");
+            phone.Do("tap Event history");
+            phone.Do("tap layoutTitle");
+            phone.Do("type txtFilename modelK.imgmain");
+            phone.Do("tap bUpload");
+            string screen = phone.Do("wait 1000");
+
+            Assert.Contains("alert: Message | Download finished", screen);
+            Assert.Contains("FILE_DOWNLOAD_DATA", screen);
         }
 
         [Fact]

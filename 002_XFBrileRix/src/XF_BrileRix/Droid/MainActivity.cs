@@ -105,11 +105,11 @@ namespace XF_BrileRix.Droid
             Window.SetBackgroundDrawableResource(Resource.Color.Parchment_Soft_Yellow_Background);
             // ... after Forms init
             this.SetStatusBarColor(Android.Graphics.Color.Transparent);
-            // On API 29 and later, the shared DataController.SystemSettings.PacketSize is lowered
-            // by 256 every time OnCreate runs.
+            // On API 29 and later, the shared DataController.SystemSettings.PacketSize is 256 below
+            // its default of 1024, however often OnCreate runs in the process.
             if ((int)Android.OS.Build.VERSION.SdkInt >= 29)
             {
-                DataController.SystemSettings.PacketSize -= 256;
+                DataController.SystemSettings.PacketSize = 1024 - 256;
             }
 
             // StartNFC must run before the UI loads so that SystemSettings.NfcAvailable is already
